@@ -1,0 +1,81 @@
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+using App.Geometry.Params;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+
+namespace CanvasControls
+{
+    internal sealed class CheckboxWidget : Element
+    {
+        private readonly Binding<bool> _binding;
+
+        public CheckboxWidget(
+          Binding<bool> binding)
+          : base()
+        {
+            this._binding = binding;
+        }
+
+        public override SizeF MeasureSize()
+        {
+            return new SizeF(14f, 14f);
+        }
+
+        private RectangleF GetBoxRect()
+        {
+            float value = 13f;
+            return new RectangleF(this.GetBounds().X, this.GetBounds().Y + (this.GetBounds().Height - value) / 2.0f, value, value);
+        }
+
+        public override Element HitTest(PointF point)
+        {
+            return !RectangleF.Inflate(this.GetBoxRect(), 2f, 2f).Contains(point) ? null : this;
+        }
+
+        public override void Draw(
+          PaintArgs args)
+        {
+            bool isChecked = this._binding.Getter.Invoke();
+            RectangleF box = this.GetBoxRect();
+            CanvasStyle.FillRoundedRect(args.Graphics, box, isChecked ? CanvasStyle.BackgroundColor() : CanvasStyle.AccentColor(), args.Alpha, CanvasStyle.CornerFlags.All);
+            if (!isChecked)
+                return;
+            using (Pen pen = new Pen(CanvasStyle.ScaleAlpha(Color.White, args.Alpha), 1.6f))
+            {
+                pen.StartCap = LineCap.Round;
+                pen.EndCap = LineCap.Round;
+                pen.LineJoin = LineJoin.Round;
+                args.Graphics.DrawLines(pen, new PointF[3]
+                {
+          new PointF(box.X + box.Width * 0.24f, box.Y + box.Height * 0.52f),
+          new PointF(box.X + box.Width * 0.43f, box.Y + box.Height * 0.72f),
+          new PointF(box.X + box.Width * 0.77f, box.Y + box.Height * 0.3f)
+                });
+            }
+        }
+
+        public override bool CanInteract()
+        {
+            return Element.CommitBinding<bool>(this._binding);
+        }
+
+        public override bool HandleMouseDown(
+          GH_Canvas canvas,
+          GH_CanvasMouseEvent e)
+        {
+            return e.Button == MouseButtons.Left;
+        }
+
+        public override void HandleMouseUp(
+          GH_Canvas canvas,
+          GH_CanvasMouseEvent e)
+        {
+            this._binding.Owner.BeginChange();
+            this._binding.Setter.Invoke(!this._binding.Getter.Invoke());
+            this._binding.Owner.EndChange();
+            ((Control)canvas).Invalidate();
+        }
+    }
+}

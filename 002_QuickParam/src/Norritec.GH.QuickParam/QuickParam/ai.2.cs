@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using App.Geometry.Params;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+
+namespace CanvasControls
+{
+    internal sealed class ValueListWidget : Element
+    {
+        private readonly Binding<int> _binding;
+        private readonly SortedList<int, string> _items;
+
+        public ValueListWidget(
+          Binding<int> binding,
+          SortedList<int, string> items)
+          : base()
+        {
+            this._binding = binding;
+            this._items = items;
+        }
+
+        private string DisplayText()
+        {
+            int value = this._binding.Getter.Invoke();
+            string text;
+            return !this._items.TryGetValue(value, out text) ? value.ToString() : text;
+        }
+
+        public override SizeF MeasureSize()
+        {
+            float width = 0.0f;
+            foreach (string text in this._items.Values)
+                width = Math.Max(width, CanvasStyle.MeasureTextWidth(text));
+            return new SizeF(Element.ClampWidth(width + 4f + 10f + 2f), 14f);
+        }
+
+        public override void Draw(
+          PaintArgs args)
+        {
+            CanvasStyle.FillRoundedRect(args.Graphics, this.GetBounds(), CanvasStyle.AccentColor(), args.Alpha, this.GetCorners());
+            RectangleF textRect = RectangleF.FromLTRB(this.GetBounds().X + 4f, this.GetBounds().Y, this.GetBounds().Right - 10f, this.GetBounds().Bottom);
+            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, args.Selected ? CanvasStyle.TextShadow() : CanvasStyle.TextColor(), args.Alpha, Element.LeftFormat, (Font)null);
+            CanvasStyle.DrawDropdownArrow(args.Graphics, this.GetBounds(), args.Alpha);
+        }
+
+        public override bool CanInteract()
+        {
+            return Element.CommitBinding<int>(this._binding);
+        }
+
+        public override bool HandleMouseDown(
+          GH_Canvas canvas,
+          GH_CanvasMouseEvent e)
+        {
+            return e.Button == MouseButtons.Left;
+        }
+
+        public override void HandleMouseUp(
+          GH_Canvas canvas,
+          GH_CanvasMouseEvent e)
+        {
+            ValueListWidget.ValueListMenuContext context = new ValueListWidget.ValueListMenuContext();
+            context.Owner = this;
+            context.Canvas = canvas;
+            ToolStripDropDownMenu menu = new ToolStripDropDownMenu();
+            int current = this._binding.Getter.Invoke();
+            foreach (KeyValuePair<int, string> item in this._items)
+            {
+                ValueListWidget.ValueListItemHandler handler = new ValueListWidget.ValueListItemHandler();
+                handler.menuContext = context;
+                handler.itemValue = item.Key;
+                GH_DocumentObject.Menu_AppendItem(menu, item.Value, new EventHandler(handler.OnItemSelected), true, handler.itemValue == current);
+            }
+            Element.ShowDropDown(context.Canvas, e, menu, this._binding.Owner);
+        }
+
+        private sealed class ValueListMenuContext
+        {
+            public ValueListWidget Owner;
+            public GH_Canvas Canvas;
+
+            public ValueListMenuContext()
+              : base()
+            {
+            }
+        }
+
+        private sealed class ValueListItemHandler
+        {
+            public int itemValue;
+            public ValueListWidget.ValueListMenuContext menuContext;
+
+            public ValueListItemHandler()
+              : base()
+            {
+            }
+
+            internal void OnItemSelected(object sender, EventArgs e)
+            {
+                this.menuContext.Owner._binding.Setter.Invoke(this.itemValue);
+                ((Control)this.menuContext.Canvas).Invalidate();
+            }
+        }
+    }
+}

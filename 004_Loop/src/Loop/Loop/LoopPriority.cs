@@ -1,0 +1,44 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+using App.Resources;
+
+using Grasshopper;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+
+using Rhino;
+
+namespace Loop;
+
+public sealed class LoopPriority : GH_AssemblyPriority {
+    public override GH_LoadingInstruction PriorityLoad() {
+        Instances.CanvasCreated += Licensing.LoopPainter.AttachHandlers;
+        if (Instances.ActiveCanvas is not null)
+            Licensing.LoopPainter.AttachHandlers(Instances.ActiveCanvas);
+
+        RhinoApp.EscapeKeyPressed += Licensing.ComputeGuard.HandleCancel;
+
+        Licensing.f.A(static b => {
+            var d = new ToolStripMenuItem(StringTable.LoadString11(),
+                Licensing.ColorPalette.fz(Licensing.SelectionMode.Quint, 16)) { ToolTipText = StringTable.LoadString118() };
+            var c = d;
+            c.DropDownItems.Add(StringTable.LoadString119(), Licensing.LoopIcons.GetIcon(), static (_, _) => PlaceLoopComponent());
+            Licensing.f.A(b, Licensing.f.ef.Ck, c);
+        }, 0);
+
+        Licensing.LicenseManager.Initialize();
+        return GH_LoadingInstruction.Proceed;
+    }
+
+    private static void PlaceLoopComponent() {
+        var b = Instances.ActiveCanvas;
+        if (b is null || !b.IsDocument) return;
+
+        var c = b.Viewport.VisibleRegion;
+        var d = new PointF(c.X + c.Width * .4f, c.Y + c.Height * .5f);
+
+        b.InstantiateNewObject(Licensing.ComponentIds.LoopComponentGuid, d, true);
+    }
+}

@@ -1,0 +1,13 @@
+namespace App.Core
+{
+    internal enum Tone
+    {
+        Low,
+        Mid,
+        High,
+        Soft,
+        Loud,
+        Rest,
+        Peak
+    }
+}

@@ -1,0 +1,3 @@
+namespace PieMenu.Model;
+
+public enum PieArrangement { Auto, Columns, Circle }
