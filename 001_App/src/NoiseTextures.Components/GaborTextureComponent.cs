@@ -27,7 +27,7 @@ namespace NoiseTextures.Components
         public override Guid ComponentGuid => ComponentIds.BR;
         public override GH_Exposure Exposure => GH_Exposure.primary;
 
-        protected override System.Drawing.Bitmap Icon => TextureBitmaps.GaborBitmap();
+        protected override System.Drawing.Bitmap Icon => TextureBitmaps.GaborBitmap;
 
         private bool GaborIsAlgorithmGabor2() => method.Selected == 3;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using App.Localization;
+using static App.Dialogs.StyledButton;
 
 namespace App.Dialogs;
 
@@ -96,8 +97,8 @@ internal sealed class LookupForm : Form {
 		refreshButton.Click += OnRefreshClick;
 		validateButton.Click += OnValidateClick;
 		releaseButton.Click += OnReleaseClick;
-		helpButton.Click += (_, _) => OpenUrl(LicenseManager.ActivationUrl());
-		supportButton.Click += (_, _) => OpenUrl(LicenseManager.ValidationUrl());
+		helpButton.Click += (_, _) => OpenUrl(LicenseManager.ActivationUrl);
+		supportButton.Click += (_, _) => OpenUrl(LicenseManager.ValidationUrl);
 
 		RefreshStatus();
 	}
@@ -116,7 +117,7 @@ internal sealed class LookupForm : Form {
 	private void RefreshStatus() {
 
 		LicenseManager.ResetCache();
-		LicenseState state = LicenseManager.CurrentStatus();
+		LicenseState state = LicenseManager.CurrentStatus;
 
 		statusTitle.Text = state.Message;
 		bool hasKey = !string.IsNullOrEmpty(state.StoredKey);

@@ -17,7 +17,7 @@ public sealed class BrickTextureComponent : NoiseComponent
 
     public override Guid ComponentGuid => ComponentIds.BrickTexture;
     public override GH_Exposure Exposure => GH_Exposure.secondary;
-    protected override Bitmap Icon => TextureBitmaps.BrickBitmap();
+    protected override Bitmap Icon => TextureBitmaps.BrickBitmap;
     internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [];
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>

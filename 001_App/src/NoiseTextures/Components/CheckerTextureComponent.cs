@@ -17,7 +17,7 @@ public sealed class CheckerTextureComponent : NoiseComponent
 
     public override Guid ComponentGuid => ComponentIds.CheckerTexture;
     public override GH_Exposure Exposure => GH_Exposure.secondary;
-    protected override Bitmap Icon => TextureBitmaps.CheckerBitmap();
+    protected override Bitmap Icon => TextureBitmaps.CheckerBitmap;
     internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [];
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>

@@ -24,7 +24,7 @@ public sealed class GradientTextureComponent : NoiseComponent
 
     public override Guid ComponentGuid => ComponentIds.GradientTexture;
     public override GH_Exposure Exposure => GH_Exposure.secondary;
-    protected override Bitmap Icon => TextureBitmaps.GradientBitmap();
+    protected override Bitmap Icon => TextureBitmaps.GradientBitmap;
     internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [_type];
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>

@@ -18,7 +18,7 @@ public sealed class MagicTextureComponent : NoiseComponent
 
     public override Guid ComponentGuid => ComponentIds.MagicTexture;
     public override GH_Exposure Exposure => GH_Exposure.secondary;
-    protected override Bitmap Icon => TextureBitmaps.MagicBitmap();
+    protected override Bitmap Icon => TextureBitmaps.MagicBitmap;
     internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [_type];
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>

@@ -24,7 +24,7 @@ public sealed class NoiseTextureComponent : NoiseComponent
 
     public override Guid ComponentGuid => ComponentIds.NoiseTexture;
     public override GH_Exposure Exposure => GH_Exposure.primary;
-    protected override Bitmap Icon => TextureBitmaps.NoiseBitmap();
+    protected override Bitmap Icon => TextureBitmaps.NoiseBitmap;
 
     private Dimensions SelectedDimensions => (Dimensions)_dimensions.Selected;
 
@@ -88,7 +88,7 @@ public sealed class NoiseTextureComponent : NoiseComponent
 
         var dimensions = SelectedDimensions;
         var type = SelectedNoiseType;
-        var normalize = _normalize.HasSelection();
+        var normalize = _normalize.HasSelection;
 
         var action = new Action<int>(index =>
         {

@@ -26,7 +26,7 @@ public sealed class WaveTextureComponent : NoiseComponent
 
     public override Guid ComponentGuid => ComponentIds.WaveTexture;
     public override GH_Exposure Exposure => GH_Exposure.secondary;
-    protected override Bitmap Icon => TextureBitmaps.WaveBitmap();
+    protected override Bitmap Icon => TextureBitmaps.WaveBitmap;
     internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [_type, _bandsDirection, _ringsDirection, _profile];
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>

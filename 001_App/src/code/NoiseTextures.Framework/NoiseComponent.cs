@@ -166,14 +166,14 @@ namespace NoiseTextures.Framework
             {
                 if (option.EnabledCheck())
                 {
-                    if (option.Locked())
+                    if (option.Locked)
                     {
-                        var item = Menu_AppendItem(menu, option.Description, (s, e) => ChangeSetting(option, !option.HasSelection() ? 1 : 0), true, option.HasSelection());
+                        var item = Menu_AppendItem(menu, option.Description, (s, e) => ChangeSetting(option, !option.HasSelection ? 1 : 0), true, option.HasSelection);
                         item.ToolTipText = option.Hints?[0];
                     }
                     else
                     {
-                        var menuItem = Menu_AppendItem(menu, option.Description + StringTable.GetString18() + option.SelectedName());
+                        var menuItem = Menu_AppendItem(menu, option.Description + StringTable.GetString18() + option.SelectedName);
                         for (int i = 0; i < option.Values.Length; i++)
                         {
                             int tag = option.Values[i];
@@ -215,8 +215,8 @@ namespace NoiseTextures.Framework
             if (reader.ItemExists(StringTable.GetString140()))
                 useTextureSpace = reader.GetBoolean(StringTable.GetString140());
 
-            bool result = base.Read(reader);
             RefreshParams();
+            bool result = base.Read(reader);
             UpdateMessage();
             return result;
         }

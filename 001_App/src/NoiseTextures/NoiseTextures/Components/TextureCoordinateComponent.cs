@@ -25,7 +25,7 @@ public sealed class TextureCoordinateComponent : NoiseComponent
     public override Guid ComponentGuid => ComponentIds.TextureCoordinate;
     public override GH_Exposure Exposure => GH_Exposure.primary;
 
-    protected override System.Drawing.Bitmap Icon => TextureBitmaps.FlatBitmap();
+    protected override System.Drawing.Bitmap Icon => TextureBitmaps.FlatBitmap;
 
     protected override bool UsesTextureSpace => false;
 

@@ -27,7 +27,7 @@ public sealed class VoronoiTextureComponent : NoiseComponent
     public override Guid ComponentGuid => ComponentIds.VoronoiTexture;
     public override GH_Exposure Exposure => GH_Exposure.primary;
 
-    protected override System.Drawing.Bitmap Icon => TextureBitmaps.VoronoiBitmap();
+    protected override System.Drawing.Bitmap Icon => TextureBitmaps.VoronoiBitmap;
 
     private Dimensions Dimensions => (Dimensions)_dimensionsParameter.Selected;
     private VoronoiFeature VorFeature => (VoronoiFeature)_featureParameter.Selected;
@@ -125,7 +125,7 @@ public sealed class VoronoiTextureComponent : NoiseComponent
         var metric = (DistanceMetric)_metricParameter.Selected;
         if (!_metricParameter.EnabledCheck())
             metric = DistanceMetric.Euclidean;
-        var norm = _normalizeParameter.HasSelection();
+        var norm = _normalizeParameter.HasSelection;
         data.ForEachIndex(i =>
         {
             // Get input values

@@ -20,7 +20,7 @@ public sealed class WhiteNoiseComponent : NoiseComponent
     public override Guid ComponentGuid => ComponentIds.WhiteNoise;
     public override GH_Exposure Exposure => GH_Exposure.primary;
 
-    protected override System.Drawing.Bitmap Icon => TextureBitmaps.WhiteNoiseBitmap();
+    protected override System.Drawing.Bitmap Icon => TextureBitmaps.WhiteNoiseBitmap;
 
     protected override bool UsesTextureSpace => false;
 

@@ -1,0 +1,141 @@
+// Stand-in for the Grasshopper host: the document (objects, solution, file input and output).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GH_IO.Serialization;
+using Grasshopper.Kernel.Undo;
+
+namespace Grasshopper.Kernel
+{
+    public class GH_Document
+    {
+        private readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
+
+        public GH_Document() { UndoServer = new GH_UndoServer(this); }
+
+        public IList<IGH_DocumentObject> Objects => objects.AsReadOnly();
+        public int ObjectCount => objects.Count;
+        public GH_UndoServer UndoServer { get; }
+        public string FilePath { get; set; }
+
+        public event EventHandler SolutionStart;
+
+        public bool AddObject(IGH_DocumentObject obj, bool update, int index = int.MaxValue)
+        {
+            if (obj == null || objects.Contains(obj)) return false;
+            objects.Insert(Math.Min(index, objects.Count), obj);
+            ((GH_DocumentObject)obj).m_document = this;
+            obj.Attributes.PerformLayout();
+            if (update) NewSolution(false);
+            return true;
+        }
+
+        public bool RemoveObject(IGH_DocumentObject obj, bool update)
+        {
+            if (!objects.Remove(obj)) return false;
+            obj.ExpireSolution(false);
+            foreach (var param in ParamsOf(obj))
+            {
+                param.RemoveAllSources();
+                foreach (var recipient in param.Recipients.ToList()) recipient.RemoveSource(param);
+            }
+            ((GH_DocumentObject)obj).m_document = null;
+            if (update) NewSolution(false);
+            return true;
+        }
+
+        private static IEnumerable<IGH_Param> ParamsOf(IGH_DocumentObject obj) =>
+            obj is IGH_Component component ? component.Params.Input.Concat(component.Params.Output)
+            : obj is IGH_Param param ? new[] { param } : Enumerable.Empty<IGH_Param>();
+
+        /// <summary>Finds an object, or when <paramref name="topLevelOnly"/> is false also a component's parameter, by its instance id.</summary>
+        public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly)
+        {
+            foreach (var obj in objects)
+            {
+                if (obj.InstanceGuid == id) return obj;
+                if (!topLevelOnly && ParamsOf(obj).FirstOrDefault(p => p.InstanceGuid == id) is IGH_Param param) return param;
+            }
+            return null;
+        }
+
+        /// <summary>Solves every object that is not solved yet; with <paramref name="expireAllObjects"/> everything first.</summary>
+        public void NewSolution(bool expireAllObjects)
+        {
+            if (expireAllObjects)
+                foreach (var obj in objects.OfType<IGH_ActiveObject>()) obj.ClearData();
+            SolutionStart?.Invoke(this, EventArgs.Empty);
+            foreach (var obj in objects.OfType<GH_ActiveObject>().ToList()) obj.SolveIfBlank();
+        }
+
+        /// <summary>Wires the parameters read from a file or an undo record to their sources, by instance id.</summary>
+        internal void RelinkSources()
+        {
+            foreach (var param in objects.SelectMany(ParamsOf).ToList())
+            {
+                if (!(param is IGH_PendingSources reader) || reader.PendingSources == null) continue;
+                var pending = reader.PendingSources;
+                reader.PendingSources = null;
+                param.RemoveAllSources();
+                foreach (var id in pending)
+                    if (FindObject(id, false) is IGH_Param source) param.AddSource(source);
+            }
+        }
+
+        public bool Write(GH_IWriter writer)
+        {
+            var definition = writer.CreateChunk("DefinitionObjects");
+            definition.SetInt32("ObjectCount", objects.Count);
+            for (int i = 0; i < objects.Count; i++)
+            {
+                var chunk = definition.CreateChunk("Object", i);
+                chunk.SetGuid("GUID", objects[i].ComponentGuid);
+                chunk.SetString("Name", objects[i].Name);
+                objects[i].Write(chunk.CreateChunk("Container"));
+            }
+            return true;
+        }
+
+        public bool Read(GH_IReader reader)
+        {
+            var definition = reader.FindChunk("DefinitionObjects");
+            if (definition == null) return false;
+            bool complete = true;
+            for (int i = 0; i < definition.GetInt32("ObjectCount"); i++)
+            {
+                var chunk = definition.FindChunk("Object", i);
+                var obj = Instances.ComponentServer.EmitObject(chunk.GetGuid("GUID"));
+                if (obj == null) { complete = false; continue; }
+                obj.Read(chunk.FindChunk("Container"));
+                AddObject(obj, false);
+            }
+            RelinkSources();
+            return complete;
+        }
+    }
+
+    /// <summary>Opens and saves document files through the GH_IO archive (XML form).</summary>
+    public class GH_DocumentIO
+    {
+        public GH_Document Document { get; private set; }
+
+        public bool Open(string path)
+        {
+            var archive = new GH_Archive();
+            if (!archive.ReadFromFile(path)) return false;
+            var document = new GH_Document { FilePath = path };
+            if (!document.Read(archive.GetRootNode)) return false;
+            Document = document;
+            return true;
+        }
+
+        public static bool Save(GH_Document document, string path)
+        {
+            var archive = new GH_Archive();
+            document.Write(archive.CreateNewRoot(true));
+            if (!archive.WriteToFile(path, true, false)) return false;
+            document.FilePath = path;
+            return true;
+        }
+    }
+}

@@ -1,0 +1,224 @@
+// Stand-in for the Grasshopper host: document objects, active objects, runtime messages and object menus.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using GH_IO.Serialization;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16 }
+
+    public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 2, Error = 3 }
+
+    public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
+
+    public interface IGH_InstanceDescription
+    {
+        string Name { get; set; }
+        string NickName { get; set; }
+        string Description { get; set; }
+        string Category { get; set; }
+        string SubCategory { get; set; }
+    }
+
+    public interface IGH_DocumentObject : IGH_InstanceDescription
+    {
+        Guid InstanceGuid { get; }
+        Guid ComponentGuid { get; }
+        GH_Exposure Exposure { get; }
+        Bitmap Icon_24x24 { get; }
+        IGH_Attributes Attributes { get; set; }
+        void CreateAttributes();
+        GH_Document OnPingDocument();
+        void ExpireSolution(bool recompute);
+        Guid RecordUndoEvent(string undoName);
+        Guid RecordUndoEvent(string undoName, IGH_UndoAction action);
+        bool AppendMenuItems(ToolStripDropDown menu);
+        bool Write(GH_IWriter writer);
+        bool Read(GH_IReader reader);
+    }
+
+    public interface IGH_ActiveObject : IGH_DocumentObject
+    {
+        GH_SolutionPhase Phase { get; set; }
+        bool Locked { get; set; }
+        GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
+        IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
+        void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
+        void ClearData();
+        void CollectData();
+        void ComputeData();
+    }
+
+    public abstract class GH_DocumentObject : IGH_DocumentObject
+    {
+        protected IGH_Attributes m_attributes;
+        internal GH_Document m_document;
+
+        protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
+        {
+            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+        }
+
+        public string Name { get; set; }
+        public string NickName { get; set; }
+        public string Description { get; set; }
+        public string Category { get; set; }
+        public string SubCategory { get; set; }
+        public Guid InstanceGuid { get; private set; } = Guid.NewGuid();
+        public abstract Guid ComponentGuid { get; }
+        public virtual GH_Exposure Exposure => GH_Exposure.primary;
+        protected virtual Bitmap Icon => null;
+        public Bitmap Icon_24x24 => Icon;
+
+        public IGH_Attributes Attributes
+        {
+            get { if (m_attributes == null) CreateAttributes(); return m_attributes; }
+            set => m_attributes = value;
+        }
+
+        public abstract void CreateAttributes();
+
+        public void NewInstanceGuid(Guid id) => InstanceGuid = id;
+
+        public GH_Document OnPingDocument()
+        {
+            var top = m_attributes?.GetTopLevel.DocObject ?? this;
+            return (top as GH_DocumentObject)?.m_document;
+        }
+
+        public virtual void ExpireSolution(bool recompute)
+        {
+            if (recompute) OnPingDocument()?.NewSolution(false);
+        }
+
+        public Guid RecordUndoEvent(string undoName) => RecordUndoEvent(undoName, new GH_GenericObjectAction(this));
+
+        public Guid RecordUndoEvent(string undoName, IGH_UndoAction action)
+        {
+            var document = OnPingDocument();
+            if (document == null) return Guid.Empty;
+            var record = new GH_UndoRecord(undoName, action);
+            document.UndoServer.PushUndoRecord(record);
+            return record.Guid;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual bool AppendMenuItems(ToolStripDropDown menu) => false;
+
+        public virtual bool Write(GH_IWriter writer)
+        {
+            writer.SetGuid("InstanceGuid", InstanceGuid);
+            writer.SetString("Name", Name);
+            writer.SetString("NickName", NickName);
+            var attributes = writer.CreateChunk("Attributes");
+            attributes.SetDouble("PivotX", Attributes.Pivot.X);
+            attributes.SetDouble("PivotY", Attributes.Pivot.Y);
+            return true;
+        }
+
+        public virtual bool Read(GH_IReader reader)
+        {
+            if (reader.ItemExists("InstanceGuid")) InstanceGuid = reader.GetGuid("InstanceGuid");
+            if (reader.ItemExists("Name")) Name = reader.GetString("Name");
+            if (reader.ItemExists("NickName")) NickName = reader.GetString("NickName");
+            var attributes = reader.FindChunk("Attributes");
+            if (attributes != null)
+                Attributes.Pivot = new PointF((float)attributes.GetDouble("PivotX"), (float)attributes.GetDouble("PivotY"));
+            return true;
+        }
+
+        // === Object menu helpers ===
+
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text) => Menu_AppendItem(menu, text, null, true, false);
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click) => Menu_AppendItem(menu, text, click, true, false);
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled) => Menu_AppendItem(menu, text, click, enabled, false);
+
+        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled, bool @checked)
+        {
+            var item = new ToolStripMenuItem(text) { Enabled = enabled, Checked = @checked };
+            if (click != null) item.Click += click;
+            menu.Items.Add(item);
+            return item;
+        }
+
+        public static void Menu_AppendSeparator(ToolStrip menu)
+        {
+            if (menu.Items.Count > 0 && !(menu.Items[menu.Items.Count - 1] is ToolStripSeparator))
+                menu.Items.Add(new ToolStripSeparator());
+        }
+    }
+
+    public abstract class GH_ActiveObject : GH_DocumentObject, IGH_ActiveObject
+    {
+        private readonly List<(GH_RuntimeMessageLevel Level, string Text)> messages = new List<(GH_RuntimeMessageLevel, string)>();
+
+        protected GH_ActiveObject(string name, string nickname, string description, string category, string subCategory)
+            : base(name, nickname, description, category, subCategory) { }
+
+        public GH_SolutionPhase Phase { get; set; }
+        public bool Locked { get; set; }
+
+        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
+            messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : messages.Max(message => message.Level);
+
+        public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
+            messages.Where(message => message.Level == level).Select(message => message.Text).ToList();
+
+        public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text)
+        {
+            if (!messages.Contains((level, text))) messages.Add((level, text));
+        }
+
+        public void ClearRuntimeMessages() => messages.Clear();
+
+        public virtual void ClearData()
+        {
+            Phase = GH_SolutionPhase.Blank;
+            ClearRuntimeMessages();
+        }
+
+        public abstract void CollectData();
+        public abstract void ComputeData();
+
+        /// <summary>Solves this object now if it has not been solved in the current solution (upstream objects first).</summary>
+        internal void SolveIfBlank()
+        {
+            if (Phase != GH_SolutionPhase.Blank || Locked) return;
+            Phase = GH_SolutionPhase.Collecting;
+            try
+            {
+                CollectData();
+                ComputeData();
+            }
+            catch (Exception exception)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + exception.Message);
+            }
+            Phase = GH_SolutionPhase.Computed;
+        }
+
+        /// <summary>The parameters whose data leaves this object.</summary>
+        internal abstract IEnumerable<IGH_Param> DownstreamParams { get; }
+
+        public override void ExpireSolution(bool recompute)
+        {
+            ExpireDownStreamObjects();
+            base.ExpireSolution(recompute);
+        }
+
+        public void ExpireDownStreamObjects()
+        {
+            if (Phase == GH_SolutionPhase.Blank && messages.Count == 0) return;
+            ClearData();
+            foreach (var param in DownstreamParams)
+                foreach (var recipient in param.Recipients.ToList())
+                    (recipient.Attributes.GetTopLevel.DocObject as GH_ActiveObject)?.ExpireDownStreamObjects();
+        }
+    }
+}

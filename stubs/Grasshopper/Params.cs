@@ -1,0 +1,266 @@
+// Stand-in for the Grasshopper host: parameters, their wires, data collection and persistent data.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GH_IO.Serialization;
+using Grasshopper.Kernel.Attributes;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Types;
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_ParamAccess { item, list, tree }
+
+    public enum GH_ParamKind { unknown, floating, input, output }
+
+    public interface IGH_Param : IGH_ActiveObject
+    {
+        GH_ParamAccess Access { get; set; }
+        bool Optional { get; set; }
+        GH_ParamKind Kind { get; }
+        Type Type { get; }
+        IGH_Structure VolatileData { get; }
+        IList<IGH_Param> Sources { get; }
+        IList<IGH_Param> Recipients { get; }
+        int SourceCount { get; }
+        void AddSource(IGH_Param source);
+        void RemoveSource(IGH_Param source);
+        void RemoveAllSources();
+        void ReplaceSource(IGH_Param oldSource, IGH_Param newSource);
+        void AddVolatileData(GH_Path path, int index, object data);
+        void AddVolatileDataTree(IGH_Structure tree);
+    }
+
+    /// <summary>A parameter that has read the ids of its sources and waits for the document to wire them.</summary>
+    internal interface IGH_PendingSources
+    {
+        List<Guid> PendingSources { get; set; }
+    }
+
+    public abstract class GH_Param<T> : GH_ActiveObject, IGH_Param, IGH_PendingSources where T : class, IGH_Goo
+    {
+        protected GH_Structure<T> m_data = new GH_Structure<T>();
+        private readonly List<IGH_Param> sources = new List<IGH_Param>();
+        private readonly List<IGH_Param> recipients = new List<IGH_Param>();
+
+        protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
+            : base(name, nickname, description, category, subCategory) { Access = access; }
+
+        public GH_ParamAccess Access { get; set; }
+        public bool Optional { get; set; }
+        public GH_ParamKind Kind => m_attributes is GH_LinkedParamAttributes linked
+            ? (((IGH_Component)linked.Parent.DocObject).Params.Input.Contains(this) ? GH_ParamKind.input : GH_ParamKind.output)
+            : GH_ParamKind.floating;
+        public Type Type => typeof(T);
+        public virtual string TypeName => typeof(T).Name.Replace("GH_", "");
+        public IGH_Structure VolatileData => m_data;
+        public IList<IGH_Param> Sources => sources;
+        public IList<IGH_Param> Recipients => recipients;
+        public int SourceCount => sources.Count;
+        List<Guid> IGH_PendingSources.PendingSources { get; set; }
+
+        public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
+
+        internal override IEnumerable<IGH_Param> DownstreamParams => new IGH_Param[] { this };
+
+        public void AddSource(IGH_Param source)
+        {
+            if (source == null || source == this || sources.Contains(source)) return;
+            sources.Add(source);
+            source.Recipients.Add(this);
+            ExpireOwner();
+        }
+
+        public void RemoveSource(IGH_Param source)
+        {
+            if (!sources.Remove(source)) return;
+            source.Recipients.Remove(this);
+            ExpireOwner();
+        }
+
+        /// <summary>A changed wire expires the object that owns this parameter and everything downstream.</summary>
+        private void ExpireOwner() => (Attributes.GetTopLevel.DocObject as GH_ActiveObject)?.ExpireDownStreamObjects();
+
+        public void RemoveAllSources()
+        {
+            foreach (var source in sources.ToList()) RemoveSource(source);
+        }
+
+        public void ReplaceSource(IGH_Param oldSource, IGH_Param newSource)
+        {
+            int index = sources.IndexOf(oldSource);
+            if (index < 0) return;
+            oldSource.Recipients.Remove(this);
+            sources[index] = newSource;
+            newSource.Recipients.Add(this);
+            ExpireOwner();
+        }
+
+        protected virtual T InstantiateT() => Activator.CreateInstance<T>();
+
+        /// <summary>Casts incoming data into this parameter's type; null when it can't be cast.</summary>
+        protected virtual T Convert(object data)
+        {
+            if (data == null) return null;
+            if (data is T same) return same;
+            var goo = InstantiateT();
+            if (goo.CastFrom(data)) return goo;
+            string typeName = data is IGH_Goo other ? other.TypeName : data.GetType().Name;
+            AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Data conversion failed from " + typeName + " to " + TypeName);
+            return null;
+        }
+
+        public void AddVolatileData(GH_Path path, int index, object data) => m_data.EnsurePath(path).Add(Convert(data));
+
+        public void AddVolatileDataTree(IGH_Structure tree)
+        {
+            for (int branch = 0; branch < tree.PathCount; branch++)
+            {
+                var target = m_data.EnsurePath(tree.get_Path(branch));
+                foreach (var item in tree.get_Branch(branch)) target.Add(Convert(item));
+            }
+        }
+
+        public override void ClearData()
+        {
+            base.ClearData();
+            m_data.Clear();
+        }
+
+        public override void CollectData()
+        {
+            m_data.Clear();
+            if (sources.Count == 0) { CollectVolatileData_Custom(); return; }
+            foreach (var source in sources)
+            {
+                (source.Attributes.GetTopLevel.DocObject as GH_ActiveObject)?.SolveIfBlank();
+                AddVolatileDataTree(source.VolatileData);
+            }
+        }
+
+        /// <summary>Collects data when no wire feeds this parameter.</summary>
+        protected virtual void CollectVolatileData_Custom() { }
+
+        public override void ComputeData() => Phase = GH_SolutionPhase.Computed;
+
+        public override bool Write(GH_IWriter writer)
+        {
+            base.Write(writer);
+            writer.SetInt32("SourceCount", sources.Count);
+            for (int i = 0; i < sources.Count; i++) writer.SetGuid("Source", i, sources[i].InstanceGuid);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            base.Read(reader);
+            var pending = new List<Guid>();
+            int count = reader.ItemExists("SourceCount") ? reader.GetInt32("SourceCount") : 0;
+            for (int i = 0; i < count; i++) pending.Add(reader.GetGuid("Source", i));
+            ((IGH_PendingSources)this).PendingSources = pending;
+            return true;
+        }
+    }
+
+    public abstract class GH_PersistentParam<T> : GH_Param<T> where T : class, IGH_Goo
+    {
+        protected GH_PersistentParam(string name, string nickname, string description, string category, string subCategory)
+            : base(name, nickname, description, category, subCategory, GH_ParamAccess.item) { }
+
+        public GH_Structure<T> PersistentData { get; } = new GH_Structure<T>();
+
+        protected override void CollectVolatileData_Custom()
+        {
+            for (int branch = 0; branch < PersistentData.PathCount; branch++)
+                m_data.EnsurePath(PersistentData.get_Path(branch)).AddRange(PersistentData.Branches[branch]);
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            base.Write(writer);
+            var data = writer.CreateChunk("PersistentData");
+            data.SetInt32("PathCount", PersistentData.PathCount);
+            for (int branch = 0; branch < PersistentData.PathCount; branch++)
+            {
+                var chunk = data.CreateChunk("Branch", branch);
+                chunk.SetString("Path", PersistentData.get_Path(branch).ToString());
+                var items = PersistentData.Branches[branch];
+                chunk.SetInt32("Count", items.Count);
+                for (int i = 0; i < items.Count; i++) chunk.SetString("Item", i, items[i]?.ToString());
+            }
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            base.Read(reader);
+            var data = reader.FindChunk("PersistentData");
+            if (data == null) return true;
+            PersistentData.Clear();
+            for (int branch = 0; branch < data.GetInt32("PathCount"); branch++)
+            {
+                var chunk = data.FindChunk("Branch", branch);
+                var items = PersistentData.EnsurePath(GH_Path.Parse(chunk.GetString("Path")));
+                for (int i = 0; i < chunk.GetInt32("Count"); i++)
+                {
+                    var goo = InstantiateT();
+                    items.Add(goo.CastFrom(chunk.GetString("Item", i)) ? goo : null);
+                }
+            }
+            return true;
+        }
+    }
+}
+
+namespace Grasshopper.Kernel.Parameters
+{
+    public class Param_Number : GH_PersistentParam<GH_Number>
+    {
+        public Param_Number() : base("Number", "Num", "Contains a collection of floating point numbers", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("36743299-c382-4e5d-a30f-12e3b76e8c82");
+    }
+
+    public class Param_Integer : GH_PersistentParam<GH_Integer>
+    {
+        public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("61ac5f43-ab86-4181-a41a-2bede6fa6440");
+    }
+
+    public class Param_Point : GH_PersistentParam<GH_Point>
+    {
+        public Param_Point() : base("Point", "Pt", "Contains a collection of three-dimensional points", "Params", "Geometry") { }
+        public override Guid ComponentGuid => new Guid("aa810e0b-e3cd-4f96-9719-98905ef1b1b4");
+    }
+
+    public class Param_Vector : GH_PersistentParam<GH_Vector>
+    {
+        public Param_Vector() : base("Vector", "Vec", "Contains a collection of three-dimensional vectors", "Params", "Geometry") { }
+        public override Guid ComponentGuid => new Guid("eeec6921-6c31-4ff1-97db-29613a26bcf8");
+    }
+
+    public class Param_Colour : GH_PersistentParam<GH_Colour>
+    {
+        public Param_Colour() : base("Colour", "Col", "Contains a collection of RGB colours", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("3e78aea2-48ac-4bdf-b448-404f98979fd2");
+    }
+
+    public class Param_Plane : GH_PersistentParam<GH_Plane>
+    {
+        public Param_Plane() : base("Plane", "Pln", "Contains a collection of three-dimensional axis-systems", "Params", "Geometry") { }
+        public override Guid ComponentGuid => new Guid("7230bf79-001f-48a6-9e2f-ca37408d10ea");
+    }
+
+    public class Param_Box : GH_PersistentParam<GH_Box>
+    {
+        public Param_Box() : base("Box", "Box", "Contains a collection of boxes", "Params", "Geometry") { }
+        public override Guid ComponentGuid => new Guid("6d6db96f-fa15-4abf-8c79-f99932b66c52");
+    }
+
+    /// <summary>Holds any geometry; text and other data are read as points.</summary>
+    public class Param_Geometry : GH_PersistentParam<IGH_GeometricGoo>
+    {
+        public Param_Geometry() : base("Geometry", "Geo", "Contains a collection of generic geometry", "Params", "Geometry") { }
+        public override Guid ComponentGuid => new Guid("096bb438-5374-41f4-81c0-9b53c25cacad");
+        protected override IGH_GeometricGoo InstantiateT() => new GH_Point();
+    }
+}

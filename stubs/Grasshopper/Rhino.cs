@@ -1,0 +1,149 @@
+// Stand-in for the Rhino host (RhinoCommon): the application object and the geometry that the plug-in calls.
+using System;
+using System.Globalization;
+
+namespace Rhino
+{
+    public static class RhinoApp
+    {
+        public static bool IsRunningHeadless { get; set; }
+
+        public static event EventHandler Idle;
+
+        public static void WriteLine(string message) => Console.WriteLine(message);
+
+        /// <summary>Raised by the host's message loop when it has nothing else to do.</summary>
+        public static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
+    }
+}
+
+namespace Rhino.UI.Controls
+{
+    internal static class ControlsNamespace { }
+}
+
+namespace Rhino.Geometry
+{
+    public struct Point3d
+    {
+        public double X, Y, Z;
+        public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Point3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
+        public static Point3d Origin => new Point3d(0, 0, 0);
+        public static explicit operator Point3d(Vector3d vector) => new Point3d(vector);
+        public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        public override string ToString() => Geometry.Format(X, Y, Z);
+    }
+
+    public struct Vector3d
+    {
+        public double X, Y, Z;
+        public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Vector3d(Point3d point) : this(point.X, point.Y, point.Z) { }
+        public static Vector3d Zero => new Vector3d(0, 0, 0);
+        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+        public static Vector3d operator *(Vector3d a, double t) => new Vector3d(a.X * t, a.Y * t, a.Z * t);
+        public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+        public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+        public bool Unitize() { double length = Length; if (length <= 0) return false; X /= length; Y /= length; Z /= length; return true; }
+        public override string ToString() => Geometry.Format(X, Y, Z);
+    }
+
+    public struct Interval
+    {
+        public double T0, T1;
+        public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
+        public override string ToString() => Geometry.Number(T0) + " To " + Geometry.Number(T1);
+    }
+
+    public struct Plane
+    {
+        public Point3d Origin;
+        public Vector3d XAxis, YAxis, ZAxis;
+
+        /// <summary>A plane through the origin whose x axis is <paramref name="xDirection"/> and whose y axis lies towards <paramref name="yDirection"/>.</summary>
+        public Plane(Point3d origin, Vector3d xDirection, Vector3d yDirection)
+        {
+            Origin = origin;
+            XAxis = xDirection; XAxis.Unitize();
+            ZAxis = Vector3d.CrossProduct(XAxis, yDirection); ZAxis.Unitize();
+            YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
+        }
+
+        public static Plane WorldXY => new Plane(Point3d.Origin, new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
+
+        public bool IsValid => XAxis.Length > 0.5 && YAxis.Length > 0.5 && ZAxis.Length > 0.5;
+
+        public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
+
+        public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
+        {
+            Vector3d d = ptSample - Origin;
+            ptPlane = new Point3d(d * XAxis, d * YAxis, d * ZAxis);
+            return IsValid;
+        }
+
+        public override string ToString() => "O" + Origin + " X" + XAxis + " Y" + YAxis;
+    }
+
+    public struct BoundingBox
+    {
+        public Point3d Min, Max;
+        public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
+        public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
+        public bool IsValid => Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
+        public Vector3d Diagonal => Max - Min;
+
+        public void Union(Point3d point) => Union(new BoundingBox(point, point));
+
+        public void Union(BoundingBox other)
+        {
+            if (!other.IsValid) return;
+            if (!IsValid) { this = other; return; }
+            Min = new Point3d(Math.Min(Min.X, other.Min.X), Math.Min(Min.Y, other.Min.Y), Math.Min(Min.Z, other.Min.Z));
+            Max = new Point3d(Math.Max(Max.X, other.Max.X), Math.Max(Max.Y, other.Max.Y), Math.Max(Max.Z, other.Max.Z));
+        }
+    }
+
+    public struct Box
+    {
+        public Plane Plane;
+        public Interval X, Y, Z;
+
+        /// <summary>A box in plane space; <paramref name="box"/> is measured in the plane's coordinates.</summary>
+        public Box(Plane basePlane, BoundingBox box)
+        {
+            Plane = basePlane;
+            X = new Interval(box.Min.X, box.Max.X);
+            Y = new Interval(box.Min.Y, box.Max.Y);
+            Z = new Interval(box.Min.Z, box.Max.Z);
+        }
+
+        public override string ToString() => "Box " + Plane.Origin + " [" + X + "] [" + Y + "] [" + Z + "]";
+    }
+
+    public abstract class GeometryBase
+    {
+        /// <summary>The tight bounding box in the coordinates of <paramref name="plane"/>.</summary>
+        public abstract BoundingBox GetBoundingBox(Plane plane);
+    }
+
+    public class Point : GeometryBase
+    {
+        public Point3d Location;
+        public Point(Point3d location) { Location = location; }
+
+        public override BoundingBox GetBoundingBox(Plane plane)
+        {
+            plane.RemapToPlaneSpace(Location, out Point3d local);
+            return new BoundingBox(local, local);
+        }
+    }
+
+    internal static class Geometry
+    {
+        internal static string Number(double value) => value.ToString("R", CultureInfo.InvariantCulture);
+        internal static string Format(double x, double y, double z) => "{" + Number(x) + ", " + Number(y) + ", " + Number(z) + "}";
+    }
+}

@@ -1,0 +1,124 @@
+// Stand-in for the Grasshopper host: plug-in loading, the component server and the application-wide instances.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using Grasshopper.GUI;
+using Grasshopper.Kernel;
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_LoadingInstruction { Proceed, Abort }
+
+    public enum GH_ObjectType { CompiledObject, Hidden }
+
+    public abstract class GH_AssemblyPriority
+    {
+        public abstract GH_LoadingInstruction PriorityLoad();
+    }
+
+    /// <summary>Describes a plug-in library; the loader fills <see cref="Assembly"/> and <see cref="Location"/>.</summary>
+    public class GH_AssemblyInfo
+    {
+        public virtual string Name => Assembly?.GetName().Name;
+        public virtual string Description => "";
+        public virtual Guid Id => Guid.Empty;
+        public virtual string AuthorName => "";
+        public virtual string AuthorContact => "";
+        public virtual Bitmap Icon => null;
+        public virtual string Version => Assembly?.GetName().Version.ToString();
+        public Assembly Assembly { get; internal set; }
+        public string Location { get; internal set; }
+    }
+
+    public interface IGH_ObjectProxy
+    {
+        Guid Guid { get; }
+        IGH_InstanceDescription Desc { get; }
+        GH_ObjectType Kind { get; }
+        GH_Exposure Exposure { get; }
+        Bitmap Icon { get; }
+        Type Type { get; }
+        IGH_DocumentObject CreateInstance();
+    }
+
+    internal sealed class GH_ObjectProxy : IGH_ObjectProxy
+    {
+        internal GH_ObjectProxy(IGH_DocumentObject sample)
+        {
+            Guid = sample.ComponentGuid;
+            Desc = sample;
+            Exposure = sample.Exposure;
+            Kind = sample.Exposure == GH_Exposure.hidden ? GH_ObjectType.Hidden : GH_ObjectType.CompiledObject;
+            Icon = sample.Icon_24x24;
+            Type = sample.GetType();
+        }
+
+        public Guid Guid { get; }
+        public IGH_InstanceDescription Desc { get; }
+        public GH_ObjectType Kind { get; }
+        public GH_Exposure Exposure { get; }
+        public Bitmap Icon { get; }
+        public Type Type { get; }
+        public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(Type);
+    }
+
+    public sealed class GH_ComponentServer
+    {
+        private readonly List<IGH_ObjectProxy> proxies = new List<IGH_ObjectProxy>();
+        private readonly List<GH_AssemblyInfo> libraries = new List<GH_AssemblyInfo>();
+
+        internal GH_ComponentServer() => RegisterObjects(typeof(GH_ComponentServer).Assembly);
+
+        public IList<IGH_ObjectProxy> ObjectProxies => proxies.AsReadOnly();
+        public IList<GH_AssemblyInfo> Libraries => libraries.AsReadOnly();
+
+        public IGH_ObjectProxy EmitObjectProxy(Guid id) => proxies.FirstOrDefault(proxy => proxy.Guid == id);
+
+        public IGH_DocumentObject EmitObject(Guid id) => EmitObjectProxy(id)?.CreateInstance();
+
+        /// <summary>
+        /// Loads a plug-in the way a .gha is loaded: runs every <see cref="GH_AssemblyPriority"/>, registers every public
+        /// document object type with a parameterless constructor, and records the library's <see cref="GH_AssemblyInfo"/>.
+        /// </summary>
+        public bool LoadAssembly(string path)
+        {
+            var assembly = Assembly.LoadFrom(path);
+            var types = assembly.GetTypes().Where(type => !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null).ToList();
+            foreach (var type in types.Where(typeof(GH_AssemblyPriority).IsAssignableFrom))
+                if (((GH_AssemblyPriority)Activator.CreateInstance(type)).PriorityLoad() == GH_LoadingInstruction.Abort)
+                    return false;
+            RegisterObjects(assembly);
+            var infoType = types.FirstOrDefault(typeof(GH_AssemblyInfo).IsAssignableFrom);
+            var info = infoType == null ? new GH_AssemblyInfo() : (GH_AssemblyInfo)Activator.CreateInstance(infoType);
+            info.Assembly = assembly;
+            info.Location = path;
+            libraries.Add(info);
+            return true;
+        }
+
+        private void RegisterObjects(Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes())
+            {
+                if (!type.IsPublic || type.IsAbstract || type.IsGenericTypeDefinition || !typeof(IGH_DocumentObject).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
+                    continue;
+                var proxy = new GH_ObjectProxy((IGH_DocumentObject)Activator.CreateInstance(type));
+                if (EmitObjectProxy(proxy.Guid) == null) proxies.Add(proxy);
+            }
+        }
+    }
+}
+
+namespace Grasshopper
+{
+    public static class Instances
+    {
+        private static GH_ComponentServer componentServer;
+
+        public static GH_ComponentServer ComponentServer => componentServer ??= new GH_ComponentServer();
+
+        public static GH_DocumentEditor DocumentEditor { get; set; }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
+using NoiseTextures.Framework;
+using Rhino.Geometry;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Alravio.Tests
+{
+    // Builds documents the way a user does: components emitted by the component server after the plug-in
+    // is loaded like a .gha, fed from sliders and panels, solved by the document.
+    internal static class Gh
+    {
+        static Gh() => Instances.ComponentServer.LoadAssembly(typeof(NoiseComponent).Assembly.Location);
+
+        public static T Add<T>(GH_Document doc, Guid id) where T : IGH_DocumentObject
+        {
+            var obj = (T)Instances.ComponentServer.EmitObject(id);
+            doc.AddObject(obj, false);
+            return obj;
+        }
+
+        public static IGH_Param In(IGH_Component c, string name) => c.Params.Input.Single(p => p.Name == name);
+        public static IGH_Param Out(IGH_Component c, string name) => c.Params.Output.Single(p => p.Name == name);
+        public static string[] Names(List<IGH_Param> ps) => ps.Select(p => p.Name).ToArray();
+
+        public static GH_NumberSlider Slider(GH_Document doc, decimal value, IGH_Param target)
+        {
+            var slider = new GH_NumberSlider();
+            slider.Slider.Minimum = -100; slider.Slider.Maximum = 100; slider.Slider.Value = value;
+            doc.AddObject(slider, false);
+            target.AddSource(slider);
+            return slider;
+        }
+
+        // A panel with one item per line, wired into target (when given).
+        public static GH_Panel Panel(GH_Document doc, string text, IGH_Param target = null)
+        {
+            var panel = new GH_Panel { UserText = text };
+            panel.Properties.Multiline = false;
+            doc.AddObject(panel, false);
+            target?.AddSource(panel);
+            return panel;
+        }
+
+        public static string Pts(params (double X, double Y, double Z)[] ps) =>
+            string.Join("\n", ps.Select(p => "{" + R(p.X) + ", " + R(p.Y) + ", " + R(p.Z) + "}"));
+
+        private static string R(double v) => v.ToString("R", CultureInfo.InvariantCulture);
+
+        public static List<double?> Nums(IGH_Param p) => p.VolatileData.AllData(false).Select(g => g is GH_Number n ? n.Value : g is GH_Integer i ? i.Value : (double?)null).ToList();
+        public static List<Point3d> Points(IGH_Param p) => p.VolatileData.AllData(true).Select(g => g is GH_Point pt ? pt.Value : new Point3d(((GH_Vector)g).Value)).ToList();
+        public static List<int> Argb(IGH_Param p) => p.VolatileData.AllData(true).Select(g => ((GH_Colour)g).Value.ToArgb()).ToList();
+
+        // Clicks a component's right-click menu item, or an item of its drop-down.
+        public static void Click(IGH_DocumentObject obj, string item, string sub = null)
+        {
+            var top = Menu(obj).Single(i => i.Text.StartsWith(item, StringComparison.Ordinal));
+            (sub == null ? top : top.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == sub)).PerformClick();
+        }
+
+        public static List<ToolStripMenuItem> Menu(IGH_DocumentObject obj)
+        {
+            var menu = new ToolStripDropDownMenu();
+            obj.AppendMenuItems(menu);
+            return menu.Items.OfType<ToolStripMenuItem>().ToList();
+        }
+
+        public static void Point(double x, double y, double z, Point3d actual, int precision = 9)
+        {
+            Assert.Equal(x, actual.X, precision); Assert.Equal(y, actual.Y, precision); Assert.Equal(z, actual.Z, precision);
+        }
+    }
+}
