@@ -1,4 +1,5 @@
 using static System.Math;
+using static NoiseTextures.Core.NoiseTexture;
 
 namespace NoiseTextures.Core;
 
@@ -25,8 +26,6 @@ public struct GaborSettings
 
 public static class Gabor
 {
-	private static double Clamp(double x, double min, double max) => x < min ? min : x > max ? max : x;
-
 	private const int Impulses = 8;
 
 	public static GaborResult Evaluate(in GaborSettings s, Vec4 vector)

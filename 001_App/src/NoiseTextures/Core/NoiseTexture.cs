@@ -33,7 +33,7 @@ public struct NoiseSettings
 
 public static class NoiseTexture
 {
-	private static double Clamp(double x, double min, double max) => x < min ? min : x > max ? max : x;
+	internal static double Clamp(double x, double min, double max) => x < min ? min : x > max ? max : x;
 
 	public static double Evaluate(in NoiseSettings s, Vec4 p, double w, bool wantColor, out Vec4 color)
 	{

@@ -1,4 +1,5 @@
 using static System.Math;
+using static NoiseTextures.Core.NoiseTexture;
 
 namespace NoiseTextures.Core;
 
@@ -60,8 +61,6 @@ public struct BrickSettings
 
 public static class Patterns
 {
-	private static double Clamp(double x, double min, double max) => x < min ? min : x > max ? max : x;
-
 	private static double Saturate(double x) => Clamp(x, 0.0, 1.0);
 
 	public static double Wave(in WaveSettings s, Vec4 vector)
