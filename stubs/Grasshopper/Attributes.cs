@@ -6,13 +6,10 @@ namespace Grasshopper.Kernel
     public interface IGH_Attributes
     {
         PointF Pivot { get; set; }
-        RectangleF Bounds { get; set; }
-        bool Selected { get; set; }
         IGH_DocumentObject DocObject { get; }
         IGH_Attributes Parent { get; set; }
         IGH_Attributes GetTopLevel { get; }
         void ExpireLayout();
-        void PerformLayout();
     }
 }
 
@@ -25,16 +22,10 @@ namespace Grasshopper.Kernel.Attributes
         public T Owner { get; }
         public IGH_DocumentObject DocObject => Owner;
         public virtual PointF Pivot { get; set; }
-        public virtual RectangleF Bounds { get; set; }
-        public bool Selected { get; set; }
         public IGH_Attributes Parent { get; set; }
         public IGH_Attributes GetTopLevel => Parent == null ? this : Parent.GetTopLevel;
 
         public virtual void ExpireLayout() { }
-
-        protected virtual void Layout() => Bounds = new RectangleF(Pivot.X, Pivot.Y, 100, 60);
-
-        public void PerformLayout() => Layout();
     }
 
     public class GH_ComponentAttributes : GH_Attributes<IGH_Component>

@@ -32,12 +32,10 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
         bool SetData(int paramIndex, object data);
-        bool SetDataList(int paramIndex, IEnumerable list);
         bool SetDataTree(int paramIndex, IGH_Structure tree);
     }
 
@@ -86,7 +84,6 @@ namespace Grasshopper.Kernel
 
         public override void ComputeData()
         {
-            foreach (var param in Params.Output) param.ClearData();
             foreach (var param in Params.Input.Where(p => !p.Optional && p.VolatileData.IsEmpty))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter " + param.NickName + " failed to collect data");
@@ -100,10 +97,6 @@ namespace Grasshopper.Kernel
                 var access = new GH_ComponentDataAccess(this);
                 foreach (var iteration in access.Iterations())
                     SolveInstance(access);
-            }
-            catch (Exception exception)
-            {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + exception.Message);
             }
             finally
             {
@@ -201,14 +194,12 @@ namespace Grasshopper.Kernel
 
         internal GH_ComponentDataAccess(GH_Component component) { this.component = component; }
 
-        public int Iteration { get; private set; } = -1;
-
         private List<IGH_Param> Inputs => component.Params.Input;
 
         internal IEnumerable<int> Iterations()
         {
             var matched = Inputs.Where(p => p.Access != GH_ParamAccess.tree).ToList();
-            if (matched.Count == 0) { Iteration = 0; yield return 0; yield break; }
+            if (matched.Count == 0) { yield return 0; yield break; }
             var master = matched.OrderByDescending(p => p.VolatileData.PathCount).First();
             int branches = Math.Max(1, master.VolatileData.PathCount);
             for (branch = 0; branch < branches; branch++)
@@ -218,10 +209,7 @@ namespace Grasshopper.Kernel
                 foreach (var param in matched.Where(p => p.Access == GH_ParamAccess.item))
                     items = Math.Max(items, Branch(param)?.Count ?? 0);
                 for (item = 0; item < items; item++)
-                {
-                    Iteration++;
-                    yield return Iteration;
-                }
+                    yield return item;
             }
         }
 
@@ -266,13 +254,6 @@ namespace Grasshopper.Kernel
         {
             if (paramIndex < 0 || paramIndex >= component.Params.Output.Count) return false;
             component.Params.Output[paramIndex].AddVolatileData(path, 0, data);
-            return true;
-        }
-
-        public bool SetDataList(int paramIndex, IEnumerable list)
-        {
-            if (paramIndex < 0 || paramIndex >= component.Params.Output.Count) return false;
-            foreach (var data in list) component.Params.Output[paramIndex].AddVolatileData(path, 0, data);
             return true;
         }
 

@@ -14,7 +14,6 @@ namespace Grasshopper.Kernel.Data
 
         public int[] Indices { get; }
         public int Length => Indices.Length;
-        public int get_Dimension(int index) => Indices[index];
 
         public override string ToString() => "{" + string.Join(";", Indices) + "}";
 
@@ -65,8 +64,6 @@ namespace Grasshopper.Kernel.Data
 
         public void Append(T data) => Append(data, new GH_Path(0));
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
-
-        public T get_FirstItem(bool skipNulls) => AllData(skipNulls).Cast<T>().FirstOrDefault();
 
         public IEnumerable<IGH_Goo> AllData(bool skipNulls)
         {

@@ -16,30 +16,12 @@ namespace Grasshopper.Kernel
         public IList<IGH_DocumentObject> Objects => objects.AsReadOnly();
         public int ObjectCount => objects.Count;
         public GH_UndoServer UndoServer { get; }
-        public string FilePath { get; set; }
-
-        public event EventHandler SolutionStart;
 
         public bool AddObject(IGH_DocumentObject obj, bool update, int index = int.MaxValue)
         {
             if (obj == null || objects.Contains(obj)) return false;
             objects.Insert(Math.Min(index, objects.Count), obj);
             ((GH_DocumentObject)obj).m_document = this;
-            obj.Attributes.PerformLayout();
-            if (update) NewSolution(false);
-            return true;
-        }
-
-        public bool RemoveObject(IGH_DocumentObject obj, bool update)
-        {
-            if (!objects.Remove(obj)) return false;
-            obj.ExpireSolution(false);
-            foreach (var param in ParamsOf(obj))
-            {
-                param.RemoveAllSources();
-                foreach (var recipient in param.Recipients.ToList()) recipient.RemoveSource(param);
-            }
-            ((GH_DocumentObject)obj).m_document = null;
             if (update) NewSolution(false);
             return true;
         }
@@ -64,7 +46,6 @@ namespace Grasshopper.Kernel
         {
             if (expireAllObjects)
                 foreach (var obj in objects.OfType<IGH_ActiveObject>()) obj.ClearData();
-            SolutionStart?.Invoke(this, EventArgs.Empty);
             foreach (var obj in objects.OfType<GH_ActiveObject>().ToList()) obj.SolveIfBlank();
         }
 
@@ -123,7 +104,7 @@ namespace Grasshopper.Kernel
         {
             var archive = new GH_Archive();
             if (!archive.ReadFromFile(path)) return false;
-            var document = new GH_Document { FilePath = path };
+            var document = new GH_Document();
             if (!document.Read(archive.GetRootNode)) return false;
             Document = document;
             return true;
@@ -133,9 +114,7 @@ namespace Grasshopper.Kernel
         {
             var archive = new GH_Archive();
             document.Write(archive.CreateNewRoot(true));
-            if (!archive.WriteToFile(path, true, false)) return false;
-            document.FilePath = path;
-            return true;
+            return archive.WriteToFile(path, true, false);
         }
     }
 }

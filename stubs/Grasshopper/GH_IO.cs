@@ -15,7 +15,6 @@ namespace GH_IO.Serialization
         string ArchiveName { get; }
         void SetInt32(string itemName, int itemValue);
         void SetInt32(string itemName, int itemIndex, int itemValue);
-        void SetInt64(string itemName, long itemValue);
         void SetBoolean(string itemName, bool itemValue);
         void SetDouble(string itemName, double itemValue);
         void SetString(string itemName, string itemValue);
@@ -33,7 +32,6 @@ namespace GH_IO.Serialization
         bool ItemExists(string itemName, int itemIndex);
         int GetInt32(string itemName);
         int GetInt32(string itemName, int itemIndex);
-        long GetInt64(string itemName);
         bool GetBoolean(string itemName);
         double GetDouble(string itemName);
         string GetString(string itemName);
@@ -70,7 +68,6 @@ namespace GH_IO.Serialization
 
         public void SetInt32(string itemName, int itemValue) => Set(itemName, -1, itemValue);
         public void SetInt32(string itemName, int itemIndex, int itemValue) => Set(itemName, itemIndex, itemValue);
-        public void SetInt64(string itemName, long itemValue) => Set(itemName, -1, itemValue);
         public void SetBoolean(string itemName, bool itemValue) => Set(itemName, -1, itemValue);
         public void SetDouble(string itemName, double itemValue) => Set(itemName, -1, itemValue);
         public void SetString(string itemName, string itemValue) => Set(itemName, -1, itemValue ?? "");
@@ -90,7 +87,6 @@ namespace GH_IO.Serialization
         public bool ItemExists(string itemName, int itemIndex) => items.Any(item => item.Name == itemName && item.Index == itemIndex);
         public int GetInt32(string itemName) => Get<int>(itemName, -1);
         public int GetInt32(string itemName, int itemIndex) => Get<int>(itemName, itemIndex);
-        public long GetInt64(string itemName) => Get<long>(itemName, -1);
         public bool GetBoolean(string itemName) => Get<bool>(itemName, -1);
         public double GetDouble(string itemName) => Get<double>(itemName, -1);
         public string GetString(string itemName) => Get<string>(itemName, -1);
@@ -102,7 +98,7 @@ namespace GH_IO.Serialization
 
         // === XML form ===
 
-        private static readonly string[] TypeNames = { "int", "long", "bool", "double", "string", "guid" };
+        private static readonly string[] TypeNames = { "int", "bool", "double", "string", "guid" };
 
         internal XElement ToXml()
         {
@@ -132,16 +128,15 @@ namespace GH_IO.Serialization
 
         private static string TypeOf(object value) => TypeNames[TypeCode(value)];
 
-        private static int TypeCode(object value) => value switch { int _ => 0, long _ => 1, bool _ => 2, double _ => 3, string _ => 4, _ => 5 };
+        private static int TypeCode(object value) => value switch { int _ => 0, bool _ => 1, double _ => 2, string _ => 3, _ => 4 };
 
         private static object Parse(string type, string text) => Array.IndexOf(TypeNames, type) switch
         {
             0 => int.Parse(text, CultureInfo.InvariantCulture),
-            1 => long.Parse(text, CultureInfo.InvariantCulture),
-            2 => bool.Parse(text),
-            3 => double.Parse(text, CultureInfo.InvariantCulture),
-            4 => text,
-            5 => Guid.Parse(text),
+            1 => bool.Parse(text),
+            2 => double.Parse(text, CultureInfo.InvariantCulture),
+            3 => text,
+            4 => Guid.Parse(text),
             _ => throw new FormatException("Unknown item type: " + type),
         };
 
@@ -159,7 +154,6 @@ namespace GH_IO.Serialization
                 switch (item.Value)
                 {
                     case int i: writer.Write(i); break;
-                    case long l: writer.Write(l); break;
                     case bool b: writer.Write(b); break;
                     case double d: writer.Write(d); break;
                     case string s: writer.Write(s); break;
@@ -179,10 +173,9 @@ namespace GH_IO.Serialization
                 object value = reader.ReadByte() switch
                 {
                     0 => reader.ReadInt32(),
-                    1 => reader.ReadInt64(),
-                    2 => reader.ReadBoolean(),
-                    3 => reader.ReadDouble(),
-                    4 => reader.ReadString(),
+                    1 => reader.ReadBoolean(),
+                    2 => reader.ReadDouble(),
+                    3 => reader.ReadString(),
                     _ => new Guid(reader.ReadBytes(16)),
                 };
                 chunk.items.Add((name, index, value));

@@ -11,11 +11,11 @@ using Grasshopper.Kernel.Undo.Actions;
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4, tertiary = 8, quarternary = 16 }
+    public enum GH_Exposure { hidden = -1, primary = 2, secondary = 4 }
 
     public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 2, Error = 3 }
 
-    public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
+    public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed }
 
     public interface IGH_InstanceDescription
     {

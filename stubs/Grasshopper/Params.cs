@@ -11,14 +11,10 @@ namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list, tree }
 
-    public enum GH_ParamKind { unknown, floating, input, output }
-
     public interface IGH_Param : IGH_ActiveObject
     {
         GH_ParamAccess Access { get; set; }
         bool Optional { get; set; }
-        GH_ParamKind Kind { get; }
-        Type Type { get; }
         IGH_Structure VolatileData { get; }
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
@@ -26,7 +22,6 @@ namespace Grasshopper.Kernel
         void AddSource(IGH_Param source);
         void RemoveSource(IGH_Param source);
         void RemoveAllSources();
-        void ReplaceSource(IGH_Param oldSource, IGH_Param newSource);
         void AddVolatileData(GH_Path path, int index, object data);
         void AddVolatileDataTree(IGH_Structure tree);
     }
@@ -48,10 +43,6 @@ namespace Grasshopper.Kernel
 
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
-        public GH_ParamKind Kind => m_attributes is GH_LinkedParamAttributes linked
-            ? (((IGH_Component)linked.Parent.DocObject).Params.Input.Contains(this) ? GH_ParamKind.input : GH_ParamKind.output)
-            : GH_ParamKind.floating;
-        public Type Type => typeof(T);
         public virtual string TypeName => typeof(T).Name.Replace("GH_", "");
         public IGH_Structure VolatileData => m_data;
         public IList<IGH_Param> Sources => sources;
@@ -84,16 +75,6 @@ namespace Grasshopper.Kernel
         public void RemoveAllSources()
         {
             foreach (var source in sources.ToList()) RemoveSource(source);
-        }
-
-        public void ReplaceSource(IGH_Param oldSource, IGH_Param newSource)
-        {
-            int index = sources.IndexOf(oldSource);
-            if (index < 0) return;
-            oldSource.Recipients.Remove(this);
-            sources[index] = newSource;
-            newSource.Recipients.Add(this);
-            ExpireOwner();
         }
 
         protected virtual T InstantiateT() => Activator.CreateInstance<T>();

@@ -32,7 +32,6 @@ namespace Rhino.Geometry
         public static Point3d Origin => new Point3d(0, 0, 0);
         public static explicit operator Point3d(Vector3d vector) => new Point3d(vector);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public override string ToString() => Geometry.Format(X, Y, Z);
     }
 
@@ -43,7 +42,6 @@ namespace Rhino.Geometry
         public Vector3d(Point3d point) : this(point.X, point.Y, point.Z) { }
         public static Vector3d Zero => new Vector3d(0, 0, 0);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public static Vector3d operator *(Vector3d a, double t) => new Vector3d(a.X * t, a.Y * t, a.Z * t);
         public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public bool Unitize() { double length = Length; if (length <= 0) return false; X /= length; Y /= length; Z /= length; return true; }
@@ -74,8 +72,6 @@ namespace Rhino.Geometry
         public static Plane WorldXY => new Plane(Point3d.Origin, new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
 
         public bool IsValid => XAxis.Length > 0.5 && YAxis.Length > 0.5 && ZAxis.Length > 0.5;
-
-        public Point3d PointAt(double u, double v, double w) => Origin + XAxis * u + YAxis * v + ZAxis * w;
 
         public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
         {

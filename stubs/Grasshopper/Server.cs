@@ -1,7 +1,6 @@
 // Stand-in for the Grasshopper host: plug-in loading, the component server and the application-wide instances.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.GUI;
@@ -11,8 +10,6 @@ namespace Grasshopper.Kernel
 {
     public enum GH_LoadingInstruction { Proceed, Abort }
 
-    public enum GH_ObjectType { CompiledObject, Hidden }
-
     public abstract class GH_AssemblyPriority
     {
         public abstract GH_LoadingInstruction PriorityLoad();
@@ -21,13 +18,6 @@ namespace Grasshopper.Kernel
     /// <summary>Describes a plug-in library; the loader fills <see cref="Assembly"/> and <see cref="Location"/>.</summary>
     public class GH_AssemblyInfo
     {
-        public virtual string Name => Assembly?.GetName().Name;
-        public virtual string Description => "";
-        public virtual Guid Id => Guid.Empty;
-        public virtual string AuthorName => "";
-        public virtual string AuthorContact => "";
-        public virtual Bitmap Icon => null;
-        public virtual string Version => Assembly?.GetName().Version.ToString();
         public Assembly Assembly { get; internal set; }
         public string Location { get; internal set; }
     }
@@ -35,33 +25,21 @@ namespace Grasshopper.Kernel
     public interface IGH_ObjectProxy
     {
         Guid Guid { get; }
-        IGH_InstanceDescription Desc { get; }
-        GH_ObjectType Kind { get; }
-        GH_Exposure Exposure { get; }
-        Bitmap Icon { get; }
-        Type Type { get; }
         IGH_DocumentObject CreateInstance();
     }
 
     internal sealed class GH_ObjectProxy : IGH_ObjectProxy
     {
+        private readonly Type type;
+
         internal GH_ObjectProxy(IGH_DocumentObject sample)
         {
             Guid = sample.ComponentGuid;
-            Desc = sample;
-            Exposure = sample.Exposure;
-            Kind = sample.Exposure == GH_Exposure.hidden ? GH_ObjectType.Hidden : GH_ObjectType.CompiledObject;
-            Icon = sample.Icon_24x24;
-            Type = sample.GetType();
+            type = sample.GetType();
         }
 
         public Guid Guid { get; }
-        public IGH_InstanceDescription Desc { get; }
-        public GH_ObjectType Kind { get; }
-        public GH_Exposure Exposure { get; }
-        public Bitmap Icon { get; }
-        public Type Type { get; }
-        public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(Type);
+        public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(type);
     }
 
     public sealed class GH_ComponentServer

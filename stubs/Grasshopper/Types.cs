@@ -12,14 +12,12 @@ namespace Grasshopper.Kernel.Types
     {
         bool IsValid { get; }
         string TypeName { get; }
-        IGH_Goo Duplicate();
         bool CastFrom(object source);
         bool CastTo<Q>(out Q target);
     }
 
     public interface IGH_GeometricGoo : IGH_Goo
     {
-        bool IsReferencedGeometry { get; }
     }
 
     public abstract class GH_Goo<T> : IGH_Goo
@@ -31,7 +29,6 @@ namespace Grasshopper.Kernel.Types
 
         public virtual bool IsValid => true;
         public virtual string TypeName => GetType().Name.Substring(3);
-        public IGH_Goo Duplicate() => (IGH_Goo)MemberwiseClone();
 
         /// <summary>Takes the value of another goo, a raw value or the text form of one.</summary>
         public virtual bool CastFrom(object source)
@@ -57,6 +54,15 @@ namespace Grasshopper.Kernel.Types
         internal static double[] Numbers(string text) =>
             Regex.Matches(text, @"[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?").Cast<Match>().Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToArray();
 
+        /// <summary>Reads "x, y, z" or "x, y" (z = 0), with or without braces.</summary>
+        internal static bool Xyz(string text, out double x, out double y, out double z)
+        {
+            var n = Numbers(text);
+            bool valid = n.Length == 3 || n.Length == 2;
+            x = valid ? n[0] : 0; y = valid ? n[1] : 0; z = n.Length == 3 ? n[2] : 0;
+            return valid;
+        }
+
         internal static string Format(double value) => value.ToString("R", CultureInfo.InvariantCulture);
     }
 
@@ -70,7 +76,6 @@ namespace Grasshopper.Kernel.Types
             switch (source)
             {
                 case GH_Integer integer: Value = integer.Value; return true;
-                case GH_Boolean boolean: Value = boolean.Value ? 1 : 0; return true;
                 case int i: Value = i; return true;
             }
             return base.CastFrom(source);
@@ -91,7 +96,6 @@ namespace Grasshopper.Kernel.Types
             {
                 case GH_Number number: Value = (int)Math.Round(number.Value); return true;
                 case double d: Value = (int)Math.Round(d); return true;
-                case GH_Boolean boolean: Value = boolean.Value ? 1 : 0; return true;
             }
             return base.CastFrom(source);
         }
@@ -102,21 +106,6 @@ namespace Grasshopper.Kernel.Types
             Value = (int)Math.Round(value);
             return true;
         }
-    }
-
-    public class GH_Boolean : GH_Goo<bool>
-    {
-        public GH_Boolean() { }
-        public GH_Boolean(bool value) : base(value) { }
-
-        public override bool CastFrom(object source)
-        {
-            if (source is GH_Number number) { Value = number.Value != 0; return true; }
-            if (source is GH_Integer integer) { Value = integer.Value != 0; return true; }
-            return base.CastFrom(source);
-        }
-
-        protected override bool Parse(string text) => bool.TryParse(text.Trim(), out Value);
     }
 
     public class GH_String : GH_Goo<string>
@@ -137,20 +126,17 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Point() { }
         public GH_Point(Point3d value) : base(value) { }
-        public bool IsReferencedGeometry => false;
 
         public override bool CastFrom(object source)
         {
             if (source is GH_Vector vector) { Value = new Point3d(vector.Value); return true; }
-            if (source is GH_Plane plane) { Value = plane.Value.Origin; return true; }
             return base.CastFrom(source);
         }
 
         protected override bool Parse(string text)
         {
-            var n = Numbers(text);
-            if (n.Length != 3 && n.Length != 2) return false;
-            Value = new Point3d(n[0], n[1], n.Length == 3 ? n[2] : 0);
+            if (!Xyz(text, out double x, out double y, out double z)) return false;
+            Value = new Point3d(x, y, z);
             return true;
         }
     }
@@ -168,9 +154,8 @@ namespace Grasshopper.Kernel.Types
 
         protected override bool Parse(string text)
         {
-            var n = Numbers(text);
-            if (n.Length != 3 && n.Length != 2) return false;
-            Value = new Vector3d(n[0], n[1], n.Length == 3 ? n[2] : 0);
+            if (!Xyz(text, out double x, out double y, out double z)) return false;
+            Value = new Vector3d(x, y, z);
             return true;
         }
     }
@@ -224,6 +209,5 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Box() { }
         public GH_Box(Box value) : base(value) { }
-        public bool IsReferencedGeometry => false;
     }
 }

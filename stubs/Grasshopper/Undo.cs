@@ -32,7 +32,6 @@ namespace Grasshopper.Kernel.Undo
 
         public string Name { get; }
         public Guid Guid { get; } = Guid.NewGuid();
-        public IList<IGH_UndoAction> Actions => actions.AsReadOnly();
         public void AddAction(IGH_UndoAction action) => actions.Add(action);
 
         internal void Undo(GH_Document doc) { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(doc); }
@@ -45,11 +44,6 @@ namespace Grasshopper.Kernel.Undo
         private readonly List<GH_UndoRecord> undo = new List<GH_UndoRecord>(), redo = new List<GH_UndoRecord>();
 
         internal GH_UndoServer(GH_Document document) { this.document = document; }
-
-        public int UndoCount => undo.Count;
-        public int RedoCount => redo.Count;
-        public string FirstUndoName => undo.LastOrDefault()?.Name;
-        public string FirstRedoName => redo.LastOrDefault()?.Name;
 
         public void PushUndoRecord(GH_UndoRecord record)
         {
