@@ -1,9 +1,12 @@
-// The start: does Rhino's and Grasshopper's part and no more. Loads the plug-in the way Grasshopper loads a .gha,
-// opens the document named on the command line and solves it.
+// The start: does Rhino's and Grasshopper's part and no more. Creates the editor window, loads the plug-in the way
+// Grasshopper loads a .gha, opens the document named on the command line and runs the window; with --headless it only
+// solves that document and prints what its panels show.
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Grasshopper;
+using Grasshopper.GUI;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
 using Rhino;
@@ -17,22 +20,39 @@ internal static class Program
     {
         RhinoApp.IsRunningHeadless = args.Contains("--headless");
         string path = args.FirstOrDefault(arg => !arg.StartsWith("--"));
-        if (!RhinoApp.IsRunningHeadless || path == null)
+        if (RhinoApp.IsRunningHeadless && path == null)
         {
-            Console.Error.WriteLine("usage: host --headless <document>");
+            Console.Error.WriteLine("usage: host [document] | host --headless <document>");
             return 2;
         }
 
-        Instances.ComponentServer.LoadAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PluginFile));
-        var io = new GH_DocumentIO();
-        if (!io.Open(path))
+        if (!RhinoApp.IsRunningHeadless)
         {
-            Console.Error.WriteLine("Could not open " + path);
-            return 1;
+            Application.EnableVisualStyles();
+            Instances.DocumentEditor = new GH_DocumentEditor();
         }
-        io.Document.NewSolution(false);
+        Instances.ComponentServer.LoadAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PluginFile));
+        if (path != null)
+        {
+            var io = new GH_DocumentIO();
+            if (!io.Open(path))
+            {
+                Console.Error.WriteLine("Could not open " + path);
+                return 1;
+            }
+            Instances.DocumentServer.AddDocument(io.Document);
+        }
+        if (!RhinoApp.IsRunningHeadless)
+        {
+            Application.Idle += (s, e) => RhinoApp.RaiseIdle();
+            Application.Run(Instances.DocumentEditor);
+            return 0;
+        }
+
+        var document = Instances.DocumentServer.Single();
+        document.NewSolution(false);
         RhinoApp.RaiseIdle();
-        Report(io.Document);
+        Report(document);
         return 0;
     }
 

@@ -16,6 +16,7 @@ namespace Grasshopper.Kernel
         public IList<IGH_DocumentObject> Objects => objects.AsReadOnly();
         public int ObjectCount => objects.Count;
         public GH_UndoServer UndoServer { get; }
+        public string FilePath { get; set; }
 
         public bool AddObject(IGH_DocumentObject obj, bool update, int index = int.MaxValue)
         {
@@ -26,9 +27,26 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        private static IEnumerable<IGH_Param> ParamsOf(IGH_DocumentObject obj) =>
+        internal static IEnumerable<IGH_Param> ParamsOf(IGH_DocumentObject obj) =>
             obj is IGH_Component component ? component.Params.Input.Concat(component.Params.Output)
             : obj is IGH_Param param ? new[] { param } : Enumerable.Empty<IGH_Param>();
+
+        public List<IGH_DocumentObject> SelectedObjects() => objects.Where(obj => obj.Attributes.Selected).ToList();
+
+        /// <summary>Takes objects out of the document together with every wire into or out of them.</summary>
+        public void RemoveObjects(IEnumerable<IGH_DocumentObject> remove, bool update)
+        {
+            foreach (var obj in remove.ToList())
+            {
+                foreach (var param in ParamsOf(obj))
+                {
+                    param.RemoveAllSources();
+                    foreach (var recipient in param.Recipients.ToList()) recipient.RemoveSource(param);
+                }
+                if (objects.Remove(obj)) ((GH_DocumentObject)obj).m_document = null;
+            }
+            if (update) NewSolution(false);
+        }
 
         /// <summary>Finds an object, or when <paramref name="topLevelOnly"/> is false also a component's parameter, by its instance id.</summary>
         public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly)
@@ -106,6 +124,7 @@ namespace Grasshopper.Kernel
             if (!archive.ReadFromFile(path)) return false;
             var document = new GH_Document();
             if (!document.Read(archive.GetRootNode)) return false;
+            document.FilePath = path;
             Document = document;
             return true;
         }
@@ -114,7 +133,9 @@ namespace Grasshopper.Kernel
         {
             var archive = new GH_Archive();
             document.Write(archive.CreateNewRoot(true));
-            return archive.WriteToFile(path, true, false);
+            if (!archive.WriteToFile(path, true, false)) return false;
+            document.FilePath = path;
+            return true;
         }
     }
 }

@@ -1,16 +1,160 @@
-// Stand-in for the Grasshopper host: the editor window and the canvas (plain until the window is written).
+// Stand-in for the Grasshopper host: the editor window (menus, ribbon, canvas), text boxes on the canvas and in menus.
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.GUI.Ribbon;
+using Grasshopper.Kernel;
 
 namespace Grasshopper.GUI
 {
+    /// <summary>
+    /// The Grasshopper window. Its menu exists from construction, so plug-ins can add to it while they load; the ribbon and
+    /// the canvas are made when the window first shows, and the canvas then shows the last document of the document server.
+    /// </summary>
     public class GH_DocumentEditor : Form
     {
+        private const string FileFilter = "Grasshopper documents (*.ghx)|*.ghx|All files (*.*)|*.*";
+
+        public GH_DocumentEditor()
+        {
+            Text = "Grasshopper";
+            ClientSize = new Size(1100, 720);
+            var file = new ToolStripMenuItem("&File") { Name = "mnuFile" };
+            file.DropDownItems.Add(new ToolStripMenuItem("&Open…", null, (s, e) => OpenFile()) { ShortcutKeys = Keys.Control | Keys.O });
+            file.DropDownItems.Add(new ToolStripMenuItem("&Save", null, (s, e) => SaveFile(false)) { ShortcutKeys = Keys.Control | Keys.S });
+            file.DropDownItems.Add(new ToolStripMenuItem("Save &As…", null, (s, e) => SaveFile(true)) { ShortcutKeys = Keys.Control | Keys.Shift | Keys.S });
+            var edit = new ToolStripMenuItem("&Edit") { Name = "mnuEdit" };
+            edit.DropDownItems.Add(new ToolStripMenuItem("&Undo", null, (s, e) => Change(doc => doc.UndoServer.Undo())) { ShortcutKeys = Keys.Control | Keys.Z });
+            edit.DropDownItems.Add(new ToolStripMenuItem("&Redo", null, (s, e) => Change(doc => doc.UndoServer.Redo())) { ShortcutKeys = Keys.Control | Keys.Y });
+            edit.DropDownItems.Add(new ToolStripMenuItem("Cu&t", null, (s, e) => Change(doc => Canvas.RemoveSelection("Cut"))) { ShortcutKeys = Keys.Control | Keys.X, Name = "mnuCut" });
+            MainMenuStrip = new MenuStrip();
+            MainMenuStrip.Items.AddRange(new ToolStripItem[] { file, edit });
+            Controls.Add(MainMenuStrip);
+        }
+
+        public GH_Canvas Canvas { get; private set; }
+        public GH_Ribbon Ribbon { get; private set; }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Canvas = new GH_Canvas { Dock = DockStyle.Fill };
+            Ribbon = new GH_Ribbon(Canvas);
+            Controls.Add(Ribbon);
+            Controls.Add(Canvas);
+            Canvas.BringToFront();
+            MainMenuStrip.SendToBack();
+            Ribbon.Populate(Instances.ComponentServer.ObjectProxies);
+            Instances.OnCanvasCreated(Canvas);
+            var document = Instances.DocumentServer.LastOrDefault() ?? new GH_Document();
+            ShowDocument(document);
+        }
+
+        private void ShowDocument(GH_Document document)
+        {
+            foreach (var other in Instances.DocumentServer.ToList()) Instances.DocumentServer.RemoveDocument(other);
+            Instances.DocumentServer.AddDocument(document);
+            Canvas.Document = document;
+            document.NewSolution(false);
+            Text = "Grasshopper - " + (document.FilePath == null ? "unnamed" : Path.GetFileName(document.FilePath));
+        }
+
+        private void Change(Action<GH_Document> change)
+        {
+            if (Canvas?.Document == null) return;
+            change(Canvas.Document);
+            Canvas.Invalidate();
+        }
+
+        private void OpenFile()
+        {
+            using var dialog = new OpenFileDialog { Filter = FileFilter };
+            if (dialog.ShowDialog(this) != DialogResult.OK) return;
+            var io = new GH_DocumentIO();
+            if (io.Open(dialog.FileName)) ShowDocument(io.Document);
+            else MessageBox.Show(this, "Could not open " + dialog.FileName, Text);
+        }
+
+        private void SaveFile(bool choosePath)
+        {
+            var document = Canvas?.Document;
+            if (document == null) return;
+            string path = document.FilePath;
+            if (choosePath || path == null)
+            {
+                using var dialog = new SaveFileDialog { Filter = FileFilter, FileName = path ?? "unnamed.ghx" };
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                path = dialog.FileName;
+            }
+            if (!GH_DocumentIO.Save(document, path)) MessageBox.Show(this, "Could not save " + path, Text);
+            Text = "Grasshopper - " + Path.GetFileName(document.FilePath);
+        }
+    }
+
+    /// <summary>A text box inside an object menu.</summary>
+    public class GH_MenuTextBox : ToolStripTextBox
+    {
+        public delegate void KeyDownEventHandler(GH_MenuTextBox sender, KeyEventArgs e);
+        public delegate void TextChangedEventHandler(GH_MenuTextBox sender, string text);
+
+        /// <summary>Closes the menu this box is in and every menu above it.</summary>
+        public void CloseEntireMenuStructure()
+        {
+            ToolStrip strip = Owner;
+            while (strip is ToolStripDropDown dropDown && dropDown.OwnerItem?.Owner != null) strip = dropDown.OwnerItem.Owner;
+            (strip as ToolStripDropDown)?.Close();
+        }
     }
 }
 
-namespace Grasshopper.GUI.Canvas
+namespace Grasshopper.GUI.Base
 {
-    public class GH_Canvas : Control
+    /// <summary>
+    /// Edits a value in a text box laid over the canvas on <see cref="Bounds"/>. Enter accepts (in a box taller than one line
+    /// Enter starts a new line and leaving the box accepts), Escape cancels.
+    /// </summary>
+    public abstract class GH_TextBoxInputBase
     {
+        private TextBox box;
+
+        public RectangleF Bounds { get; set; }
+
+        protected virtual void HandleTextInputAccepted(string text) { }
+
+        public void ShowTextInputBox(Control parent, string content, bool selectContent, bool limitToBoundary, Matrix transform)
+        {
+            var corners = new[] { Bounds.Location, new PointF(Bounds.Right, Bounds.Bottom) };
+            transform.TransformPoints(corners);
+            box = new TextBox { Text = content, Multiline = Bounds.Height > 30, AcceptsReturn = Bounds.Height > 30 };
+            box.Bounds = Rectangle.Round(RectangleF.FromLTRB(corners[0].X, corners[0].Y, corners[1].X, corners[1].Y));
+            box.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode == Keys.Escape) Close(false);
+                else if (e.KeyCode == Keys.Enter && !box.Multiline) { e.SuppressKeyPress = true; Close(true); }
+            };
+            box.Leave += (s, e) => Close(true);
+            parent.Controls.Add(box);
+            box.Focus();
+            if (selectContent) box.SelectAll();
+            else box.Select(content.Length, 0);
+        }
+
+        private void Close(bool accept)
+        {
+            if (box == null) return;
+            var closing = box;
+            box = null;
+            string text = closing.Text;
+            var parent = closing.Parent;
+            parent.Controls.Remove(closing);
+            closing.Dispose();
+            parent.Focus();
+            if (accept) HandleTextInputAccepted(text);
+            parent.Invalidate();
+        }
     }
 }

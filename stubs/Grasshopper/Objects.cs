@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using GH_IO.Serialization;
+using Grasshopper.GUI;
 using Grasshopper.Kernel.Undo;
 using Grasshopper.Kernel.Undo.Actions;
 
@@ -145,6 +146,15 @@ namespace Grasshopper.Kernel
             if (click != null) item.Click += click;
             menu.Items.Add(item);
             return item;
+        }
+
+        public static GH_MenuTextBox Menu_AppendTextItem(ToolStrip menu, string text, GH_MenuTextBox.KeyDownEventHandler keydown, GH_MenuTextBox.TextChangedEventHandler textchanged, bool lockOnFocus)
+        {
+            var box = new GH_MenuTextBox { Text = text };
+            if (keydown != null) box.KeyDown += (s, e) => keydown(box, e);
+            if (textchanged != null) box.TextChanged += (s, e) => textchanged(box, box.Text);
+            menu.Items.Add(box);
+            return box;
         }
 
         public static void Menu_AppendSeparator(ToolStrip menu)

@@ -14,6 +14,10 @@ namespace Rhino
 
         /// <summary>Raised by the host's message loop when it has nothing else to do.</summary>
         public static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
+
+        public static event EventHandler EscapeKeyPressed;
+
+        internal static void RaiseEscapeKeyPressed() => EscapeKeyPressed?.Invoke(null, EventArgs.Empty);
     }
 }
 

@@ -1,9 +1,12 @@
 // Stand-in for the Grasshopper host: plug-in loading, the component server and the application-wide instances.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 
 namespace Grasshopper.Kernel
@@ -25,21 +28,24 @@ namespace Grasshopper.Kernel
     public interface IGH_ObjectProxy
     {
         Guid Guid { get; }
+        IGH_InstanceDescription Desc { get; }
+        GH_Exposure Exposure { get; }
+        Bitmap Icon { get; }
         IGH_DocumentObject CreateInstance();
     }
 
+    /// <summary>Describes a registered object type through a sample instance, and makes new instances of it.</summary>
     internal sealed class GH_ObjectProxy : IGH_ObjectProxy
     {
-        private readonly Type type;
+        private readonly IGH_DocumentObject sample;
 
-        internal GH_ObjectProxy(IGH_DocumentObject sample)
-        {
-            Guid = sample.ComponentGuid;
-            type = sample.GetType();
-        }
+        internal GH_ObjectProxy(IGH_DocumentObject sample) { this.sample = sample; }
 
-        public Guid Guid { get; }
-        public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(type);
+        public Guid Guid => sample.ComponentGuid;
+        public IGH_InstanceDescription Desc => sample;
+        public GH_Exposure Exposure => sample.Exposure;
+        public Bitmap Icon => sample.Icon_24x24;
+        public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(sample.GetType());
     }
 
     public sealed class GH_ComponentServer
@@ -89,14 +95,42 @@ namespace Grasshopper.Kernel
     }
 }
 
+namespace Grasshopper.Kernel
+{
+    /// <summary>The open documents.</summary>
+    public sealed class GH_DocumentServer : IEnumerable<GH_Document>
+    {
+        private readonly List<GH_Document> documents = new List<GH_Document>();
+
+        public void AddDocument(GH_Document document) { if (!documents.Contains(document)) documents.Add(document); }
+        public void RemoveDocument(GH_Document document) => documents.Remove(document);
+        public IEnumerator<GH_Document> GetEnumerator() => documents.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
 namespace Grasshopper
 {
     public static class Instances
     {
         private static GH_ComponentServer componentServer;
 
+        public delegate void CanvasCreatedEventHandler(GH_Canvas canvas);
+
+        public static event CanvasCreatedEventHandler CanvasCreated;
+
         public static GH_ComponentServer ComponentServer => componentServer ??= new GH_ComponentServer();
 
+        public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
+
         public static GH_DocumentEditor DocumentEditor { get; set; }
+
+        public static GH_Canvas ActiveCanvas { get; private set; }
+
+        internal static void OnCanvasCreated(GH_Canvas canvas)
+        {
+            ActiveCanvas = canvas;
+            CanvasCreated?.Invoke(canvas);
+        }
     }
 }

@@ -1,8 +1,14 @@
 // Stand-in for the Grasshopper host: the Number Slider and the Panel, and GH_Convert.
 using System;
+using System.Drawing;
+using System.Globalization;
 using System.Linq;
+using System.Windows.Forms;
 using GH_IO.Serialization;
+using Grasshopper.GUI;
 using Grasshopper.GUI.Base;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
@@ -58,15 +64,43 @@ namespace Grasshopper.Kernel.Special
 
         public GH_SliderBase Slider { get; } = new GH_SliderBase { Maximum = 1, Value = 0.25m };
 
+        public override void CreateAttributes() => m_attributes = new GH_NumberSliderAttributes(this);
+
+        /// <summary>Range and decimals, each a text box under its own item; Enter applies the value as one undo record.</summary>
+        public override bool AppendMenuItems(ToolStripDropDown menu)
+        {
+            AppendNumberItem(menu, "Minimum", Slider.Minimum, v => Slider.Minimum = v);
+            AppendNumberItem(menu, "Maximum", Slider.Maximum, v => Slider.Maximum = v);
+            AppendNumberItem(menu, "Decimals", Slider.DecimalPlaces, v => { Slider.DecimalPlaces = (int)Math.Max(0, Math.Min(12, v)); Slider.Type = Slider.DecimalPlaces == 0 ? GH_SliderAccuracy.Integer : GH_SliderAccuracy.Float; });
+            return true;
+        }
+
+        private void AppendNumberItem(ToolStripDropDown menu, string label, decimal value, Action<decimal> setter)
+        {
+            var parent = Menu_AppendItem(menu, label + ": " + value.ToString(CultureInfo.InvariantCulture));
+            Menu_AppendTextItem(parent.DropDown, value.ToString(CultureInfo.InvariantCulture), (sender, e) =>
+            {
+                if (e.KeyCode != Keys.Enter) return;
+                if (decimal.TryParse(sender.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal parsed))
+                {
+                    RecordUndoEvent(label);
+                    setter(parsed);
+                    Slider.FixValue();
+                    ExpireSolution(true);
+                }
+                sender.CloseEntireMenuStructure();
+            }, null, true);
+        }
+
         protected override void CollectVolatileData_Custom() => m_data.Append(new GH_Number((double)Slider.Value));
 
         public override bool Write(GH_IWriter writer)
         {
             base.Write(writer);
             var slider = writer.CreateChunk("Slider");
-            slider.SetString("Min", Slider.Minimum.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            slider.SetString("Max", Slider.Maximum.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            slider.SetString("Value", Slider.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            slider.SetString("Min", Slider.Minimum.ToString(CultureInfo.InvariantCulture));
+            slider.SetString("Max", Slider.Maximum.ToString(CultureInfo.InvariantCulture));
+            slider.SetString("Value", Slider.Value.ToString(CultureInfo.InvariantCulture));
             slider.SetInt32("Digits", Slider.DecimalPlaces);
             slider.SetInt32("Accuracy", (int)Slider.Type);
             return true;
@@ -79,9 +113,9 @@ namespace Grasshopper.Kernel.Special
             if (slider == null) return true;
             Slider.Type = (GH_SliderAccuracy)slider.GetInt32("Accuracy");
             Slider.DecimalPlaces = slider.GetInt32("Digits");
-            Slider.Minimum = decimal.Parse(slider.GetString("Min"), System.Globalization.CultureInfo.InvariantCulture);
-            Slider.Maximum = decimal.Parse(slider.GetString("Max"), System.Globalization.CultureInfo.InvariantCulture);
-            Slider.Value = decimal.Parse(slider.GetString("Value"), System.Globalization.CultureInfo.InvariantCulture);
+            Slider.Minimum = decimal.Parse(slider.GetString("Min"), CultureInfo.InvariantCulture);
+            Slider.Maximum = decimal.Parse(slider.GetString("Max"), CultureInfo.InvariantCulture);
+            Slider.Value = decimal.Parse(slider.GetString("Value"), CultureInfo.InvariantCulture);
             return true;
         }
     }
@@ -89,7 +123,7 @@ namespace Grasshopper.Kernel.Special
     public class GH_PanelProperties
     {
         /// <summary>True: the whole text is one item; false: every line is an item.</summary>
-        public bool Multiline { get; set; } = true;
+        public bool Multiline { get; set; }
     }
 
     /// <summary>Holds text, or shows the data wired into it.</summary>
@@ -101,6 +135,8 @@ namespace Grasshopper.Kernel.Special
 
         public string UserText { get; set; } = "";
         public GH_PanelProperties Properties { get; } = new GH_PanelProperties();
+
+        public override void CreateAttributes() => m_attributes = new GH_PanelAttributes(this);
 
         protected override void CollectVolatileData_Custom()
         {
@@ -126,6 +162,133 @@ namespace Grasshopper.Kernel.Special
     }
 }
 
+namespace Grasshopper.Kernel.Special
+{
+    /// <summary>The slider on the canvas: its nickname, then a rail with a grip to drag; a double-click types a value.</summary>
+    public class GH_NumberSliderAttributes : GH_Attributes<GH_NumberSlider>
+    {
+        private RectangleF m_slider;
+        private bool dragging, recorded;
+
+        public GH_NumberSliderAttributes(GH_NumberSlider owner) : base(owner) { }
+
+        public override bool HasInputGrip => false;
+
+        protected override void Layout()
+        {
+            float name = TextWidth(Owner.NickName) + 8;
+            Bounds = new RectangleF(Pivot.X, Pivot.Y, name + 160, ParamHeight);
+            m_slider = RectangleF.FromLTRB(Bounds.Left + name + 6, Bounds.Top, Bounds.Right - 44, Bounds.Bottom);
+        }
+
+        private GH_SliderBase Slider => Owner.Slider;
+
+        private float GripX => Slider.Maximum == Slider.Minimum ? m_slider.Left
+            : m_slider.Left + (float)((Slider.Value - Slider.Minimum) / (Slider.Maximum - Slider.Minimum)) * m_slider.Width;
+
+        protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
+        {
+            if (channel != GH_CanvasChannel.Objects) return;
+            RenderCapsule(graphics, Bounds, null, Owner);
+            DrawText(graphics, Owner.NickName, RectangleF.FromLTRB(Bounds.Left + 2, Bounds.Top, m_slider.Left, Bounds.Bottom), StringAlignment.Near);
+            float y = (m_slider.Top + m_slider.Bottom) / 2;
+            graphics.DrawLine(Pens.DimGray, m_slider.Left, y, m_slider.Right, y);
+            DrawText(graphics, Slider.Value.ToString(CultureInfo.InvariantCulture), RectangleF.FromLTRB(m_slider.Right, Bounds.Top, Bounds.Right - 4, Bounds.Bottom), StringAlignment.Far);
+            graphics.FillRectangle(Brushes.White, GripX - 3, y - 6, 6, 12);
+            graphics.DrawRectangle(Pens.Black, GripX - 3, y - 6, 6, 12);
+            RenderGrip(graphics, OutputGrip);
+        }
+
+        public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (e.Button != MouseButtons.Left || Math.Abs(e.CanvasLocation.X - GripX) > 6 || !m_slider.Contains(e.CanvasLocation)) return GH_ObjectResponse.Ignore;
+            dragging = true;
+            recorded = false;
+            return GH_ObjectResponse.Capture;
+        }
+
+        /// <summary>Moves the value with the grip; the first move records the value it had.</summary>
+        public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (!dragging) return GH_ObjectResponse.Ignore;
+            if (!recorded) { Owner.RecordUndoEvent("Slider"); recorded = true; }
+            float t = Math.Max(0, Math.Min(1, (e.CanvasLocation.X - m_slider.Left) / m_slider.Width));
+            Slider.Value = Slider.Minimum + (decimal)t * (Slider.Maximum - Slider.Minimum);
+            Owner.ExpireSolution(true);
+            return GH_ObjectResponse.Capture;
+        }
+
+        public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (!dragging) return GH_ObjectResponse.Ignore;
+            dragging = false;
+            return GH_ObjectResponse.Release;
+        }
+
+        public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (!m_slider.Contains(e.CanvasLocation)) return GH_ObjectResponse.Ignore;
+            dragging = false;
+            new ValueInput(Owner) { Bounds = m_slider }.ShowTextInputBox(sender, Slider.Value.ToString(CultureInfo.InvariantCulture), true, true, sender.Viewport.XFormMatrix(GH_Viewport.GH_DisplayMatrix.CanvasToControl));
+            return GH_ObjectResponse.Handled;
+        }
+
+        private sealed class ValueInput : GH_TextBoxInputBase
+        {
+            private readonly GH_NumberSlider owner;
+            public ValueInput(GH_NumberSlider owner) { this.owner = owner; }
+
+            protected override void HandleTextInputAccepted(string text)
+            {
+                if (!decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal value)) return;
+                owner.RecordUndoEvent("Slider");
+                owner.Slider.Value = value;
+                owner.ExpireSolution(true);
+            }
+        }
+    }
+
+    /// <summary>The panel on the canvas: its text, or the data wired into it; a double-click edits the text.</summary>
+    public class GH_PanelAttributes : GH_Attributes<GH_Panel>
+    {
+        public GH_PanelAttributes(GH_Panel owner) : base(owner) { }
+
+        protected override void Layout() => Bounds = new RectangleF(Pivot.X, Pivot.Y, 140, 90);
+
+        protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
+        {
+            if (channel == GH_CanvasChannel.Wires) RenderIncomingWires(graphics, Owner);
+            if (channel != GH_CanvasChannel.Objects) return;
+            RenderCapsule(graphics, Bounds, null, Owner, Color.FromArgb(255, 250, 190));
+            string text = Owner.SourceCount == 0 ? Owner.UserText : string.Join("\n", Owner.VolatileData.AllData(false).Select(item => item?.ToString() ?? "<null>"));
+            graphics.DrawString(text, Font, Brushes.Black, RectangleF.Inflate(Bounds, -4, -3));
+            RenderGrip(graphics, InputGrip);
+            RenderGrip(graphics, OutputGrip);
+        }
+
+        public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (Owner.SourceCount > 0) return GH_ObjectResponse.Ignore;
+            new TextInput(Owner) { Bounds = Bounds }.ShowTextInputBox(sender, Owner.UserText, false, true, sender.Viewport.XFormMatrix(GH_Viewport.GH_DisplayMatrix.CanvasToControl));
+            return GH_ObjectResponse.Handled;
+        }
+
+        private sealed class TextInput : GH_TextBoxInputBase
+        {
+            private readonly GH_Panel owner;
+            public TextInput(GH_Panel owner) { this.owner = owner; }
+
+            protected override void HandleTextInputAccepted(string text)
+            {
+                if (text == owner.UserText) return;
+                owner.RecordUndoEvent("Panel");
+                owner.UserText = text;
+                owner.ExpireSolution(true);
+            }
+        }
+    }
+}
+
 namespace Grasshopper.Kernel
 {
     public static class GH_Convert
@@ -134,7 +297,7 @@ namespace Grasshopper.Kernel
         public static GeometryBase ToGeometryBase(object data) => data switch
         {
             GeometryBase geometry => geometry,
-            GH_Point point => new Point(point.Value),
+            GH_Point point => new Rhino.Geometry.Point(point.Value),
             _ => null,
         };
     }

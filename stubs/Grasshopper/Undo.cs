@@ -1,6 +1,7 @@
 // Stand-in for the Grasshopper host: undo records and the actions that revert document changes.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Undo.Actions;
@@ -80,7 +81,7 @@ namespace Grasshopper.Kernel.Undo.Actions
             state = Capture(obj);
         }
 
-        private static byte[] Capture(IGH_DocumentObject obj)
+        internal static byte[] Capture(IGH_DocumentObject obj)
         {
             var archive = new GH_Archive();
             obj.Write(archive.CreateNewRoot(true));
@@ -98,6 +99,112 @@ namespace Grasshopper.Kernel.Undo.Actions
             state = current;
             doc.RelinkSources();
             obj.ExpireSolution(false);
+        }
+
+        protected override void Internal_Undo(GH_Document doc) => Swap(doc);
+        protected override void Internal_Redo(GH_Document doc) => Swap(doc);
+    }
+
+    /// <summary>Takes an object out of the document, or puts it back from the state it had when it was taken out.</summary>
+    public abstract class GH_ObjectPresenceAction : GH_UndoAction
+    {
+        private readonly Guid id, componentId;
+        private byte[] state;
+        private int index;
+
+        protected GH_ObjectPresenceAction(IGH_DocumentObject obj)
+        {
+            id = obj.InstanceGuid;
+            componentId = obj.ComponentGuid;
+        }
+
+        protected void Capture(IGH_DocumentObject obj)
+        {
+            state = GH_GenericObjectAction.Capture(obj);
+            int at = obj.OnPingDocument()?.Objects.IndexOf(obj) ?? -1;
+            index = at < 0 ? int.MaxValue : at;
+        }
+
+        protected void Remove(GH_Document doc)
+        {
+            var obj = doc.FindObject(id, true);
+            if (obj == null) return;
+            Capture(obj);
+            doc.RemoveObjects(new[] { obj }, false);
+        }
+
+        protected void Restore(GH_Document doc)
+        {
+            var obj = Instances.ComponentServer.EmitObject(componentId);
+            var archive = new GH_Archive();
+            archive.Deserialize_Binary(state);
+            obj.Read(archive.GetRootNode);
+            doc.AddObject(obj, false, index);
+            doc.RelinkSources();
+        }
+    }
+
+    /// <summary>Undoes the adding of an object.</summary>
+    public class GH_AddObjectAction : GH_ObjectPresenceAction
+    {
+        public GH_AddObjectAction(IGH_DocumentObject obj) : base(obj) { }
+        protected override void Internal_Undo(GH_Document doc) => Remove(doc);
+        protected override void Internal_Redo(GH_Document doc) => Restore(doc);
+    }
+
+    /// <summary>Undoes the removal of an object; made before the object is removed.</summary>
+    public class GH_RemoveObjectAction : GH_ObjectPresenceAction
+    {
+        public GH_RemoveObjectAction(IGH_DocumentObject obj) : base(obj) { Capture(obj); }
+        protected override void Internal_Undo(GH_Document doc) => Restore(doc);
+        protected override void Internal_Redo(GH_Document doc) => Remove(doc);
+    }
+
+    /// <summary>Restores the sources a parameter had when the action was made (and back).</summary>
+    public class GH_WireAction : GH_UndoAction
+    {
+        private readonly Guid id;
+        private List<Guid> sources;
+
+        public GH_WireAction(IGH_Param param)
+        {
+            id = param.InstanceGuid;
+            sources = param.Sources.Select(source => source.InstanceGuid).ToList();
+        }
+
+        private void Swap(GH_Document doc)
+        {
+            if (!(doc.FindObject(id, false) is IGH_Param param)) return;
+            var current = param.Sources.Select(source => source.InstanceGuid).ToList();
+            param.RemoveAllSources();
+            foreach (var source in sources)
+                if (doc.FindObject(source, false) is IGH_Param found) param.AddSource(found);
+            sources = current;
+        }
+
+        protected override void Internal_Undo(GH_Document doc) => Swap(doc);
+        protected override void Internal_Redo(GH_Document doc) => Swap(doc);
+    }
+
+    /// <summary>Moves an object back to where it was (and again).</summary>
+    internal sealed class GH_PivotAction : GH_UndoAction
+    {
+        private readonly Guid id;
+        private PointF pivot;
+
+        public GH_PivotAction(IGH_DocumentObject obj, PointF pivot)
+        {
+            id = obj.InstanceGuid;
+            this.pivot = pivot;
+        }
+
+        public override bool ExpiresSolution => false;
+
+        private void Swap(GH_Document doc)
+        {
+            var obj = doc.FindObject(id, true);
+            if (obj == null) return;
+            (obj.Attributes.Pivot, pivot) = (pivot, obj.Attributes.Pivot);
         }
 
         protected override void Internal_Undo(GH_Document doc) => Swap(doc);
