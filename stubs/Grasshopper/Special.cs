@@ -183,7 +183,7 @@ namespace Grasshopper.Kernel.Special
 
         private GH_SliderBase Slider => Owner.Slider;
 
-        private float GripX => Slider.Maximum == Slider.Minimum ? m_slider.Left
+        internal float GripX => Slider.Maximum == Slider.Minimum ? m_slider.Left
             : m_slider.Left + (float)((Slider.Value - Slider.Minimum) / (Slider.Maximum - Slider.Minimum)) * m_slider.Width;
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)

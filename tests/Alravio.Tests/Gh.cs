@@ -37,7 +37,7 @@ namespace Alravio.Tests
             var slider = new GH_NumberSlider();
             slider.Slider.Minimum = -100; slider.Slider.Maximum = 100; slider.Slider.Value = value;
             doc.AddObject(slider, false);
-            target.AddSource(slider);
+            target?.AddSource(slider);
             return slider;
         }
 
