@@ -101,6 +101,14 @@ namespace Grasshopper.GUI
         public delegate void KeyDownEventHandler(GH_MenuTextBox sender, KeyEventArgs e);
         public delegate void TextChangedEventHandler(GH_MenuTextBox sender, string text);
 
+        /// <summary>Enter reaches the key handler (Mono's menus would take it to close themselves).</summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData != Keys.Enter) return base.ProcessDialogKey(keyData);
+            OnKeyDown(new KeyEventArgs(keyData));
+            return true;
+        }
+
         /// <summary>Closes the menu this box is in and every menu above it.</summary>
         public void CloseEntireMenuStructure()
         {
