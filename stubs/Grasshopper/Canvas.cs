@@ -58,7 +58,6 @@ namespace Grasshopper.GUI.Canvas
             return matrix;
         }
 
-        public PointF ProjectPoint(PointF canvasPoint) => new PointF(canvasPoint.X * Zoom + Tx.X, canvasPoint.Y * Zoom + Tx.Y);
         public PointF UnprojectPoint(PointF controlPoint) => new PointF((controlPoint.X - Tx.X) / Zoom, (controlPoint.Y - Tx.Y) / Zoom);
 
         public RectangleF VisibleRegion
@@ -255,7 +254,7 @@ namespace Grasshopper.GUI.Canvas
             return true;
         }
 
-        private bool RespondInteraction(GH_ObjectResponse response)
+        private void RespondInteraction(GH_ObjectResponse response)
         {
             if (response == GH_ObjectResponse.Release)
             {
@@ -264,7 +263,6 @@ namespace Grasshopper.GUI.Canvas
                 interaction.Destroy();
             }
             Invalidate();
-            return true;
         }
 
         private IGH_Attributes Target(GH_CanvasMouseEvent e) => captured ?? PickObject(e.CanvasLocation);

@@ -18,6 +18,8 @@ namespace Grasshopper.GUI
     public class GH_DocumentEditor : Form
     {
         private const string FileFilter = "Grasshopper documents (*.ghx)|*.ghx|All files (*.*)|*.*";
+        private GH_Canvas canvas;
+        private GH_Ribbon ribbon;
 
         public GH_DocumentEditor()
         {
@@ -30,26 +32,23 @@ namespace Grasshopper.GUI
             var edit = new ToolStripMenuItem("&Edit") { Name = "mnuEdit" };
             edit.DropDownItems.Add(new ToolStripMenuItem("&Undo", null, (s, e) => Change(doc => doc.UndoServer.Undo())) { ShortcutKeys = Keys.Control | Keys.Z });
             edit.DropDownItems.Add(new ToolStripMenuItem("&Redo", null, (s, e) => Change(doc => doc.UndoServer.Redo())) { ShortcutKeys = Keys.Control | Keys.Y });
-            edit.DropDownItems.Add(new ToolStripMenuItem("Cu&t", null, (s, e) => Change(doc => Canvas.RemoveSelection("Cut"))) { ShortcutKeys = Keys.Control | Keys.X, Name = "mnuCut" });
+            edit.DropDownItems.Add(new ToolStripMenuItem("Cu&t", null, (s, e) => Change(doc => canvas.RemoveSelection("Cut"))) { ShortcutKeys = Keys.Control | Keys.X, Name = "mnuCut" });
             MainMenuStrip = new MenuStrip();
             MainMenuStrip.Items.AddRange(new ToolStripItem[] { file, edit });
             Controls.Add(MainMenuStrip);
         }
 
-        public GH_Canvas Canvas { get; private set; }
-        public GH_Ribbon Ribbon { get; private set; }
-
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            Canvas = new GH_Canvas { Dock = DockStyle.Fill };
-            Ribbon = new GH_Ribbon(Canvas);
-            Controls.Add(Ribbon);
-            Controls.Add(Canvas);
-            Canvas.BringToFront();
+            canvas = new GH_Canvas { Dock = DockStyle.Fill };
+            ribbon = new GH_Ribbon(canvas);
+            Controls.Add(ribbon);
+            Controls.Add(canvas);
+            canvas.BringToFront();
             MainMenuStrip.SendToBack();
-            Ribbon.Populate(Instances.ComponentServer.ObjectProxies);
-            Instances.OnCanvasCreated(Canvas);
+            ribbon.Populate(Instances.ComponentServer.ObjectProxies);
+            Instances.OnCanvasCreated(canvas);
             var document = Instances.DocumentServer.LastOrDefault() ?? new GH_Document();
             ShowDocument(document);
         }
@@ -58,16 +57,16 @@ namespace Grasshopper.GUI
         {
             foreach (var other in Instances.DocumentServer.ToList()) Instances.DocumentServer.RemoveDocument(other);
             Instances.DocumentServer.AddDocument(document);
-            Canvas.Document = document;
+            canvas.Document = document;
             document.NewSolution(false);
             Text = "Grasshopper - " + (document.FilePath == null ? "unnamed" : Path.GetFileName(document.FilePath));
         }
 
         private void Change(Action<GH_Document> change)
         {
-            if (Canvas?.Document == null) return;
-            change(Canvas.Document);
-            Canvas.Invalidate();
+            if (canvas?.Document == null) return;
+            change(canvas.Document);
+            canvas.Invalidate();
         }
 
         private void OpenFile()
@@ -81,7 +80,7 @@ namespace Grasshopper.GUI
 
         private void SaveFile(bool choosePath)
         {
-            var document = Canvas?.Document;
+            var document = canvas?.Document;
             if (document == null) return;
             string path = document.FilePath;
             if (choosePath || path == null)
