@@ -104,7 +104,7 @@ namespace Grasshopper.Kernel.Attributes
             graphics.DrawEllipse(Pens.Black, box);
         }
 
-        internal static GraphicsPath RoundedRectangle(RectangleF box, float radius)
+        private static GraphicsPath RoundedRectangle(RectangleF box, float radius)
         {
             var path = new GraphicsPath();
             float d = Math.Min(radius * 2, Math.Min(box.Width, box.Height));
