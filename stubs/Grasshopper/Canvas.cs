@@ -224,7 +224,7 @@ namespace Grasshopper.GUI.Canvas
             }
             else if (e.Button == MouseButtons.Left)
             {
-                if ((ModifierKeys & (Keys.Control | Keys.Shift)) == 0) foreach (var obj in document.Objects) obj.Attributes.Selected = false;
+                if ((ModifierKeys & (Keys.Control | Keys.Shift)) == 0) ClearSelection();
             }
             else
             {
@@ -240,9 +240,14 @@ namespace Grasshopper.GUI.Canvas
             else if ((modifiers & Keys.Control) != 0) picked.Selected = true;
             else if (!picked.Selected)
             {
-                foreach (var obj in document.Objects) obj.Attributes.Selected = false;
+                ClearSelection();
                 picked.Selected = true;
             }
+        }
+
+        private void ClearSelection()
+        {
+            foreach (var obj in document.Objects) obj.Attributes.Selected = false;
         }
 
         /// <summary>Applies an object's answer to a mouse event; true when the object took the event.</summary>
@@ -345,7 +350,7 @@ namespace Grasshopper.GUI.Canvas
             Cursor = Cursors.Default;
             var obj = proxy.CreateInstance();
             obj.Attributes.Pivot = location;
-            foreach (var other in document.Objects) other.Attributes.Selected = false;
+            ClearSelection();
             obj.Attributes.Selected = true;
             document.AddObject(obj, false);
             document.UndoServer.PushUndoRecord(new GH_UndoRecord("Add " + obj.Name, new GH_AddObjectAction(obj)));

@@ -93,10 +93,7 @@ namespace Grasshopper.Kernel
             }
         }
     }
-}
 
-namespace Grasshopper.Kernel
-{
     /// <summary>The open documents.</summary>
     public sealed class GH_DocumentServer : IEnumerable<GH_Document>
     {

@@ -88,14 +88,19 @@ namespace Grasshopper.Kernel.Undo.Actions
             return archive.Serialize_Binary();
         }
 
+        internal static void Restore(IGH_DocumentObject obj, byte[] state)
+        {
+            var archive = new GH_Archive();
+            archive.Deserialize_Binary(state);
+            obj.Read(archive.GetRootNode);
+        }
+
         private void Swap(GH_Document doc)
         {
             var obj = doc.FindObject(id, false);
             if (obj == null) return;
             var current = Capture(obj);
-            var archive = new GH_Archive();
-            archive.Deserialize_Binary(state);
-            obj.Read(archive.GetRootNode);
+            Restore(obj, state);
             state = current;
             doc.RelinkSources();
             obj.ExpireSolution(false);
@@ -136,9 +141,7 @@ namespace Grasshopper.Kernel.Undo.Actions
         protected void Restore(GH_Document doc)
         {
             var obj = Instances.ComponentServer.EmitObject(componentId);
-            var archive = new GH_Archive();
-            archive.Deserialize_Binary(state);
-            obj.Read(archive.GetRootNode);
+            GH_GenericObjectAction.Restore(obj, state);
             doc.AddObject(obj, false, index);
             doc.RelinkSources();
         }
