@@ -73,7 +73,7 @@ namespace Licensing
 
                     using GraphicsPath pillPath = DrawingHelpers.CreateRoundedPath(labelRect, 3f);
                     using var pillBrush = new SolidBrush(
-                        Color.FromArgb(235, ColorPalette.Background));
+                        Color.FromArgb(235, App.Dialogs.Palette.Background));
                     using var textBrush = new SolidBrush(markerColor);
 
                     canvas.Graphics.FillPath(pillBrush, pillPath);
@@ -169,10 +169,10 @@ namespace Licensing
                     bool pairSelected = ((GH_DocumentObject)pair.InputComponent).Attributes.Selected
                         || ((GH_DocumentObject)pair.OutputComponent).Attributes.Selected;
 
-                    Color fillColor = pair.IsEmpty()
+                    Color fillColor = pair.IsEmpty
                         ? Color.FromArgb(Math.Min(130, 52 + 22 * pair.Info.Depth), DrawingHelpers.DefaultBorderColor)
                         : Color.FromArgb(60, 200, 50, 50);
-                    Color pathColor = pair.IsEmpty()
+                    Color pathColor = pair.IsEmpty
                         ? Color.FromArgb(pairSelected ? 255 : 170, DrawingHelpers.DefaultBorderColor)
                         : Color.FromArgb(230, 200, 40, 40);
 
@@ -183,7 +183,7 @@ namespace Licensing
 
                     using (var pathPen = new Pen(pathColor, (pairSelected ? 2.5f : 1.25f) / Math.Max(zoom, 0.25f)))
                     {
-                        if (!pair.IsEmpty())
+                        if (!pair.IsEmpty)
                         {
                             pathPen.DashPattern = new[] { 4.0f, 3.0f };
                         }
@@ -193,7 +193,7 @@ namespace Licensing
 
                     // Label nur vormerken; gezeichnet wird es im PostPaint-Pass
                     // (siehe OnPostPaintLabels), ganz oben im Layer-Stack.
-                    if (!pair.IsEmpty() && zoom >= 0.4f)
+                    if (!pair.IsEmpty && zoom >= 0.4f)
                     {
                         QueueRegionLabel(g, pair, polygon, pathColor);
                     }

@@ -117,6 +117,9 @@ namespace Grasshopper.Kernel.Attributes
             return path;
         }
 
+        /// <summary>Whether objects are drawn with their icon rather than their name.</summary>
+        public static bool IsIconMode(GH_IconDisplayMode mode) => mode == GH_IconDisplayMode.icon;
+
         protected static float TextWidth(string text) => TextRenderer.MeasureText(text ?? "", Font).Width;
 
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
@@ -131,6 +134,9 @@ namespace Grasshopper.Kernel.Attributes
         protected RectangleF m_innerBounds;
 
         public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
+
+        /// <summary>The zoomable buttons that add and remove variable parameters; this stand-in does not draw them.</summary>
+        protected void RenderVariableParameterUI(GH_Canvas canvas, Graphics graphics) { }
 
         protected override void Layout()
         {

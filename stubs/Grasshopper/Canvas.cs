@@ -121,6 +121,11 @@ namespace Grasshopper.GUI.Canvas
 
         public GH_Viewport Viewport { get; }
         public Graphics Graphics { get; private set; }
+
+        /// <summary>Text and label opacity for the active canvas's zoom: none below 0.5, full from 0.75.</summary>
+        public static int ZoomFadeLow => (int)(255 * Math.Max(0, Math.Min(1, ((Instances.ActiveCanvas?.Viewport.Zoom ?? 1f) - 0.5f) / 0.25f)));
+
+        public void SetSmartTextRenderingHint() => Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
         public IGH_MouseInteraction ActiveInteraction { get; set; }
         public bool IsDocument => document != null;
 
@@ -163,13 +168,15 @@ namespace Grasshopper.GUI.Canvas
 
         // === Picking ===
 
-        /// <summary>The topmost object whose bounds hold the canvas point.</summary>
+        /// <summary>The topmost object whose bounds hold the canvas point, or the component parameter there.</summary>
         internal IGH_Attributes PickObject(PointF point)
         {
             foreach (var obj in document.Objects.Reverse())
             {
                 obj.Attributes.PerformLayout();
-                if (obj.Attributes.Bounds.Contains(point)) return obj.Attributes;
+                if (!obj.Attributes.Bounds.Contains(point)) continue;
+                var param = (obj as IGH_Component)?.Params.Input.Concat(((IGH_Component)obj).Params.Output).FirstOrDefault(p => p.Attributes.Bounds.Contains(point));
+                return param?.Attributes ?? obj.Attributes;
             }
             return null;
         }
@@ -205,7 +212,7 @@ namespace Grasshopper.GUI.Canvas
                 return;
             }
             var picked = PickObject(canvasEvent.CanvasLocation);
-            if (picked != null && Respond(picked, picked.RespondToMouseDown(this, canvasEvent))) return;
+            if (RespondAt(picked, a => a.RespondToMouseDown(this, canvasEvent))) return;
             if (e.Button == MouseButtons.Left)
             {
                 var output = PickGrip(canvasEvent.CanvasLocation, false);
@@ -218,7 +225,7 @@ namespace Grasshopper.GUI.Canvas
             }
             if (picked != null && e.Button != MouseButtons.Middle)
             {
-                Select(picked, ModifierKeys);
+                Select(picked.GetTopLevel, ModifierKeys);
                 if (e.Button == MouseButtons.Left) ActiveInteraction = new GH_DragInteraction(this, canvasEvent);
                 else menuTarget = picked.DocObject;
             }
@@ -270,6 +277,14 @@ namespace Grasshopper.GUI.Canvas
             Invalidate();
         }
 
+        /// <summary>Offers an event to a parameter, then to its component, until one takes it.</summary>
+        private bool RespondAt(IGH_Attributes picked, Func<IGH_Attributes, GH_ObjectResponse> respond)
+        {
+            for (var target = picked; target != null; target = target.Parent)
+                if (Respond(target, respond(target))) return true;
+            return false;
+        }
+
         private IGH_Attributes Target(GH_CanvasMouseEvent e) => captured ?? PickObject(e.CanvasLocation);
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -278,7 +293,7 @@ namespace Grasshopper.GUI.Canvas
             if (document == null) return;
             var canvasEvent = new GH_CanvasMouseEvent(Viewport, e);
             if (ActiveInteraction != null) RespondInteraction(ActiveInteraction.RespondToMouseMove(this, canvasEvent));
-            else if (Target(canvasEvent) is IGH_Attributes target) Respond(target, target.RespondToMouseMove(this, canvasEvent));
+            else RespondAt(Target(canvasEvent), a => a.RespondToMouseMove(this, canvasEvent));
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
@@ -287,7 +302,7 @@ namespace Grasshopper.GUI.Canvas
             if (document == null) return;
             var canvasEvent = new GH_CanvasMouseEvent(Viewport, e);
             if (ActiveInteraction != null) { RespondInteraction(ActiveInteraction.RespondToMouseUp(this, canvasEvent)); return; }
-            if (Target(canvasEvent) is IGH_Attributes target && Respond(target, target.RespondToMouseUp(this, canvasEvent))) return;
+            if (RespondAt(Target(canvasEvent), a => a.RespondToMouseUp(this, canvasEvent))) return;
             if (e.Button == MouseButtons.Right && menuTarget != null) ShowObjectMenu(menuTarget, e.Location);
             menuTarget = null;
         }
@@ -299,7 +314,7 @@ namespace Grasshopper.GUI.Canvas
             var canvasEvent = new GH_CanvasMouseEvent(Viewport, e);
             var response = ActiveInteraction?.RespondToMouseDoubleClick(this, canvasEvent) ?? GH_ObjectResponse.Ignore;
             if (response != GH_ObjectResponse.Ignore) { RespondInteraction(response); return; }
-            if (PickObject(canvasEvent.CanvasLocation) is IGH_Attributes target && Respond(target, target.RespondToMouseDoubleClick(this, canvasEvent))) return;
+            if (RespondAt(PickObject(canvasEvent.CanvasLocation), a => a.RespondToMouseDoubleClick(this, canvasEvent))) return;
             DoubleClick_InactiveObject(canvasEvent);
         }
 
@@ -328,6 +343,7 @@ namespace Grasshopper.GUI.Canvas
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
+            if (e.KeyCode == Keys.Escape) GH_Document.EscapeKeyDown = true;
             if (e.Handled || document == null) return;
             if (ActiveInteraction != null) { RespondInteraction(ActiveInteraction.RespondToKeyDown(this, e)); return; }
             if (e.KeyCode == Keys.Delete) RemoveSelection("Delete");
@@ -335,13 +351,29 @@ namespace Grasshopper.GUI.Canvas
             {
                 PendingPlacement = null;
                 Cursor = Cursors.Default;
+                document.AbortRequested = true;
                 RhinoApp.RaiseEscapeKeyPressed();
             }
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            if (e.KeyCode == Keys.Escape) GH_Document.EscapeKeyDown = false;
         }
 
         protected override bool IsInputKey(Keys keyData) => (keyData & Keys.KeyCode) == Keys.Escape || base.IsInputKey(keyData);
 
         // === Document changes, each one undo record ===
+
+        /// <summary>Places a new object of the registered type with its pivot at the canvas point; false when no such type is registered.</summary>
+        public bool InstantiateNewObject(Guid id, PointF pivot, bool update)
+        {
+            var proxy = Instances.ComponentServer.EmitObjectProxy(id);
+            if (proxy == null || document == null) return false;
+            Place(proxy, pivot);
+            return true;
+        }
 
         /// <summary>Places a new instance of the proxy's object with its pivot at the canvas point.</summary>
         internal void Place(IGH_ObjectProxy proxy, PointF location)
@@ -358,17 +390,21 @@ namespace Grasshopper.GUI.Canvas
             Invalidate();
         }
 
-        /// <summary>Removes the selected objects; undo brings them back with the wires that led out of them.</summary>
+        /// <summary>
+        /// Removes the selected objects; undo brings them back with the wires that led out of them. The selection is read
+        /// again after the record is made, so that whoever hears of the record can add objects to it (and select them).
+        /// </summary>
         internal void RemoveSelection(string undoName)
         {
             var selection = document.SelectedObjects();
             if (selection.Count == 0) return;
             var record = new GH_UndoRecord(undoName);
-            var recipients = selection.SelectMany(GH_Document.ParamsOf).SelectMany(p => p.Recipients).Distinct().Where(r => !selection.Contains(r.Attributes.GetTopLevel.DocObject));
-            foreach (var recipient in recipients.ToList()) record.AddAction(new GH_WireAction(recipient));
             foreach (var obj in selection) record.AddAction(new GH_RemoveObjectAction(obj));
-            document.RemoveObjects(selection, false);
             document.UndoServer.PushUndoRecord(record);
+            selection = document.SelectedObjects();
+            var recipients = selection.SelectMany(GH_Document.ParamsOf).SelectMany(p => p.Recipients).Distinct().Where(r => !selection.Contains(r.Attributes.GetTopLevel.DocObject));
+            record.InsertActions(recipients.Select(recipient => new GH_WireAction(recipient)).ToList());
+            document.RemoveObjects(selection, false);
             document.NewSolution(false);
             Invalidate();
         }

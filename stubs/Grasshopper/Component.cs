@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 
 namespace Grasshopper.Kernel
@@ -19,6 +20,8 @@ namespace Grasshopper.Kernel
     {
         GH_ComponentParamServer Params { get; }
         string Message { get; set; }
+        bool Hidden { get; set; }
+        bool IsPreviewCapable { get; }
     }
 
     public interface IGH_VariableParameterComponent
@@ -51,6 +54,8 @@ namespace Grasshopper.Kernel
 
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
+        public bool Hidden { get; set; }
+        public bool IsPreviewCapable => true;
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
@@ -109,18 +114,88 @@ namespace Grasshopper.Kernel
         public override bool Write(GH_IWriter writer)
         {
             base.Write(writer);
-            for (int i = 0; i < Params.Input.Count; i++) Params.Input[i].Write(writer.CreateChunk("param_input", i));
-            for (int i = 0; i < Params.Output.Count; i++) Params.Output[i].Write(writer.CreateChunk("param_output", i));
+            writer.SetInt32("InputCount", Params.Input.Count);
+            writer.SetInt32("OutputCount", Params.Output.Count);
+            WriteParams(writer, "param_input", Params.Input);
+            WriteParams(writer, "param_output", Params.Output);
             return true;
         }
 
         public override bool Read(GH_IReader reader)
         {
             base.Read(reader);
+            if (this is IGH_VariableParameterComponent variable && reader.ItemExists("InputCount"))
+            {
+                ReadParams(reader, "param_input", reader.GetInt32("InputCount"), Params.Input);
+                ReadParams(reader, "param_output", reader.GetInt32("OutputCount"), Params.Output);
+                variable.VariableParameterMaintenance();
+            }
             for (int i = 0; i < Params.Input.Count; i++) { var chunk = reader.FindChunk("param_input", i); if (chunk != null) Params.Input[i].Read(chunk); }
             for (int i = 0; i < Params.Output.Count; i++) { var chunk = reader.FindChunk("param_output", i); if (chunk != null) Params.Output[i].Read(chunk); }
             return true;
         }
+
+        private static void WriteParams(GH_IWriter writer, string name, List<IGH_Param> list)
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                var chunk = writer.CreateChunk(name, i);
+                chunk.SetString("ParamType", list[i].GetType().AssemblyQualifiedName);
+                list[i].Write(chunk);
+            }
+        }
+
+        /// <summary>Makes a variable component's parameter list match the file: each parameter of the type written there.</summary>
+        private void ReadParams(GH_IReader reader, string name, int count, List<IGH_Param> list)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                var type = Type.GetType(reader.FindChunk(name, i).GetString("ParamType"));
+                if (i < list.Count && list[i].GetType() == type) continue;
+                var param = (IGH_Param)Activator.CreateInstance(type);
+                if (i < list.Count) list.RemoveAt(i);
+                if (list == Params.Input) Params.RegisterInputParam(param, i); else Params.RegisterOutputParam(param, i);
+            }
+            while (list.Count > count) list.RemoveAt(list.Count - 1);
+        }
+
+        public class GH_InputParamManager
+        {
+            private readonly GH_Component owner;
+            internal GH_InputParamManager(GH_Component owner) { this.owner = owner; }
+            public int AddParameter(IGH_Param param) { owner.Params.RegisterInputParam(param); return owner.Params.Input.Count - 1; }
+
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default)
+            {
+                var param = new Param_Integer { Name = name, NickName = nickname, Description = description, Access = access };
+                param.PersistentData.Append(new GH_Integer(@default));
+                return AddParameter(param);
+            }
+
+            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                AddParameter(new Param_GenericObject { Name = name, NickName = nickname, Description = description, Access = access });
+        }
+
+        public class GH_OutputParamManager
+        {
+            private readonly GH_Component owner;
+            internal GH_OutputParamManager(GH_Component owner) { this.owner = owner; }
+            public int AddParameter(IGH_Param param) { owner.Params.RegisterOutputParam(param); return owner.Params.Output.Count - 1; }
+
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                AddParameter(new Param_Integer { Name = name, NickName = nickname, Description = description, Access = access });
+
+            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) =>
+                AddParameter(new Param_GenericObject { Name = name, NickName = nickname, Description = description, Access = access });
+        }
+    }
+
+    public class GH_ParamServerEventArgs : EventArgs
+    {
+        internal GH_ParamServerEventArgs(GH_ParameterSide side, int index, IGH_Param parameter) { ParameterSide = side; ParameterIndex = index; Parameter = parameter; }
+        public GH_ParameterSide ParameterSide { get; }
+        public int ParameterIndex { get; }
+        public IGH_Param Parameter { get; }
     }
 
     public sealed class GH_ComponentParamServer
@@ -161,25 +236,24 @@ namespace Grasshopper.Kernel
             return true;
         }
 
+        public event EventHandler<GH_ParamServerEventArgs> ParameterSourcesChanged;
+        public event EventHandler<GH_ParamServerEventArgs> ParameterNickNameChanged;
+
+        internal void OnSourcesChanged(IGH_Param param) => Raise(ParameterSourcesChanged, param);
+        internal void OnNickNameChanged(IGH_Param param) => Raise(ParameterNickNameChanged, param);
+
+        private void Raise(EventHandler<GH_ParamServerEventArgs> handler, IGH_Param param)
+        {
+            bool input = Input.Contains(param);
+            if (input || Output.Contains(param))
+                handler?.Invoke(owner, new GH_ParamServerEventArgs(input ? GH_ParameterSide.Input : GH_ParameterSide.Output, input ? Input.IndexOf(param) : Output.IndexOf(param), param));
+        }
+
         public void OnParametersChanged()
         {
             (owner as IGH_VariableParameterComponent)?.VariableParameterMaintenance();
             owner.Attributes.ExpireLayout();
         }
-    }
-
-    public class GH_InputParamManager
-    {
-        private readonly GH_Component owner;
-        internal GH_InputParamManager(GH_Component owner) { this.owner = owner; }
-        public int AddParameter(IGH_Param param) { owner.Params.RegisterInputParam(param); return owner.Params.Input.Count - 1; }
-    }
-
-    public class GH_OutputParamManager
-    {
-        private readonly GH_Component owner;
-        internal GH_OutputParamManager(GH_Component owner) { this.owner = owner; }
-        public int AddParameter(IGH_Param param) { owner.Params.RegisterOutputParam(param); return owner.Params.Output.Count - 1; }
     }
 
     /// <summary>

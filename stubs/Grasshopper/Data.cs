@@ -14,6 +14,9 @@ namespace Grasshopper.Kernel.Data
 
         public int[] Indices { get; }
         public int Length => Indices.Length;
+        public int get_Dimension(int index) => Indices[index];
+        public GH_Path PrependElement(int element) => new GH_Path(new[] { element }.Concat(Indices).ToArray());
+        public GH_Path CullFirstElement() => new GH_Path(Indices.Skip(1).ToArray());
 
         public override string ToString() => "{" + string.Join(";", Indices) + "}";
 
@@ -64,6 +67,32 @@ namespace Grasshopper.Kernel.Data
 
         public void Append(T data) => Append(data, new GH_Path(0));
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
+        public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
+
+        public T get_FirstItem(bool skipNulls) => branches.Values.SelectMany(branch => branch).FirstOrDefault(item => item != null || !skipNulls);
+
+        /// <summary>A copy with new branch lists holding the same items.</summary>
+        public GH_Structure<T> ShallowDuplicate()
+        {
+            var copy = new GH_Structure<T>();
+            foreach (var branch in branches) copy.AppendRange(branch.Value, branch.Key);
+            return copy;
+        }
+
+        /// <summary>A copy whose goo are copies too (through their casts).</summary>
+        public GH_Structure<T> Duplicate()
+        {
+            var copy = new GH_Structure<T>();
+            foreach (var branch in branches)
+                copy.AppendRange(branch.Value.Select(item => item == null ? item : DuplicateItem(item)), branch.Key);
+            return copy;
+        }
+
+        private static T DuplicateItem(T item)
+        {
+            var duplicate = (T)Activator.CreateInstance(item.GetType());
+            return duplicate.CastFrom(item) ? duplicate : item;
+        }
 
         public IEnumerable<IGH_Goo> AllData(bool skipNulls)
         {

@@ -7,15 +7,36 @@ using Grasshopper.Kernel.Undo;
 
 namespace Grasshopper.Kernel
 {
+    public class GH_SolutionEventArgs : EventArgs { }
+
+    public class GH_DocObjectEventArgs : EventArgs { }
+
     public class GH_Document
     {
         private readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
 
-        public GH_Document() { UndoServer = new GH_UndoServer(this); }
+        public GH_Document() { UndoServer = new GH_UndoServer(this); UndoUtil = new GH_UndoUtil(this); }
+
+        public event EventHandler<GH_SolutionEventArgs> SolutionStart;
+        public event EventHandler<GH_DocObjectEventArgs> ObjectsAdded;
+        public event EventHandler<GH_DocObjectEventArgs> ObjectsDeleted;
+        public event EventHandler<GH_DocUndoEventArgs> UndoStateChanged;
+
+        internal void OnUndoStateChanged(GH_UndoOperation operation, GH_UndoRecord record) =>
+            UndoStateChanged?.Invoke(this, new GH_DocUndoEventArgs(operation, record, this));
+
+        /// <summary>Set when Escape is pressed on the canvas; cleared when a new solution starts.</summary>
+        public bool AbortRequested { get; internal set; }
+
+        internal static bool EscapeKeyDown;
+
+        /// <summary>Whether the Escape key is held down, as the editor last saw it.</summary>
+        public static bool IsEscapeKeyDown() => EscapeKeyDown;
 
         public IList<IGH_DocumentObject> Objects => objects.AsReadOnly();
         public int ObjectCount => objects.Count;
         public GH_UndoServer UndoServer { get; }
+        public GH_UndoUtil UndoUtil { get; }
         public string FilePath { get; set; }
 
         public bool AddObject(IGH_DocumentObject obj, bool update, int index = int.MaxValue)
@@ -23,6 +44,8 @@ namespace Grasshopper.Kernel
             if (obj == null || objects.Contains(obj)) return false;
             objects.Insert(Math.Min(index, objects.Count), obj);
             ((GH_DocumentObject)obj).m_document = this;
+            ((GH_DocumentObject)obj).AddedToDocument(this);
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs());
             if (update) NewSolution(false);
             return true;
         }
@@ -45,6 +68,7 @@ namespace Grasshopper.Kernel
                 }
                 if (objects.Remove(obj)) ((GH_DocumentObject)obj).m_document = null;
             }
+            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs());
             if (update) NewSolution(false);
         }
 
@@ -62,6 +86,8 @@ namespace Grasshopper.Kernel
         /// <summary>Solves every object that is not solved yet; with <paramref name="expireAllObjects"/> everything first.</summary>
         public void NewSolution(bool expireAllObjects)
         {
+            AbortRequested = false;
+            SolutionStart?.Invoke(this, new GH_SolutionEventArgs());
             if (expireAllObjects)
                 foreach (var obj in objects.OfType<IGH_ActiveObject>()) obj.ClearData();
             foreach (var obj in objects.OfType<GH_ActiveObject>().ToList()) obj.SolveIfBlank();

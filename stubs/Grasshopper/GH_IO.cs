@@ -16,6 +16,7 @@ namespace GH_IO.Serialization
         void SetInt32(string itemName, int itemValue);
         void SetInt32(string itemName, int itemIndex, int itemValue);
         void SetBoolean(string itemName, bool itemValue);
+        void SetInt64(string itemName, long itemValue);
         void SetDouble(string itemName, double itemValue);
         void SetString(string itemName, string itemValue);
         void SetString(string itemName, int itemIndex, string itemValue);
@@ -40,6 +41,12 @@ namespace GH_IO.Serialization
         Guid GetGuid(string itemName, int itemIndex);
         GH_IReader FindChunk(string chunkName);
         GH_IReader FindChunk(string chunkName, int chunkIndex);
+        bool TryGetBoolean(string itemName, ref bool value);
+        bool TryGetInt32(string itemName, ref int value);
+        bool TryGetInt32(string itemName, int itemIndex, ref int value);
+        bool TryGetInt64(string itemName, ref long value);
+        bool TryGetString(string itemName, int itemIndex, ref string value);
+        bool TryGetGuid(string itemName, int itemIndex, ref Guid value);
     }
 
     public sealed class GH_Chunk : GH_IWriter, GH_IReader
@@ -69,6 +76,7 @@ namespace GH_IO.Serialization
         public void SetInt32(string itemName, int itemValue) => Set(itemName, -1, itemValue);
         public void SetInt32(string itemName, int itemIndex, int itemValue) => Set(itemName, itemIndex, itemValue);
         public void SetBoolean(string itemName, bool itemValue) => Set(itemName, -1, itemValue);
+        public void SetInt64(string itemName, long itemValue) => Set(itemName, -1, itemValue);
         public void SetDouble(string itemName, double itemValue) => Set(itemName, -1, itemValue);
         public void SetString(string itemName, string itemValue) => Set(itemName, -1, itemValue ?? "");
         public void SetString(string itemName, int itemIndex, string itemValue) => Set(itemName, itemIndex, itemValue ?? "");
@@ -93,12 +101,27 @@ namespace GH_IO.Serialization
         public string GetString(string itemName, int itemIndex) => Get<string>(itemName, itemIndex);
         public Guid GetGuid(string itemName) => Get<Guid>(itemName, -1);
         public Guid GetGuid(string itemName, int itemIndex) => Get<Guid>(itemName, itemIndex);
+        /// <summary>Reads an item into <paramref name="value"/> when it exists with that type; false (value untouched) otherwise.</summary>
+        private bool TryGet<T>(string name, int index, ref T value)
+        {
+            foreach (var item in items)
+                if (item.Name == name && item.Index == index && item.Value is T found) { value = found; return true; }
+            return false;
+        }
+
+        public bool TryGetBoolean(string itemName, ref bool value) => TryGet(itemName, -1, ref value);
+        public bool TryGetInt32(string itemName, ref int value) => TryGet(itemName, -1, ref value);
+        public bool TryGetInt32(string itemName, int itemIndex, ref int value) => TryGet(itemName, itemIndex, ref value);
+        public bool TryGetInt64(string itemName, ref long value) => TryGet(itemName, -1, ref value);
+        public bool TryGetString(string itemName, int itemIndex, ref string value) => TryGet(itemName, itemIndex, ref value);
+        public bool TryGetGuid(string itemName, int itemIndex, ref Guid value) => TryGet(itemName, itemIndex, ref value);
+
         public GH_IReader FindChunk(string chunkName) => FindChunk(chunkName, -1);
         public GH_IReader FindChunk(string chunkName, int chunkIndex) => chunks.FirstOrDefault(chunk => chunk.Name == chunkName && chunk.Index == chunkIndex);
 
         // === XML form ===
 
-        private static readonly string[] TypeNames = { "int", "bool", "double", "string", "guid" };
+        private static readonly string[] TypeNames = { "int", "bool", "double", "string", "guid", "long" };
 
         internal XElement ToXml()
         {
@@ -128,7 +151,7 @@ namespace GH_IO.Serialization
 
         private static string TypeOf(object value) => TypeNames[TypeCode(value)];
 
-        private static int TypeCode(object value) => value switch { int _ => 0, bool _ => 1, double _ => 2, string _ => 3, _ => 4 };
+        private static int TypeCode(object value) => value switch { int _ => 0, bool _ => 1, double _ => 2, string _ => 3, long _ => 5, _ => 4 };
 
         private static object Parse(string type, string text) => Array.IndexOf(TypeNames, type) switch
         {
@@ -137,6 +160,7 @@ namespace GH_IO.Serialization
             2 => double.Parse(text, CultureInfo.InvariantCulture),
             3 => text,
             4 => Guid.Parse(text),
+            5 => long.Parse(text, CultureInfo.InvariantCulture),
             _ => throw new FormatException("Unknown item type: " + type),
         };
 
@@ -158,6 +182,7 @@ namespace GH_IO.Serialization
                     case double d: writer.Write(d); break;
                     case string s: writer.Write(s); break;
                     case Guid g: writer.Write(g.ToByteArray()); break;
+                    case long l: writer.Write(l); break;
                 }
             }
             writer.Write(chunks.Count);
@@ -176,6 +201,7 @@ namespace GH_IO.Serialization
                     1 => reader.ReadBoolean(),
                     2 => reader.ReadDouble(),
                     3 => reader.ReadString(),
+                    5 => reader.ReadInt64(),
                     _ => new Guid(reader.ReadBytes(16)),
                 };
                 chunk.items.Add((name, index, value));

@@ -18,6 +18,8 @@ namespace Grasshopper.Kernel
 
     public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed }
 
+    public enum GH_IconDisplayMode { application, name, icon }
+
     public interface IGH_InstanceDescription
     {
         string Name { get; set; }
@@ -33,6 +35,8 @@ namespace Grasshopper.Kernel
         Guid ComponentGuid { get; }
         GH_Exposure Exposure { get; }
         Bitmap Icon_24x24 { get; }
+        Bitmap Icon_24x24_Locked { get; }
+        GH_IconDisplayMode IconDisplayMode { get; }
         IGH_Attributes Attributes { get; set; }
         void CreateAttributes();
         GH_Document OnPingDocument();
@@ -76,6 +80,8 @@ namespace Grasshopper.Kernel
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         protected virtual Bitmap Icon => null;
         public Bitmap Icon_24x24 => Icon;
+        public Bitmap Icon_24x24_Locked => Icon;
+        public GH_IconDisplayMode IconDisplayMode => GH_IconDisplayMode.application;
 
         public IGH_Attributes Attributes
         {
@@ -86,6 +92,15 @@ namespace Grasshopper.Kernel
         public abstract void CreateAttributes();
 
         public void NewInstanceGuid(Guid id) => InstanceGuid = id;
+
+        /// <summary>Called by the document once the object is in it.</summary>
+        public virtual void AddedToDocument(GH_Document document) { }
+
+        /// <summary>Repaints the canvas that shows this object.</summary>
+        public void OnDisplayExpired(bool redraw)
+        {
+            if (redraw) Instances.ActiveCanvas?.Invalidate();
+        }
 
         public GH_Document OnPingDocument()
         {

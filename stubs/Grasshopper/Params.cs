@@ -2,14 +2,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
+using Grasshopper.Kernel.Undo;
+using Grasshopper.Kernel.Undo.Actions;
 
 namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list, tree }
+
+    public enum GH_ParamWireDisplay { @default, faint, hidden }
+
+    public enum GH_DataMapping { None, Flatten, Graft }
 
     public interface IGH_Param : IGH_ActiveObject
     {
@@ -19,6 +26,12 @@ namespace Grasshopper.Kernel
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
+        GH_ParamWireDisplay WireDisplay { get; set; }
+        bool MutableNickName { get; set; }
+        GH_DataMapping DataMapping { get; set; }
+        bool Reverse { get; set; }
+        bool Simplify { get; set; }
+        GH_StateTagList StateTags { get; }
         void AddSource(IGH_Param source);
         void RemoveSource(IGH_Param source);
         void RemoveAllSources();
@@ -41,6 +54,9 @@ namespace Grasshopper.Kernel
         protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
             : base(name, nickname, description, category, subCategory) { Access = access; }
 
+        protected GH_Param(GH_InstanceDescription tag)
+            : base(tag.Name, tag.NickName, tag.Description, tag.Category, tag.SubCategory) { }
+
         public GH_ParamAccess Access { get; set; }
         public bool Optional { get; set; }
         public virtual string TypeName => typeof(T).Name.Replace("GH_", "");
@@ -49,6 +65,13 @@ namespace Grasshopper.Kernel
         public IList<IGH_Param> Recipients => recipients;
         public int SourceCount => sources.Count;
         List<Guid> IGH_PendingSources.PendingSources { get; set; }
+        public GH_ParamWireDisplay WireDisplay { get; set; }
+        public bool MutableNickName { get; set; } = true;
+        public GH_DataMapping DataMapping { get; set; }
+        public bool Reverse { get; set; }
+        public bool Simplify { get; set; }
+        /// <summary>The icons beside the parameter for its data settings; this stand-in shows none.</summary>
+        public GH_StateTagList StateTags { get; } = new GH_StateTagList();
 
         public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
 
@@ -69,8 +92,56 @@ namespace Grasshopper.Kernel
             ExpireOwner();
         }
 
-        /// <summary>A changed wire expires the object that owns this parameter and everything downstream.</summary>
-        private void ExpireOwner() => (Attributes.GetTopLevel.DocObject as GH_ActiveObject)?.ExpireDownStreamObjects();
+        /// <summary>A changed wire expires the object that owns this parameter and everything downstream, and tells the owner.</summary>
+        private void ExpireOwner()
+        {
+            (Attributes.GetTopLevel.DocObject as GH_ActiveObject)?.ExpireDownStreamObjects();
+            (Attributes.GetTopLevel.DocObject as GH_Component)?.Params.OnSourcesChanged(this);
+        }
+
+        /// <summary>The name box, then what the parameter adds.</summary>
+        public override bool AppendMenuItems(ToolStripDropDown menu)
+        {
+            Menu_AppendObjectName(menu);
+            AppendAdditionalMenuItems(menu);
+            return true;
+        }
+
+        public virtual void AppendAdditionalMenuItems(ToolStripDropDown menu) { }
+
+        /// <summary>A box holding the nickname; Enter renames the parameter.</summary>
+        protected void Menu_AppendObjectName(ToolStripDropDown menu)
+        {
+            Menu_AppendTextItem(menu, NickName, (box, e) =>
+            {
+                if (e.KeyCode != Keys.Enter || !MutableNickName) return;
+                RecordUndoEvent("Rename");
+                NickName = box.Text;
+                (Attributes.GetTopLevel.DocObject as GH_Component)?.Params.OnNickNameChanged(this);
+                OnDisplayExpired(true);
+                box.CloseEntireMenuStructure();
+            }, null, true);
+        }
+
+        protected void Menu_AppendRuntimeMessages(ToolStripDropDown menu)
+        {
+            foreach (GH_RuntimeMessageLevel level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
+                foreach (var message in RuntimeMessages(level)) Menu_AppendItem(menu, level + ": " + message, null, false);
+        }
+
+        protected void Menu_AppendDisconnectWires(ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, "Disconnect", (s, e) =>
+            {
+                var document = OnPingDocument();
+                var record = new GH_UndoRecord("Disconnect", new GH_WireAction(this));
+                foreach (var recipient in recipients) record.AddAction(new GH_WireAction(recipient));
+                document?.UndoServer.PushUndoRecord(record);
+                RemoveAllSources();
+                foreach (var recipient in recipients.ToList()) recipient.RemoveSource(this);
+                document?.NewSolution(false);
+            }, sources.Count + recipients.Count > 0);
+        }
 
         public void RemoveAllSources()
         {
@@ -237,11 +308,57 @@ namespace Grasshopper.Kernel.Parameters
         public override Guid ComponentGuid => new Guid("6d6db96f-fa15-4abf-8c79-f99932b66c52");
     }
 
+    public class Param_Boolean : GH_PersistentParam<GH_Boolean>
+    {
+        public Param_Boolean() : base("Boolean", "Bool", "Contains a collection of boolean values", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("17d4b83b-49ba-46d8-b49a-c0fc1dbe5625");
+    }
+
+    public class Param_String : GH_PersistentParam<GH_String>
+    {
+        public Param_String() : base("Text", "Txt", "Contains a collection of text fragments", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("365eafd6-13fc-4a24-9630-58b261bb0993");
+    }
+
+    /// <summary>Holds any data as it comes; plain values are wrapped.</summary>
+    public class Param_GenericObject : GH_PersistentParam<IGH_Goo>
+    {
+        public Param_GenericObject() : base("Data", "D", "Contains a collection of generic data", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("c491f3be-1dae-483c-9463-00240ef5c2dd");
+        protected override IGH_Goo InstantiateT() => new GH_ObjectWrapper();
+    }
+
     /// <summary>Holds any geometry; text and other data are read as points.</summary>
     public class Param_Geometry : GH_PersistentParam<IGH_GeometricGoo>
     {
-        public Param_Geometry() : base("Geometry", "Geo", "Contains a collection of generic geometry", "Params", "Geometry") { }
+        public Param_Geometry() : this("Geometry", "Geo", "Contains a collection of generic geometry") { }
+        protected Param_Geometry(string name, string nickname, string description) : base(name, nickname, description, "Params", "Geometry") { }
         public override Guid ComponentGuid => new Guid("096bb438-5374-41f4-81c0-9b53c25cacad");
         protected override IGH_GeometricGoo InstantiateT() => new GH_Point();
+    }
+
+    /// <summary>The curve, surface, brep and mesh parameters of this stand-in hold geometry as <see cref="Param_Geometry"/> does.</summary>
+    public class Param_Curve : Param_Geometry
+    {
+        public Param_Curve() : base("Curve", "Crv", "Contains a collection of curves") { }
+        public override Guid ComponentGuid => new Guid("a2c432dc-d755-4e78-9ac5-9387bb780a57");
+    }
+
+    public class Param_Surface : Param_Geometry
+    {
+        public Param_Surface() : base("Surface", "Srf", "Contains a collection of surfaces") { }
+        public override Guid ComponentGuid => new Guid("8aef460c-b400-4e16-b551-b838afc412a7");
+    }
+
+    public class Param_Brep : Param_Geometry
+    {
+        public Param_Brep() : base("Brep", "Brep", "Contains a collection of breps") { }
+        public override Guid ComponentGuid => new Guid("6fb56002-3987-44b4-ba71-337b1f3cd564");
+    }
+
+    public class Param_Mesh : Param_Geometry
+    {
+        public Param_Mesh() : base("Mesh", "Mesh", "Contains a collection of meshes") { }
+        public override Guid ComponentGuid => new Guid("80ed3217-a3ad-4376-8e36-dea84010e095");
     }
 }

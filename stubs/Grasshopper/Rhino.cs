@@ -17,6 +17,13 @@ namespace Rhino
 
         public static event EventHandler EscapeKeyPressed;
 
+        /// <summary>There are no Rhino commands in this stand-in: the script is written to the command line and nothing runs.</summary>
+        public static bool RunScript(string script, bool echo)
+        {
+            WriteLine(script);
+            return false;
+        }
+
         internal static void RaiseEscapeKeyPressed() => EscapeKeyPressed?.Invoke(null, EventArgs.Empty);
     }
 }

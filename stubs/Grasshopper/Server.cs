@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.GUI;
@@ -23,6 +24,40 @@ namespace Grasshopper.Kernel
     {
         public Assembly Assembly { get; internal set; }
         public string Location { get; internal set; }
+        public virtual string Name => Assembly?.GetName().Name;
+        public virtual string Description => null;
+        public virtual Guid Id => Guid.Empty;
+        public virtual string AuthorName => null;
+        public virtual string AuthorContact => null;
+        public virtual Bitmap Icon => null;
+        public virtual string Version => Assembly?.GetName().Version?.ToString();
+    }
+
+    /// <summary>Named settings kept in a file between runs (the user's Grasshopper settings folder).</summary>
+    public sealed class GH_SettingsServer
+    {
+        private readonly string path;
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        internal GH_SettingsServer(string path)
+        {
+            this.path = path;
+            if (!File.Exists(path)) return;
+            foreach (var line in File.ReadAllLines(path))
+            {
+                int split = line.IndexOf('=');
+                if (split > 0) values[Uri.UnescapeDataString(line.Substring(0, split))] = Uri.UnescapeDataString(line.Substring(split + 1));
+            }
+        }
+
+        public string GetValue(string key, string @default) => values.TryGetValue(key, out var value) ? value : @default;
+        public void SetValue(string key, string value) => values[key] = value;
+
+        public void WritePersistentSettings()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, values.Select(pair => Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value ?? "")));
+        }
     }
 
     public interface IGH_ObjectProxy
@@ -119,6 +154,9 @@ namespace Grasshopper
         public static GH_ComponentServer ComponentServer => componentServer ??= new GH_ComponentServer();
 
         public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
+
+        public static GH_SettingsServer Settings { get; } = new GH_SettingsServer(
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Grasshopper", "grasshopper_kernel.settings"));
 
         public static GH_DocumentEditor DocumentEditor { get; set; }
 

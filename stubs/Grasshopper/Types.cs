@@ -108,6 +108,37 @@ namespace Grasshopper.Kernel.Types
         }
     }
 
+    public class GH_Boolean : GH_Goo<bool>
+    {
+        public GH_Boolean() { }
+        public GH_Boolean(bool value) : base(value) { }
+
+        public override bool CastFrom(object source)
+        {
+            switch (source)
+            {
+                case GH_Number number: Value = number.Value != 0; return true;
+                case GH_Integer integer: Value = integer.Value != 0; return true;
+            }
+            return base.CastFrom(source);
+        }
+
+        protected override bool Parse(string text) => bool.TryParse(text.Trim(), out Value);
+    }
+
+    /// <summary>Wraps any value that has no goo of its own.</summary>
+    public class GH_ObjectWrapper : GH_Goo<object>
+    {
+        public GH_ObjectWrapper() { }
+        public GH_ObjectWrapper(object value) : base(value) { }
+
+        public override bool CastFrom(object source)
+        {
+            Value = source is GH_ObjectWrapper wrapper ? wrapper.Value : source;
+            return true;
+        }
+    }
+
     public class GH_String : GH_Goo<string>
     {
         public GH_String() { }

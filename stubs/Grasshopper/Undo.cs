@@ -24,9 +24,19 @@ namespace Grasshopper.Kernel.Undo
         protected abstract void Internal_Redo(GH_Document doc);
     }
 
+    public enum GH_UndoOperation { Record, Undo, Redo }
+
+    public class GH_DocUndoEventArgs : EventArgs
+    {
+        internal GH_DocUndoEventArgs(GH_UndoOperation operation, GH_UndoRecord record, GH_Document document) { Operation = operation; Record = record; Document = document; }
+        public GH_UndoOperation Operation { get; }
+        public GH_UndoRecord Record { get; }
+        public GH_Document Document { get; }
+    }
+
     public sealed class GH_UndoRecord
     {
-        private readonly List<IGH_UndoAction> actions = new List<IGH_UndoAction>();
+        internal readonly List<IGH_UndoAction> actions = new List<IGH_UndoAction>();
 
         public GH_UndoRecord(string name) { Name = name; }
         public GH_UndoRecord(string name, IGH_UndoAction action) : this(name) { AddAction(action); }
@@ -34,9 +44,26 @@ namespace Grasshopper.Kernel.Undo
         public string Name { get; }
         public Guid Guid { get; } = Guid.NewGuid();
         public void AddAction(IGH_UndoAction action) => actions.Add(action);
+        /// <summary>Puts actions first, so that undo reverts them last.</summary>
+        internal void InsertActions(IEnumerable<IGH_UndoAction> first) => actions.InsertRange(0, first);
 
         internal void Undo(GH_Document doc) { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(doc); }
         internal void Redo(GH_Document doc) { foreach (var action in actions) action.Redo(doc); }
+    }
+
+    /// <summary>Records common document changes as undo records.</summary>
+    public sealed class GH_UndoUtil
+    {
+        private readonly GH_Document document;
+
+        internal GH_UndoUtil(GH_Document document) { this.document = document; }
+
+        public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj)
+        {
+            var record = new GH_UndoRecord(name, new GH_AddObjectAction(obj));
+            document.UndoServer.PushUndoRecord(record);
+            return record.Guid;
+        }
     }
 
     public sealed class GH_UndoServer
@@ -46,10 +73,29 @@ namespace Grasshopper.Kernel.Undo
 
         internal GH_UndoServer(GH_Document document) { this.document = document; }
 
+        public int UndoCount => undo.Count;
+        public string FirstUndoName => undo.Count == 0 ? null : undo[undo.Count - 1].Name;
+        /// <summary>The ids of the undo records, the latest first.</summary>
+        public IList<Guid> UndoGuids => undo.Select(record => record.Guid).Reverse().ToList();
+
         public void PushUndoRecord(GH_UndoRecord record)
         {
             undo.Add(record);
             redo.Clear();
+            document.OnUndoStateChanged(GH_UndoOperation.Record, record);
+        }
+
+        public bool RemoveRecord(Guid id) => undo.RemoveAll(record => record.Guid == id) + redo.RemoveAll(record => record.Guid == id) > 0;
+
+        /// <summary>Joins the latest <paramref name="count"/> undo records into one under the name of the earliest of them.</summary>
+        public void MergeRecords(int count)
+        {
+            count = Math.Min(count, undo.Count);
+            if (count < 2) return;
+            var merged = new GH_UndoRecord(undo[undo.Count - count].Name);
+            foreach (var record in undo.GetRange(undo.Count - count, count)) merged.actions.AddRange(record.actions);
+            undo.RemoveRange(undo.Count - count, count);
+            undo.Add(merged);
         }
 
         public void Undo() => Move(undo, redo, record => record.Undo(document));
@@ -62,6 +108,7 @@ namespace Grasshopper.Kernel.Undo
             from.RemoveAt(from.Count - 1);
             apply(record);
             to.Add(record);
+            document.OnUndoStateChanged(from == undo ? GH_UndoOperation.Undo : GH_UndoOperation.Redo, record);
             document.NewSolution(false);
         }
     }

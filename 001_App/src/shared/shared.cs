@@ -186,6 +186,8 @@ internal static class IdleDispatcher
     private static readonly Queue<Action> Pending = new Queue<Action>(); private static bool scheduled; private static class IdleHandlers { internal static EventHandler IdleHandler; }
     /// <summary>Queues <paramref name="action"/> to run on Rhino's UI thread at its next idle; safe from any thread, ignores a null action.</summary>
     public static void EnqueueOnIdle(Action action) { if (action is null) { return; } lock (Pending) { Pending.Enqueue(action); if (scheduled) { return; } scheduled = true; } Rhino.RhinoApp.Idle += IdleHandlers.IdleHandler ?? (IdleHandlers.IdleHandler = OnIdle); }
+    /// <summary>Queues <paramref name="action"/> like <see cref="EnqueueOnIdle"/> unless an equal delegate (same target and method) is already pending.</summary>
+    public static void QueueOnce(Action action) { lock (Pending) { if (Pending.Contains(action)) { return; } } EnqueueOnIdle(action); }
     /// <summary>Idle handler — detaches itself, then drains and invokes all queued actions on the UI thread.</summary>
     private static void OnIdle(object sender, EventArgs args) { Rhino.RhinoApp.Idle -= IdleHandlers.IdleHandler ?? (IdleHandlers.IdleHandler = OnIdle); List<Action> actions; lock (Pending) { scheduled = false; actions = new List<Action>(Pending); Pending.Clear(); } foreach (Action queued in actions) { try { queued(); } catch (Exception ex) { Logger.LogException(ex); } } }
 }

@@ -37,13 +37,13 @@ internal static class LoopSolver
             return;
         }
 
-        ZoneEntry zone = ZoneCache.GetZones(document).A(component);
+        ZoneEntry zone = ZoneCache.GetZones(document).FindZone(component);
         if (zone == null)
         {
             component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.LoadString154());
             return;
         }
-        if (!zone.IsEmpty())
+        if (!zone.IsEmpty)
         {
             foreach (string message in zone.PendingUndoNames.Distinct())
                 component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, message);
@@ -124,7 +124,7 @@ internal static class LoopSolver
                     {
                         if (!guard.CanContinue())
                         {
-                            stopReason = guard.StopReason();
+                            stopReason = guard.StopReason;
                             break;
                         }
 
@@ -239,7 +239,7 @@ internal static class LoopSolver
                 access.SetDataTree(component.GetStateItemCount() + i, extraResults[i]);
         }
 
-        double elapsedMs = guard.Elapsed().TotalMilliseconds;
+        double elapsedMs = guard.Elapsed.TotalMilliseconds;
         component.SetInputIndexOverride(completed);
         component.SetScaleFactor(elapsedMs);
         component.Message = $"{completed}{StringTable.LoadString162()}{FormatDuration(elapsedMs)}";

@@ -294,7 +294,7 @@ namespace Loop.Components
             ZoneCache.HookDocument(document);
             if (!documentSetupRequested)
             {
-                ZoneScheduler.Enqueue(delegate
+                App.Dialogs.IdleDispatcher.EnqueueOnIdle(delegate
                 {
                     EnsureOutputComponent(document);
                 });
@@ -336,7 +336,7 @@ namespace Loop.Components
 
             if (e.ParameterIndex == 1 + Iterations.Count && e.Parameter.SourceCount > 0)
             {
-                ZoneScheduler.Enqueue(RefreshOutputParams);
+                App.Dialogs.IdleDispatcher.EnqueueOnIdle(RefreshOutputParams);
             }
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
+using App.Dialogs;
 using App.Resources;
 
 using Grasshopper;
@@ -24,19 +25,19 @@ internal static class LicenseManager {
     private static Timer? RefreshTimer;
 
     public static void Initialize() {
-        G.y = static () => Instances.ComponentServer.Libraries
+        LicenseCheck.LocationFallback = static () => Instances.ComponentServer.Libraries
             .FirstOrDefault(static z => z.Assembly == typeof(LicenseManager).Assembly)?.Location;
         if (ClaimFlag(StringTable.LoadString103())) {
-            J.G();
+            App.Dialogs.LicenseManager.StartBackgroundCheck();
 
             var interval = TimeSpan.FromHours(1);
-            RefreshTimer = new Timer(static _ => J.G(), null, interval, interval);
-            _ = Task.Run(static () => n.A());
+            RefreshTimer = new Timer(static _ => App.Dialogs.LicenseManager.StartBackgroundCheck(), null, interval, interval);
+            _ = Task.Run(static () => UpdateChecker.CheckAsync());
         }
 
-        f.A(static z => {
+        MenuBuilder.RunWhenReady(static z => {
             AddMenuItems(z);
-            if (!RhinoApp.IsRunningHeadless && !J.c() && ClaimFlag(StringTable.LoadString233()) && IsNewVersion()) {
+            if (!RhinoApp.IsRunningHeadless && !App.Dialogs.LicenseManager.IsLicensed && ClaimFlag(StringTable.LoadString233()) && IsNewVersion()) {
                 ShowLicenceDialog(z);
             }
         }, 0);
@@ -65,13 +66,13 @@ internal static class LicenseManager {
     }
 
     public static void ShowLicenceDialog(System.Windows.Forms.IWin32Window? z = null) {
-        using var aa = new O();
+        using var aa = new LookupForm();
         aa.ShowDialog(z ?? Instances.DocumentEditor);
     }
 
     private static void AddMenuItems(GH_DocumentEditor z) {
         var editor = z;
-        var menu = f.A(editor);
+        var menu = MenuBuilder.GetSeedMenu(editor);
 
         if (menu is null || menu.DropDownItems.ContainsKey(StringTable.LoadString105())) return;
 
@@ -81,8 +82,8 @@ internal static class LicenseManager {
 
         var updateItem = new WinFormsMenuItem { Name = StringTable.LoadString107(), Visible = false };
         updateItem.Click += static (s, args) => {
-            if (n.A(J.C())) {
-                OpenUrl(J.B());
+            if (UpdateChecker.HasValidLicense(App.Dialogs.LicenseManager.CurrentStatus)) {
+                OpenUrl(App.Dialogs.LicenseManager.ActivationUrl);
                 return;
             }
             RhinoApp.RunScript(StringTable.LoadString234(), false);
@@ -90,10 +91,10 @@ internal static class LicenseManager {
         menu.DropDownItems.Insert(menu.DropDownItems.IndexOf(licenceItem) + 1, updateItem);
 
         menu.DropDownOpening += (s, args) => {
-            i state = J.C();
-            licenceItem.Text = StringTable.LoadString235() + (state.ai == DataFormat.Gamma ? StringTable.LoadString236() : state.aK.TrimEnd('.')) + StringTable.LoadString237();
+            LicenseState state = App.Dialogs.LicenseManager.CurrentStatus;
+            licenceItem.Text = StringTable.LoadString235() + (state.Status == Channel.Secondary ? StringTable.LoadString236() : state.Message.TrimEnd('.')) + StringTable.LoadString237();
 
-            string? update = n.a(state);
+            string? update = UpdateChecker.BuildMessage(state);
             updateItem.Visible = update is not null;
             updateItem.Text = update ?? StringTable.LoadString5();
         };
@@ -108,21 +109,21 @@ internal static class LicenseManager {
     }
 
     public static void RunOnUiThread(Action z) {
-        if (J.c()) {
+        if (App.Dialogs.LicenseManager.IsLicensed) {
             z();
             return;
         }
         var callback = z;
-        ZoneScheduler.A(() => {
+        IdleDispatcher.EnqueueOnIdle(() => {
             var delayTimer = new System.Windows.Forms.Timer { Interval = 2_000 };
             delayTimer.Tick += (s, args) => {
-                if (!J.c()) return;
+                if (!App.Dialogs.LicenseManager.IsLicensed) return;
 
                 delayTimer.Stop(); delayTimer.Dispose();
                 try {
                     callback();
                 } catch (Exception ex) {
-                    ErrorLogger.A(ex);
+                    Logger.LogException(ex);
                 }
             };
             delayTimer.Start();
@@ -130,12 +131,12 @@ internal static class LicenseManager {
     }
 
     public static bool CheckLicence(GH_ActiveObject z) {
-        i aa = J.C();
-        if (aa.A()) {
+        LicenseState aa = App.Dialogs.LicenseManager.CurrentStatus;
+        if (aa.IsActive) {
             return true;
         }
         z.AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
-            StringTable.LoadString108() + aa.aK + StringTable.LoadString109());
+            StringTable.LoadString108() + aa.Message + StringTable.LoadString109());
         return false;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using App.Resources;
 using Grasshopper.Kernel;

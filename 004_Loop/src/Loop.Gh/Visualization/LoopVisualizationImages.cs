@@ -1,3 +1,5 @@
+using App.Dialogs;
+using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
@@ -7,7 +9,7 @@ internal static class LoopIcons
 {
     private static Bitmap? _group;
     private static Bitmap? _boundary;
-    public static Bitmap GetIcon() => ColorPalette.Load(SelectionMode.Quint, 24);
+    public static Bitmap GetIcon() => Palette.LoadBitmap(Precision.VeryHigh, 24);
     public static Bitmap GetIconForState() => GetIcon();
     public static Bitmap GetIconForDisabled() => GetIcon();
     public static Bitmap GetIconForHover() => GetIcon();
@@ -38,7 +40,7 @@ internal static class LoopIcons
         }
         catch (Exception ex)
         {
-            ErrorLogger.Exception(ex);
+            Logger.LogException(ex);
         }
         return bitmap;
     }
@@ -60,16 +62,16 @@ internal static class LoopIcons
 
     private static void DrawArrow(Graphics graphics)
     {
-        Arc(graphics, 12, 12, 7, ColorPalette.Accent, 2f);
+        Arc(graphics, 12, 12, 7, Palette.Primary, 2f);
     }
 
     private static void DrawLines(Graphics graphics)
     {
         using (var path = Rounded(24))
-        using (var glow = new SolidBrush(ColorPalette.BoundaryGlow))
+        using (var glow = new SolidBrush(Palette.Surface))
             graphics.FillPath(glow, path);
-        Arc(graphics, 9.5f, 9.5f, 4.6f, ColorPalette.Accent, 1.8f);
-        using var slash = new Pen(ColorPalette.Report, 1.6f) { StartCap = LineCap.Round, EndCap = LineCap.Round };
+        Arc(graphics, 9.5f, 9.5f, 4.6f, Palette.Primary, 1.8f);
+        using var slash = new Pen(Palette.ErrorReporter, 1.6f) { StartCap = LineCap.Round, EndCap = LineCap.Round };
         for (int i = 0; i < 3; i++)
             graphics.DrawLine(slash, 13.5f, 13.5f + i * 2.8f, 19, 13.5f + i * 2.8f);
     }

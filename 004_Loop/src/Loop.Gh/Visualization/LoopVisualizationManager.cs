@@ -107,7 +107,7 @@ internal static class ZoneCache
     {
         foreach (var zone in analysis.Zones)
         {
-            if (!zone.IsEmpty() || zone.OutputComponent.Phase != GH_SolutionPhase.Blank)
+            if (!zone.IsEmpty || zone.OutputComponent.Phase != GH_SolutionPhase.Blank)
                 continue;
 
             if (zone.InputComponent.GetSelectedIndex() != 0 || zone.InputComponent.GetCapacity())

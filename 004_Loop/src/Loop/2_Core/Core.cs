@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Compression;
 
 using Grasshopper;
 using Grasshopper.GUI;
@@ -10,10 +9,6 @@ using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
-using Grasshopper.Kernel.Expressions;
-
-using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace Licensing {
 	/// <summary>

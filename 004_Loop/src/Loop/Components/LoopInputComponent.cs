@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using App.Dialogs;
 using App.Resources;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Base;
@@ -61,7 +62,7 @@ namespace Licensing
       }
 
       int value = _dragging && _dragMoved ? _dragValue : _input.ReadIterationInput();
-      System.Drawing.Color accent = DrawingHelpers.FadeColor(ColorPalette.Accent, darkTheme);
+      System.Drawing.Color accent = DrawingHelpers.FadeColor(Palette.Primary, darkTheme);
       using (var track = DrawingHelpers.CreateRoundedPath(_valueRect, 3f))
       {
         using (var fill = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? DrawingHelpers.ActiveFillColor : DrawingHelpers.IdleFillColor, darkTheme))))
@@ -71,7 +72,7 @@ namespace Licensing
       }
 
       RectangleF text = RectangleF.Inflate(_valueRect, -ArrowWidth, 0f);
-      using (var labelBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(ColorPalette.LabelText, darkTheme))))
+      using (var labelBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(Palette.TextDark, darkTheme))))
         graphics.DrawString(StringTable.LoadString240(), GH_FontServer.StandardAdjusted, labelBrush, text, GH_TextRenderingConstants.NearCenter);
       using (var valueBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, accent)))
         graphics.DrawString(
@@ -81,7 +82,7 @@ namespace Licensing
           text,
           GH_TextRenderingConstants.FarCenter);
 
-      using (var arrowBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? ColorPalette.Edge : ColorPalette.Muted, darkTheme))))
+      using (var arrowBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? Palette.Border : Palette.TextMuted, darkTheme))))
       {
         float middle = _valueRect.Y + (_valueRect.Height / 2f);
         float left = _valueRect.X + 7f;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
+using App.Dialogs;
 using App.Resources;
 using GH_IO.Serialization;
 using Grasshopper.GUI;
@@ -256,7 +257,7 @@ namespace Loop.Components
             this.HideFirstInputWire();
             if (!this.initialized)
             {
-                ZoneScheduler.QueueOnce(() => this.InitializeNewComponent(document));
+                IdleDispatcher.QueueOnce(() => this.InitializeNewComponent(document));
             }
         }
 
@@ -296,13 +297,13 @@ namespace Loop.Components
             if (e.ParameterIndex == 0)
             {
                 this.HideFirstInputWire();
-                ZoneScheduler.QueueOnce(this.SyncContractToLoop);
+                IdleDispatcher.QueueOnce(this.SyncContractToLoop);
                 return;
             }
 
             if (e.ParameterIndex == this.TerminateInputIndex && e.Parameter.SourceCount > 0)
             {
-                ZoneScheduler.QueueOnce(this.AddGenericFromConnectedInput);
+                IdleDispatcher.QueueOnce(this.AddGenericFromConnectedInput);
             }
         }
 

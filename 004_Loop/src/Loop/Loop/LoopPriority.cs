@@ -20,12 +20,12 @@ public sealed class LoopPriority : GH_AssemblyPriority {
 
         RhinoApp.EscapeKeyPressed += Licensing.ComputeGuard.HandleCancel;
 
-        Licensing.f.A(static b => {
+        App.Dialogs.MenuBuilder.RunWhenReady(static b => {
             var d = new ToolStripMenuItem(StringTable.LoadString11(),
-                Licensing.ColorPalette.fz(Licensing.SelectionMode.Quint, 16)) { ToolTipText = StringTable.LoadString118() };
+                App.Dialogs.Palette.LoadBitmap(App.Dialogs.Precision.VeryHigh, 16)) { ToolTipText = StringTable.LoadString118() };
             var c = d;
             c.DropDownItems.Add(StringTable.LoadString119(), Licensing.LoopIcons.GetIcon(), static (_, _) => PlaceLoopComponent());
-            Licensing.f.A(b, Licensing.f.ef.Ck, c);
+            App.Dialogs.MenuBuilder.InsertMenuItem(b, App.Dialogs.MenuBuilder.MenuPosition.SlotTen, c);
         }, 0);
 
         Licensing.LicenseManager.Initialize();

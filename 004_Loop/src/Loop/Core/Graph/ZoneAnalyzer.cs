@@ -134,7 +134,7 @@ namespace Loop.Core.Graph {
 
             for (int zone = 0; zone < zoneCount; zone++) {
                 ZoneInfo info = result.Zones[zone];
-                if (inputZone[info.InputNode] != zone) continue;
+                if (!InBounds(info.InputNode, nodeCount) || inputZone[info.InputNode] != zone) continue;
 
                 List<int> candidates = CollectBits(predecessorInput, info.InputNode * words, words, zone);
                 if (candidates.Count == 0) continue;
@@ -183,7 +183,7 @@ namespace Loop.Core.Graph {
 
             bool[] isMember = new bool[nodeCount];
             foreach (ZoneInfo info in result.Zones) {
-                if (inputZone[info.InputNode] != info.Index) continue;
+                if (!InBounds(info.InputNode, nodeCount) || inputZone[info.InputNode] != info.Index) continue;
 
                 Array.Clear(isMember, 0, nodeCount);
                 int word = info.Index >> WordShift;
