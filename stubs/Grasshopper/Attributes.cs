@@ -70,6 +70,7 @@ namespace Grasshopper.Kernel.Attributes
 
         protected static void RenderIncomingWires(Graphics graphics, IGH_Param param)
         {
+            if (param.WireDisplay == GH_ParamWireDisplay.hidden) return;
             using var pen = new Pen(Color.FromArgb(150, 0, 0, 0), 2f);
             foreach (var source in param.Sources)
                 using (var path = GH_Painter.ConnectionPath(param.Attributes.InputGrip, source.Attributes.OutputGrip, GH_WireDirection.left, GH_WireDirection.right))

@@ -82,7 +82,7 @@ namespace Licensing
           text,
           GH_TextRenderingConstants.FarCenter);
 
-      using (var arrowBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? Palette.Border : Palette.TextMuted, darkTheme))))
+      using (var arrowBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? Palette.Info : Palette.TextMuted, darkTheme))))
       {
         float middle = _valueRect.Y + (_valueRect.Height / 2f);
         float left = _valueRect.X + 7f;

@@ -49,8 +49,8 @@ namespace Licensing
     }
     public static Color FadeColor(Color c, bool darkTheme) => darkTheme ? Color.FromArgb(c.A / 2, c) : c;
 
-    public static readonly Color DefaultBorderColor = Palette.Border;
-    public static readonly Color DefaultEdgeColor = Palette.Border;
+    public static readonly Color DefaultBorderColor = Palette.Info;
+    public static readonly Color DefaultEdgeColor = Palette.Info;
     public static readonly Color IdleFillColor = Color.White;
     public static readonly Color ActiveFillColor = Color.FromArgb(238, 236, 228);
   }
