@@ -98,14 +98,14 @@ namespace Grasshopper.Kernel.Attributes
             graphics.DrawString(text, Font, Brushes.Black, box, format);
         }
 
-        protected static void RenderGrip(Graphics graphics, PointF grip)
+        protected internal static void RenderGrip(Graphics graphics, PointF grip)
         {
             var box = new RectangleF(grip.X - 3, grip.Y - 3, 6, 6);
             graphics.FillEllipse(Brushes.White, box);
             graphics.DrawEllipse(Pens.Black, box);
         }
 
-        private static GraphicsPath RoundedRectangle(RectangleF box, float radius)
+        internal static GraphicsPath RoundedRectangle(RectangleF box, float radius)
         {
             var path = new GraphicsPath();
             float d = Math.Min(radius * 2, Math.Min(box.Width, box.Height));

@@ -2,9 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Attributes;
 
 namespace Grasshopper.Kernel
 {
@@ -111,38 +111,18 @@ namespace Grasshopper.GUI.Canvas
 
         public void Render(Graphics graphics, GH_PaletteStyle style)
         {
-            using (var path = Rounded(box, 3f))
+            using (var path = GH_Attributes<IGH_DocumentObject>.RoundedRectangle(box, 3f))
             using (var brush = new SolidBrush(style.Fill))
             using (var pen = new Pen(style.Edge))
             {
                 graphics.FillPath(brush, path);
                 graphics.DrawPath(pen, path);
             }
-            foreach (var y in inputGrips) Grip(graphics, box.Left, y);
-            foreach (var y in outputGrips) Grip(graphics, box.Right, y);
+            foreach (var y in inputGrips) GH_Attributes<IGH_DocumentObject>.RenderGrip(graphics, new PointF(box.Left, y));
+            foreach (var y in outputGrips) GH_Attributes<IGH_DocumentObject>.RenderGrip(graphics, new PointF(box.Right, y));
             if (text != null)
                 using (var brush = new SolidBrush(style.Text))
                     graphics.DrawString(text, font ?? GH_FontServer.StandardAdjusted, brush, box, GH_TextRenderingConstants.CenterCenter);
-        }
-
-        private static void Grip(Graphics graphics, float x, float y)
-        {
-            var grip = new RectangleF(x - 3, y - 3, 6, 6);
-            graphics.FillEllipse(Brushes.White, grip);
-            graphics.DrawEllipse(Pens.Black, grip);
-        }
-
-        private static GraphicsPath Rounded(RectangleF box, float radius)
-        {
-            var path = new GraphicsPath();
-            float d = Math.Min(radius * 2, Math.Min(box.Width, box.Height));
-            if (d <= 0) { path.AddRectangle(box); return path; }
-            path.AddArc(box.Left, box.Top, d, d, 180, 90);
-            path.AddArc(box.Right - d, box.Top, d, d, 270, 90);
-            path.AddArc(box.Right - d, box.Bottom - d, d, d, 0, 90);
-            path.AddArc(box.Left, box.Bottom - d, d, d, 90, 90);
-            path.CloseFigure();
-            return path;
         }
 
         public void Dispose() { }

@@ -94,16 +94,27 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Wires the parameters read from a file or an undo record to their sources, by instance id.</summary>
+        /// <summary>True while wires are being restored: their owners are not told, as no one wired anything.</summary>
+        internal bool Relinking { get; private set; }
+
         internal void RelinkSources()
         {
-            foreach (var param in objects.SelectMany(ParamsOf).ToList())
+            Relinking = true;
+            try
             {
-                if (!(param is IGH_PendingSources reader) || reader.PendingSources == null) continue;
-                var pending = reader.PendingSources;
-                reader.PendingSources = null;
-                param.RemoveAllSources();
-                foreach (var id in pending)
-                    if (FindObject(id, false) is IGH_Param source) param.AddSource(source);
+                foreach (var param in objects.SelectMany(ParamsOf).ToList())
+                {
+                    if (!(param is IGH_PendingSources reader) || reader.PendingSources == null) continue;
+                    var pending = reader.PendingSources;
+                    reader.PendingSources = null;
+                    param.RemoveAllSources();
+                    foreach (var id in pending)
+                        if (FindObject(id, false) is IGH_Param source) param.AddSource(source);
+                }
+            }
+            finally
+            {
+                Relinking = false;
             }
         }
 

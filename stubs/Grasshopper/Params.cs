@@ -96,7 +96,7 @@ namespace Grasshopper.Kernel
         private void ExpireOwner()
         {
             (Attributes.GetTopLevel.DocObject as GH_ActiveObject)?.ExpireDownStreamObjects();
-            (Attributes.GetTopLevel.DocObject as GH_Component)?.Params.OnSourcesChanged(this);
+            if (OnPingDocument()?.Relinking != true) (Attributes.GetTopLevel.DocObject as GH_Component)?.Params.OnSourcesChanged(this);
         }
 
         /// <summary>The name box, then what the parameter adds.</summary>

@@ -47,8 +47,9 @@ namespace Grasshopper.Kernel.Undo
         /// <summary>Puts actions first, so that undo reverts them last.</summary>
         internal void InsertActions(IEnumerable<IGH_UndoAction> first) => actions.InsertRange(0, first);
 
-        internal void Undo(GH_Document doc) { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(doc); }
-        internal void Redo(GH_Document doc) { foreach (var action in actions) action.Redo(doc); }
+        /// <summary>Reverts the actions, latest first; wires are joined once every object is back.</summary>
+        internal void Undo(GH_Document doc) { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(doc); doc.RelinkSources(); }
+        internal void Redo(GH_Document doc) { foreach (var action in actions) action.Redo(doc); doc.RelinkSources(); }
     }
 
     /// <summary>Records common document changes as undo records.</summary>
@@ -149,7 +150,6 @@ namespace Grasshopper.Kernel.Undo.Actions
             var current = Capture(obj);
             Restore(obj, state);
             state = current;
-            doc.RelinkSources();
             obj.ExpireSolution(false);
         }
 
@@ -190,7 +190,6 @@ namespace Grasshopper.Kernel.Undo.Actions
             var obj = Instances.ComponentServer.EmitObject(componentId);
             GH_GenericObjectAction.Restore(obj, state);
             doc.AddObject(obj, false, index);
-            doc.RelinkSources();
         }
     }
 

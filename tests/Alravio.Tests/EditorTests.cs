@@ -18,26 +18,6 @@ namespace Alravio.Tests
     // each change is one undo step that redoes, and the values downstream follow.
     public class EditorTests
     {
-        // The canvas with the mouse and the keyboard of a user, at zoom 1 without pan (canvas = control coordinates).
-        private sealed class UserCanvas : GH_Canvas
-        {
-            public UserCanvas(GH_Document doc) { Document = doc; }
-
-            private static MouseEventArgs At(PointF p) => new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(p.X), (int)Math.Round(p.Y), 0);
-
-            public void Click(PointF p) { OnMouseDown(At(p)); OnMouseUp(At(p)); }
-
-            public void Drag(PointF from, PointF to)
-            {
-                OnMouseDown(At(from));
-                OnMouseMove(At(new PointF((from.X + to.X) / 2, (from.Y + to.Y) / 2)));
-                OnMouseMove(At(to));
-                OnMouseUp(At(to));
-            }
-
-            public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
-        }
-
         private static PointF Grip(IGH_Param p, bool output)
         {
             p.Attributes.GetTopLevel.PerformLayout();

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper;
+using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
@@ -15,6 +17,26 @@ using Xunit;
 
 namespace Alravio.Tests
 {
+    // The canvas with the mouse and the keyboard of a user, at zoom 1 without pan (canvas = control coordinates).
+    internal sealed class UserCanvas : GH_Canvas
+    {
+        public UserCanvas(GH_Document doc) { Document = doc; }
+
+        private static MouseEventArgs At(PointF p) => new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(p.X), (int)Math.Round(p.Y), 0);
+
+        public void Click(PointF p) { OnMouseDown(At(p)); OnMouseUp(At(p)); }
+
+        public void Drag(PointF from, PointF to)
+        {
+            OnMouseDown(At(from));
+            OnMouseMove(At(new PointF((from.X + to.X) / 2, (from.Y + to.Y) / 2)));
+            OnMouseMove(At(to));
+            OnMouseUp(At(to));
+        }
+
+        public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
+    }
+
     // Builds documents the way a user does: components emitted by the component server after the plug-in
     // is loaded like a .gha, fed from sliders and panels, solved by the document.
     internal static class Gh

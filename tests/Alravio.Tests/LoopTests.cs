@@ -26,12 +26,6 @@ namespace Alravio.Tests
     // (no lease on this machine), so the tests take the gate itself and the pieces the loop rests on.
     public class LoopTests
     {
-        private sealed class Canvas : GH_Canvas
-        {
-            public Canvas(GH_Document doc) { Document = doc; }
-            public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
-        }
-
         // A Loop start placed in a document; the end is made when the host is idle.
         private static (GH_Document Doc, LoopInputComponent Start, LoopOutputComponent End) Placed()
         {
@@ -209,7 +203,7 @@ namespace Alravio.Tests
         public void Delete_OfEitherHalfDeletesBothAndOneUndoBringsThemBackLinked()
         {
             var (doc, start, end) = Placed();
-            var canvas = new Canvas(doc);
+            var canvas = new UserCanvas(doc);
             foreach (var half in new[] { typeof(LoopOutputComponent), typeof(LoopInputComponent) })
             {
                 doc.Objects.Single(o => o.GetType() == half).Attributes.Selected = true; // The partner is taken along by ZoneCache.
