@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -130,6 +131,26 @@ namespace Alravio.Tests
             Assert.Equal(new IGH_DocumentObject[] { body }, zone.DocumentObjects);
             RhinoApp.RaiseIdle();
             Assert.Equal(3, doc.ObjectCount); // No second end.
+        }
+
+        [Fact]
+        public void CountBox_DragSetsTheIterationsInOneUndoStepAndTheArrowsStepByOne()
+        {
+            var (doc, start, _) = Placed();
+            var canvas = new UserCanvas(doc);
+            start.Attributes.PerformLayout();
+            RectangleF row = start.Params.Input[0].Attributes.Bounds, box = start.Attributes.Bounds;
+            float y = row.Y + row.Height / 2, middle = box.X + box.Width / 2;
+            canvas.Drag(new PointF(middle, y), new PointF(middle + 30, y)); // 6 px a step.
+            Assert.Equal(6, start.ReadIterationInput());
+            doc.UndoServer.Undo();
+            Assert.Equal(1, start.ReadIterationInput());
+            canvas.Click(new PointF(box.Right - 12, y));
+            Assert.Equal(2, start.ReadIterationInput());
+            canvas.Click(new PointF(box.X + 12, y));
+            canvas.Click(new PointF(box.X + 12, y)); // Not below 0.
+            canvas.Click(new PointF(box.X + 12, y));
+            Assert.Equal(0, start.ReadIterationInput());
         }
 
         [Fact]
