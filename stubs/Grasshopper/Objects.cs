@@ -60,21 +60,14 @@ namespace Grasshopper.Kernel
         void ComputeData();
     }
 
-    public abstract class GH_DocumentObject : IGH_DocumentObject
+    public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject
     {
         protected IGH_Attributes m_attributes;
         internal GH_Document m_document;
 
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
-        {
-            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
-        }
+            : base(name, nickname, description, category, subCategory) { }
 
-        public string Name { get; set; }
-        public string NickName { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
         public Guid InstanceGuid { get; private set; } = Guid.NewGuid();
         public abstract Guid ComponentGuid { get; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
