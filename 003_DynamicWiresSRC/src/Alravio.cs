@@ -672,7 +672,7 @@ namespace App.Data
             {
                 return true;
             }
-            cachedResult = VerifyEmbeddedHash(content, LicenseConfig.EncodedKey);
+            cachedResult = VerifyEmbeddedHash(content, Licensing.LicenseConfig.KeyBytes);
             return cachedResult.Value;
         }
 
@@ -793,7 +793,7 @@ namespace App.Data
                         return null;
                     }
                 }
-                return Json.Deserialize<LicensePayload>(body);
+                return App.Dialogs.JsonHelper.Deserialize<LicensePayload>(body);
             }
             catch (Exception)
             {

@@ -359,7 +359,7 @@ namespace WireFlow
             canvasPts.Clear();
             hitWires.Clear();
             relayGroups.Clear();
-            Plugin.Priority.HandleBridge.A();
+            Plugin.Priority.HandleBridge.Release();
             relayDone = true;
             sender.Invalidate();
             return GH_ObjectResponse.Handled;

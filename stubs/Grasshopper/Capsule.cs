@@ -41,6 +41,11 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.GUI
 {
+    public static class GH_GraphicsUtil
+    {
+        public static float Distance(PointF a, PointF b) => (float)Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+    }
+
     public static class GH_TextRenderingConstants
     {
         public static StringFormat NearCenter { get; } = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter };
@@ -65,6 +70,8 @@ namespace Grasshopper.GUI.Canvas
 
     public static class GH_CapsuleRenderEngine
     {
+        public static System.Drawing.Drawing2D.GraphicsPath CreateRoundedRectangle(RectangleF box, float radius) => GH_Attributes<IGH_DocumentObject>.RoundedRectangle(box, radius);
+
         /// <summary>The palette of an object's runtime state: red for errors, orange for warnings.</summary>
         public static GH_Palette GetImpliedPalette(IGH_ActiveObject obj) =>
             obj.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error ? GH_Palette.Error

@@ -11,6 +11,8 @@ namespace Grasshopper.Kernel
 
     public class GH_DocObjectEventArgs : EventArgs { }
 
+    public enum GH_AutoSaveTrigger { wire_event }
+
     public class GH_Document
     {
         private readonly List<IGH_DocumentObject> objects = new List<IGH_DocumentObject>();
@@ -32,6 +34,9 @@ namespace Grasshopper.Kernel
 
         /// <summary>Whether the Escape key is held down, as the editor last saw it.</summary>
         public static bool IsEscapeKeyDown() => EscapeKeyDown;
+
+        /// <summary>This stand-in keeps no autosave files: the call changes nothing.</summary>
+        public void AutoSave(GH_AutoSaveTrigger trigger) { }
 
         public IList<IGH_DocumentObject> Objects => objects.AsReadOnly();
         public int ObjectCount => objects.Count;

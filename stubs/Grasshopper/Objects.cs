@@ -89,6 +89,9 @@ namespace Grasshopper.Kernel
         /// <summary>Called by the document once the object is in it.</summary>
         public virtual void AddedToDocument(GH_Document document) { }
 
+        /// <summary>There is no Rhino viewport in this stand-in: no preview to redraw.</summary>
+        public void ExpirePreview(bool redraw) { }
+
         /// <summary>Repaints the canvas that shows this object.</summary>
         public void OnDisplayExpired(bool redraw)
         {

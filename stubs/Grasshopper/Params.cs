@@ -34,6 +34,7 @@ namespace Grasshopper.Kernel
         GH_StateTagList StateTags { get; }
         void AddSource(IGH_Param source);
         void RemoveSource(IGH_Param source);
+        void ReplaceSource(IGH_Param oldSource, IGH_Param newSource);
         void RemoveAllSources();
         void AddVolatileData(GH_Path path, int index, object data);
         void AddVolatileDataTree(IGH_Structure tree);
@@ -89,6 +90,17 @@ namespace Grasshopper.Kernel
         {
             if (!sources.Remove(source)) return;
             source.Recipients.Remove(this);
+            ExpireOwner();
+        }
+
+        /// <summary>Puts <paramref name="newSource"/> where <paramref name="oldSource"/> was among the sources.</summary>
+        public void ReplaceSource(IGH_Param oldSource, IGH_Param newSource)
+        {
+            int index = sources.IndexOf(oldSource);
+            if (index < 0 || newSource == null || sources.Contains(newSource)) return;
+            sources[index] = newSource;
+            oldSource.Recipients.Remove(this);
+            newSource.Recipients.Add(this);
             ExpireOwner();
         }
 

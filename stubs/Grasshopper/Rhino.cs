@@ -1,6 +1,8 @@
 // Stand-in for the Rhino host (RhinoCommon): the application object and the geometry that the plug-in calls.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace Rhino
 {
@@ -152,5 +154,53 @@ namespace Rhino.Geometry
     {
         internal static string Number(double value) => value.ToString("R", CultureInfo.InvariantCulture);
         internal static string Format(double x, double y, double z) => "{" + Number(x) + ", " + Number(y) + ", " + Number(z) + "}";
+    }
+
+    /// <summary>A curve on which a point can be found by parameter and the parameter of the nearest point.</summary>
+    public abstract class Curve
+    {
+        public abstract Point3d PointAt(double t);
+        public abstract bool ClosestPoint(Point3d testPoint, out double t);
+    }
+
+    /// <summary>This stand-in makes only the Bézier form: as many control points as degree + 1, domain [0, 1].</summary>
+    public class NurbsCurve : Curve
+    {
+        private readonly Point3d[] points;
+
+        private NurbsCurve(Point3d[] points) { this.points = points; }
+
+        public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points)
+        {
+            var controls = points.ToArray();
+            if (periodic || controls.Length != degree + 1) throw new NotSupportedException("Only Bézier curves are made by this stand-in.");
+            return new NurbsCurve(controls);
+        }
+
+        /// <summary>De Casteljau's construction.</summary>
+        public override Point3d PointAt(double t)
+        {
+            var p = (Point3d[])points.Clone();
+            for (int level = p.Length - 1; level > 0; level--)
+                for (int i = 0; i < level; i++)
+                    p[i] = new Point3d(p[i].X + (p[i + 1].X - p[i].X) * t, p[i].Y + (p[i + 1].Y - p[i].Y) * t, p[i].Z + (p[i + 1].Z - p[i].Z) * t);
+            return p[0];
+        }
+
+        /// <summary>The nearest of 64 samples, then narrowed down around it.</summary>
+        public override bool ClosestPoint(Point3d testPoint, out double t)
+        {
+            double Distance(double u) { var p = PointAt(u); return (p - testPoint).Length; }
+            const int samples = 64;
+            t = Enumerable.Range(0, samples + 1).Select(i => (double)i / samples).OrderBy(Distance).First();
+            double low = Math.Max(0, t - 1.0 / samples), high = Math.Min(1, t + 1.0 / samples);
+            for (int step = 0; step < 40; step++)
+            {
+                double a = low + (high - low) / 3, b = high - (high - low) / 3;
+                if (Distance(a) < Distance(b)) high = b; else low = a;
+            }
+            t = (low + high) / 2;
+            return true;
+        }
     }
 }

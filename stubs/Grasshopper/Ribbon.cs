@@ -43,7 +43,7 @@ namespace Grasshopper.GUI.Ribbon
         {
             var box = Rectangle.Inflate(ContentRegion, -1, -1);
             if (Proxy.Icon != null) g.DrawImage(Proxy.Icon, box);
-            else TextRenderer.DrawText(g, Proxy.Desc.NickName, font, box, Color.Black, TextFormatFlags.SingleLine | TextFormatFlags.EndEllipsis);
+            else TextRenderer.DrawText(g, string.IsNullOrEmpty(Proxy.Desc.NickName) ? Proxy.Desc.Name : Proxy.Desc.NickName, font, box, Color.Black, TextFormatFlags.SingleLine | TextFormatFlags.EndEllipsis);
         }
     }
 

@@ -51,7 +51,9 @@ namespace Grasshopper.Kernel
         }
 
         public string GetValue(string key, string @default) => values.TryGetValue(key, out var value) ? value : @default;
+        public bool GetValue(string key, bool @default) => bool.TryParse(GetValue(key, null), out bool value) ? value : @default;
         public void SetValue(string key, string value) => values[key] = value;
+        public void SetValue(string key, bool value) => values[key] = value.ToString();
 
         public void WritePersistentSettings()
         {

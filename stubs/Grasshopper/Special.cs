@@ -9,6 +9,8 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Base;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel.Attributes;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
@@ -160,10 +162,69 @@ namespace Grasshopper.Kernel.Special
             return true;
         }
     }
+
+    /// <summary>A relay: a small point on a wire that passes its source's data on unchanged.</summary>
+    public class GH_Relay : GH_Param<IGH_Goo>
+    {
+        public GH_Relay() : base("Relay", "", "A wire relay object", "Params", "Util", GH_ParamAccess.tree) { }
+
+        public override Guid ComponentGuid => new Guid("8193a2d3-e1ca-42cc-9510-7ec40bb438fc");
+
+        protected override IGH_Goo InstantiateT() => new GH_ObjectWrapper();
+
+        public override void CreateAttributes() => m_attributes = new GH_RelayAttributes(this);
+
+        /// <summary>Takes the nickname of the relay's source.</summary>
+        public void ResolveDisplayName() => NickName = Sources.FirstOrDefault()?.NickName ?? "";
+    }
+
+    /// <summary>Merge: joins its inputs' data (two inputs to start with, more can be added) into one tree, branch by branch.</summary>
+    public class GH_MergeComponent : GH_Component, IGH_VariableParameterComponent
+    {
+        public GH_MergeComponent() : base("Merge", "Merge", "Merge a bunch of data streams", "Sets", "Tree") { }
+
+        public override Guid ComponentGuid => new Guid("3cadddef-1e2b-4c09-9390-0e8f78f7609f");
+
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddParameter(CreateParameter(GH_ParameterSide.Input, 0));
+            pManager.AddParameter(CreateParameter(GH_ParameterSide.Input, 1));
+            VariableParameterMaintenance();
+        }
+
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddGenericParameter("Result", "R", "Merged data", GH_ParamAccess.tree);
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            var result = new GH_Structure<IGH_Goo>();
+            foreach (var data in Params.Input.Select(input => input.VolatileData))
+                for (int branch = 0; branch < data.PathCount; branch++)
+                    result.AppendRange(data.get_Branch(branch).Cast<IGH_Goo>(), data.get_Path(branch));
+            DA.SetDataTree(0, result);
+        }
+
+        public bool CanInsertParameter(GH_ParameterSide side, int index) => side == GH_ParameterSide.Input;
+        public bool CanRemoveParameter(GH_ParameterSide side, int index) => side == GH_ParameterSide.Input && Params.Input.Count > 1;
+        public IGH_Param CreateParameter(GH_ParameterSide side, int index) => new Param_GenericObject { Access = GH_ParamAccess.tree, Optional = true };
+        public bool DestroyParameter(GH_ParameterSide side, int index) => true;
+
+        public void VariableParameterMaintenance()
+        {
+            for (int i = 0; i < Params.Input.Count; i++) { Params.Input[i].Name = "Data " + (i + 1); Params.Input[i].NickName = "D" + (i + 1); }
+        }
+    }
 }
 
 namespace Grasshopper.Kernel.Special
 {
+    /// <summary>A relay is drawn 40 by 16 around its pivot.</summary>
+    public class GH_RelayAttributes : GH_FloatingParamAttributes
+    {
+        public GH_RelayAttributes(GH_Relay owner) : base(owner) { }
+
+        protected override void Layout() => Bounds = new RectangleF(Pivot.X - 20, Pivot.Y - 8, 40, 16);
+    }
+
     /// <summary>The slider on the canvas: its nickname, then a rail with a grip to drag; a double-click types a value.</summary>
     public class GH_NumberSliderAttributes : GH_Attributes<GH_NumberSlider>
     {

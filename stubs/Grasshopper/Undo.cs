@@ -59,9 +59,12 @@ namespace Grasshopper.Kernel.Undo
 
         internal GH_UndoUtil(GH_Document document) { this.document = document; }
 
-        public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj)
+        public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) => RecordEvent(name, new[] { new GH_AddObjectAction(obj) });
+
+        public Guid RecordEvent(string name, IEnumerable<IGH_UndoAction> actions)
         {
-            var record = new GH_UndoRecord(name, new GH_AddObjectAction(obj));
+            var record = new GH_UndoRecord(name);
+            record.actions.AddRange(actions);
             document.UndoServer.PushUndoRecord(record);
             return record.Guid;
         }
