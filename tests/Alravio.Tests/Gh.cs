@@ -22,19 +22,25 @@ namespace Alravio.Tests
     {
         public UserCanvas(GH_Document doc) { Document = doc; }
 
-        private static MouseEventArgs At(PointF p) => new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(p.X), (int)Math.Round(p.Y), 0);
+        private static MouseEventArgs At(PointF p, MouseButtons button = MouseButtons.Left) => new MouseEventArgs(button, 1, (int)Math.Round(p.X), (int)Math.Round(p.Y), 0);
 
         public void Click(PointF p) { OnMouseDown(At(p)); OnMouseUp(At(p)); }
 
-        public void Drag(PointF from, PointF to)
+        public void Drag(PointF from, PointF to) => Stroke(MouseButtons.Left, from, new PointF((from.X + to.X) / 2, (from.Y + to.Y) / 2), to);
+
+        // Press at the first point, move through the others, release at the last.
+        public void Stroke(MouseButtons button, params PointF[] points)
         {
-            OnMouseDown(At(from));
-            OnMouseMove(At(new PointF((from.X + to.X) / 2, (from.Y + to.Y) / 2)));
-            OnMouseMove(At(to));
-            OnMouseUp(At(to));
+            Down(points[0], button);
+            foreach (var p in points.Skip(1)) OnMouseMove(At(p, button));
+            Up(points.Last(), button);
         }
 
-        public void Key(Keys key) => OnKeyDown(new KeyEventArgs(key));
+        public void Down(PointF p, MouseButtons button) => OnMouseDown(At(p, button));
+        public void Move(PointF p) => OnMouseMove(At(p, MouseButtons.None));
+        public void Up(PointF p, MouseButtons button) => OnMouseUp(At(p, button));
+
+        public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); OnKeyUp(new KeyEventArgs(key)); }
     }
 
     // Builds documents the way a user does: components emitted by the component server after the plug-in
