@@ -44,9 +44,9 @@ static class ParamControlFactory {
         ParamWidget widget = new ParamWidget(param, adapter, isScript);
 
         try { widget.SetElement(CreateElement(kind, widget, out ComponentTemplate template)); widget.SetBinding(template); }
-        catch (Exception ex) { ErrorLog.Log(ex); return null; }
+        catch (Exception ex) { App.Dialogs.Logger.LogException(ex); return null; }
 
-        return widget.Element() != null ? widget : null;
+        return widget.Element != null ? widget : null;
     }
 
     private static ControlKind? ResolveKind(IGH_Param param, out bool isScript) {
@@ -176,22 +176,22 @@ static class ParamControlFactory {
                     return ParamFactory.CreateInteger(integer, null);
                 }
             case ControlKind.Number: { Binding<double> number = CreateAccessor(widget, 0d, value => new GH_Number(value)); template = ComponentTemplate.ForNumber(number, false); return ParamFactory.CreateNumber(number, null, double.NegativeInfinity); }
-            case ControlKind.String: { Binding<string> text = CreateAccessor(widget, string.Empty, value => string.IsNullOrEmpty(value) ? null : new GH_String(value)); template = ComponentTemplate.ForBoolean(text); return new EditableText(text, false, null); }
-            case ControlKind.Colour: { Binding<Color> colour = CreateAccessor(widget, Color.Black, value => new GH_Colour(value)); template = ComponentTemplate.ForBoolean(colour); return new ColourWidget(colour); }
-            case ControlKind.Material: { Binding<Color> material = new(() => ((widget.Value() as GH_Material)?.Value?.Diffuse) ?? Color.White, (value) => { DisplayMaterial current = ((widget.Value() as GH_Material)?.Value); DisplayMaterial updated = current != null ? new DisplayMaterial(current) : new DisplayMaterial(); updated.Diffuse = value; widget.SetValue(new GH_Material(updated)); }, widget); template = ComponentTemplate.ForBoolean(material); return new ColourWidget(material); }
-            case ControlKind.Time: { Binding<DateTime> time = CreateAccessor(widget, DateTime.Today, value => new GH_Time(value)); template = ComponentTemplate.ForBoolean(time); return new DateTimeWidget(time); }
+            case ControlKind.String: { Binding<string> text = CreateAccessor(widget, string.Empty, value => string.IsNullOrEmpty(value) ? null : new GH_String(value)); template = ComponentTemplate.ForText(text); return new EditableText(text, false, null); }
+            case ControlKind.Colour: { Binding<Color> colour = CreateAccessor(widget, Color.Black, value => new GH_Colour(value)); template = ComponentTemplate.ForColour(colour); return new ColourWidget(colour); }
+            case ControlKind.Material: { Binding<Color> material = new(() => ((widget.Value as GH_Material)?.Value?.Diffuse) ?? Color.White, (value) => { DisplayMaterial current = ((widget.Value as GH_Material)?.Value); DisplayMaterial updated = current != null ? new DisplayMaterial(current) : new DisplayMaterial(); updated.Diffuse = value; widget.SetValue(new GH_Material(updated)); }, widget); template = ComponentTemplate.ForColour(material); return new ColourWidget(material); }
+            case ControlKind.Time: { Binding<DateTime> time = CreateAccessor(widget, DateTime.Today, value => new GH_Time(value)); template = ComponentTemplate.ForDate(time); return new DateTimeWidget(time); }
             case ControlKind.Domain: {
                     Binding<Interval> domain = CreateAccessor(widget, new Interval(0, 1), value => new GH_Interval(value));
                     template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdA, () => { Interval current = domain.Getter(); return [new GH_Number(current.T0), new GH_Number(current.T1)]; });
-                    return DataEditorSettings.DomainModeSetting() != QuickParam.DomainMode.Text ? ParamFactory.Create(domain) : CreateTextControl(widget); }
+                    return DataEditorSettings.DomainModeSetting() != QuickParam.DomainMode.Text ? ParamFactory.CreateIntervals(domain) : CreateTextControl(widget); }
             case ControlKind.Point: {
                     Binding<Point3d> point = CreateAccessor(widget, Point3d.Origin, value => new GH_Point(value));
                     template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdB, () => { Point3d current = point.Getter(); return [new GH_Number(current.X), new GH_Number(current.Y), new GH_Number(current.Z)]; });
-                    return DataEditorSettings.VectorModeSetting() != QuickParam.VectorMode.Text ? ParamFactory.Create(point) : CreateTextControl(widget); }
+                    return DataEditorSettings.VectorModeSetting() != QuickParam.VectorMode.Text ? ParamFactory.CreatePoints(point) : CreateTextControl(widget); }
             case ControlKind.Vector: {
                     Binding<Vector3d> vector = CreateAccessor(widget, Vector3d.Zero, value => new GH_Vector(value));
                     template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdC, () => { Vector3d current = vector.Getter(); return [new GH_Number(current.X), new GH_Number(current.Y), new GH_Number(current.Z)]; });
-                    return DataEditorSettings.SecondaryVectorMode() != QuickParam.VectorMode.Text ? ParamFactory.Create(vector) : CreateTextControl(widget); }
+                    return DataEditorSettings.SecondaryVectorMode() != QuickParam.VectorMode.Text ? ParamFactory.CreateVectors(vector) : CreateTextControl(widget); }
             case ControlKind.Complex: {
                     Binding<Complex> complex = CreateAccessor(widget, new Complex(0, 0), value => new GH_ComplexNumber(value));
                     template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdD, () => { Complex current = complex.Getter(); return [new GH_Number(current.Real), new GH_Number(current.Imaginary)]; });
@@ -229,7 +229,7 @@ static class ParamControlFactory {
     }
 
     internal static Binding<T> CreateAccessor<T>(ParamWidget widget, T fallback, Func<T, IGH_Goo> toGoo) {
-        return new(() => ConvertValue(widget.Value(), fallback), (value) => widget.SetValue(toGoo(value)), widget);
+        return new(() => ConvertValue(widget.Value, fallback), (value) => widget.SetValue(toGoo(value)), widget);
     }
 
     private static T ConvertValue<T>(IGH_Goo goo, T fallback) {
@@ -244,9 +244,9 @@ static class ParamControlFactory {
     }
 
     internal static Element CreateTextControl(ParamWidget widget, bool readOnly = false) {
-        return new EditableText(new Binding<string>(() => widget.Value()?.ToString() ?? string.Empty, (text) => {
+        return new EditableText(new Binding<string>(() => widget.Value?.ToString() ?? string.Empty, (text) => {
             if (string.IsNullOrEmpty(text)) { widget.SetValue((IGH_Goo)null); return; }
-            Type elementType = widget.Adapter.ElementType();
+            Type elementType = widget.Adapter.ElementType;
             if (elementType.IsInterface || elementType.IsAbstract) { widget.SetValue(new GH_String(text)); return; }
             IGH_Goo goo = (IGH_Goo)Activator.CreateInstance(elementType);
             if (goo.CastFrom(text)) { widget.SetValue(goo); return; }

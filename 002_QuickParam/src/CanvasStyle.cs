@@ -55,22 +55,22 @@ namespace CanvasControls
 
         public static Color AccentColor
         {
-            get { return DataEditorSettings.AccentColor; }
+            get { return DataEditorSettings.AccentColor(); }
         }
 
         public static Color AccentHighlight
         {
-            get { return Lighten(DataEditorSettings.AccentColor, 17); }
+            get { return Lighten(DataEditorSettings.AccentColor(), 17); }
         }
 
         public static Color TextColor
         {
-            get { return DataEditorSettings.HighlightColor; }
+            get { return DataEditorSettings.HighlightColor(); }
         }
 
         public static Color TextShadow
         {
-            get { return Color.FromArgb(DataEditorSettings.HighlightColor.A, Blend(DataEditorSettings.HighlightColor, DataEditorSettings.AccentColor, 0.45f)); }
+            get { return Color.FromArgb(DataEditorSettings.HighlightColor().A, Blend(DataEditorSettings.HighlightColor(), DataEditorSettings.AccentColor(), 0.45f)); }
         }
 
         public static Color SelectionOrange
@@ -80,7 +80,7 @@ namespace CanvasControls
 
         public static Color BackgroundColor
         {
-            get { return DataEditorSettings.BackgroundColor; }
+            get { return DataEditorSettings.BackgroundColor(); }
         }
 
         public static float MeasureTextWidth(string? text)

@@ -31,14 +31,14 @@ namespace CanvasControls
 
         public static void RefreshShortcut()
         {
-            if (menuItem != null) menuItem.ShortcutKeys = DataEditorSettings.ShowTooltips ? Keys.None : originalShortcut;
+            if (menuItem != null) menuItem.ShortcutKeys = DataEditorSettings.ShowTooltips() ? Keys.None : originalShortcut;
         }
 
         private static bool HandleKey(GH_Canvas canvas, Keys keyData)
         {
             Keys keyCode = keyData & Keys.KeyCode;
             Keys modifiers = keyData & Keys.Modifiers;
-            if (!DataEditorSettings.ShowTooltips || keyCode != Keys.X || (modifiers != Keys.None && modifiers != Keys.Control)) return false;
+            if (!DataEditorSettings.ShowTooltips() || keyCode != Keys.X || (modifiers != Keys.None && modifiers != Keys.Control)) return false;
             if (!canvas.IsDocument || !canvas.ModifiersEnabled || canvas.HasControlWithFocus || canvas.ActiveInteraction != null) return false;
             ContainerControl containerControl = canvas.FindForm();
             if (containerControl != null && IsTextInputFocused(containerControl)) return false;
@@ -50,7 +50,7 @@ namespace CanvasControls
             }
             catch (Exception ex)
             {
-                ErrorLog.A(ex);
+                App.Dialogs.Logger.LogException(ex);
             }
             GH_Tooltip.Clear();
             canvas.Refresh();
@@ -191,7 +191,7 @@ namespace CanvasControls
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.A(ex);
+                        App.Dialogs.Logger.LogException(ex);
                     }
 
                     if (handled)

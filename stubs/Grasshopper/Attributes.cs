@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
+using GH_IO.Serialization;
 using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 
@@ -22,6 +23,8 @@ namespace Grasshopper.Kernel
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
         void ExpireLayout();
+        bool Write(GH_IWriter writer);
+        bool Read(GH_IReader reader);
         void PerformLayout();
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
         GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e);
@@ -123,6 +126,22 @@ namespace Grasshopper.Kernel.Attributes
 
         protected static float TextWidth(string text) => TextRenderer.MeasureText(text ?? "", Font).Width;
 
+        /// <summary>Writes where the object sits and how big it is drawn.</summary>
+        public virtual bool Write(GH_IWriter writer)
+        {
+            writer.SetDouble("PivotX", Pivot.X);
+            writer.SetDouble("PivotY", Pivot.Y);
+            writer.SetDouble("Width", Bounds.Width);
+            writer.SetDouble("Height", Bounds.Height);
+            return true;
+        }
+
+        public virtual bool Read(GH_IReader reader)
+        {
+            Pivot = new PointF((float)reader.GetDouble("PivotX"), (float)reader.GetDouble("PivotY"));
+            return true;
+        }
+
         public virtual GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
@@ -182,14 +201,22 @@ namespace Grasshopper.Kernel.Attributes
     /// <summary>A parameter on its own on the canvas: a box with its nickname and a grip on each side.</summary>
     public class GH_FloatingParamAttributes : GH_Attributes<IGH_Param>
     {
-        public GH_FloatingParamAttributes(IGH_Param owner) : base(owner) { }
+        private readonly GH_StateTagList m_stateTags;
+        private Rectangle m_iconBox;
 
-        protected override void Layout() => Bounds = new RectangleF(Pivot.X, Pivot.Y, Math.Max(50, TextWidth(Owner.NickName) + 12), ParamHeight);
+        public GH_FloatingParamAttributes(IGH_Param owner) : base(owner) { m_stateTags = owner.StateTags; }
+
+        protected override void Layout()
+        {
+            Bounds = new RectangleF(Pivot.X, Pivot.Y, Math.Max(50, TextWidth(Owner.NickName) + 12), ParamHeight);
+            m_iconBox = Rectangle.Round(Bounds);
+        }
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             base.Render(canvas, graphics, channel);
             if (channel != GH_CanvasChannel.Objects) return;
+            m_stateTags.RenderStateTags(graphics);
             RenderGrip(graphics, InputGrip);
             RenderGrip(graphics, OutputGrip);
         }

@@ -100,6 +100,14 @@ namespace Grasshopper.GUI.Canvas
 
     public delegate void GH_CanvasPaintEventHandler(GH_Canvas sender);
 
+    public class GH_CanvasDocumentChangedEventArgs : EventArgs
+    {
+        internal GH_CanvasDocumentChangedEventArgs(GH_Document newDocument) { NewDocument = newDocument; }
+        public GH_Document NewDocument { get; }
+    }
+
+    public delegate void GH_CanvasDocumentChangedEventHandler(GH_Canvas sender, GH_CanvasDocumentChangedEventArgs e);
+
     /// <summary>The document on screen: paints it through its objects' attributes, and turns mouse and keys into document changes.</summary>
     public class GH_Canvas : Control
     {
@@ -116,6 +124,7 @@ namespace Grasshopper.GUI.Canvas
             BackColor = Color.FromArgb(212, 208, 200);
         }
 
+        public event GH_CanvasDocumentChangedEventHandler DocumentChanged;
         public event GH_CanvasPaintEventHandler CanvasPrePaintWires;
         public event GH_CanvasPaintEventHandler CanvasPostPaintObjects;
 
@@ -128,11 +137,15 @@ namespace Grasshopper.GUI.Canvas
         public void SetSmartTextRenderingHint() => Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
         public IGH_MouseInteraction ActiveInteraction { get; set; }
         public bool IsDocument => document != null;
+        /// <summary>Keys and modifiers reach the canvas: always, in this stand-in.</summary>
+        public bool ModifiersEnabled => true;
+        /// <summary>A control on the canvas (a text box being typed in) has the focus.</summary>
+        public bool HasControlWithFocus => ContainsFocus && !Focused;
 
         public GH_Document Document
         {
             get => document;
-            set { document = value; captured = null; Invalidate(); }
+            set { document = value; captured = null; DocumentChanged?.Invoke(this, new GH_CanvasDocumentChangedEventArgs(value)); Invalidate(); }
         }
 
         // === Painting ===
@@ -169,34 +182,10 @@ namespace Grasshopper.GUI.Canvas
         // === Picking ===
 
         /// <summary>The topmost object whose bounds hold the canvas point, or the component parameter there.</summary>
-        internal IGH_Attributes PickObject(PointF point)
-        {
-            foreach (var obj in document.Objects.Reverse())
-            {
-                obj.Attributes.PerformLayout();
-                if (!obj.Attributes.Bounds.Contains(point)) continue;
-                var param = (obj as IGH_Component)?.Params.Input.Concat(((IGH_Component)obj).Params.Output).FirstOrDefault(p => p.Attributes.Bounds.Contains(point));
-                return param?.Attributes ?? obj.Attributes;
-            }
-            return null;
-        }
+        internal IGH_Attributes PickObject(PointF point) => document.FindAttribute(point, false);
 
         /// <summary>The parameter whose input (or output) grip lies within reach of the canvas point.</summary>
-        internal IGH_Param PickGrip(PointF point, bool input)
-        {
-            foreach (var obj in document.Objects.Reverse())
-            {
-                obj.Attributes.PerformLayout();
-                var candidates = obj is IGH_Component component ? (input ? component.Params.Input : component.Params.Output) : obj is IGH_Param param ? new List<IGH_Param> { param } : new List<IGH_Param>();
-                foreach (var p in candidates)
-                {
-                    if (input ? !p.Attributes.HasInputGrip : !p.Attributes.HasOutputGrip) continue;
-                    var grip = input ? p.Attributes.InputGrip : p.Attributes.OutputGrip;
-                    if (Math.Abs(grip.X - point.X) <= GripRadius && Math.Abs(grip.Y - point.Y) <= GripRadius) return p;
-                }
-            }
-            return null;
-        }
+        internal IGH_Param PickGrip(PointF point, bool input) => document.FindAttributeByGrip(point, true, input, !input, (int)GripRadius)?.DocObject as IGH_Param;
 
         // === Mouse ===
 

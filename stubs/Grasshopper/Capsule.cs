@@ -21,7 +21,8 @@ namespace Grasshopper.Kernel
     {
         public static Font StandardAdjusted { get; } = new Font(FontFamily.GenericSansSerif, 7f);
         public static Font StandardBold { get; } = new Font(FontFamily.GenericSansSerif, 7f, FontStyle.Bold);
-        public static float StringWidth(string text, Font font) => TextRenderer.MeasureText(text ?? "", font).Width;
+        public static float StringWidth(string text, Font font) => MeasureString(text, font).Width;
+        public static SizeF MeasureString(string text, Font font) => TextRenderer.MeasureText(text ?? "", font);
     }
 
     public class GH_InstanceDescription : IGH_InstanceDescription
@@ -43,6 +44,14 @@ namespace Grasshopper.GUI
 {
     public static class GH_GraphicsUtil
     {
+        /// <summary>Marks an obsolete object: a red cross over its icon.</summary>
+        public static void RenderObjectOverlay(Graphics graphics, IGH_DocumentObject obj, Rectangle box)
+        {
+            using var pen = new Pen(Color.FromArgb(200, 200, 40, 40), 2f);
+            graphics.DrawLine(pen, box.Left, box.Top, box.Right, box.Bottom);
+            graphics.DrawLine(pen, box.Right, box.Top, box.Left, box.Bottom);
+        }
+
         public static float Distance(PointF a, PointF b) => (float)Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
     }
 
@@ -104,6 +113,8 @@ namespace Grasshopper.GUI.Canvas
         }
 
         public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette) => new GH_Capsule(box, palette);
+        public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette, int radius, int highlight) => new GH_Capsule(box, palette);
+        public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textBox, GH_Palette palette, string text) => new GH_Capsule(box, palette, text);
 
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textBox, GH_Palette palette, string text, Font font, GH_Orientation orientation, int radius, int highlight) =>
             new GH_Capsule(box, palette, text, font);

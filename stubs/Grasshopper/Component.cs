@@ -16,11 +16,15 @@ namespace Grasshopper.Kernel
 {
     public enum GH_ParameterSide { Input, Output }
 
-    public interface IGH_Component : IGH_ActiveObject
+    public interface IGH_PreviewObject
+    {
+        bool Hidden { get; set; }
+    }
+
+    public interface IGH_Component : IGH_ActiveObject, IGH_PreviewObject
     {
         GH_ComponentParamServer Params { get; }
         string Message { get; set; }
-        bool Hidden { get; set; }
         bool IsPreviewCapable { get; }
     }
 

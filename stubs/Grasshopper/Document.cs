@@ -1,7 +1,9 @@
 // Stand-in for the Grasshopper host: the document (objects, solution, file input and output).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Undo;
 
@@ -9,9 +11,38 @@ namespace Grasshopper.Kernel
 {
     public class GH_SolutionEventArgs : EventArgs { }
 
-    public class GH_DocObjectEventArgs : EventArgs { }
+    public class GH_DocObjectEventArgs : EventArgs
+    {
+        internal GH_DocObjectEventArgs(GH_Document document, IEnumerable<IGH_DocumentObject> objects) { Document = document; Objects = objects.ToList(); }
+        public GH_Document Document { get; }
+        public IList<IGH_DocumentObject> Objects { get; }
+    }
 
     public enum GH_AutoSaveTrigger { wire_event }
+
+    public enum GH_ObjectSpecies { None, Label, Node, Attribute, Input, Output }
+
+    public enum GH_RelevantObjectFilter { Any }
+
+    /// <summary>What lies under a canvas point: the object and which part of it.</summary>
+    public class GH_RelevantObjectData
+    {
+        internal GH_RelevantObjectData(IGH_DocumentObject obj, GH_ObjectSpecies species) { Object = obj; ObjectType = species; }
+        public IGH_DocumentObject Object { get; }
+        public GH_ObjectSpecies ObjectType { get; }
+    }
+
+    /// <summary>Named values kept with a document (and saved with it).</summary>
+    public sealed class GH_ValueTable
+    {
+        internal readonly Dictionary<string, bool> Values = new Dictionary<string, bool>();
+
+        public bool GetValue(string name, bool @default) => Values.TryGetValue(name, out bool value) ? value : @default;
+        public void SetValue(string name, bool value) => Values[name] = value;
+        public void DeleteValue(string name) => Values.Remove(name);
+    }
+
+    public delegate void GH_ScheduleDelegate(GH_Document document);
 
     public class GH_Document
     {
@@ -42,6 +73,64 @@ namespace Grasshopper.Kernel
         public int ObjectCount => objects.Count;
         public GH_UndoServer UndoServer { get; }
         public GH_UndoUtil UndoUtil { get; }
+        public GH_ValueTable ValueTable { get; } = new GH_ValueTable();
+        /// <summary>Changed since it was opened or saved.</summary>
+        public bool IsModified { get; set; }
+        public int SelectedCount => objects.Count(obj => obj.Attributes.Selected);
+
+        /// <summary>This stand-in keeps no attribute cache: objects are laid out as they are painted.</summary>
+        public void DestroyAttributeCache() { }
+
+        /// <summary>The attributes under the point, topmost first: a component's parameter there unless <paramref name="topLevelOnly"/>.</summary>
+        public IGH_Attributes FindAttribute(PointF point, bool topLevelOnly)
+        {
+            foreach (var obj in objects.AsEnumerable().Reverse())
+            {
+                obj.Attributes.PerformLayout();
+                if (!obj.Attributes.Bounds.Contains(point)) continue;
+                var param = topLevelOnly ? null : (obj as IGH_Component)?.Params.Input.Concat(((IGH_Component)obj).Params.Output).FirstOrDefault(p => p.Attributes.Bounds.Contains(point));
+                return param?.Attributes ?? obj.Attributes;
+            }
+            return null;
+        }
+
+        /// <summary>The object under the point: a parameter of a component as its input or output, else the object itself.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GH_RelevantObjectData RelevantObjectAtPoint(PointF point, GH_RelevantObjectFilter filter)
+        {
+            var found = FindAttribute(point, false);
+            if (found == null) return null;
+            var kind = !(found.Parent?.DocObject is IGH_Component owner) ? GH_ObjectSpecies.Attribute
+                : owner.Params.Input.Contains(found.DocObject) ? GH_ObjectSpecies.Input : GH_ObjectSpecies.Output;
+            return new GH_RelevantObjectData(found.DocObject, kind);
+        }
+
+        /// <summary>The attributes of the parameter whose input (or output) grip lies within <paramref name="radius"/> of the point.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IGH_Attributes FindAttributeByGrip(PointF point, bool snap, bool inputs, bool outputs, int radius)
+        {
+            foreach (var param in objects.AsEnumerable().Reverse().SelectMany(ParamsOf))
+            {
+                param.Attributes.GetTopLevel.PerformLayout();
+                if (inputs && param.Attributes.HasInputGrip && Near(param.Attributes.InputGrip)) return param.Attributes;
+                if (outputs && param.Attributes.HasOutputGrip && Near(param.Attributes.OutputGrip)) return param.Attributes;
+            }
+            return null;
+            bool Near(PointF grip) => Math.Abs(grip.X - point.X) <= radius && Math.Abs(grip.Y - point.Y) <= radius;
+        }
+
+        /// <summary>Solves again after <paramref name="delay"/> ms, calling <paramref name="callback"/> first, on the window's thread.</summary>
+        public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = Math.Max(1, delay) };
+            timer.Tick += (s, e) =>
+            {
+                timer.Dispose();
+                callback?.Invoke(this);
+                NewSolution(false);
+            };
+            timer.Start();
+        }
         public string FilePath { get; set; }
 
         public bool AddObject(IGH_DocumentObject obj, bool update, int index = int.MaxValue)
@@ -50,7 +139,8 @@ namespace Grasshopper.Kernel
             objects.Insert(Math.Min(index, objects.Count), obj);
             ((GH_DocumentObject)obj).m_document = this;
             ((GH_DocumentObject)obj).AddedToDocument(this);
-            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs());
+            IsModified = true;
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
             if (update) NewSolution(false);
             return true;
         }
@@ -73,7 +163,8 @@ namespace Grasshopper.Kernel
                 }
                 if (objects.Remove(obj)) ((GH_DocumentObject)obj).m_document = null;
             }
-            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs());
+            IsModified = true;
+            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, remove));
             if (update) NewSolution(false);
         }
 
@@ -125,6 +216,10 @@ namespace Grasshopper.Kernel
 
         public bool Write(GH_IWriter writer)
         {
+            var table = writer.CreateChunk("ValueTable");
+            table.SetInt32("Count", ValueTable.Values.Count);
+            int index = 0;
+            foreach (var pair in ValueTable.Values) { table.SetString("Name", index, pair.Key); table.SetInt32("Value", index++, pair.Value ? 1 : 0); }
             var definition = writer.CreateChunk("DefinitionObjects");
             definition.SetInt32("ObjectCount", objects.Count);
             for (int i = 0; i < objects.Count; i++)
@@ -141,6 +236,8 @@ namespace Grasshopper.Kernel
         {
             var definition = reader.FindChunk("DefinitionObjects");
             if (definition == null) return false;
+            var table = reader.FindChunk("ValueTable");
+            for (int i = 0; table != null && i < table.GetInt32("Count"); i++) ValueTable.SetValue(table.GetString("Name", i), table.GetInt32("Value", i) != 0);
             bool complete = true;
             for (int i = 0; i < definition.GetInt32("ObjectCount"); i++)
             {

@@ -94,6 +94,77 @@ namespace Grasshopper.GUI
         }
     }
 
+    public class GH_ColourPickerEventArgs : EventArgs
+    {
+        internal GH_ColourPickerEventArgs(Color colour) { Colour = colour; }
+        public Color Colour { get; }
+    }
+
+    /// <summary>A plain colour picker: a grid of hues by lightness above a row of greys; a click picks the colour under it.</summary>
+    public class GH_ColourPicker : Control
+    {
+        private const int Columns = 12, Rows = 7, Cell = 14;
+
+        public GH_ColourPicker(Color colour) { Colour = colour; Size = new Size(Columns * Cell, Rows * Cell); DoubleBuffered = true; }
+
+        public Color Colour { get; private set; }
+        public event Action<GH_ColourPicker, GH_ColourPickerEventArgs> ColourPicked;
+
+        private static Color At(int column, int row)
+        {
+            if (row == Rows - 1) { int grey = 255 * column / (Columns - 1); return Color.FromArgb(grey, grey, grey); }
+            double hue = column * 360.0 / Columns, light = 0.2 + 0.6 * row / (Rows - 2), chroma = (1 - Math.Abs(2 * light - 1)), x = chroma * (1 - Math.Abs(hue / 60 % 2 - 1));
+            double[] rgb = hue < 60 ? new[] { chroma, x, 0 } : hue < 120 ? new[] { x, chroma, 0 } : hue < 180 ? new[] { 0, chroma, x } : hue < 240 ? new[] { 0, x, chroma } : hue < 300 ? new[] { x, 0, chroma } : new[] { chroma, 0, x };
+            double m = light - chroma / 2;
+            return Color.FromArgb((int)Math.Round((rgb[0] + m) * 255), (int)Math.Round((rgb[1] + m) * 255), (int)Math.Round((rgb[2] + m) * 255));
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            for (int column = 0; column < Columns; column++)
+                for (int row = 0; row < Rows; row++)
+                    using (var brush = new SolidBrush(At(column, row))) e.Graphics.FillRectangle(brush, column * Cell, row * Cell, Cell, Cell);
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            Colour = At(Math.Min(Columns - 1, e.X / Cell), Math.Min(Rows - 1, e.Y / Cell));
+            ColourPicked?.Invoke(this, new GH_ColourPickerEventArgs(Colour));
+        }
+    }
+
+    public class GH_DigitScrollerEventArgs : EventArgs
+    {
+        internal GH_DigitScrollerEventArgs(decimal value) { Value = value; }
+        public decimal Value { get; }
+    }
+
+    /// <summary>A number box with up and down arrows.</summary>
+    public class GH_DigitScroller : NumericUpDown
+    {
+        public new event EventHandler<GH_DigitScrollerEventArgs> ValueChanged;
+
+        protected override void OnValueChanged(EventArgs e)
+        {
+            base.OnValueChanged(e);
+            ValueChanged?.Invoke(this, new GH_DigitScrollerEventArgs(Value));
+        }
+    }
+
+    /// <summary>This stand-in shows no tooltip window of its own: there is nothing to clear.</summary>
+    public static class GH_Tooltip
+    {
+        public static void Clear() { }
+    }
+
+    /// <summary>Named canvas cursors; this stand-in gives every name the sideways arrows of a slider.</summary>
+    public sealed class GH_CursorServer
+    {
+        public void AttachCursor(Control control, string name) => control.Cursor = Cursors.SizeWE;
+        public void ResetCursor(Control control) => control.Cursor = Cursors.Default;
+    }
+
     /// <summary>A text box inside an object menu.</summary>
     public class GH_MenuTextBox : ToolStripTextBox
     {

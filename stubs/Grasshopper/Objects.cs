@@ -37,6 +37,7 @@ namespace Grasshopper.Kernel
         Bitmap Icon_24x24 { get; }
         Bitmap Icon_24x24_Locked { get; }
         GH_IconDisplayMode IconDisplayMode { get; }
+        bool Obsolete { get; }
         IGH_Attributes Attributes { get; set; }
         void CreateAttributes();
         GH_Document OnPingDocument();
@@ -75,6 +76,7 @@ namespace Grasshopper.Kernel
         public Bitmap Icon_24x24 => Icon;
         public Bitmap Icon_24x24_Locked => Icon;
         public GH_IconDisplayMode IconDisplayMode => GH_IconDisplayMode.application;
+        public virtual bool Obsolete => false;
 
         public IGH_Attributes Attributes
         {
@@ -128,10 +130,7 @@ namespace Grasshopper.Kernel
             writer.SetGuid("InstanceGuid", InstanceGuid);
             writer.SetString("Name", Name);
             writer.SetString("NickName", NickName);
-            var attributes = writer.CreateChunk("Attributes");
-            attributes.SetDouble("PivotX", Attributes.Pivot.X);
-            attributes.SetDouble("PivotY", Attributes.Pivot.Y);
-            return true;
+            return Attributes.Write(writer.CreateChunk("Attributes"));
         }
 
         public virtual bool Read(GH_IReader reader)
@@ -140,9 +139,7 @@ namespace Grasshopper.Kernel
             if (reader.ItemExists("Name")) Name = reader.GetString("Name");
             if (reader.ItemExists("NickName")) NickName = reader.GetString("NickName");
             var attributes = reader.FindChunk("Attributes");
-            if (attributes != null)
-                Attributes.Pivot = new PointF((float)attributes.GetDouble("PivotX"), (float)attributes.GetDouble("PivotY"));
-            return true;
+            return attributes == null || Attributes.Read(attributes);
         }
 
         // === Object menu helpers ===
@@ -166,6 +163,30 @@ namespace Grasshopper.Kernel
             if (textchanged != null) box.TextChanged += (s, e) => textchanged(box, box.Text);
             menu.Items.Add(box);
             return box;
+        }
+
+        public delegate void ColourEventHandler(GH_ColourPicker sender, GH_ColourPickerEventArgs e);
+
+        public static GH_ColourPicker Menu_AppendColourPicker(ToolStrip menu, Color colour, ColourEventHandler colourChanged)
+        {
+            var picker = new GH_ColourPicker(colour);
+            if (colourChanged != null) picker.ColourPicked += (sender, e) => colourChanged(sender, e);
+            Menu_AppendCustomItem(menu, picker);
+            return picker;
+        }
+
+        public static GH_DigitScroller Menu_AppendDigitScrollerItem(ToolStrip menu, decimal minimum, decimal maximum, decimal value, int decimals)
+        {
+            var scroller = new GH_DigitScroller { Minimum = minimum, Maximum = maximum, DecimalPlaces = decimals, Increment = (decimal)Math.Pow(10, -decimals), Value = value, Width = 120 };
+            Menu_AppendCustomItem(menu, scroller);
+            return scroller;
+        }
+
+        public static ToolStripControlHost Menu_AppendCustomItem(ToolStrip menu, Control control)
+        {
+            var host = new ToolStripControlHost(control);
+            menu.Items.Add(host);
+            return host;
         }
 
         public static void Menu_AppendSeparator(ToolStrip menu)

@@ -18,6 +18,8 @@ namespace Grasshopper.Kernel
 
     public enum GH_DataMapping { None, Flatten, Graft }
 
+    public enum GH_ParamKind { unknown, floating, input, output }
+
     public interface IGH_Param : IGH_ActiveObject
     {
         GH_ParamAccess Access { get; set; }
@@ -32,6 +34,8 @@ namespace Grasshopper.Kernel
         bool Reverse { get; set; }
         bool Simplify { get; set; }
         GH_StateTagList StateTags { get; }
+        GH_ParamKind Kind { get; }
+        Type Type { get; }
         void AddSource(IGH_Param source);
         void RemoveSource(IGH_Param source);
         void ReplaceSource(IGH_Param oldSource, IGH_Param newSource);
@@ -73,6 +77,11 @@ namespace Grasshopper.Kernel
         public bool Simplify { get; set; }
         /// <summary>The icons beside the parameter for its data settings; this stand-in shows none.</summary>
         public GH_StateTagList StateTags { get; } = new GH_StateTagList();
+        public Type Type => typeof(T);
+
+        /// <summary>Floating on the canvas, or an input or output of the component it belongs to.</summary>
+        public GH_ParamKind Kind => !(Attributes.GetTopLevel.DocObject is IGH_Component owner) ? GH_ParamKind.floating
+            : owner.Params.Input.Contains(this) ? GH_ParamKind.input : owner.Params.Output.Contains(this) ? GH_ParamKind.output : GH_ParamKind.unknown;
 
         public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
 
@@ -278,6 +287,24 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Parameters
 {
+    /// <summary>A parameter whose data an expression may rework; this stand-in gives none of its parameters one.</summary>
+    public abstract class GH_ExpressionParam<T> : GH_PersistentParam<T> where T : class, IGH_Goo
+    {
+        protected GH_ExpressionParam(string name, string nickname, string description, string category, string subCategory)
+            : base(name, nickname, description, category, subCategory) { }
+    }
+
+    /// <summary>What a script parameter casts its data to.</summary>
+    public interface IGH_TypeHint
+    {
+    }
+
+    /// <summary>A script component's parameter, with the type hint its data is cast by.</summary>
+    public class Param_ScriptVariable : Param_GenericObject
+    {
+        public IGH_TypeHint TypeHint { get; set; }
+    }
+
     public class Param_Number : GH_PersistentParam<GH_Number>
     {
         public Param_Number() : base("Number", "Num", "Contains a collection of floating point numbers", "Params", "Primitive") { }
@@ -286,6 +313,19 @@ namespace Grasshopper.Kernel.Parameters
 
     public class Param_Integer : GH_PersistentParam<GH_Integer>
     {
+        /// <summary>Names that some components give to values of an integer input (a mode, say).</summary>
+        private readonly List<NamedValue> m_namedValues = new List<NamedValue>();
+
+        private sealed class NamedValue
+        {
+            public string Name;
+            public int Value;
+        }
+
+        public bool HasNamedValues => m_namedValues.Count > 0;
+
+        public void AddNamedValue(string name, int value) => m_namedValues.Add(new NamedValue { Name = name, Value = value });
+
         public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("61ac5f43-ab86-4181-a41a-2bede6fa6440");
     }

@@ -39,6 +39,7 @@ namespace Rhino.Geometry
 {
     public struct Point3d
     {
+        public static Point3d operator +(Point3d point, Vector3d vector) => new Point3d(point.X + vector.X, point.Y + vector.Y, point.Z + vector.Z);
         public double X, Y, Z;
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Point3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
@@ -50,6 +51,9 @@ namespace Rhino.Geometry
 
     public struct Vector3d
     {
+        public static Vector3d XAxis => new Vector3d(1, 0, 0);
+        public bool IsValid => !double.IsNaN(X) && !double.IsInfinity(X) && !double.IsNaN(Y) && !double.IsInfinity(Y) && !double.IsNaN(Z) && !double.IsInfinity(Z);
+        public bool IsTiny() => Math.Abs(X) <= 1e-12 && Math.Abs(Y) <= 1e-12 && Math.Abs(Z) <= 1e-12;
         public double X, Y, Z;
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Vector3d(Point3d point) : this(point.X, point.Y, point.Z) { }
@@ -63,6 +67,7 @@ namespace Rhino.Geometry
 
     public struct Interval
     {
+        public double Length => T1 - T0;
         public double T0, T1;
         public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
         public override string ToString() => Geometry.Number(T0) + " To " + Geometry.Number(T1);
@@ -70,6 +75,8 @@ namespace Rhino.Geometry
 
     public struct Plane
     {
+        public Plane(Point3d origin, Vector3d normal) { this = PlaneSpace.FromNormal(origin, normal); }
+        public bool Transform(Transform xform) { this = xform.Apply(this); return IsValid; }
         public Point3d Origin;
         public Vector3d XAxis, YAxis, ZAxis;
 
@@ -117,6 +124,8 @@ namespace Rhino.Geometry
 
     public struct Box
     {
+        public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize) { Plane = basePlane; X = xSize; Y = ySize; Z = zSize; }
+        public Point3d Center => PlaneSpace.PointAt(Plane, (X.T0 + X.T1) / 2, (Y.T0 + Y.T1) / 2, (Z.T0 + Z.T1) / 2);
         public Plane Plane;
         public Interval X, Y, Z;
 

@@ -145,6 +145,19 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper
 {
+    /// <summary>The editor's display settings that the plug-in reads.</summary>
+    public static class CentralSettings
+    {
+        public static bool CanvasObjectIcons => false;
+        public static bool CanvasObsoleteTags => true;
+    }
+
+    public static class Global_Proc
+    {
+        /// <summary>Scales a size for the screen's resolution; this stand-in draws at 96 dpi, so it stays.</summary>
+        public static int UiAdjust(int size) => size;
+    }
+
     public static class Instances
     {
         private static GH_ComponentServer componentServer;
@@ -156,6 +169,8 @@ namespace Grasshopper
         public static GH_ComponentServer ComponentServer => componentServer ??= new GH_ComponentServer();
 
         public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
+
+        public static GH_CursorServer CursorServer { get; } = new GH_CursorServer();
 
         public static GH_SettingsServer Settings { get; } = new GH_SettingsServer(
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Grasshopper", "grasshopper_kernel.settings"));

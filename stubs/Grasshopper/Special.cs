@@ -1,5 +1,6 @@
 // Stand-in for the Grasshopper host: the Number Slider and the Panel, and GH_Convert.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
@@ -18,7 +19,8 @@ namespace Grasshopper.GUI.Base
 {
     public enum GH_SliderAccuracy { Float, Integer, Even, Odd }
 
-    public class GH_SliderBase
+    /// <summary>The slider's value and domain; as a text box input it lies over the slider's rail.</summary>
+    public class GH_SliderBase : GH_TextBoxInputBase
     {
         private decimal value;
 
@@ -178,6 +180,57 @@ namespace Grasshopper.Kernel.Special
         public void ResolveDisplayName() => NickName = Sources.FirstOrDefault()?.NickName ?? "";
     }
 
+    /// <summary>A rule of the path mapper: paths matching the source mask go to the target mask.</summary>
+    public class GH_LexerCombo
+    {
+        public GH_LexerCombo(string source, string target) { Source = source; Target = target; }
+        public string Source { get; }
+        public string Target { get; }
+    }
+
+    /// <summary>
+    /// Path Mapper: moves each branch to a new path by the first rule whose source mask ({A;B}, one letter per index)
+    /// has as many indices as the branch's path; in the target mask the letters, and path_index (the branch's index), are
+    /// replaced. Branches no rule takes are left out.
+    /// </summary>
+    public class GH_PathMapper : GH_Component
+    {
+        public GH_PathMapper() : base("Path Mapper", "PMap", "Perform lexical operations on data trees", "Sets", "Tree") { }
+
+        public override Guid ComponentGuid => new Guid("7baf0fca-6d44-4a6d-86f8-c08fbb4330fb");
+
+        public List<GH_LexerCombo> Lexers { get; } = new List<GH_LexerCombo>();
+
+        protected override void RegisterInputParams(GH_InputParamManager pManager) => pManager.AddGenericParameter("Data", "D", "Data to map", GH_ParamAccess.tree);
+
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager) => pManager.AddGenericParameter("Data", "D", "Mapped data", GH_ParamAccess.tree);
+
+        /// <summary>One null mapping ({A;B} to {A;B}) for each path length in the input data.</summary>
+        private List<string> GetDefaultLexers(bool fromData)
+        {
+            var data = Params.Input[0].VolatileData;
+            return Enumerable.Range(0, data.PathCount).Select(i => Mask(data.get_Path(i).Length)).Distinct().ToList();
+        }
+
+        private static string Mask(int length) => "{" + string.Join(";", Enumerable.Range(0, length).Select(i => ((char)('A' + i)).ToString())) + "}";
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            var data = Params.Input[0].VolatileData;
+            var result = new GH_Structure<IGH_Goo>();
+            for (int branch = 0; branch < data.PathCount; branch++)
+            {
+                var path = data.get_Path(branch);
+                var lexer = Lexers.FirstOrDefault(l => l.Source == Mask(path.Length));
+                if (lexer == null) continue;
+                string target = lexer.Target.Replace("path_index", branch.ToString(CultureInfo.InvariantCulture));
+                for (int i = 0; i < path.Length; i++) target = target.Replace(((char)('A' + i)).ToString(), path.Indices[i].ToString(CultureInfo.InvariantCulture));
+                result.AppendRange(data.get_Branch(branch).Cast<IGH_Goo>(), GH_Path.Parse(target));
+            }
+            DA.SetDataTree(0, result);
+        }
+    }
+
     /// <summary>Merge: joins its inputs' data (two inputs to start with, more can be added) into one tree, branch by branch.</summary>
     public class GH_MergeComponent : GH_Component, IGH_VariableParameterComponent
     {
@@ -228,7 +281,8 @@ namespace Grasshopper.Kernel.Special
     /// <summary>The slider on the canvas: its nickname, then a rail with a grip to drag; a double-click types a value.</summary>
     public class GH_NumberSliderAttributes : GH_Attributes<GH_NumberSlider>
     {
-        private RectangleF m_slider;
+        private Rectangle m_slider;
+        private RectangleF m_layout;
         private bool dragging, recorded;
 
         public GH_NumberSliderAttributes(GH_NumberSlider owner) : base(owner) { }
@@ -239,7 +293,8 @@ namespace Grasshopper.Kernel.Special
         {
             float name = TextWidth(Owner.NickName) + 8;
             Bounds = new RectangleF(Pivot.X, Pivot.Y, name + 160, ParamHeight);
-            m_slider = RectangleF.FromLTRB(Bounds.Left + name + 6, Bounds.Top, Bounds.Right - 44, Bounds.Bottom);
+            m_slider = Rectangle.Round(RectangleF.FromLTRB(Bounds.Left + name + 6, Bounds.Top, Bounds.Right - 44, Bounds.Bottom));
+            m_layout = RectangleF.FromLTRB(Bounds.Left + 2, Bounds.Top, m_slider.Left, Bounds.Bottom);
         }
 
         private GH_SliderBase Slider => Owner.Slider;
@@ -250,11 +305,11 @@ namespace Grasshopper.Kernel.Special
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             if (channel != GH_CanvasChannel.Objects) return;
-            RenderCapsule(graphics, Bounds, null, Owner);
-            DrawText(graphics, Owner.NickName, RectangleF.FromLTRB(Bounds.Left + 2, Bounds.Top, m_slider.Left, Bounds.Bottom), StringAlignment.Near);
+            RenderCapsule(graphics, RectangleF.FromLTRB(Bounds.Left, m_slider.Top, Bounds.Right, m_slider.Bottom), null, Owner); // Not over anything drawn above the rail.
+            DrawText(graphics, Owner.NickName, m_layout, StringAlignment.Near);
             float y = (m_slider.Top + m_slider.Bottom) / 2;
             graphics.DrawLine(Pens.DimGray, m_slider.Left, y, m_slider.Right, y);
-            DrawText(graphics, Slider.Value.ToString(CultureInfo.InvariantCulture), RectangleF.FromLTRB(m_slider.Right, Bounds.Top, Bounds.Right - 4, Bounds.Bottom), StringAlignment.Far);
+            DrawText(graphics, Slider.Value.ToString(CultureInfo.InvariantCulture), RectangleF.FromLTRB(m_slider.Right, m_slider.Top, Bounds.Right - 4, m_slider.Bottom), StringAlignment.Far);
             graphics.FillRectangle(Brushes.White, GripX - 3, y - 6, 6, 12);
             graphics.DrawRectangle(Pens.Black, GripX - 3, y - 6, 6, 12);
             RenderGrip(graphics, OutputGrip);
@@ -262,7 +317,7 @@ namespace Grasshopper.Kernel.Special
 
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            if (e.Button != MouseButtons.Left || Math.Abs(e.CanvasLocation.X - GripX) > 6 || !m_slider.Contains(e.CanvasLocation)) return GH_ObjectResponse.Ignore;
+            if (e.Button != MouseButtons.Left || Math.Abs(e.CanvasLocation.X - GripX) > 6 || !((RectangleF)m_slider).Contains(e.CanvasLocation)) return GH_ObjectResponse.Ignore;
             dragging = true;
             recorded = false;
             return GH_ObjectResponse.Capture;
@@ -288,7 +343,7 @@ namespace Grasshopper.Kernel.Special
 
         public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            if (!m_slider.Contains(e.CanvasLocation)) return GH_ObjectResponse.Ignore;
+            if (!((RectangleF)m_slider).Contains(e.CanvasLocation)) return GH_ObjectResponse.Ignore;
             dragging = false;
             new ValueInput(Owner) { Bounds = m_slider }.ShowTextInputBox(sender, Slider.Value.ToString(CultureInfo.InvariantCulture), true, true, sender.Viewport.XFormMatrix(GH_Viewport.GH_DisplayMatrix.CanvasToControl));
             return GH_ObjectResponse.Handled;
@@ -314,7 +369,8 @@ namespace Grasshopper.Kernel.Special
     {
         public GH_PanelAttributes(GH_Panel owner) : base(owner) { }
 
-        protected override void Layout() => Bounds = new RectangleF(Pivot.X, Pivot.Y, 140, 90);
+        /// <summary>140 by 90 unless a size was given.</summary>
+        protected override void Layout() => Bounds = new RectangleF(Pivot.X, Pivot.Y, Bounds.Width > 0 ? Bounds.Width : 140, Bounds.Height > 0 ? Bounds.Height : 90);
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {

@@ -14,10 +14,14 @@ namespace Grasshopper.Kernel.Types
         string TypeName { get; }
         bool CastFrom(object source);
         bool CastTo<Q>(out Q target);
+        object ScriptVariable();
+        IGH_Goo Duplicate();
     }
 
     public interface IGH_GeometricGoo : IGH_Goo
     {
+        /// <summary>Whether the geometry stands for an object in the Rhino document; there is none in this stand-in.</summary>
+        bool IsReferencedGeometry { get; }
     }
 
     public abstract class GH_Goo<T> : IGH_Goo
@@ -50,6 +54,18 @@ namespace Grasshopper.Kernel.Types
         }
 
         public override string ToString() => Convert.ToString(Value, CultureInfo.InvariantCulture);
+
+        /// <summary>The value as a script sees it.</summary>
+        public virtual object ScriptVariable() => Value;
+
+        /// <summary>A copy of this goo with the same value.</summary>
+        public virtual IGH_Goo Duplicate()
+        {
+            var copy = (IGH_Goo)Activator.CreateInstance(GetType());
+            return copy.CastFrom(this) ? copy : this;
+        }
+
+        public bool IsReferencedGeometry => false;
 
         internal static double[] Numbers(string text) =>
             Regex.Matches(text, @"[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?").Cast<Match>().Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToArray();

@@ -65,8 +65,24 @@ namespace Grasshopper.Kernel.Undo
         {
             var record = new GH_UndoRecord(name);
             record.actions.AddRange(actions);
+            return RecordEvent(record);
+        }
+
+        public Guid RecordEvent(GH_UndoRecord record)
+        {
             document.UndoServer.PushUndoRecord(record);
             return record.Guid;
+        }
+
+        /// <summary>A record that brings the objects back, with the wires from them into objects that stay.</summary>
+        public GH_UndoRecord CreateRemoveObjectEvent(string name, IEnumerable<IGH_DocumentObject> objects)
+        {
+            var removed = objects.ToList();
+            var record = new GH_UndoRecord(name);
+            var recipients = removed.SelectMany(GH_Document.ParamsOf).SelectMany(p => p.Recipients).Distinct().Where(r => !removed.Contains(r.Attributes.GetTopLevel.DocObject));
+            foreach (var recipient in recipients.ToList()) record.AddAction(new GH_WireAction(recipient));
+            foreach (var obj in removed) record.AddAction(new GH_RemoveObjectAction(obj));
+            return record;
         }
     }
 

@@ -85,7 +85,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public bool IsLocked
+	public bool IsReadOnly
 	{
 		get
 		{
@@ -106,12 +106,12 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public void MarkUndo()
+	public void BeginChange()
 	{
 		undoPending = true;
 	}
 
-	public T RunEvaluation<T>(Func<T> f)
+	public T Read<T>(Func<T> f)
 	{
 		evaluatingDefault = true;
 		try
@@ -126,7 +126,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 
 	public bool TryPress(PointF f)
 	{
-		if (Param.Locked || !Element.GetBounds().Contains(f))
+		if (Param.Locked || !Element.Bounds.Contains(f))
 		{
 			return false;
 		}
@@ -142,15 +142,15 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			{
 				return true;
 			}
-			MarkUndo();
+			BeginChange();
 			SetValue(null);
-			Invalidate2();
+			EndChange();
 			return true;
 		}
 		return hit.CanInteract();
 	}
 
-	public void Invalidate2()
+	public void EndChange()
 	{
 		undoPending = false;
 		Param.Attributes?.GetTopLevel?.ExpireLayout();
@@ -161,11 +161,11 @@ internal sealed class ParamWidget : CanvasWidgetBase
 	{
 		get
 		{
-			if (!DataEditorSettings.ShowHints)
+			if (!DataEditorSettings.ShowHints())
 			{
 				return false;
 			}
-			if ((Param.Kind == GH_ParamKind.input) ? (!DataEditorSettings.SnapToGrid) : (!DataEditorSettings.ShowLabels))
+			if ((Param.Kind == GH_ParamKind.input) ? (!DataEditorSettings.SnapToGrid()) : (!DataEditorSettings.ShowLabels()))
 			{
 				return false;
 			}
@@ -173,11 +173,11 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			{
 				return false;
 			}
-			if (Param.Access != GH_ParamAccess.item && (SkipInputCheck || (DataEditorSettings.ShowUnits && !IsIntegerInput(Param))))
+			if (Param.Access != GH_ParamAccess.item && (SkipInputCheck || (DataEditorSettings.ShowUnits() && !IsIntegerInput(Param))))
 			{
 				return false;
 			}
-			if (DataEditorSettings.UseLegacyLayout && Param.Attributes?.GetTopLevel?.Selected != true)
+			if (DataEditorSettings.UseLegacyLayout() && Param.Attributes?.GetTopLevel?.Selected != true)
 			{
 				return false;
 			}
@@ -216,7 +216,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 	{
 		get
 		{
-			return Element.GetBounds();
+			return Element.Bounds;
 		}
 	}
 
@@ -228,6 +228,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			Alpha = CanvasStyle.FadedZoomLevel(h || Param.Locked),
 			IsEmpty = IsEmpty,
 			IsLocked = Param.Locked,
+			TextColor = g,
 			Background = Color.FromArgb(GH_Canvas.ZoomFadeLow, g)
 		});
 	}
@@ -239,7 +240,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 
 	public GH_ObjectResponse OnMouseDown(GH_Canvas f, GH_CanvasMouseEvent g)
 	{
-		if (Param.Locked || !IsZoomedIn(f) || !Element.GetBounds().Contains(g.CanvasLocation))
+		if (Param.Locked || !IsZoomedIn(f) || !Element.Bounds.Contains(g.CanvasLocation))
 		{
 			return GH_ObjectResponse.Ignore;
 		}
@@ -280,7 +281,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		if (rightButtonDown)
 		{
 			rightButtonDown = false;
-			if (Element.GetBounds().Contains(g.CanvasLocation))
+			if (Element.Bounds.Contains(g.CanvasLocation))
 			{
 				ComponentPlacer.PlaceComponent(this);
 			}

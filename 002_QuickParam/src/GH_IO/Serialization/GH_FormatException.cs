@@ -25,7 +25,7 @@ internal static class QuickParamMouse
 {
     public static void AttachMouseHandler(GH_Canvas canvas)
     {
-        HoverHints.Register(StringTable.GetString316(), (target, location) => Control.ModifierKeys == Keys.Control && FindIntegerParam(target, location) != null);
+        App.Dialogs.CanvasHotkeys.RegisterHandler(StringTable.GetString316(), (target, location) => Control.ModifierKeys == Keys.Control && FindIntegerParam(target, location) != null);
         canvas.MouseDown -= OnCanvasMouseDown;
         canvas.MouseDown += OnCanvasMouseDown;
     }
@@ -47,13 +47,13 @@ internal static class QuickParamMouse
         }
         catch (Exception ex)
         {
-            ErrorLog.Report(ex);
+            App.Dialogs.Logger.LogException(ex);
         }
     }
 
     private static Param_Integer FindIntegerParam(GH_Canvas canvas, PointF location)
     {
-        if (!QuickParamPriority.Active || !DataEditorSettings.ShowHints || !canvas.IsDocument || canvas.Viewport.Zoom < 0.5f)
+        if (!QuickParamPriority.Active || !DataEditorSettings.ShowHints() || !canvas.IsDocument || canvas.Viewport.Zoom < 0.5f)
         {
             return null;
         }
@@ -162,7 +162,7 @@ internal static class DocumentHooks
         }
         catch (Exception ex)
         {
-            ErrorLog.Report(ex);
+            App.Dialogs.Logger.LogException(ex);
         }
     }
 
@@ -206,7 +206,7 @@ internal static class DocumentHooks
             }
             catch (Exception ex)
             {
-                ErrorLog.Report(ex);
+                App.Dialogs.Logger.LogException(ex);
             }
         }
     }
@@ -250,11 +250,11 @@ internal static class DocumentHooks
         UpgradeAttributes(e.Objects);
         foreach (IGH_DocumentObject obj in e.Objects)
         {
-            if (obj is GH_PathMapper mapper && DataEditorSettings.ShowNumbers)
+            if (obj is GH_PathMapper mapper && DataEditorSettings.ShowNumbers())
             {
                 SchedulePathMapperLexers(e.Document, mapper);
             }
-            else if (obj is GH_NumberSlider slider && DataEditorSettings.AutoFit && slider.Slider.Type == GH_SliderAccuracy.Integer)
+            else if (obj is GH_NumberSlider slider && DataEditorSettings.AutoFit() && slider.Slider.Type == GH_SliderAccuracy.Integer)
             {
                 slider.Slider.DecimalPlaces = 0;
                 slider.Slider.Type = GH_SliderAccuracy.Float;
@@ -293,7 +293,7 @@ internal static class DocumentHooks
         }
         catch (Exception ex)
         {
-            ErrorLog.Report(ex);
+            App.Dialogs.Logger.LogException(ex);
         }
     }
 
@@ -359,7 +359,7 @@ internal sealed class ParamExpressionBinding
 
     public static bool IsExpressionParam(IGH_Param param)
     {
-        if (!DataEditorSettings.ShowHeader)
+        if (!DataEditorSettings.ShowHeader())
         {
             return false;
         }
@@ -380,7 +380,7 @@ internal sealed class ParamExpressionBinding
         }
         catch (TargetInvocationException ex)
         {
-            ErrorLog.Report(ex.InnerException ?? ex);
+            App.Dialogs.Logger.LogException(ex.InnerException ?? ex);
             return false;
         }
     }
@@ -411,7 +411,7 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
         }
         SizeF size = widget.GetSize();
         RectangleF bounds = Bounds;
-        RectangleF widgetBounds = new RectangleF(bounds.Left - DataEditorSettings.Rows - size.Width, Pivot.Y - size.Height / 2f, size.Width, size.Height);
+        RectangleF widgetBounds = new RectangleF(bounds.Left - DataEditorSettings.Rows() - size.Width, Pivot.Y - size.Height / 2f, size.Width, size.Height);
         widget.SetBounds(widgetBounds);
         Bounds = GH_Convert.ToRectangle(RectangleF.FromLTRB(
             widgetBounds.Left - WidgetMargin,
@@ -431,7 +431,7 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
         if (Binding.HasExpressionChanged)
         {
             ExpireLayout();
-            CanvasCommands.Post(() => Instances.ActiveCanvas?.Invalidate());
+            App.Dialogs.IdleDispatcher.EnqueueOnIdle(() => Instances.ActiveCanvas?.Invalidate());
             if (widget == null)
             {
                 base.Render(canvas, graphics, channel);

@@ -28,13 +28,13 @@ namespace CanvasControls
         public override void Draw(
           PaintArgs args)
         {
-            using (GraphicsPath path = CanvasStyle.CreateRoundedPath(this.GetBounds(), 3f, this.GetCorners()))
+            using (GraphicsPath path = CanvasStyle.CreateRoundedPath(this.Bounds, 3f, this.Corners))
             {
                 using (HatchBrush checker = new HatchBrush(HatchStyle.SmallCheckerBoard, CanvasStyle.ScaleAlpha(Color.White, args.Alpha), CanvasStyle.ScaleAlpha(Color.Silver, args.Alpha)))
                     args.Graphics.FillPath(checker, path);
                 using (SolidBrush fill = new SolidBrush(CanvasStyle.ScaleAlpha(this._binding.Getter.Invoke(), args.Alpha)))
                     args.Graphics.FillPath(fill, path);
-                using (Pen pen = new Pen(CanvasStyle.ScaleAlpha(CanvasStyle.AccentColor(), args.Alpha)))
+                using (Pen pen = new Pen(CanvasStyle.ScaleAlpha(CanvasStyle.AccentColor, args.Alpha)))
                     args.Graphics.DrawPath(pen, path);
             }
         }

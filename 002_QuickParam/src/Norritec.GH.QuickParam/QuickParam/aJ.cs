@@ -34,8 +34,8 @@ namespace CanvasControls
         public override void Draw(
           PaintArgs args)
         {
-            CanvasStyle.FillRoundedRect(args.Graphics, this.GetBounds(), CanvasStyle.AccentColor(), args.Alpha, this.GetCorners());
-            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), RectangleF.Inflate(this.GetBounds(), -4f, 0.0f), args.Selected ? CanvasStyle.TextShadow() : CanvasStyle.TextColor(), args.Alpha, Element.CenterFormat, (Font)null);
+            CanvasStyle.FillRoundedRect(args.Graphics, this.Bounds, CanvasStyle.AccentColor, args.Alpha, this.Corners);
+            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), RectangleF.Inflate(this.Bounds, -4f, 0.0f), args.Selected ? CanvasStyle.TextShadow : CanvasStyle.TextColor, args.Alpha, Element.CenterFormat, (Font)null);
         }
 
         public override bool CanInteract()

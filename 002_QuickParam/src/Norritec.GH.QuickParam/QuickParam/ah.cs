@@ -26,7 +26,7 @@ namespace CanvasControls
         private RectangleF GetBoxRect()
         {
             float value = 13f;
-            return new RectangleF(this.GetBounds().X, this.GetBounds().Y + (this.GetBounds().Height - value) / 2.0f, value, value);
+            return new RectangleF(this.Bounds.X, this.Bounds.Y + (this.Bounds.Height - value) / 2.0f, value, value);
         }
 
         public override Element HitTest(PointF point)
@@ -39,7 +39,7 @@ namespace CanvasControls
         {
             bool isChecked = this._binding.Getter.Invoke();
             RectangleF box = this.GetBoxRect();
-            CanvasStyle.FillRoundedRect(args.Graphics, box, isChecked ? CanvasStyle.BackgroundColor() : CanvasStyle.AccentColor(), args.Alpha, CanvasStyle.CornerFlags.All);
+            CanvasStyle.FillRoundedRect(args.Graphics, box, isChecked ? CanvasStyle.BackgroundColor : CanvasStyle.AccentColor, args.Alpha, CanvasStyle.CornerFlags.All);
             if (!isChecked)
                 return;
             using (Pen pen = new Pen(CanvasStyle.ScaleAlpha(Color.White, args.Alpha), 1.6f))

@@ -41,10 +41,10 @@ namespace CanvasControls
         public override void Draw(
           PaintArgs args)
         {
-            CanvasStyle.FillRoundedRect(args.Graphics, this.GetBounds(), CanvasStyle.AccentColor(), args.Alpha, this.GetCorners());
-            RectangleF textRect = RectangleF.FromLTRB(this.GetBounds().X + 4f, this.GetBounds().Y, this.GetBounds().Right - 10f, this.GetBounds().Bottom);
-            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, args.Selected ? CanvasStyle.TextShadow() : CanvasStyle.TextColor(), args.Alpha, Element.LeftFormat, (Font)null);
-            CanvasStyle.DrawDropdownArrow(args.Graphics, this.GetBounds(), args.Alpha);
+            CanvasStyle.FillRoundedRect(args.Graphics, this.Bounds, CanvasStyle.AccentColor, args.Alpha, this.Corners);
+            RectangleF textRect = RectangleF.FromLTRB(this.Bounds.X + 4f, this.Bounds.Y, this.Bounds.Right - 10f, this.Bounds.Bottom);
+            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, args.Selected ? CanvasStyle.TextShadow : CanvasStyle.TextColor, args.Alpha, Element.LeftFormat, (Font)null);
+            CanvasStyle.DrawDropdownArrow(args.Graphics, this.Bounds, args.Alpha);
         }
 
         public override bool CanInteract()

@@ -39,7 +39,7 @@ namespace CanvasControls
 
         private bool HasArrows()
         {
-            return !this.GetIsGrouped() && this.GetBounds().Width >= 26f;
+            return !this.IsGrouped && this.Bounds.Width >= 26f;
         }
 
         private string DisplayText()
@@ -64,19 +64,19 @@ namespace CanvasControls
             float width = CanvasStyle.MeasureTextWidth(this.DisplayText());
             if (this._label != null)
                 width += CanvasStyle.MeasureTextWidth(this._label) + 3f;
-            return this.GetIsGrouped() ? new SizeF(Element.ClampWidth(width + 8f), 14f) : new SizeF(Math.Max(Element.ClampWidth(Math.Max(width, 14f) + 20f + 4f), 38f), 14f);
+            return this.IsGrouped ? new SizeF(Element.ClampWidth(width + 8f), 14f) : new SizeF(Math.Max(Element.ClampWidth(Math.Max(width, 14f) + 20f + 4f), 38f), 14f);
         }
 
         public override void Draw(
           PaintArgs args)
         {
-            RectangleF bounds = this.GetBounds();
-            CanvasStyle.FillRoundedRect(args.Graphics, bounds, this._pressed ? CanvasStyle.AccentHighlight() : CanvasStyle.AccentColor(), args.Alpha, this.GetCorners());
+            RectangleF bounds = this.Bounds;
+            CanvasStyle.FillRoundedRect(args.Graphics, bounds, this._pressed ? CanvasStyle.AccentHighlight : CanvasStyle.AccentColor, args.Alpha, this.Corners);
             RectangleF textRect = this.HasArrows() ? RectangleF.Inflate(bounds, -9f, 0.0f) : RectangleF.Inflate(bounds, -4f, 0.0f);
-            Color textColor = args.Selected ? CanvasStyle.TextShadow() : CanvasStyle.TextColor();
+            Color textColor = args.Selected ? CanvasStyle.TextShadow : CanvasStyle.TextColor;
             if (this._label != null)
             {
-                CanvasStyle.DrawLabel(args.Graphics, this._label, textRect, CanvasStyle.TextShadow(), args.Alpha, Element.LeftFormat, (Font)null);
+                CanvasStyle.DrawLabel(args.Graphics, this._label, textRect, CanvasStyle.TextShadow, args.Alpha, Element.LeftFormat, (Font)null);
                 float labelWidth = CanvasStyle.MeasureTextWidth(this._label) + 3f;
                 RectangleF valueRect = RectangleF.FromLTRB(textRect.X + labelWidth, textRect.Y, textRect.Right, textRect.Bottom);
                 CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), valueRect, textColor, args.Alpha, Element.RightFormat, (Font)null);
@@ -115,7 +115,7 @@ namespace CanvasControls
           GH_Canvas canvas,
           GH_CanvasMouseEvent e)
         {
-            if (!this._pressed || !DataEditorSettings.AutoSize)
+            if (!this._pressed || !DataEditorSettings.AutoSize())
                 return;
             float x = e.ControlLocation.X;
             if (!this._dragging)
@@ -136,7 +136,7 @@ namespace CanvasControls
                 this._dragModifiers = modifiers;
             }
             double step = this.GetStep(modifiers);
-            double pixelsPerStep = (this._isInteger ? 6.0 : 3.0) / Math.Max(0.01, DataEditorSettings.ScaleFactor);
+            double pixelsPerStep = (this._isInteger ? 6.0 : 3.0) / Math.Max(0.01, DataEditorSettings.ScaleFactor());
             double steps = Math.Round((x - this._dragStartX) / pixelsPerStep);
             double value = NumericSliderWidget.SnapToStep(this._dragStartValue + steps * step, step);
             if (value < this._minimum)
@@ -160,11 +160,11 @@ namespace CanvasControls
                 NumericSliderWidget.SetDragCursor(canvas, false);
                 this._binding.Owner.EndChange();
             }
-            else if (this.HasArrows() && e.CanvasLocation.X < this.GetBounds().X + 10f)
+            else if (this.HasArrows() && e.CanvasLocation.X < this.Bounds.X + 10f)
             {
                 this.StepValue(-1);
             }
-            else if (this.HasArrows() && e.CanvasLocation.X > this.GetBounds().Right - 10f)
+            else if (this.HasArrows() && e.CanvasLocation.X > this.Bounds.Right - 10f)
             {
                 this.StepValue(1);
             }
@@ -172,7 +172,7 @@ namespace CanvasControls
             {
                 double value = this._binding.Getter.Invoke();
                 string text = this._isInteger ? NumericSliderWidget.FormatNumber(value, true) : Math.Round(value, 12).ToString(StringTable.GetString229(), CultureInfo.CurrentCulture);
-                Element.ShowTextEditor(canvas, this.GetBounds(), text, new Action<string>(this.OnTextEntered));
+                Element.ShowTextEditor(canvas, this.Bounds, text, new Action<string>(this.OnTextEntered));
             }
             ((Control)canvas).Invalidate();
         }

@@ -137,7 +137,7 @@ namespace QuickParam.Patches
 
             catch (Exception exception)
             {
-                ErrorLog.Log(exception);
+                App.Dialogs.Logger.LogException(exception);
             }
         }
     }
@@ -171,7 +171,7 @@ namespace QuickParam.Patches
             if (
                 __result
                 || !ComponentLayout.Enabled
-                || !DataEditorSettings.ShowGrid
+                || !DataEditorSettings.ShowGrid()
                 || e.Button != System.Windows.Forms.MouseButtons.Left
             )
             {

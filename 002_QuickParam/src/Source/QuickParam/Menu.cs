@@ -19,7 +19,7 @@ namespace App.Geometry.Params
         {
             var root = Build();
             root.DropDownOpening += (s, e) => Repaint();
-            MenuInjector.Insert(editor, MenuInjector.Targets.Main, root);
+            App.Dialogs.MenuBuilder.InsertMenuItem(editor, App.Dialogs.MenuBuilder.MenuPosition.SlotThirty, root);
             AddToolbar(editor);
 
             DataEditorSettings.RemoveChangeHandler(Repaint);

@@ -56,11 +56,11 @@ namespace CanvasControls
 
             var elements = new Element[4];
             Element minimumSlider = new NumericSliderWidget(minimum, false, null, double.NegativeInfinity);
-            minimumSlider.SetIsGrouped(true);
+            minimumSlider.IsGrouped = true;
             elements[0] = minimumSlider;
             elements[1] = new TextLabel(StringTable.GetString357());
             Element maximumSlider = new NumericSliderWidget(maximum, false, null, double.NegativeInfinity);
-            maximumSlider.SetIsGrouped(true);
+            maximumSlider.IsGrouped = true;
             elements[2] = maximumSlider;
             elements[3] = new NumericSliderWidget(decimals, true, null, 0d);
             gripS = new HorizontalStack(elements);
@@ -81,14 +81,14 @@ namespace CanvasControls
         /// <summary>
         /// Evaluates an action while the value getters read from a detached slider.
         /// </summary>
-        T CanvasWidgetBase.Ignoring<T>(Func<T> action)
+        T CanvasWidgetBase.Read<T>(Func<T> action)
         {
             beingIgnored = true;
             try { return action.Invoke(); }
             finally { beingIgnored = false; }
         }
 
-        public bool HandlePoint(PointF location)
+        public bool ContainsPoint(PointF location)
         {
             if (gripSBounds.IsEmpty || Owner.Locked) { return false; }
 
@@ -101,8 +101,8 @@ namespace CanvasControls
 
         private bool ShouldRenderSliderValueControls =>
             layoutField != null && sliderBoundsField != null &&
-            DataEditorSettings.ShowHints && DataEditorSettings.ShowLabels && DataEditorSettings.ShowFooter &&
-            (!DataEditorSettings.UseLegacyLayout || Selected);
+            DataEditorSettings.ShowHints() && DataEditorSettings.ShowLabels() && DataEditorSettings.ShowFooter() &&
+            (!DataEditorSettings.UseLegacyLayout() || Selected);
 
         private static void SetDecimalPlaces(GH_SliderBase slider, int decimals)
         {
@@ -133,12 +133,12 @@ namespace CanvasControls
 
         bool CanvasWidgetBase.IsReadOnly => false;
 
-        void CanvasWidgetBase.BeginEdit()
+        void CanvasWidgetBase.BeginChange()
         {
             beingChanged = true;
         }
 
-        void CanvasWidgetBase.EndEdit()
+        void CanvasWidgetBase.EndChange()
         {
             beingChanged = false;
             ExpireLayout();
@@ -202,7 +202,7 @@ namespace CanvasControls
             if (ShouldRenderSliderValueControls == gripSBounds.IsEmpty && mouseDown == null)
             {
                 ExpireLayout();
-                CanvasCommands.Schedule(() => Instances.ActiveCanvas?.Invalidate());
+                App.Dialogs.IdleDispatcher.EnqueueOnIdle(() => Instances.ActiveCanvas?.Invalidate());
                 return;
             }
             if (gripSBounds.IsEmpty) { return; }

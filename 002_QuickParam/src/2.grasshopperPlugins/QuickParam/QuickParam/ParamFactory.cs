@@ -175,7 +175,7 @@ namespace App.Geometry.Params
 
         private static Element CreatePlane(Binding<Plane> binding)
         {
-            return CreatePlane(binding, DataEditorSettings.PlaneModeSetting == PlaneMode.OriginXY ? PlaneMode.OriginXY : default);
+            return CreatePlane(binding, DataEditorSettings.PlaneModeSetting() == PlaneMode.OriginXY ? PlaneMode.OriginXY : default);
         }
 
 
@@ -188,7 +188,7 @@ namespace App.Geometry.Params
 
         public static Element CreateArc(Binding<Line> binding, ParamWidget widget)
         {
-            switch (DataEditorSettings.LineModeSetting)
+            switch (DataEditorSettings.LineModeSetting())
             { 
                 case LineMode.StartDirection:
                     return new LabelledList().AddRow(StringTable.GetString223(), CreatePoints(binding.Map<Point3d>(line => line.From, (line, from) => new Line(from, from + line.Direction))))
@@ -221,7 +221,7 @@ namespace App.Geometry.Params
 
         public static Element CreateArc(Binding<Circle> binding, ParamWidget widget)
         {
-            switch (DataEditorSettings.CircleModeSetting)
+            switch (DataEditorSettings.CircleModeSetting())
             {
                 case CircleMode.CenterNormalRadius:
                     return new LabelledList().AddRow(StringTable.GetString228(), CreatePoints(binding.Map<Point3d>(circle => circle.Center, (circle, center) => { circle.Center = center; return circle; })))
@@ -244,7 +244,7 @@ namespace App.Geometry.Params
 
         public static Element CreateArc(Binding<Arc> binding, ParamWidget widget)
         {
-            switch (DataEditorSettings.ArcModeSetting)
+            switch (DataEditorSettings.ArcModeSetting())
             {
                 case ArcMode.StartEndDirection:
                     return new LabelledList().AddRow(StringTable.GetString223(), CreatePoints(binding.Map<Point3d>(arc => arc.StartPoint, (arc, start) => CreateOrDefault(new Arc(start, arc.TangentAt(arc.AngleDomain.T0), arc.EndPoint), arc))))
@@ -350,7 +350,7 @@ namespace App.Geometry.Params
         public static Element CreateArc(Binding<UVInterval> binding, ParamWidget widget)
         {
 
-            switch (DataEditorSettings.SecondaryDomainMode)
+            switch (DataEditorSettings.SecondaryDomainMode())
             {
                 case Domain2Mode.U0U1V0V1:
                     return new RowLayout(new Element[]

@@ -63,7 +63,7 @@ internal static class ComponentPlacer
         }
         catch (Exception ex)
         {
-            ErrorLog.Report(ex);
+            App.Dialogs.Logger.LogException(ex);
         }
     }
 }

@@ -29,7 +29,7 @@ internal static class MenuActivationHook
             }
             catch (Exception ex)
             {
-                ErrorLog.Report(ex);
+                App.Dialogs.Logger.LogException(ex);
             }
         }
     }

@@ -124,7 +124,7 @@ namespace App.Geometry.Params
         protected static float ClampWidth(float workingWidth) =>
             Math.Max(
                 MinimumSliderWidth,
-                Math.Min(Math.Max(MinimumSliderWidth, (float)DataEditorSettings.Spacing), workingWidth)
+                Math.Min(Math.Max(MinimumSliderWidth, (float)DataEditorSettings.Spacing()), workingWidth)
             );
 
         private static StringFormat Format(StringAlignment alignment) =>
