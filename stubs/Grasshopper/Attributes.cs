@@ -208,7 +208,8 @@ namespace Grasshopper.Kernel.Attributes
 
         protected override void Layout()
         {
-            Bounds = new RectangleF(Pivot.X, Pivot.Y, Math.Max(50, TextWidth(Owner.NickName) + 12), ParamHeight);
+            float width = Math.Max(50, TextWidth(Owner.NickName) + 12);
+            Bounds = new RectangleF(Pivot.X - width / 2, Pivot.Y - ParamHeight / 2, width, ParamHeight); // A floating parameter is centred on its pivot.
             m_iconBox = Rectangle.Round(Bounds);
         }
 

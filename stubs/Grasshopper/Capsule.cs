@@ -100,24 +100,24 @@ namespace Grasshopper.GUI.Canvas
     /// <summary>A rounded box with grips on its sides, and an optional text; drawn plainly.</summary>
     public class GH_Capsule : IDisposable
     {
-        private readonly RectangleF box;
+        private readonly RectangleF box, textBox;
         private readonly GH_Palette palette;
         private readonly string text;
         private readonly Font font;
         private readonly List<float> inputGrips = new List<float>(), outputGrips = new List<float>();
 
-        private GH_Capsule(RectangleF box, GH_Palette palette, string text = null, Font font = null)
+        private GH_Capsule(RectangleF box, GH_Palette palette, string text = null, Font font = null, RectangleF? textBox = null)
         {
-            this.box = box; this.palette = palette; this.text = text; this.font = font;
+            this.box = box; this.palette = palette; this.text = text; this.font = font; this.textBox = textBox ?? box;
             RenderEngine = new Engine(box);
         }
 
         public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette) => new GH_Capsule(box, palette);
         public static GH_Capsule CreateCapsule(RectangleF box, GH_Palette palette, int radius, int highlight) => new GH_Capsule(box, palette);
-        public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textBox, GH_Palette palette, string text) => new GH_Capsule(box, palette, text);
+        public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textBox, GH_Palette palette, string text) => new GH_Capsule(box, palette, text, null, textBox);
 
         public static GH_Capsule CreateTextCapsule(RectangleF box, RectangleF textBox, GH_Palette palette, string text, Font font, GH_Orientation orientation, int radius, int highlight) =>
-            new GH_Capsule(box, palette, text, font);
+            new GH_Capsule(box, palette, text, font, textBox);
 
         public Engine RenderEngine { get; }
 
@@ -140,7 +140,7 @@ namespace Grasshopper.GUI.Canvas
             foreach (var y in outputGrips) GH_Attributes<IGH_DocumentObject>.RenderGrip(graphics, new PointF(box.Right, y));
             if (text != null)
                 using (var brush = new SolidBrush(style.Text))
-                    graphics.DrawString(text, font ?? GH_FontServer.StandardAdjusted, brush, box, GH_TextRenderingConstants.CenterCenter);
+                    graphics.DrawString(text, font ?? GH_FontServer.StandardAdjusted, brush, textBox, GH_TextRenderingConstants.CenterCenter);
         }
 
         public void Dispose() { }
