@@ -336,6 +336,7 @@ namespace Grasshopper.GUI.Canvas
             if (e.Handled || document == null) return;
             if (ActiveInteraction != null) { RespondInteraction(ActiveInteraction.RespondToKeyDown(this, e)); return; }
             if (e.KeyCode == Keys.Delete) RemoveSelection("Delete");
+            else if (e.KeyData == (Keys.Control | Keys.X) && IsHandleCreated) BeginInvoke((Action)(() => RemoveSelection("Cut"))); // After the canvas's hooks.
             else if (e.KeyCode == Keys.Escape)
             {
                 PendingPlacement = null;

@@ -32,7 +32,10 @@ namespace Grasshopper.GUI
             var edit = new ToolStripMenuItem("&Edit") { Name = "mnuEdit" };
             edit.DropDownItems.Add(new ToolStripMenuItem("&Undo", null, (s, e) => Change(doc => doc.UndoServer.Undo())) { ShortcutKeys = Keys.Control | Keys.Z });
             edit.DropDownItems.Add(new ToolStripMenuItem("&Redo", null, (s, e) => Change(doc => doc.UndoServer.Redo())) { ShortcutKeys = Keys.Control | Keys.Y });
-            edit.DropDownItems.Add(new ToolStripMenuItem("Cu&t", null, (s, e) => Change(doc => canvas.RemoveSelection("Cut"))) { ShortcutKeys = Keys.Control | Keys.X, Name = "mnuCut" });
+            // Ctrl+X reaches the canvas as a key (see GH_Canvas.OnKeyDown) rather than as this item's shortcut, so that windows
+            // hooked on the canvas see it first; Mono's ToolStripItemCollection.Find does not search drop-downs, so a plug-in
+            // cannot find this item to take the shortcut away as it can in Grasshopper.
+            edit.DropDownItems.Add(new ToolStripMenuItem("Cu&t", null, (s, e) => Change(doc => canvas.RemoveSelection("Cut"))) { ShortcutKeyDisplayString = "Ctrl+X", Name = "mnuCut" });
             MainMenuStrip = new MenuStrip();
             MainMenuStrip.Items.AddRange(new ToolStripItem[] { file, edit });
             Controls.Add(MainMenuStrip);
