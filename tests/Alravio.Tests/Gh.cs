@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Grasshopper;
+using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
@@ -43,11 +45,43 @@ namespace Alravio.Tests
         public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); OnKeyUp(new KeyEventArgs(key)); }
     }
 
+    // Holds the modifier keys down, as the keyboard driver records them, until disposed.
+    internal sealed class Held : IDisposable
+    {
+        private static readonly byte[] States = KeyStates();
+        private readonly int[] keys;
+
+        public Held(params Keys[] held)
+        {
+            keys = held.Select(k => k == Keys.Shift ? 0x10 : k == Keys.Control ? 0x11 : 0x12).ToArray();
+            foreach (int k in keys) States[k] = 0x80;
+        }
+
+        public void Dispose() { foreach (int k in keys) States[k] = 0; }
+
+        private static byte[] KeyStates()
+        {
+            const BindingFlags any = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+            var driver = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", any).GetValue(null);
+            var field = driver.GetType().GetField("Keyboard", any);
+            var keyboard = field.GetValue(field.IsStatic ? null : driver);
+            return (byte[])keyboard.GetType().GetField("key_state_table", any).GetValue(keyboard);
+        }
+    }
+
     // Builds documents the way a user does: components emitted by the component server after the plug-in
     // is loaded like a .gha, fed from sliders and panels, solved by the document.
     internal static class Gh
     {
-        static Gh() => Instances.ComponentServer.LoadAssembly(typeof(NoiseComponent).Assembly.Location);
+        static Gh()
+        {
+            Instances.ComponentServer.LoadAssembly(typeof(NoiseComponent).Assembly.Location);
+            Canvas = new UserCanvas(new GH_Document()) { Size = new Size(1200, 900) };
+            Instances.OnCanvasCreated(Canvas);
+        }
+
+        // The editor's canvas, hooked by the plug-in's starts when it was created (WireFlow hooks the first canvas only).
+        public static readonly UserCanvas Canvas;
 
         public static T Add<T>(GH_Document doc, Guid id) where T : IGH_DocumentObject
         {
@@ -100,6 +134,33 @@ namespace Alravio.Tests
             var menu = new ToolStripDropDownMenu();
             obj.AppendMenuItems(menu);
             return menu.Items.OfType<ToolStripMenuItem>().ToList();
+        }
+
+        // Types into a menu text box and presses Enter, as a user does.
+        public static void Type(ToolStripItem box, string text)
+        {
+            box.Text = text;
+            typeof(ToolStripItem).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { Keys.Enter });
+        }
+
+        public static ToolStripItem NameBox(IGH_Param p)
+        {
+            var menu = new ToolStripDropDownMenu();
+            p.AppendMenuItems(menu);
+            return menu.Items.OfType<GH_MenuTextBox>().First();
+        }
+
+        // Clicks an item nested in menus, each level found by the start of its text.
+        public static void Pick(IGH_DocumentObject obj, params string[] path)
+        {
+            IEnumerable<ToolStripMenuItem> items = Menu(obj);
+            ToolStripMenuItem item = null;
+            foreach (var text in path)
+            {
+                item = items.Single(i => i.Text.StartsWith(text, StringComparison.Ordinal));
+                items = item.DropDownItems.OfType<ToolStripMenuItem>();
+            }
+            item.PerformClick();
         }
 
         public static void Point(double x, double y, double z, Point3d actual, int precision = 9)

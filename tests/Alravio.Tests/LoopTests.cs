@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Grasshopper.GUI;
@@ -37,33 +36,6 @@ namespace Alravio.Tests
         }
 
         private static string[] Items(IZoneComponent c) => c.Items.Select(i => i.Name + ":" + i.Kind).ToArray();
-
-        // Types into a menu text box and presses Enter, as a user does.
-        private static void Type(ToolStripItem box, string text)
-        {
-            box.Text = text;
-            typeof(ToolStripItem).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { Keys.Enter });
-        }
-
-        private static ToolStripItem NameBox(IGH_Param p)
-        {
-            var menu = new ToolStripDropDownMenu();
-            p.AppendMenuItems(menu);
-            return menu.Items.OfType<GH_MenuTextBox>().First();
-        }
-
-        // Clicks an item nested in menus, each level found by the start of its text.
-        private static void Pick(IGH_DocumentObject obj, params string[] path)
-        {
-            IEnumerable<ToolStripMenuItem> items = Menu(obj);
-            ToolStripMenuItem item = null;
-            foreach (var text in path)
-            {
-                item = items.Single(i => i.Text.StartsWith(text, StringComparison.Ordinal));
-                items = item.DropDownItems.OfType<ToolStripMenuItem>();
-            }
-            item.PerformClick();
-        }
 
         [Fact]
         public void ZoneAnalyzer_ChainGivesMembersAndBorderAndANestedZoneItsParentDepthAndChildren()

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using App.Data;
 using Grasshopper;
@@ -20,41 +18,6 @@ namespace Alravio.Tests
     // them on the canvas; the modifier keys are held as the keyboard driver records them.
     public class WireFlowTests
     {
-        // The canvas the plug-in hooked when it was created (it hooks the first canvas only).
-        private static readonly UserCanvas Canvas = Hooked();
-
-        private static UserCanvas Hooked()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(Gh).TypeHandle);
-            var canvas = new UserCanvas(new GH_Document()) { Size = new Size(1200, 900) };
-            Instances.OnCanvasCreated(canvas);
-            return canvas;
-        }
-
-        // Holds the modifier keys down until disposed.
-        private sealed class Held : IDisposable
-        {
-            private static readonly byte[] States = KeyStates();
-            private readonly int[] keys;
-
-            public Held(params Keys[] held)
-            {
-                keys = held.Select(k => k == Keys.Shift ? 0x10 : k == Keys.Control ? 0x11 : 0x12).ToArray();
-                foreach (int k in keys) States[k] = 0x80;
-            }
-
-            public void Dispose() { foreach (int k in keys) States[k] = 0; }
-
-            private static byte[] KeyStates()
-            {
-                const BindingFlags any = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-                var driver = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", any).GetValue(null);
-                var field = driver.GetType().GetField("Keyboard", any);
-                var keyboard = field.GetValue(field.IsStatic ? null : driver);
-                return (byte[])keyboard.GetType().GetField("key_state_table", any).GetValue(keyboard);
-            }
-        }
-
         // Three sliders down the left (1, 2, 3), panels on the right; laid out as the canvas paints them.
         private static (GH_Document Doc, GH_NumberSlider[] S) Sheet()
         {
