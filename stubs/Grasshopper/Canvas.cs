@@ -100,6 +100,12 @@ namespace Grasshopper.GUI.Canvas
 
     public delegate void GH_CanvasPaintEventHandler(GH_Canvas sender);
 
+    /// <summary>The editor's colours.</summary>
+    public static class GH_Skin
+    {
+        public static Color canvas_back = Color.FromArgb(212, 208, 200);
+    }
+
     public class GH_CanvasDocumentChangedEventArgs : EventArgs
     {
         internal GH_CanvasDocumentChangedEventArgs(GH_Document newDocument) { NewDocument = newDocument; }
@@ -121,7 +127,7 @@ namespace Grasshopper.GUI.Canvas
         {
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.Selectable, true);
             Viewport = new GH_Viewport(this);
-            BackColor = Color.FromArgb(212, 208, 200);
+            BackColor = GH_Skin.canvas_back;
         }
 
         public event GH_CanvasDocumentChangedEventHandler DocumentChanged;

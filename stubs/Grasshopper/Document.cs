@@ -214,7 +214,37 @@ namespace Grasshopper.Kernel
             }
         }
 
-        public bool Write(GH_IWriter writer)
+        /// <summary>Gives every object and every parameter of a component a new instance id; wires stay, as they join objects, not ids.</summary>
+        public void MutateAllIds()
+        {
+            foreach (var obj in objects.Concat(objects.SelectMany(ParamsOf)).Distinct().OfType<GH_DocumentObject>().ToList())
+                obj.NewInstanceGuid(Guid.NewGuid());
+        }
+
+        /// <summary>Moves every object (or only the selected ones) by the offset.</summary>
+        public void TranslateObjects(Size offset, bool selectedOnly)
+        {
+            foreach (var obj in objects.Where(o => !selectedOnly || o.Attributes.Selected))
+            {
+                obj.Attributes.Pivot = new PointF(obj.Attributes.Pivot.X + offset.Width, obj.Attributes.Pivot.Y + offset.Height);
+                obj.Attributes.ExpireLayout();
+            }
+        }
+
+        /// <summary>Moves the objects of the other document, wires and all, into this one; the other document is left empty.</summary>
+        public void MergeDocument(GH_Document other)
+        {
+            if (other == null || other == this) return;
+            var moved = other.objects.ToList();
+            other.objects.Clear();
+            foreach (var obj in moved) ((GH_DocumentObject)obj).m_document = null;
+            foreach (var obj in moved) AddObject(obj, false);
+        }
+
+        public bool Write(GH_IWriter writer) => Write(writer, objects);
+
+        /// <summary>Writes the given objects only, as a document of their own (wires to other objects are kept as ids and dropped on reading).</summary>
+        public bool Write(GH_IWriter writer, IList<IGH_DocumentObject> objects)
         {
             var table = writer.CreateChunk("ValueTable");
             table.SetInt32("Count", ValueTable.Values.Count);

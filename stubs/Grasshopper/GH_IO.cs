@@ -221,7 +221,7 @@ namespace GH_IO.Serialization
             return root;
         }
 
-        public GH_IReader GetRootNode => root;
+        public GH_Chunk GetRootNode => root;
 
         public string Serialize_Xml() => new XDocument(new XDeclaration("1.0", "utf-8", null), new XElement("Archive", root.ToXml())).ToString();
 

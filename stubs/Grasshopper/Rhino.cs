@@ -19,6 +19,14 @@ namespace Rhino
 
         public static event EventHandler EscapeKeyPressed;
 
+        /// <summary>Runs the method on the window's thread: at once when called there, else when the host is next idle.</summary>
+        public static void InvokeOnUiThread(Delegate method, params object[] args)
+        {
+            var window = System.Windows.Forms.Application.OpenForms.Count > 0 ? System.Windows.Forms.Application.OpenForms[0] : null;
+            if (window != null && window.InvokeRequired) window.BeginInvoke(method, args);
+            else method.DynamicInvoke(args);
+        }
+
         /// <summary>There are no Rhino commands in this stand-in: the script is written to the command line and nothing runs.</summary>
         public static bool RunScript(string script, bool echo)
         {

@@ -62,8 +62,12 @@ namespace Grasshopper.Kernel
         }
     }
 
+    /// <summary>What kind of object a proxy makes; in this stand-in, a compiled object or one kept off the ribbon.</summary>
+    public enum GH_ObjectType { CompiledObject, Hidden }
+
     public interface IGH_ObjectProxy
     {
+        GH_ObjectType Kind { get; }
         Guid Guid { get; }
         IGH_InstanceDescription Desc { get; }
         GH_Exposure Exposure { get; }
@@ -81,6 +85,7 @@ namespace Grasshopper.Kernel
         public Guid Guid => sample.ComponentGuid;
         public IGH_InstanceDescription Desc => sample;
         public GH_Exposure Exposure => sample.Exposure;
+        public GH_ObjectType Kind => sample.Exposure == GH_Exposure.hidden ? GH_ObjectType.Hidden : GH_ObjectType.CompiledObject;
         public Bitmap Icon => sample.Icon_24x24;
         public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(sample.GetType());
     }

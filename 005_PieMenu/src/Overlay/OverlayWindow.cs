@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -323,7 +325,7 @@ internal sealed class OverlayWindow : IDisposable
         }
         catch (Exception exception)
         {
-            global::App.Core.ErrorLogger.Exception(exception);
+            global::App.Dialogs.Logger.LogException(exception);
         }
 
         return DefWindowProc(windowHandle, message, wParam, lParam);

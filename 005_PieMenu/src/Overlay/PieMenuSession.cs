@@ -745,7 +745,7 @@ namespace Overlay
             }
             catch (System.Exception e)
             {
-                ErrorLogger.Log(e);
+                App.Dialogs.Logger.LogException(e);
             }
         }
 

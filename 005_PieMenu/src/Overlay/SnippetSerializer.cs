@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using App.Core;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
 
@@ -92,7 +93,7 @@ namespace Overlay
             }
             catch (Exception e)
             {
-                ErrorLogger.Log(
+                App.Dialogs.Logger.LogMessage(
                     ResourceStrings.Strings.SnippetLoadFailed()
                         + e.Message
                 );

@@ -13,7 +13,7 @@ namespace PieMenu.Model
   public sealed class PieGroup
   {
     [DataMember(Name = "slot", Order = 0)]
-    private string SlotName { get => Slot.ToString(); set => Slot = PieDirections.TryParse(value, out var d) ? d : PieDirection.N; }
+    private string SlotName { get => Slot.ToString(); set => Slot = PieDirections.TryParse(value, out var d) ? d : default; }
 
     [DataMember(Name = "title", Order = 1, EmitDefaultValue = false)]
     public string Title { get; set; }

@@ -30,12 +30,8 @@ namespace App.Core
                     pie.Groups = new List<PieGroup>();
                 }
 
-                // A slot that is not defined cannot be drawn, and two groups on one slot
-                // would overdraw each other and leave one unreachable.
+                // A slot that is not defined cannot be drawn.
                 pie.Groups.RemoveAll(group => group == null || !PieDirections.IsDefined(group.Slot));
-
-                var occupied = new HashSet<PieDirection>();
-                pie.Groups.RemoveAll(group => !occupied.Add(group.Slot));
 
                 foreach (PieGroup group in pie.Groups)
                 {
@@ -66,6 +62,12 @@ namespace App.Core
 
                     group.Rows.RemoveAll(row => row == null || row.Count == 0);
                 }
+
+                // A group without rows has nothing to draw but would still hold its sector,
+                // and two groups on one slot would overdraw each other and leave one unreachable.
+                pie.Groups.RemoveAll(group => group.Rows.Count == 0);
+                var occupied = new HashSet<PieDirection>();
+                pie.Groups.RemoveAll(group => !occupied.Add(group.Slot));
             }
         }
 
@@ -116,7 +118,7 @@ namespace App.Core
                     else
                     {
                         foreach (ComponentRef reference in button.Components
-                            .Where(reference => ButtonIconSource.Resolve(reference) is null))
+                            .Where(reference => ButtonIconLoader.FindProxy(reference) is null))
                         {
                             warnings.Add(ResourceStrings.Strings.ButtonWarningStart() + DisplayLabel(button)
                                 + ResourceStrings.Strings.ButtonWarningInPie() + pie.Name

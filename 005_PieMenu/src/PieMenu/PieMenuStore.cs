@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using PieMenu.Model;
 using Rhino;
@@ -59,7 +60,7 @@ namespace App.Core
                 }
                 catch (Exception exception)
                 {
-                    ErrorLogger.Log(exception);
+                    App.Dialogs.Logger.LogException(exception);
                 }
 
                 return empty;
@@ -118,8 +119,9 @@ namespace App.Core
                     writer.Flush();
                 }
 
-                return Encoding.UTF8.GetString(output.ToArray())
-                    .Replace("\":", "\": ");
+                // One space after each key; a colon inside a string value is left alone.
+                return Regex.Replace(Encoding.UTF8.GetString(output.ToArray()),
+                    "^(\\s*\"(?:[^\"\\\\]|\\\\.)*\"):[ ]*", "$1: ", RegexOptions.Multiline);
             }
         }
 
@@ -195,7 +197,7 @@ namespace App.Core
             }
             catch (Exception exception)
             {
-                ErrorLogger.Log("Could not watch " + this.GetFilePath() + ": " + exception.Message);
+                App.Dialogs.Logger.LogMessage("Could not watch " + this.GetFilePath() + ": " + exception.Message);
                 this.watcher = null;
             }
         }
@@ -250,18 +252,18 @@ namespace App.Core
             string error;
             if (!TryDeserialize(json, out parsed, out error))
             {
-                ErrorLogger.Log("Reload ignored: " + error);
+                App.Dialogs.Logger.LogMessage("Reload ignored: " + error);
                 return;
             }
 
             knownJson = json;
-            ErrorLogger.Log("Reloaded after a file change.");
+            App.Dialogs.Logger.LogMessage("Reloaded after a file change.");
             this.menusChanged(parsed);
         }
 
         private PieLibrary LoadFallback(string error)
         {
-            ErrorLogger.Log(this.GetFilePath() + " is invalid: " + error);
+            App.Dialogs.Logger.LogMessage(this.GetFilePath() + " is invalid: " + error);
             return PieLibraryLoader.LoadDefaultLibrary();
         }
 

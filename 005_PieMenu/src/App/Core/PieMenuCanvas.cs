@@ -16,7 +16,7 @@ internal sealed class PieMenuCanvas : Control
     private PieDirection? _selectedDirection;
     private PieButton? _selectedButton;
     private PieLayout? _layout;
-    private PieTextContext? _textContext;
+    private IconLoader? _textContext;
     private PieArrangement _arrangement;
     private Point? _dragStart;
     private PieGroup? _dragGroup;
@@ -135,10 +135,10 @@ internal sealed class PieMenuCanvas : Control
                 Height
             );
             var center = new PointF(Width / 2.0f, Height / 2.0f);
-            var scale = LayoutMetrics.A();
+            var scale = App.Dialogs.Layout.DpiScale();
             using var graphics = CreateGraphics();
-            PieTextContext.A(graphics);
-            var textContext = new PieTextContext(scale);
+            IconLoader.PrepareGraphics(graphics);
+            var textContext = new IconLoader(scale);
             var layout = CreateLayout(
                 display,
                 center,
@@ -155,7 +155,7 @@ internal sealed class PieMenuCanvas : Control
             if (fit < 1.0f)
             {
                 textContext.Dispose();
-                textContext = new PieTextContext(scale * fit);
+                textContext = new IconLoader(scale * fit);
                 layout = CreateLayout(
                     display,
                     center,
@@ -179,7 +179,7 @@ internal sealed class PieMenuCanvas : Control
         }
         catch (Exception e)
         {
-            ErrorReporter.A(e);
+            App.Dialogs.Logger.LogException(e);
         }
         Invalidate();
     }
@@ -188,22 +188,22 @@ internal sealed class PieMenuCanvas : Control
         PieDefinition definition,
         PointF center,
         RectangleF bounds,
-        PieTextContext textContext,
+        IconLoader textContext,
         Graphics graphics
     ) =>
         PieLayout.Create(
             definition,
             center,
             bounds,
-            textContext.A(),
-            (string text) => textContext.A(graphics, text),
+            textContext.Scale(),
+            (string text) => textContext.MeasureText(graphics, text),
             _arrangement
         );
 
     private bool IsButtonActive(PieButton button) =>
         !this._placeholders.ContainsKey(button) && button.HasAction && button.Components.All(
             (ComponentRef component) =>
-                ButtonIconSource.A(component) is { }
+                ButtonIconLoader.FindProxy(component) is { }
         );
 
     protected override void OnPaint(
@@ -215,22 +215,22 @@ internal sealed class PieMenuCanvas : Control
         PieInteraction interaction;
         if (_layout is null || _textContext is null)
         {
-            using var brush = new SolidBrush(Palette.B);
+            using var brush = new SolidBrush(App.Dialogs.Palette.TextMuted);
             graphics.DrawString(
                 _definition is null ? ResourceStrings.Strings.De() : ResourceStrings.Strings.c(),
-                LayoutMetrics.B(),
+                App.Dialogs.Layout.BodyFont(),
                 brush,
-                LayoutMetrics.A(12),
-                LayoutMetrics.A(12)
+                App.Dialogs.Layout.Scale(12),
+                App.Dialogs.Layout.Scale(12)
             );
             return;
         }
-        PieTextContext.A(graphics);
+        IconLoader.PrepareGraphics(graphics);
         interaction = new PieInteraction(
             _layout,
             _definition!.Name,
             (PieButton button) => IsButtonActive(button),
-            (PieButton button) => ButtonIconSource.A(button)
+            (PieButton button) => ButtonIconLoader.LoadIcons(button)
         );
         interaction.SetHoveredSlice(
             _selectedDirection.HasValue
@@ -244,7 +244,7 @@ internal sealed class PieMenuCanvas : Control
                     (PieLayout.PieCell cell) => IsSelectedCell(cell)
                 )
         );
-        _textContext.A(graphics, interaction);
+        _textContext.Draw(graphics, interaction);
         if (!_isDragging)
         {
             return;
@@ -255,15 +255,15 @@ internal sealed class PieMenuCanvas : Control
                 graphics,
                 _dropRect,
                 _dropOnArea,
-                LayoutMetrics.A()
+                App.Dialogs.Layout.DpiScale()
             );
         }
         PieMenuPainter.DrawLabel(
             graphics,
             _dragLabel,
-            LayoutMetrics.B(),
+            App.Dialogs.Layout.BodyFont(),
             _dragPoint,
-            LayoutMetrics.A()
+            App.Dialogs.Layout.DpiScale()
         );
     }
 
@@ -707,7 +707,7 @@ internal static class PieMenuPainter
         using var background = new SolidBrush(
             Color.FromArgb(
                 220,
-                Palette.E
+                App.Dialogs.Palette.Foreground
             )
         );
         graphics.FillRectangle(

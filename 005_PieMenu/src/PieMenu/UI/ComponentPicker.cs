@@ -17,7 +17,7 @@ namespace App.Core
   {
     private const int MaxResults = 400;
 
-    private readonly SearchBox search = new SearchBox(LayoutMetrics.Px(200)) { Dock = DockStyle.Top };
+    private readonly App.Dialogs.TextBoxPanel search = new App.Dialogs.TextBoxPanel(App.Dialogs.Layout.Scale(200)) { Dock = DockStyle.Top };
     private readonly ListView results = new ListView
     {
       View = View.Details,
@@ -44,25 +44,25 @@ namespace App.Core
       ShowInTaskbar = false;
       MinimizeBox = false;
       AutoScaleMode = AutoScaleMode.None;
-      BackColor = Palette.Surface;
-      ForeColor = Palette.Text;
-      Font = LayoutMetrics.Body();
-      ClientSize = new Size(LayoutMetrics.Px(560), LayoutMetrics.Px(560));
-      MinimumSize = new Size(LayoutMetrics.Px(380), LayoutMetrics.Px(320));
+      BackColor = App.Dialogs.Palette.Surface;
+      ForeColor = App.Dialogs.Palette.Foreground;
+      Font = App.Dialogs.Layout.BodyFont();
+      ClientSize = new Size(App.Dialogs.Layout.Scale(560), App.Dialogs.Layout.Scale(560));
+      MinimumSize = new Size(App.Dialogs.Layout.Scale(380), App.Dialogs.Layout.Scale(320));
 
       all = ButtonIconLoader.AllProxies();
-      icons.ImageSize = new Size(LayoutMetrics.Px(20), LayoutMetrics.Px(20));
+      icons.ImageSize = new Size(App.Dialogs.Layout.Scale(20), App.Dialogs.Layout.Scale(20));
       results.SmallImageList = icons;
-      results.Columns.Add("Component", LayoutMetrics.Px(250));
-      results.Columns.Add("Category", LayoutMetrics.Px(120));
-      results.Columns.Add("SubCategory", LayoutMetrics.Px(140));
+      results.Columns.Add("Component", App.Dialogs.Layout.Scale(250));
+      results.Columns.Add("Category", App.Dialogs.Layout.Scale(120));
+      results.Columns.Add("SubCategory", App.Dialogs.Layout.Scale(140));
 
-      search.Field.TextChanged += (s, e) => FillResults();
-      search.Field.KeyDown += Search_KeyDown;
+      search.Input.TextChanged += (s, e) => FillResults();
+      search.Input.KeyDown += Search_KeyDown;
       results.DoubleClick += (s, e) => Confirm();
 
-      var useButton = new ActionButton("Use", ActionButton.Icons.Accent) { DialogResult = DialogResult.None };
-      var cancelButton = new ActionButton("Cancel", ActionButton.Icons.Panel) { DialogResult = DialogResult.Cancel, Margin = new Padding(0) };
+      var useButton = new App.Dialogs.StyledButton("Use", App.Dialogs.StyledButton.ButtonVariant.Primary) { DialogResult = DialogResult.None };
+      var cancelButton = new App.Dialogs.StyledButton("Cancel", App.Dialogs.StyledButton.ButtonVariant.Secondary) { DialogResult = DialogResult.Cancel, Margin = new Padding(0) };
       useButton.Click += (s, e) => Confirm();
       AcceptButton = useButton;
       CancelButton = cancelButton;
@@ -72,8 +72,8 @@ namespace App.Core
         Text = "Ctrl+click to add several. Buttons run them left to right, each fed by the previous one.",
         AutoSize = false,
         Dock = DockStyle.Top,
-        Height = LayoutMetrics.Px(26),
-        ForeColor = Palette.TextMuted,
+        Height = App.Dialogs.Layout.Scale(26),
+        ForeColor = App.Dialogs.Palette.TextMuted,
         TextAlign = ContentAlignment.MiddleLeft
       };
 
@@ -81,21 +81,21 @@ namespace App.Core
       {
         Dock = DockStyle.Bottom,
         FlowDirection = FlowDirection.RightToLeft,
-        Height = LayoutMetrics.Px(48),
-        Padding = LayoutMetrics.Px(10, 8, 12, 8),
-        BackColor = Palette.Bar
+        Height = App.Dialogs.Layout.Scale(48),
+        Padding = App.Dialogs.Layout.MakePadding(10, 8, 12, 8),
+        BackColor = App.Dialogs.Palette.Border
       };
       footer.Controls.Add(cancelButton);
       footer.Controls.Add(useButton);
 
-      var body = new Panel { Dock = DockStyle.Fill, Padding = LayoutMetrics.Px(12, 12, 12, 8) };
+      var body = new Panel { Dock = DockStyle.Fill, Padding = App.Dialogs.Layout.MakePadding(12, 12, 12, 8) };
       body.Controls.Add(results);
       body.Controls.Add(hint);
       body.Controls.Add(search);
 
       Controls.Add(body);
       Controls.Add(footer);
-      Shown += (s, e) => search.Field.Focus();
+      Shown += (s, e) => search.Input.Focus();
 
       FillResults();
     }
@@ -124,7 +124,7 @@ namespace App.Core
 
     private void FillResults()
     {
-      var needle = (search.Field.Text ?? "").Trim();
+      var needle = (search.Input.Text ?? "").Trim();
       var words = needle.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
       IEnumerable<IGH_ObjectProxy> found = all;

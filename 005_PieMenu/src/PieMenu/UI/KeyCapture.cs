@@ -18,7 +18,7 @@ namespace App.Core
         AutoSize = false,
         TextAlign = ContentAlignment.MiddleCenter,
         Font = LayoutMetrics.Mono(),
-        ForeColor = Palette.Text
+        ForeColor = App.Dialogs.Palette.Foreground
       };
 
       Text = "Keyboard shortcut";
@@ -27,33 +27,33 @@ namespace App.Core
       ShowInTaskbar = false;
       StartPosition = FormStartPosition.CenterParent;
       AutoScaleMode = AutoScaleMode.None;
-      BackColor = Palette.Surface;
-      ForeColor = Palette.Text;
-      Font = LayoutMetrics.Body();
-      ClientSize = new Size(LayoutMetrics.Px(380), LayoutMetrics.Px(170));
+      BackColor = App.Dialogs.Palette.Surface;
+      ForeColor = App.Dialogs.Palette.Foreground;
+      Font = App.Dialogs.Layout.BodyFont();
+      ClientSize = new Size(App.Dialogs.Layout.Scale(380), App.Dialogs.Layout.Scale(170));
 
       var prompt = new Label
       {
         Text = title + ": press the shortcut to toggle this pie.",
         AutoSize = false,
         Dock = DockStyle.Top,
-        Height = LayoutMetrics.Px(58),
-        Padding = LayoutMetrics.Px(16, 14, 16, 0),
-        ForeColor = Palette.TextSoft
+        Height = App.Dialogs.Layout.Scale(58),
+        Padding = App.Dialogs.Layout.MakePadding(16, 14, 16, 0),
+        ForeColor = App.Dialogs.Palette.TextDark
       };
 
       preview.Dock = DockStyle.Fill;
       preview.Text = "…";
 
-      var cancelButton = new ActionButton("Cancel", ActionButton.Icons.Panel) { DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right };
+      var cancelButton = new App.Dialogs.StyledButton("Cancel", App.Dialogs.StyledButton.ButtonVariant.Secondary) { DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right };
 
       var footer = new FlowLayoutPanel
       {
         Dock = DockStyle.Bottom,
         FlowDirection = FlowDirection.RightToLeft,
-        Height = LayoutMetrics.Px(46),
-        Padding = LayoutMetrics.Px(10, 8, 10, 8),
-        BackColor = Palette.Bar
+        Height = App.Dialogs.Layout.Scale(46),
+        Padding = App.Dialogs.Layout.MakePadding(10, 8, 10, 8),
+        BackColor = App.Dialogs.Palette.Border
       };
       footer.Controls.Add(cancelButton);
 

@@ -8,7 +8,7 @@ namespace App.Core
   /// </summary>
   internal sealed class InputPromptForm : Form
   {
-    private readonly SearchBox field = new SearchBox(LayoutMetrics.Px(330));
+    private readonly App.Dialogs.TextBoxPanel field = new App.Dialogs.TextBoxPanel(App.Dialogs.Layout.Scale(330));
 
     private InputPromptForm(string title, string text, string initial)
     {
@@ -18,25 +18,25 @@ namespace App.Core
       ShowInTaskbar = false;
       StartPosition = FormStartPosition.CenterParent;
       AutoScaleMode = AutoScaleMode.None;
-      BackColor = Palette.Surface;
-      ForeColor = Palette.Text;
-      Font = LayoutMetrics.Body();
+      BackColor = App.Dialogs.Palette.Surface;
+      ForeColor = App.Dialogs.Palette.Foreground;
+      Font = App.Dialogs.Layout.BodyFont();
 
-      var ok = new ActionButton("OK", ActionButton.Icons.Accent) { DialogResult = DialogResult.OK };
-      var cancel = new ActionButton("Cancel", ActionButton.Icons.Panel) { DialogResult = DialogResult.Cancel, Margin = new Padding(0) };
+      var ok = new App.Dialogs.StyledButton("OK", App.Dialogs.StyledButton.ButtonVariant.Primary) { DialogResult = DialogResult.OK };
+      var cancel = new App.Dialogs.StyledButton("Cancel", App.Dialogs.StyledButton.ButtonVariant.Secondary) { DialogResult = DialogResult.Cancel, Margin = new Padding(0) };
       AcceptButton = ok;
       CancelButton = cancel;
 
-      field.Field.Text = initial;
+      field.Input.Text = initial;
 
       var card = new FlowLayoutPanel
       {
         FlowDirection = FlowDirection.TopDown,
         AutoSize = true,
         WrapContents = false,
-        Padding = LayoutMetrics.Px(18, 16, 18, 12)
+        Padding = App.Dialogs.Layout.MakePadding(18, 16, 18, 12)
       };
-      card.Controls.Add(new Label { Text = text, AutoSize = true, MaximumSize = new Size(LayoutMetrics.Px(330), 0), ForeColor = Palette.TextSoft, Margin = LayoutMetrics.Px(0, 0, 0, 8) });
+      card.Controls.Add(new Label { Text = text, AutoSize = true, MaximumSize = new Size(App.Dialogs.Layout.Scale(330), 0), ForeColor = App.Dialogs.Palette.TextDark, Margin = App.Dialogs.Layout.MakePadding(0, 0, 0, 8) });
       card.Controls.Add(field);
 
       var buttons = new FlowLayoutPanel
@@ -44,8 +44,8 @@ namespace App.Core
         FlowDirection = FlowDirection.RightToLeft,
         AutoSize = true,
         WrapContents = false,
-        Width = LayoutMetrics.Px(330),
-        Margin = LayoutMetrics.Px(0, 14, 0, 0)
+        Width = App.Dialogs.Layout.Scale(330),
+        Margin = App.Dialogs.Layout.MakePadding(0, 14, 0, 0)
       };
       buttons.Controls.Add(cancel);
       buttons.Controls.Add(ok);
@@ -56,8 +56,8 @@ namespace App.Core
 
       Shown += (s, e) =>
       {
-        field.Field.Focus();
-        field.Field.SelectAll();
+        field.Input.Focus();
+        field.Input.SelectAll();
       };
     }
 
@@ -65,7 +65,7 @@ namespace App.Core
     {
       using (var form = new InputPromptForm(title, text, initial))
       {
-        return form.ShowDialog(owner) == DialogResult.OK ? form.field.Field.Text.Trim() : null;
+        return form.ShowDialog(owner) == DialogResult.OK ? form.field.Input.Text.Trim() : null;
       }
     }
   }

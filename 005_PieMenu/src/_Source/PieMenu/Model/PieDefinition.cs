@@ -35,7 +35,7 @@ namespace PieMenu.Model
         {
             get
             {
-                return Layout == PieArrangement.Automatic
+                return Layout == PieArrangement.Auto
                     ? null
                     : Layout.ToString().ToLowerInvariant();
             }
@@ -44,7 +44,7 @@ namespace PieMenu.Model
                 PieArrangement parsed;
                 Layout = Enum.TryParse(value ?? string.Empty, ignoreCase: true, out parsed)
                     ? parsed
-                    : PieArrangement.Automatic;
+                    : PieArrangement.Auto;
             }
         }
 
@@ -85,7 +85,7 @@ namespace PieMenu.Model
         {
             get
             {
-                if (Layout != PieArrangement.Automatic)
+                if (Layout != PieArrangement.Auto)
                 {
                     return Layout;
                 }

@@ -21,25 +21,25 @@ namespace App.Core
         private ButtonEntry currentEntry;
         private bool updating;
 
-        private readonly CheckBox enabledCheckBox = new CheckBox { Text = ResourceStrings.Strings.EnabledCheckBox(), AutoSize = true, Margin = LayoutMetrics.Spacing(0, 0, 0, 6) };
+        private readonly CheckBox enabledCheckBox = new CheckBox { Text = ResourceStrings.Strings.EnabledCheckBox(), AutoSize = true, Margin = App.Dialogs.Layout.MakePadding(0, 0, 0, 6) };
         private readonly ListView pieList = CreateList(true);
-        private readonly TextBox nameBox = new TextBox { Width = LayoutMetrics.Scale(180) };
-        private readonly Label chordLabel = new Label { AutoSize = false, Width = LayoutMetrics.Scale(120), TextAlign = ContentAlignment.MiddleLeft, Font = LayoutMetrics.StrongFont() };
-        private readonly ComboBox layoutCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = LayoutMetrics.Scale(150) };
+        private readonly TextBox nameBox = new TextBox { Width = App.Dialogs.Layout.Scale(180) };
+        private readonly Label chordLabel = new Label { AutoSize = false, Width = App.Dialogs.Layout.Scale(120), TextAlign = ContentAlignment.MiddleLeft, Font = LayoutMetrics.StrongFont() };
+        private readonly ComboBox layoutCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = App.Dialogs.Layout.Scale(150) };
         private readonly PieMenuCanvas canvas = new PieMenuCanvas { Dock = DockStyle.Fill };
-        private readonly Label groupHeading = new Label { AutoSize = true, Font = LayoutMetrics.StrongFont(), Margin = LayoutMetrics.Spacing(0, 2, 0, 6) };
+        private readonly Label groupHeading = new Label { AutoSize = true, Font = LayoutMetrics.StrongFont(), Margin = App.Dialogs.Layout.MakePadding(0, 2, 0, 6) };
         private readonly TextBox titleBox = new TextBox { Dock = DockStyle.Fill };
         private readonly ComboBox iconCombo = new ComboBox { Dock = DockStyle.Fill };
-        private readonly Label glyphLabel = new Label { AutoSize = false, Width = LayoutMetrics.Scale(26), TextAlign = ContentAlignment.MiddleCenter };
+        private readonly Label glyphLabel = new Label { AutoSize = false, Width = App.Dialogs.Layout.Scale(26), TextAlign = ContentAlignment.MiddleCenter };
         private readonly ComboBox slotCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill };
         private readonly List<ButtonEntry> entries = new List<ButtonEntry>();
         private readonly ListView buttonList = CreateList(false);
         private readonly TextBox labelBox = new TextBox { Dock = DockStyle.Fill };
-        private readonly NumericUpDown rowUpDown = new NumericUpDown { Minimum = 1, Maximum = 20, Width = LayoutMetrics.Scale(54) };
+        private readonly NumericUpDown rowUpDown = new NumericUpDown { Minimum = 1, Maximum = 20, Width = App.Dialogs.Layout.Scale(54) };
         private readonly ListView componentList = CreateList(false);
-        private readonly ImageList componentIcons = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(LayoutMetrics.Scale(20), LayoutMetrics.Scale(20)) };
-        private readonly Label componentHeading = new Label { AutoSize = true, ForeColor = Palette.Accent, Margin = LayoutMetrics.Spacing(0, 6, 0, 3) };
-        private readonly Label warningLabel = new Label { AutoSize = false, Dock = DockStyle.Fill, ForeColor = Palette.Failed, TextAlign = ContentAlignment.MiddleLeft };
+        private readonly ImageList componentIcons = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(App.Dialogs.Layout.Scale(20), App.Dialogs.Layout.Scale(20)) };
+        private readonly Label componentHeading = new Label { AutoSize = true, ForeColor = App.Dialogs.Palette.Primary, Margin = App.Dialogs.Layout.MakePadding(0, 6, 0, 3) };
+        private readonly Label warningLabel = new Label { AutoSize = false, Dock = DockStyle.Fill, ForeColor = App.Dialogs.Palette.PrimaryDark, TextAlign = ContentAlignment.MiddleLeft };
 
         // editable controls, toggled together with each pane
         private readonly List<Control> pieControls = new List<Control>();
@@ -59,25 +59,25 @@ namespace App.Core
             this.ShowInTaskbar = false;
             this.MinimizeBox = false;
             this.AutoScaleMode = AutoScaleMode.None;
-            this.BackColor = Palette.Window;
-            this.ForeColor = Palette.Text;
-            this.Font = LayoutMetrics.UiFont();
-            this.ClientSize = new Size(LayoutMetrics.Scale(1180), LayoutMetrics.Scale(860));
-            this.MinimumSize = new Size(LayoutMetrics.Scale(1000), LayoutMetrics.Scale(720));
-            try { this.Icon = Icon.FromHandle(Palette.RenderIcon(Phase.Finish, 32).GetHicon()); } catch (Exception) { }
+            this.BackColor = App.Dialogs.Palette.Background;
+            this.ForeColor = App.Dialogs.Palette.Foreground;
+            this.Font = App.Dialogs.Layout.BodyFont();
+            this.ClientSize = new Size(App.Dialogs.Layout.Scale(1180), App.Dialogs.Layout.Scale(860));
+            this.MinimumSize = new Size(App.Dialogs.Layout.Scale(1000), App.Dialogs.Layout.Scale(720));
+            try { this.Icon = Icon.FromHandle(App.Dialogs.Palette.LoadBitmap(App.Dialogs.Precision.Maximum, 32).GetHicon()); } catch (Exception) { }
 
             // pie list columns
-            this.pieList.Columns.Add(ResourceStrings.Strings.PieColumn(), LayoutMetrics.Scale(130));
-            this.pieList.Columns.Add(ResourceStrings.Strings.ChordColumn(), LayoutMetrics.Scale(80));
+            this.pieList.Columns.Add(ResourceStrings.Strings.PieColumn(), App.Dialogs.Layout.Scale(130));
+            this.pieList.Columns.Add(ResourceStrings.Strings.ChordColumn(), App.Dialogs.Layout.Scale(80));
 
             // button table columns
-            this.buttonList.Columns.Add(ResourceStrings.Strings.RowColumn(), LayoutMetrics.Scale(40));
-            this.buttonList.Columns.Add(ResourceStrings.Strings.LabelColumn(), LayoutMetrics.Scale(150));
-            this.buttonList.Columns.Add(ResourceStrings.Strings.ComponentsColumn(), LayoutMetrics.Scale(260));
+            this.buttonList.Columns.Add(ResourceStrings.Strings.RowColumn(), App.Dialogs.Layout.Scale(40));
+            this.buttonList.Columns.Add(ResourceStrings.Strings.LabelColumn(), App.Dialogs.Layout.Scale(150));
+            this.buttonList.Columns.Add(ResourceStrings.Strings.ComponentsColumn(), App.Dialogs.Layout.Scale(260));
 
             // component table columns
-            this.componentList.Columns.Add(ResourceStrings.Strings.ComponentColumn(), LayoutMetrics.Scale(200));
-            this.componentList.Columns.Add(ResourceStrings.Strings.CategoryColumn(), LayoutMetrics.Scale(170));
+            this.componentList.Columns.Add(ResourceStrings.Strings.ComponentColumn(), App.Dialogs.Layout.Scale(200));
+            this.componentList.Columns.Add(ResourceStrings.Strings.CategoryColumn(), App.Dialogs.Layout.Scale(170));
             this.componentList.SmallImageList = this.componentIcons;
 
             this.layoutCombo.Items.AddRange(new object[] { ResourceStrings.Strings.LayoutAuto(), ResourceStrings.Strings.LayoutOptionOne(), ResourceStrings.Strings.LayoutOptionTwo() });
@@ -91,10 +91,10 @@ namespace App.Core
                 this.iconCombo.Items.Add(preset.Key + ResourceStrings.Strings.ListSeparator() + preset.Value);
             }
 
-            this.glyphLabel.Font = IconLoader.GetFont(LayoutMetrics.Scale(16f)) ?? LayoutMetrics.UiFont();
+            this.glyphLabel.Font = IconLoader.GetFont(App.Dialogs.Layout.Scale(16f)) ?? App.Dialogs.Layout.BodyFont();
 
-            TableLayoutPanel root = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 1, Padding = LayoutMetrics.Spacing(12, 12, 12, 6) };
-            root.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, LayoutMetrics.Scale(250)));
+            TableLayoutPanel root = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 1, Padding = App.Dialogs.Layout.MakePadding(12, 12, 12, 6) };
+            root.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, App.Dialogs.Layout.Scale(250)));
             root.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             root.Controls.Add(this.BuildPieListPane(), 0, 0);
             root.Controls.Add(this.BuildPiePane(), 1, 0);
@@ -136,7 +136,7 @@ namespace App.Core
             this.pieList.Dock = DockStyle.Fill;
             Panel pane = new Panel();
             pane.Dock = DockStyle.Fill;
-            pane.Margin = LayoutMetrics.Spacing(0, 0, 10, 0);
+            pane.Margin = App.Dialogs.Layout.MakePadding(0, 0, 10, 0);
             pane.Controls.Add(this.pieList);
             pane.Controls.Add(buttons);
             this.enabledCheckBox.Dock = DockStyle.Top;
@@ -156,9 +156,9 @@ namespace App.Core
             header.Controls.Add(CreateLabel(ResourceStrings.Strings.LayoutLabel(), 18));
             header.Controls.Add(this.layoutCombo);
             this.pieControls.AddRange(new Control[] { this.nameBox, this.layoutCombo });
-            Label hint = new Label { Text = ResourceStrings.Strings.PieHint(), Dock = DockStyle.Top, AutoSize = false, Height = LayoutMetrics.Scale(40), ForeColor = Palette.TextMuted, Padding = LayoutMetrics.Spacing(0, 6, 0, 0) };
-            TableLayoutPanel editors = new TableLayoutPanel { Dock = DockStyle.Bottom, Height = LayoutMetrics.Scale(390), ColumnCount = 2, Margin = new Padding(0), Padding = LayoutMetrics.Spacing(0, 8, 0, 0) };
-            editors.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, LayoutMetrics.Scale(280)));
+            Label hint = new Label { Text = ResourceStrings.Strings.PieHint(), Dock = DockStyle.Top, AutoSize = false, Height = App.Dialogs.Layout.Scale(40), ForeColor = App.Dialogs.Palette.TextMuted, Padding = App.Dialogs.Layout.MakePadding(0, 6, 0, 0) };
+            TableLayoutPanel editors = new TableLayoutPanel { Dock = DockStyle.Bottom, Height = App.Dialogs.Layout.Scale(390), ColumnCount = 2, Margin = new Padding(0), Padding = App.Dialogs.Layout.MakePadding(0, 8, 0, 0) };
+            editors.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, App.Dialogs.Layout.Scale(280)));
             editors.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             editors.Controls.Add(this.BuildGroupPane(), 0, 0);
             editors.Controls.Add(this.BuildButtonPane(), 1, 0);
@@ -166,7 +166,7 @@ namespace App.Core
             Panel frame = new Panel();
             frame.Dock = DockStyle.Fill;
             frame.Padding = new Padding(1);
-            frame.BackColor = Palette.Border;
+            frame.BackColor = App.Dialogs.Palette.Border;
             frame.Controls.Add(this.canvas);
             Panel pane = new Panel();
             pane.Dock = DockStyle.Fill;
@@ -179,15 +179,15 @@ namespace App.Core
 
         private Control BuildGroupPane()
         {
-            ActionButton remove = CreateButton(ResourceStrings.Strings.RemoveGroup(), new Action(this.RemoveGroup));
-            ActionButton copy = CreateButton(ResourceStrings.Strings.CopyGroup(), new Action(this.CopyGroupToPie));
+            App.Dialogs.StyledButton remove = CreateButton(ResourceStrings.Strings.RemoveGroup(), new Action(this.RemoveGroup));
+            App.Dialogs.StyledButton copy = CreateButton(ResourceStrings.Strings.CopyGroup(), new Action(this.CopyGroupToPie));
             this.groupControls.AddRange(new Control[] { this.titleBox, this.iconCombo, this.slotCombo, remove, copy });
-            TableLayoutPanel iconRow = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Margin = new Padding(0), Height = LayoutMetrics.Scale(26) };
+            TableLayoutPanel iconRow = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Margin = new Padding(0), Height = App.Dialogs.Layout.Scale(26) };
             iconRow.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             iconRow.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             iconRow.Controls.Add(this.iconCombo, 0, 0);
             iconRow.Controls.Add(this.glyphLabel, 1, 0);
-            TableLayoutPanel fields = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = LayoutMetrics.Spacing(8, 4, 8, 8) };
+            TableLayoutPanel fields = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = App.Dialogs.Layout.MakePadding(8, 4, 8, 8) };
             fields.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             fields.Controls.Add(this.groupHeading, 0, 0);
@@ -198,26 +198,26 @@ namespace App.Core
             AddRow(fields, ResourceStrings.Strings.SlotLabel(), this.slotCombo);
             AddRow(fields, null, remove);
             AddRow(fields, null, copy);
-            Label hint = new Label { Text = ResourceStrings.Strings.GroupHint(), AutoSize = true, MaximumSize = new Size(LayoutMetrics.Scale(240), 0), ForeColor = Palette.TextMuted, Margin = LayoutMetrics.Spacing(0, 8, 0, 0) };
+            Label hint = new Label { Text = ResourceStrings.Strings.GroupHint(), AutoSize = true, MaximumSize = new Size(App.Dialogs.Layout.Scale(240), 0), ForeColor = App.Dialogs.Palette.TextMuted, Margin = App.Dialogs.Layout.MakePadding(0, 8, 0, 0) };
             fields.Controls.Add(hint, 0, fields.RowCount);
             fields.SetColumnSpan(hint, 2);
-            GroupBox box = new GroupBox { Text = ResourceStrings.Strings.GroupBoxTitle(), Dock = DockStyle.Fill, Margin = LayoutMetrics.Spacing(0, 0, 10, 0) };
+            GroupBox box = new GroupBox { Text = ResourceStrings.Strings.GroupBoxTitle(), Dock = DockStyle.Fill, Margin = App.Dialogs.Layout.MakePadding(0, 0, 10, 0) };
             box.Controls.Add(fields);
             return box;
         }
 
         private Control BuildButtonPane()
         {
-            ActionButton addRow = CreateButton(ResourceStrings.Strings.NewRow(), new Action(this.AddButtonRow));
-            ActionButton addBeside = CreateButton(ResourceStrings.Strings.AddBeside(), new Action(this.AddButtonBeside));
-            ActionButton up = CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MoveEntryUp));
-            ActionButton down = CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MoveEntryDown));
-            ActionButton remove = CreateButton(ResourceStrings.Strings.Remove(), new Action(this.RemoveEntry));
-            ActionButton addComponents = CreateButton(ResourceStrings.Strings.AddComponents(), new Action(this.AddComponents));
-            ActionButton useSelection = CreateButton(ResourceStrings.Strings.UseSelection(), new Action(this.UseCanvasSelection));
-            ActionButton componentUp = CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MoveComponentUp));
-            ActionButton componentDown = CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MoveComponentDown));
-            ActionButton componentRemove = CreateButton(ResourceStrings.Strings.Remove(), new Action(this.RemoveComponent));
+            App.Dialogs.StyledButton addRow = CreateButton(ResourceStrings.Strings.NewRow(), new Action(this.AddButtonRow));
+            App.Dialogs.StyledButton addBeside = CreateButton(ResourceStrings.Strings.AddBeside(), new Action(this.AddButtonBeside));
+            App.Dialogs.StyledButton up = CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MoveEntryUp));
+            App.Dialogs.StyledButton down = CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MoveEntryDown));
+            App.Dialogs.StyledButton remove = CreateButton(ResourceStrings.Strings.Remove(), new Action(this.RemoveEntry));
+            App.Dialogs.StyledButton addComponents = CreateButton(ResourceStrings.Strings.AddComponents(), new Action(this.AddComponents));
+            App.Dialogs.StyledButton useSelection = CreateButton(ResourceStrings.Strings.UseSelection(), new Action(this.UseCanvasSelection));
+            App.Dialogs.StyledButton componentUp = CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MoveComponentUp));
+            App.Dialogs.StyledButton componentDown = CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MoveComponentDown));
+            App.Dialogs.StyledButton componentRemove = CreateButton(ResourceStrings.Strings.Remove(), new Action(this.RemoveComponent));
             new ToolTip().SetToolTip(addBeside, ResourceStrings.Strings.AddBesideTip());
             new ToolTip().SetToolTip(addComponents, ResourceStrings.Strings.AddComponentsTip());
             new ToolTip().SetToolTip(useSelection, ResourceStrings.Strings.UseSelectionTip());
@@ -234,15 +234,15 @@ namespace App.Core
             labelRow.Controls.Add(CreateLabel(ResourceStrings.Strings.RowColumn(), 10), 2, 0);
             labelRow.Controls.Add(this.rowUpDown, 3, 0);
             this.componentList.Dock = DockStyle.Fill;
-            Label hint = new Label { Text = ResourceStrings.Strings.ButtonHint(), AutoSize = false, Dock = DockStyle.Fill, Height = LayoutMetrics.Scale(34), ForeColor = Palette.TextMuted };
-            TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, RowCount = 7, Padding = LayoutMetrics.Spacing(8, 4, 8, 6) };
+            Label hint = new Label { Text = ResourceStrings.Strings.ButtonHint(), AutoSize = false, Dock = DockStyle.Fill, Height = App.Dialogs.Layout.Scale(34), ForeColor = App.Dialogs.Palette.TextMuted };
+            TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, RowCount = 7, Padding = App.Dialogs.Layout.MakePadding(8, 4, 8, 6) };
             layout.RowStyles.Add(new RowStyle(SizeType.Percent, 45));
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             layout.RowStyles.Add(new RowStyle(SizeType.Percent, 55));
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            layout.RowStyles.Add(new RowStyle(SizeType.Absolute, LayoutMetrics.Scale(38)));
+            layout.RowStyles.Add(new RowStyle(SizeType.Absolute, App.Dialogs.Layout.Scale(38)));
             layout.Controls.Add(this.buttonList, 0, 0);
             layout.Controls.Add(ButtonRow(new Control[] { addRow, addBeside, up, down, remove }), 0, 1);
             layout.Controls.Add(labelRow, 0, 2);
@@ -257,17 +257,17 @@ namespace App.Core
 
         private Control BuildFooter()
         {
-            ActionButton ok = new ActionButton(ResourceStrings.Strings.Ok(), ActionButton.Icons.Check);
+            App.Dialogs.StyledButton ok = new App.Dialogs.StyledButton(ResourceStrings.Strings.Ok(), App.Dialogs.StyledButton.ButtonVariant.Primary);
             ok.Click += this.OnOk;
-            ActionButton cancel = new ActionButton(ResourceStrings.Strings.Cancel(), ActionButton.Icons.Plain) { DialogResult = DialogResult.Cancel, Margin = new Padding(0) };
+            App.Dialogs.StyledButton cancel = new App.Dialogs.StyledButton(ResourceStrings.Strings.Cancel(), App.Dialogs.StyledButton.ButtonVariant.Secondary) { DialogResult = DialogResult.Cancel, Margin = new Padding(0) };
             this.CancelButton = cancel;
-            ActionButton link = new ActionButton(ResourceStrings.Strings.OpenLink(), ActionButton.Icons.Highlight) { BackColor = Palette.AccentBar };
+            App.Dialogs.StyledButton link = new App.Dialogs.StyledButton(ResourceStrings.Strings.OpenLink(), App.Dialogs.StyledButton.ButtonVariant.Ghost) { BackColor = App.Dialogs.Palette.Primary };
             link.Click += (sender, e) => OpenLink();
             new ToolTip().SetToolTip(link, ResourceStrings.Strings.OpenLinkTip());
-            ActionButton reset = new ActionButton(ResourceStrings.Strings.ResetDefaults(), ActionButton.Icons.Highlight) { BackColor = Palette.AccentBar };
+            App.Dialogs.StyledButton reset = new App.Dialogs.StyledButton(ResourceStrings.Strings.ResetDefaults(), App.Dialogs.StyledButton.ButtonVariant.Ghost) { BackColor = App.Dialogs.Palette.Primary };
             reset.Click += this.OnReset;
 
-            TableLayoutPanel footer = new TableLayoutPanel { Dock = DockStyle.Bottom, ColumnCount = 3, Height = LayoutMetrics.Scale(54), BackColor = Palette.AccentBar, Padding = LayoutMetrics.Spacing(12, 10, 14, 10) };
+            TableLayoutPanel footer = new TableLayoutPanel { Dock = DockStyle.Bottom, ColumnCount = 3, Height = App.Dialogs.Layout.Scale(54), BackColor = App.Dialogs.Palette.Primary, Padding = App.Dialogs.Layout.MakePadding(12, 10, 14, 10) };
             footer.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             footer.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             footer.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -483,7 +483,7 @@ namespace App.Core
                 return;
             }
             PieDirection? direction = PieLayoutEditor.PlaceButton(this.currentPie, slot);
-            PieButton button = slot.Button ?? this.currentEntry?.Button;
+            PieButton button = slot.Button() ?? this.currentEntry?.Button;
             this.SelectGroup(direction ?? this.currentDirection, button);
         }
 
@@ -757,7 +757,7 @@ namespace App.Core
                     ListViewItem item = new ListViewItem(new[] { component.Name ?? component.Id, category }) { Tag = component, ImageIndex = imageIndex };
                     if (proxy == null)
                     {
-                        item.ForeColor = Palette.Failed;
+                        item.ForeColor = App.Dialogs.Palette.PrimaryDark;
                     }
                     this.componentList.Items.Add(item);
                 }
@@ -1050,19 +1050,19 @@ namespace App.Core
                 ShowInTaskbar = false,
                 StartPosition = FormStartPosition.CenterParent,
                 AutoScaleMode = AutoScaleMode.None,
-                BackColor = Palette.Window,
-                Font = LayoutMetrics.UiFont(),
-                ClientSize = new Size(LayoutMetrics.Scale(320), LayoutMetrics.Scale(130))
+                BackColor = App.Dialogs.Palette.Background,
+                Font = App.Dialogs.Layout.BodyFont(),
+                ClientSize = new Size(App.Dialogs.Layout.Scale(320), App.Dialogs.Layout.Scale(130))
             };
-            ComboBox combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = LayoutMetrics.Scale(290), Location = new Point(LayoutMetrics.Scale(15), LayoutMetrics.Scale(40)) };
+            ComboBox combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = App.Dialogs.Layout.Scale(290), Location = new Point(App.Dialogs.Layout.Scale(15), App.Dialogs.Layout.Scale(40)) };
             foreach (PieDefinition pie in choices)
             {
                 combo.Items.Add(pie.Name);
             }
             combo.SelectedIndex = 0;
-            ActionButton ok = new ActionButton(ResourceStrings.Strings.PickOk(), ActionButton.Icons.Check) { DialogResult = DialogResult.OK, Location = new Point(LayoutMetrics.Scale(140), LayoutMetrics.Scale(84)) };
-            ActionButton cancel = new ActionButton(ResourceStrings.Strings.Cancel(), ActionButton.Icons.Plain) { DialogResult = DialogResult.Cancel, Location = new Point(LayoutMetrics.Scale(224), LayoutMetrics.Scale(84)) };
-            dialog.Controls.Add(new Label { Text = prompt, AutoSize = true, Location = new Point(LayoutMetrics.Scale(15), LayoutMetrics.Scale(14)) });
+            App.Dialogs.StyledButton ok = new App.Dialogs.StyledButton(ResourceStrings.Strings.PickOk(), App.Dialogs.StyledButton.ButtonVariant.Primary) { DialogResult = DialogResult.OK, Location = new Point(App.Dialogs.Layout.Scale(140), App.Dialogs.Layout.Scale(84)) };
+            App.Dialogs.StyledButton cancel = new App.Dialogs.StyledButton(ResourceStrings.Strings.Cancel(), App.Dialogs.StyledButton.ButtonVariant.Secondary) { DialogResult = DialogResult.Cancel, Location = new Point(App.Dialogs.Layout.Scale(224), App.Dialogs.Layout.Scale(84)) };
+            dialog.Controls.Add(new Label { Text = prompt, AutoSize = true, Location = new Point(App.Dialogs.Layout.Scale(15), App.Dialogs.Layout.Scale(14)) });
             dialog.Controls.Add(combo);
             dialog.Controls.Add(ok);
             dialog.Controls.Add(cancel);
@@ -1090,7 +1090,7 @@ namespace App.Core
                 }
                 catch (Exception ex)
                 {
-                    ErrorLogger.Log(ex);
+                    App.Dialogs.Logger.LogException(ex);
                 }
             }
         }
@@ -1125,10 +1125,10 @@ namespace App.Core
             return new ListView { View = System.Windows.Forms.View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false, CheckBoxes = checkBoxes, HeaderStyle = ColumnHeaderStyle.Nonclickable, BorderStyle = BorderStyle.FixedSingle };
         }
 
-        private static ActionButton CreateButton(string text, Action action)
+        private static App.Dialogs.StyledButton CreateButton(string text, Action action)
         {
-            var button = new ActionButton(text, ActionButton.Icons.Plain) { AutoSize = false, Height = LayoutMetrics.Scale(28), MinimumSize = Size.Empty, Margin = LayoutMetrics.Spacing(0, 0, 4, 4), Dock = DockStyle.Fill };
-            button.Width = Math.Max(LayoutMetrics.Scale(70), TextRenderer.MeasureText(text, button.Font).Width + LayoutMetrics.Scale(34));
+            var button = new App.Dialogs.StyledButton(text, App.Dialogs.StyledButton.ButtonVariant.Secondary) { AutoSize = false, Height = App.Dialogs.Layout.Scale(28), MinimumSize = Size.Empty, Margin = App.Dialogs.Layout.MakePadding(0, 0, 4, 4), Dock = DockStyle.Fill };
+            button.Width = Math.Max(App.Dialogs.Layout.Scale(70), TextRenderer.MeasureText(text, button.Font).Width + App.Dialogs.Layout.Scale(34));
             button.Click += (sender, e) => action();
             return button;
         }
@@ -1141,7 +1141,7 @@ namespace App.Core
 
         private static Label CreateLabel(string text, int indent = 0)
         {
-            return new Label { Text = text, AutoSize = true, ForeColor = Palette.Accent, Anchor = AnchorStyles.Left, Margin = LayoutMetrics.Spacing(indent, 7, 6, 0) };
+            return new Label { Text = text, AutoSize = true, ForeColor = App.Dialogs.Palette.Primary, Anchor = AnchorStyles.Left, Margin = App.Dialogs.Layout.MakePadding(indent, 7, 6, 0) };
         }
 
         private static void AddRow(TableLayoutPanel table, string caption, Control control)
@@ -1152,13 +1152,13 @@ namespace App.Core
             {
                 table.Controls.Add(CreateLabel(caption, 0), 0, row);
             }
-            control.Margin = LayoutMetrics.Spacing(0, 3, 0, 3);
+            control.Margin = App.Dialogs.Layout.MakePadding(0, 3, 0, 3);
             table.Controls.Add(control, 1, row);
         }
 
         private static Control ButtonRow(params Control[] controls)
         {
-            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = LayoutMetrics.Spacing(0, 4, 0, 0) };
+            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = App.Dialogs.Layout.MakePadding(0, 4, 0, 0) };
             foreach (Control control in controls)
             {
                 control.Dock = DockStyle.None;
@@ -1169,7 +1169,7 @@ namespace App.Core
 
         private static Control FooterRow(params Control[] controls)
         {
-            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0), BackColor = Palette.AccentBar };
+            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0), BackColor = App.Dialogs.Palette.Primary };
             row.Controls.AddRange(controls);
             return row;
         }
