@@ -43,6 +43,9 @@ namespace Alravio.Tests
         public void Up(PointF p, MouseButtons button) => OnMouseUp(At(p, button));
 
         public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); OnKeyUp(new KeyEventArgs(key)); }
+
+        // Presses and releases a key chord; the key-down arguments tell whether a hook took the key.
+        public KeyEventArgs Press(Keys chord) { var down = new KeyEventArgs(chord); OnKeyDown(down); OnKeyUp(new KeyEventArgs(chord)); return down; }
     }
 
     // Holds the modifier keys down, as the keyboard driver records them, until disposed.

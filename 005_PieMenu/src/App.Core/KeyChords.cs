@@ -46,7 +46,7 @@ namespace App.Core
                 {
                     chord |= modifier.Key;
                 }
-                else if (Enum.TryParse(part, true, out Keys key) && (key & Keys.Modifiers) == 0 && MaskModifiers(chord) == Keys.None)
+                else if (!int.TryParse(part, out _) && Enum.TryParse(part, true, out Keys key) && (key & Keys.Modifiers) == 0 && MaskModifiers(chord) == Keys.None)
                 {
                     chord |= key;
                 }

@@ -153,7 +153,8 @@ namespace App.Core
             catch (Exception exception) when (
                 exception is SerializationException
                 || exception is InvalidCastException
-                || exception is System.Xml.XmlException)
+                || exception is System.Xml.XmlException
+                || exception is System.Reflection.TargetInvocationException) // Mono wraps the reader's errors in it.
             {
                 error = exception.Message;
                 return false;
