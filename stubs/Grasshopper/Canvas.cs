@@ -120,7 +120,8 @@ namespace Grasshopper.GUI.Canvas
         private const float GripRadius = 6f;
         private GH_Document document;
         private IGH_Attributes captured;
-        private IGH_DocumentObject menuTarget;
+        private IGH_DocumentObject menuTarget, tipTarget;
+        private readonly ToolTip messageTip = new ToolTip();
         internal IGH_ObjectProxy PendingPlacement;
 
         public GH_Canvas()
@@ -288,7 +289,28 @@ namespace Grasshopper.GUI.Canvas
             if (document == null) return;
             var canvasEvent = new GH_CanvasMouseEvent(Viewport, e);
             if (ActiveInteraction != null) RespondInteraction(ActiveInteraction.RespondToMouseMove(this, canvasEvent));
-            else RespondAt(Target(canvasEvent), a => a.RespondToMouseMove(this, canvasEvent));
+            else if (!RespondAt(Target(canvasEvent), a => a.RespondToMouseMove(this, canvasEvent)) && e.Button == MouseButtons.None)
+                ShowMessages(PickObject(canvasEvent.CanvasLocation)?.GetTopLevel.DocObject, e.Location);
+        }
+
+        /// <summary>A tooltip with the runtime messages of the object under the pointer, if it has any.</summary>
+        private void ShowMessages(IGH_DocumentObject target, Point location)
+        {
+            if (target == tipTarget) return;
+            tipTarget = target;
+            if (target is IGH_ActiveObject active && active.RuntimeMessageLevel != GH_RuntimeMessageLevel.Blank)
+                messageTip.Show(MessageText(active), this, location.X + 16, location.Y + 16);
+            else messageTip.Hide(this);
+        }
+
+        /// <summary>The object's messages, then its input parameters' ones after the parameter's nickname, errors first.</summary>
+        private static string MessageText(IGH_ActiveObject obj)
+        {
+            var sources = ((obj as IGH_Component)?.Params.Input.Cast<IGH_ActiveObject>() ?? Enumerable.Empty<IGH_ActiveObject>()).Prepend(obj).ToList();
+            return string.Join("\n", from level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark }
+                                     from source in sources
+                                     from message in source.RuntimeMessages(level)
+                                     select (source == obj ? "" : source.NickName + ": ") + message);
         }
 
         protected override void OnMouseUp(MouseEventArgs e)

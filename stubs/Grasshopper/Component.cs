@@ -58,6 +58,9 @@ namespace Grasshopper.Kernel
 
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
+
+        /// <summary>The worst of the component's own messages and those of its input parameters.</summary>
+        public override GH_RuntimeMessageLevel RuntimeMessageLevel => Params.Input.Select(p => p.RuntimeMessageLevel).Append(base.RuntimeMessageLevel).Max();
         public bool Hidden { get; set; }
         public bool IsPreviewCapable => true;
 

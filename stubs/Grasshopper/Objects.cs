@@ -206,7 +206,7 @@ namespace Grasshopper.Kernel
         public GH_SolutionPhase Phase { get; set; }
         public bool Locked { get; set; }
 
-        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
+        public virtual GH_RuntimeMessageLevel RuntimeMessageLevel =>
             messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : messages.Max(message => message.Level);
 
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
