@@ -121,7 +121,7 @@ namespace App.Localization
         public static string GetString153() => "Unexpected server response (HTTP ";
         public static string GetString154() => ").";
         public static string GetString155() => "Could not reach the license server: ";
-        public static string GetString156() => System.Environment.GetEnvironmentVariable("ALRAVIO_LICENSE_SERVER") is { Length: > 0 } s ? s.TrimEnd('/') + "/api/v1/releases/noise" : "https://license.vendor.example/api/v1/releases/noise";
+        public static string GetString156() => GetString31().TrimEnd('/') + "/api/v1/releases/noise";
         public static string GetString157() => "Deactivate this computer? The key can then be used on another computer.";
         public static string GetString158() => " (last seen ";
         public static string GetString159() => "The request failed.";
