@@ -84,14 +84,8 @@ namespace Grasshopper.Kernel.Data
         {
             var copy = new GH_Structure<T>();
             foreach (var branch in branches)
-                copy.AppendRange(branch.Value.Select(item => item == null ? item : DuplicateItem(item)), branch.Key);
+                copy.AppendRange(branch.Value.Select(item => item == null ? item : (T)item.Duplicate()), branch.Key);
             return copy;
-        }
-
-        private static T DuplicateItem(T item)
-        {
-            var duplicate = (T)Activator.CreateInstance(item.GetType());
-            return duplicate.CastFrom(item) ? duplicate : item;
         }
 
         public IEnumerable<IGH_Goo> AllData(bool skipNulls)

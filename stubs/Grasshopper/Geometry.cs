@@ -32,7 +32,7 @@ namespace Rhino.Geometry
         {
             From = start;
             direction.Unitize();
-            To = PlaneSpace.Add(start, PlaneSpace.Scale(direction, length));
+            To = start + PlaneSpace.Scale(direction, length);
         }
 
         public Vector3d Direction => To - From;
@@ -89,7 +89,7 @@ namespace Rhino.Geometry
             double reach = inward * chord;
             if (reach <= 1e-12) return;
             Radius = (chord * chord) / (2 * reach);
-            Point3d center = PlaneSpace.Add(pointA, PlaneSpace.Scale(inward, Radius));
+            Point3d center = pointA + PlaneSpace.Scale(inward, Radius);
             plane = new Plane(center, pointA - center, tangentA);
             Vector3d end = pointB - center;
             double angle = Math.Atan2(end * plane.YAxis, end * plane.XAxis);
@@ -188,7 +188,7 @@ namespace Rhino.Geometry
 
         internal Vector3d Apply(Vector3d vector) => Multiply(Matrix, vector);
 
-        internal Point3d Apply(Point3d point) => PlaneSpace.Add(new Point3d(Multiply(Matrix, new Vector3d(point))), translation);
+        internal Point3d Apply(Point3d point) => new Point3d(Multiply(Matrix, new Vector3d(point))) + translation;
 
         /// <summary>The plane moved and turned; what <c>Plane.Transform</c> makes of it.</summary>
         internal Plane Apply(Plane plane) =>
@@ -198,17 +198,15 @@ namespace Rhino.Geometry
     /// <summary>Point and vector arithmetic for the geometry above.</summary>
     internal static class PlaneSpace
     {
-        internal static Point3d Add(Point3d point, Vector3d vector) => new Point3d(point.X + vector.X, point.Y + vector.Y, point.Z + vector.Z);
-
         internal static Vector3d Scale(Vector3d vector, double factor) => new Vector3d(vector.X * factor, vector.Y * factor, vector.Z * factor);
 
         internal static Vector3d Combine(Vector3d a, double s, Vector3d b, double t) => new Vector3d(a.X * s + b.X * t, a.Y * s + b.Y * t, a.Z * s + b.Z * t);
 
         /// <summary>The point at plane coordinates (<paramref name="u"/>, <paramref name="v"/>).</summary>
-        internal static Point3d PointAt(Plane plane, double u, double v) => Add(plane.Origin, Combine(plane.XAxis, u, plane.YAxis, v));
+        internal static Point3d PointAt(Plane plane, double u, double v) => plane.Origin + Combine(plane.XAxis, u, plane.YAxis, v);
 
         /// <summary>The point at plane coordinates (<paramref name="u"/>, <paramref name="v"/>, <paramref name="w"/>).</summary>
-        internal static Point3d PointAt(Plane plane, double u, double v, double w) => Add(PointAt(plane, u, v), Scale(plane.ZAxis, w));
+        internal static Point3d PointAt(Plane plane, double u, double v, double w) => PointAt(plane, u, v) + Scale(plane.ZAxis, w);
 
         /// <summary>
         /// A plane through <paramref name="origin"/> square to <paramref name="normal"/>: its x axis is horizontal, or, for a
