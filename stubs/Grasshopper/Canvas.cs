@@ -420,8 +420,7 @@ namespace Grasshopper.GUI.Canvas
             foreach (var obj in selection) record.AddAction(new GH_RemoveObjectAction(obj));
             document.UndoServer.PushUndoRecord(record);
             selection = document.SelectedObjects();
-            var recipients = selection.SelectMany(GH_Document.ParamsOf).SelectMany(p => p.Recipients).Distinct().Where(r => !selection.Contains(r.Attributes.GetTopLevel.DocObject));
-            record.InsertActions(recipients.Select(recipient => new GH_WireAction(recipient)).ToList());
+            record.InsertActions(GH_UndoUtil.WiresInto(selection));
             document.RemoveObjects(selection, false);
             document.NewSolution(false);
             Invalidate();

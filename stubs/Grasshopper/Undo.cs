@@ -79,11 +79,15 @@ namespace Grasshopper.Kernel.Undo
         {
             var removed = objects.ToList();
             var record = new GH_UndoRecord(name);
-            var recipients = removed.SelectMany(GH_Document.ParamsOf).SelectMany(p => p.Recipients).Distinct().Where(r => !removed.Contains(r.Attributes.GetTopLevel.DocObject));
-            foreach (var recipient in recipients.ToList()) record.AddAction(new GH_WireAction(recipient));
+            record.actions.AddRange(WiresInto(removed));
             foreach (var obj in removed) record.AddAction(new GH_RemoveObjectAction(obj));
             return record;
         }
+
+        /// <summary>A wire action for each parameter outside <paramref name="removed"/> that is wired from one inside it.</summary>
+        internal static List<IGH_UndoAction> WiresInto(ICollection<IGH_DocumentObject> removed) =>
+            removed.SelectMany(GH_Document.ParamsOf).SelectMany(p => p.Recipients).Distinct()
+                .Where(r => !removed.Contains(r.Attributes.GetTopLevel.DocObject)).Select(r => (IGH_UndoAction)new GH_WireAction(r)).ToList();
     }
 
     public sealed class GH_UndoServer
