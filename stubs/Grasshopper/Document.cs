@@ -189,10 +189,10 @@ namespace Grasshopper.Kernel
             foreach (var obj in objects.OfType<GH_ActiveObject>().ToList()) obj.SolveIfBlank();
         }
 
-        /// <summary>Wires the parameters read from a file or an undo record to their sources, by instance id.</summary>
         /// <summary>True while wires are being restored: their owners are not told, as no one wired anything.</summary>
         internal bool Relinking { get; private set; }
 
+        /// <summary>Wires the parameters read from a file or an undo record to their sources, by instance id.</summary>
         internal void RelinkSources()
         {
             Relinking = true;

@@ -410,10 +410,10 @@ namespace Grasshopper.Kernel
 {
     public static class GH_Convert
     {
-        /// <summary>The Rhino geometry that a value holds, or null.</summary>
         public static System.Drawing.Point ToPoint(PointF point) => new System.Drawing.Point((int)Math.Round(point.X), (int)Math.Round(point.Y));
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
 
+        /// <summary>The Rhino geometry that a value holds, or null.</summary>
         public static GeometryBase ToGeometryBase(object data) => data switch
         {
             GeometryBase geometry => geometry,
