@@ -82,6 +82,7 @@ namespace Grasshopper.Kernel
         public void DestroyAttributeCache() { }
 
         /// <summary>The attributes under the point, topmost first: a component's parameter there unless <paramref name="topLevelOnly"/>.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public IGH_Attributes FindAttribute(PointF point, bool topLevelOnly)
         {
             foreach (var obj in objects.AsEnumerable().Reverse())

@@ -1,5 +1,6 @@
 // Stand-in for the Grasshopper host: the expression parser, for the arithmetic a user types into a number field.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace Grasshopper.Kernel.Expressions
@@ -18,10 +19,14 @@ namespace Grasshopper.Kernel.Expressions
     /// </summary>
     public class GH_ExpressionParser
     {
+        private readonly Dictionary<string, double> variables = new Dictionary<string, double>();
         private string text;
         private int at;
 
         public GH_ExpressionParser(bool caseSensitive) { }
+
+        /// <summary>Gives <paramref name="name"/> a value in the expressions that follow.</summary>
+        public void AddVariable(string name, double value) => variables[name.ToLowerInvariant()] = value;
 
         public GH_Variant Evaluate(string expression)
         {
@@ -93,6 +98,7 @@ namespace Grasshopper.Kernel.Expressions
                 string name = text.Substring(start, at - start).ToLowerInvariant();
                 if (name == "pi") return Math.PI;
                 if (name == "e") return Math.E;
+                if (variables.TryGetValue(name, out double variable)) return variable;
                 if (!Take('(')) throw new FormatException();
                 double argument = Sum();
                 if (!Take(')')) throw new FormatException();

@@ -12,7 +12,7 @@ using Grasshopper.Kernel;
 namespace Grasshopper.GUI
 {
     /// <summary>
-    /// The Grasshopper window. Its menu exists from construction, so plug-ins can add to it while they load; the ribbon and
+    /// The Grasshopper window. Its menu and canvas toolbar exist from construction, so plug-ins can add to them while they load; the ribbon and
     /// the canvas are made when the window first shows, and the canvas then shows the last document of the document server.
     /// </summary>
     public class GH_DocumentEditor : Form
@@ -39,6 +39,7 @@ namespace Grasshopper.GUI
             MainMenuStrip = new MenuStrip();
             MainMenuStrip.Items.AddRange(new ToolStripItem[] { file, edit });
             Controls.Add(MainMenuStrip);
+            Controls.Add(new ToolStrip { Name = "CanvasToolbar", GripStyle = ToolStripGripStyle.Hidden }); // below the ribbon; plug-ins add their buttons
         }
 
         protected override void OnLoad(EventArgs e)

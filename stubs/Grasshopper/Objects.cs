@@ -256,6 +256,7 @@ namespace Grasshopper.Kernel
 
         public void ExpireDownStreamObjects()
         {
+            if (Attributes?.GetTopLevel.DocObject is GH_ActiveObject owner && owner != this) { owner.ExpireDownStreamObjects(); return; } // a component's parameter: its component
             if (Phase == GH_SolutionPhase.Blank && messages.Count == 0) return;
             ClearData();
             foreach (var param in DownstreamParams)

@@ -1,11 +1,14 @@
 // Stand-in for the Grasshopper host: parameters, their wires, data collection and persistent data.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Expressions;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Undo;
 using Grasshopper.Kernel.Undo.Actions;
@@ -287,11 +290,65 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Parameters
 {
-    /// <summary>A parameter whose data an expression may rework; this stand-in gives none of its parameters one.</summary>
+    /// <summary>A parameter whose data an expression may rework: each item goes through it as x.</summary>
     public abstract class GH_ExpressionParam<T> : GH_PersistentParam<T> where T : class, IGH_Goo
     {
         protected GH_ExpressionParam(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory) { }
+
+        /// <summary>The expression, or null.</summary>
+        public string Expression { get; set; }
+
+        /// <summary>The expression editor, kept plain: a box with the expression's text; emptied, it removes the expression.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ExpressionMenuItemClicked(object sender, EventArgs e)
+        {
+            using var form = new Form { Text = "Expression (x is the value)", FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(320, 56), MinimizeBox = false, MaximizeBox = false };
+            var box = new TextBox { Text = Expression ?? "x", Dock = DockStyle.Top };
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            form.Controls.AddRange(new Control[] { box, ok });
+            form.AcceptButton = ok;
+            if (form.ShowDialog(sender as IWin32Window) != DialogResult.OK) return;
+            RecordUndoEvent("Expression");
+            Expression = string.IsNullOrWhiteSpace(box.Text) ? null : box.Text;
+            ExpireSolution(true);
+        }
+
+        /// <summary>Collects the data, then puts each item through the expression; an item it cannot take becomes null.</summary>
+        public override void CollectData()
+        {
+            base.CollectData();
+            if (Expression == null) return;
+            var parser = new GH_ExpressionParser(false);
+            foreach (var branch in m_data.Branches)
+                for (int i = 0; i < branch.Count; i++)
+                {
+                    var x = new GH_Number();
+                    var result = x.CastFrom(branch[i]) ? Evaluate(parser, x.Value) : null;
+                    T item = InstantiateT();
+                    branch[i] = result != null && item.CastFrom(result._Double) ? item : null;
+                }
+        }
+
+        private GH_Variant Evaluate(GH_ExpressionParser parser, double x)
+        {
+            parser.AddVariable("x", x);
+            return parser.Evaluate(Expression);
+        }
+
+        public override bool Write(GH_IWriter writer)
+        {
+            base.Write(writer);
+            if (Expression != null) writer.SetString("Expression", Expression);
+            return true;
+        }
+
+        public override bool Read(GH_IReader reader)
+        {
+            base.Read(reader);
+            Expression = reader.ItemExists("Expression") ? reader.GetString("Expression") : null;
+            return true;
+        }
     }
 
     /// <summary>What a script parameter casts its data to.</summary>
@@ -305,13 +362,13 @@ namespace Grasshopper.Kernel.Parameters
         public IGH_TypeHint TypeHint { get; set; }
     }
 
-    public class Param_Number : GH_PersistentParam<GH_Number>
+    public class Param_Number : GH_ExpressionParam<GH_Number>
     {
         public Param_Number() : base("Number", "Num", "Contains a collection of floating point numbers", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("36743299-c382-4e5d-a30f-12e3b76e8c82");
     }
 
-    public class Param_Integer : GH_PersistentParam<GH_Integer>
+    public class Param_Integer : GH_ExpressionParam<GH_Integer>
     {
         /// <summary>Names that some components give to values of an integer input (a mode, say).</summary>
         private readonly List<NamedValue> m_namedValues = new List<NamedValue>();

@@ -83,6 +83,8 @@ namespace App.Geometry.Params
         public static void ShowTooltips(bool value) => Set(nameof(ShowTooltips), value);
         public static bool ShowPreviewBox() => Get(nameof(ShowPreviewBox), false);
         public static void ShowPreviewBox(bool value) => Set(nameof(ShowPreviewBox), value);
+        public static bool Skin() => Get(nameof(Skin), false);
+        public static void Skin(bool value) => Set(nameof(Skin), value);
 
         public static double ScaleFactor() => Get(nameof(ScaleFactor), 1.0);
         public static void ScaleFactor(double value) => Set(nameof(ScaleFactor), value);
