@@ -28,6 +28,8 @@ namespace Alravio.Tests
 
         public void Click(PointF p) { OnMouseDown(At(p)); OnMouseUp(At(p)); }
 
+        public void DoubleClick(PointF p) { Click(p); OnMouseDoubleClick(At(p)); }
+
         public void Drag(PointF from, PointF to) => Stroke(MouseButtons.Left, from, new PointF((from.X + to.X) / 2, (from.Y + to.Y) / 2), to);
 
         // Press at the first point, move through the others, release at the last.

@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using App.Geometry.Params;
 using CanvasControls;
 using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.GUI.Ribbon;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
@@ -381,6 +383,103 @@ namespace Alravio.Tests
             doc.UndoServer.Undo();
             Typed(limits[0], "500");
             Assert.Equal((100m, 100m), (s.Minimum, s.Maximum));
+        }
+
+        private static ParamWidget InputEditor(IGH_Component c, int input)
+        {
+            c.Attributes.PerformLayout();
+            return ((QuickParamLinkedAttributes)c.Params.Input[input].Attributes).Binding.CachedExpression;
+        }
+
+        [Fact]
+        public void ComponentInputs_UnwiredInputsGetEditorsLeftOfTheComponentThatChangeItsResultAndTheSettingTakesThemAway()
+        {
+            var doc = Sheet();
+            var pt = Add<IGH_Component>(doc, new Guid(App.Strings.StringTable.GetString278()));
+            pt.Attributes.Pivot = new PointF(400, 100);
+            Slider(doc, 5, pt.Params.Input[1]);
+            var panel = Watch(doc, pt.Params.Output[0]);
+            doc.NewSolution(false);
+
+            var x = InputEditor(pt, 0);
+            Assert.Null(InputEditor(pt, 1)); // Wired.
+            RectangleF input = pt.Params.Input[0].Attributes.Bounds;
+            Assert.Equal(input.Left - DataEditorSettings.Columns(), x.Bounds.Right, 3);
+            Assert.Equal(Mid(input).Y, Mid(x.Bounds).Y, 3);
+            var at = Mid(x.Bounds);
+            Canvas.Stroke(MouseButtons.Left, at, Right(at, 10), Right(at, 25), Right(at, 40));
+            Assert.Equal(Pts((1, 5, 0)), Shown(panel));
+            doc.UndoServer.Undo();
+            Assert.Equal(Pts((0, 5, 0)), Shown(panel));
+
+            try
+            {
+                DataEditorSettings.SnapToGrid(false);
+                Assert.Null(InputEditor(pt, 0));
+                Assert.Null(doc.FindAttribute(at, false));
+            }
+            finally
+            {
+                DataEditorSettings.SnapToGrid(true);
+            }
+            Assert.NotNull(InputEditor(pt, 0));
+        }
+
+        [Fact]
+        public void Simplify_TheMenuItemAndADoubleClickToggleItItIsSavedWithTheDocumentAndItsPartsAndGripsNoLongerAnswer()
+        {
+            var doc = Sheet();
+            var pt = Add<IGH_Component>(doc, new Guid(App.Strings.StringTable.GetString278()));
+            pt.Attributes.Pivot = new PointF(400, 100);
+            pt.Attributes.PerformLayout();
+            var output = pt.Params.Output[0].Attributes;
+            Assert.Equal(GH_ObjectSpecies.Output, doc.RelevantObjectAtPoint(Mid(output.Bounds), GH_RelevantObjectFilter.Any).ObjectType);
+            Assert.Same(output, doc.FindAttributeByGrip(output.OutputGrip, true, false, true, 5));
+
+            Pick(pt, App.Strings.StringTable.GetString310());
+            Assert.True(ComponentToggle.IsToggled(pt));
+            Assert.Null(InputEditor(pt, 0));
+            Assert.Equal(GH_ObjectSpecies.Label, doc.RelevantObjectAtPoint(Mid(output.Bounds), GH_RelevantObjectFilter.Any).ObjectType);
+            Assert.Null(doc.FindAttributeByGrip(output.OutputGrip, true, false, true, 5));
+            Assert.Equal(GH_ObjectSpecies.Input, doc.RelevantObjectAtPoint(Mid(pt.Params.Input[0].Attributes.Bounds), GH_RelevantObjectFilter.Any).ObjectType);
+
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "simplified.ghx");
+            Assert.True(GH_DocumentIO.Save(doc, path));
+            var io = new GH_DocumentIO();
+            Assert.True(io.Open(path));
+            Assert.True(ComponentToggle.IsToggled(io.Document.Objects.OfType<IGH_Component>().Single()));
+
+            var inner = (RectangleF)typeof(Grasshopper.Kernel.Attributes.GH_ComponentAttributes).GetField("m_innerBounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pt.Attributes);
+            Canvas.DoubleClick(Mid(inner));
+            Assert.False(ComponentToggle.IsToggled(pt));
+            Assert.NotNull(InputEditor(pt, 0));
+        }
+
+        [Fact]
+        public void Skin_TheToolbarButtonThemesTheRibbonThroughThePatchedHostMethodsAndTurnsItOffAgain()
+        {
+            var patched = new[] { (typeof(GH_RibbonPanel), "RenderPanel"), (typeof(GH_Ribbon), "RenderFocusItem"), (typeof(GH_RibbonDropdown), "BuildItems"), (typeof(GH_RibbonDropdown), "ItemButton_MouseEnter"),
+                (typeof(GH_Component), "AppendMenuItems"), (typeof(GH_Canvas), "DoubleClick_InactiveObject"), (typeof(GH_Document), "RelevantObjectAtPoint"), (typeof(GH_Document), "FindAttributeByGrip"),
+                (typeof(GH_Document), "FindAttribute"), (typeof(Grasshopper.Kernel.Attributes.GH_ComponentAttributes), "Layout"), (typeof(Grasshopper.Kernel.Attributes.GH_ComponentAttributes), "Render") };
+            foreach (var (type, name) in patched)
+                Assert.Contains("alravio.quickparam", HarmonyLib.Harmony.GetPatchInfo(HarmonyLib.AccessTools.Method(type, name)).Owners);
+            Assert.True(ComponentLayout.Enabled);
+
+            const BindingFlags inside = BindingFlags.NonPublic | BindingFlags.Instance;
+            var ribbon = (GH_Ribbon)Activator.CreateInstance(typeof(GH_Ribbon), inside, null, new object[] { Canvas }, null);
+            var panel = (GH_RibbonPanel)Activator.CreateInstance(typeof(GH_RibbonPanel), inside, null, new object[] { "Input" }, null);
+            Color Dropdown() => ((Form)Activator.CreateInstance(typeof(GH_RibbonDropdown), inside, null, new object[] { ribbon, panel }, null)).BackColor;
+            var plain = Dropdown();
+            try
+            {
+                SkinManager.ApplySkin();
+                Assert.Equal(DataEditorSettings.BackgroundColor().ToArgb(), Dropdown().ToArgb());
+            }
+            finally
+            {
+                SkinManager.ApplySkin();
+            }
+            Assert.Equal(plain, Dropdown());
         }
     }
 }
