@@ -45,6 +45,8 @@ namespace Alravio.Tests
         public void Up(PointF p, MouseButtons button) => OnMouseUp(At(p, button));
 
         public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); OnKeyUp(new KeyEventArgs(key)); }
+        public void Hold(Keys chord) => OnKeyDown(new KeyEventArgs(chord));
+        public void Release(Keys chord) => OnKeyUp(new KeyEventArgs(chord));
 
         // Presses and releases a key chord; the key-down arguments tell whether a hook took the key.
         public KeyEventArgs Press(Keys chord) { var down = new KeyEventArgs(chord); OnKeyDown(down); OnKeyUp(new KeyEventArgs(chord)); return down; }

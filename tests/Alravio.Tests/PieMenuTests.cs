@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -19,8 +21,9 @@ using static PieMenu.Model.PieDirection;
 
 namespace Alravio.Tests
 {
-    // PieMenu without its overlay window (no Win32 here): the library file and its watcher, the normaliser, the moves of
-    // the layout editor, the pie's layout and hit tests, key chords, snippets, the button runner and the trigger key.
+    // PieMenu: the library file and its watcher, the normaliser, the moves of the layout editor, the pie's layout and hit
+    // tests, key chords, snippets, the button runner, the trigger key, and the open pie driven by mouse messages sent to its
+    // overlay window through the Win32 stand-in.
     public class PieMenuTests : IDisposable
     {
         private static readonly Guid PointId = new Component_ConstructPoint().ComponentGuid, LineId = new Component_LineSDL().ComponentGuid;
@@ -278,8 +281,8 @@ namespace Alravio.Tests
             {
                 LibrarySettings.Replace(new PieLibrary { Pies = { Pie("Keys", "Ctrl+Shift+F9", Group(N, null, new[] { Button("Point", PointId) })) } });
                 Assert.False(Canvas.Press(Keys.Control | Keys.F9).Handled);
-                Assert.True(Canvas.Press(Keys.Control | Keys.Shift | Keys.F9).Handled); // The overlay itself cannot open here.
-                Canvas.Press(Keys.Escape); // Closes the pie where it could.
+                Assert.True(Canvas.Press(Keys.Control | Keys.Shift | Keys.F9).Handled);
+                Canvas.Press(Keys.Escape);
                 LibrarySettings.Library.Enabled = false;
                 Assert.False(Canvas.Press(Keys.Control | Keys.Shift | Keys.F9).Handled);
             }
@@ -287,6 +290,135 @@ namespace Alravio.Tests
             {
                 LibrarySettings.Replace(live);
             }
+        }
+
+        [DllImport("libalraviowin32.so")]
+        private static extern IntPtr SendMessage(IntPtr window, int message, IntPtr wParam, IntPtr lParam);
+
+        private const int MouseMove = 0x200, LeftDown = 0x201, LeftUp = 0x202, RightDown = 0x204;
+        private const Keys Trigger = Keys.Control | Keys.Shift | Keys.F9;
+        private const BindingFlags Inside = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        // Holds the trigger down over the canvas; the pie it opened.
+        private static PieMenuSession Open()
+        {
+            Canvas.Hold(Trigger);
+            return (PieMenuSession)typeof(PieMenuPriority).GetField("session", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        // Sends a mouse message at a point of the open pie's overlay window, as the window system does.
+        private static void Send(PieMenuSession session, int message, PointF at)
+        {
+            object window = typeof(PieMenuSession).GetField("window", Inside).GetValue(session);
+            var handle = (IntPtr)window.GetType().GetField("_handle", Inside).GetValue(window);
+            SendMessage(handle, message, IntPtr.Zero, (IntPtr)(((int)at.Y << 16) | ((int)at.X & 0xFFFF)));
+        }
+
+        private static PointF Cell(PieMenuSession session, Func<PieLayout.PieCell, bool> which)
+        {
+            var rect = session.GetLayout().AllCells().First(which).AbsoluteRect();
+            return new PointF(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+        }
+
+        private static PointF Cell(PieMenuSession session, string label) => Cell(session, c => c.Button().Label == label);
+
+        // The library in a store of the test's own folder while the test runs.
+        private void WithLibrary(PieLibrary library, Action test)
+        {
+            var store = LibrarySettings.Store;
+            try
+            {
+                LibrarySettings.Start(new PieMenuStore(folder, LibrarySettings.Replace));
+                LibrarySettings.Save(library);
+                test();
+            }
+            finally
+            {
+                Canvas.Release(Trigger);
+                LibrarySettings.Start(store);
+            }
+        }
+
+        [Fact]
+        public void Session_HoverPicksTheCellUnderThePointerAClickOrTheReleasedTriggerPlacesItsChainAndAClickOutsideCloses()
+        {
+            var doc = Canvas.Document = new GH_Document();
+            WithLibrary(new PieLibrary { Pies = { Pie("Keys", "Ctrl+Shift+F9", Group(N, null, new[] { Button("Point", PointId) }), Group(E, null, new[] { Button("Point and line", PointId, LineId) })) } }, () =>
+            {
+                var session = Open();
+                Send(session, MouseMove, Cell(session, "Point"));
+                Assert.Equal("Point", session.GetHoveredSlot().Button().Label);
+                Send(session, LeftDown, Cell(session, "Point and line"));
+                Assert.False(session.IsOpen());
+                Assert.True(Until(() => doc.ObjectCount == 2, 3000));
+                var (point, line) = (doc.Objects.OfType<Component_ConstructPoint>().Single(), doc.Objects.OfType<Component_LineSDL>().Single());
+                Assert.Same(point.Params.Output[0], line.Params.Input[0].Sources.Single());
+                var bounds = RectangleF.Union(point.Attributes.Bounds, line.Attributes.Bounds);
+                Assert.Equal(session.GetCenter().X, bounds.X + bounds.Width / 2, 0);
+                Canvas.Release(Trigger);
+
+                session = Open();
+                Send(session, LeftDown, new PointF(2, 2));
+                Assert.False(session.IsOpen());
+                Canvas.Release(Trigger);
+
+                session = Open();
+                Send(session, MouseMove, Cell(session, "Point"));
+                Canvas.Release(Trigger);
+                Send(session, MouseMove, Cell(session, "Point"));
+                Assert.True(Until(() => doc.ObjectCount == 3, 3000));
+            });
+        }
+
+        [Fact]
+        public void Session_ARightClickDeletesAButtonBackspaceBringsItBackACtrlDragMovesItAndTheSavedLibraryHoldsTheEdits()
+        {
+            Canvas.Document = new GH_Document();
+            WithLibrary(new PieLibrary { Pies = { Pie("Keys", "Ctrl+Shift+F9", Group(N, null, new[] { Button("Point", PointId) }), Group(E, null, new[] { Button("Line", LineId) })) } }, () =>
+            {
+                var session = Open();
+                Send(session, RightDown, Cell(session, "Line"));
+                Assert.Equal("N:Point", Shape(session.GetDefinition()));
+                Canvas.Press(Keys.Back);
+                Assert.Equal("E:Line; N:Point", Shape(session.GetDefinition()));
+                using (new Held(Keys.Control))
+                {
+                    var from = Cell(session, "Point");
+                    Send(session, LeftDown, from);
+                    Send(session, MouseMove, new PointF(from.X, from.Y + 20));
+                    var to = Cell(session, c => c.Slice().Direction() == W);
+                    Send(session, MouseMove, to);
+                    Send(session, LeftUp, to);
+                }
+                Assert.Equal("E:Line; W:Point", Shape(session.GetDefinition()));
+                Canvas.Press(Keys.Escape);
+                Assert.False(session.IsOpen());
+                Assert.Equal("E:Line; W:Point", Shape(new PieMenuStore(folder, changed => { }).Load().Find("Keys")));
+            });
+        }
+
+        [Fact]
+        public void Session_WithASelectionCtrlAndAClickOnAFreeSectorAddTheSelectionThereAsASnippetButton()
+        {
+            var doc = Canvas.Document = new GH_Document();
+            Add<IGH_Component>(doc, PointId).Attributes.Selected = true;
+            WithLibrary(new PieLibrary { Pies = { Pie("Keys", "Ctrl+Shift+F9", Group(N, null, new[] { Button("Line", LineId) })) } }, () =>
+            {
+                var session = Open();
+                using var answer = new System.Windows.Forms.Timer { Interval = 50 }; // Takes the label the prompt offers.
+                answer.Tick += (s, e) => { foreach (var prompt in Application.OpenForms.OfType<InputPromptForm>().ToList()) prompt.DialogResult = DialogResult.OK; };
+                answer.Start();
+                using (new Held(Keys.Control))
+                {
+                    var free = Cell(session, c => c.Slice().Direction() == S);
+                    Send(session, MouseMove, free);
+                    Send(session, LeftDown, free);
+                }
+                Assert.True(Until(() => LibrarySettings.Library.Find("Keys").GroupAt(S) != null, 3000));
+                var added = new PieMenuStore(folder, changed => { }).Load().Find("Keys").GroupAt(S).Buttons.Single();
+                Assert.NotNull(added.Snippet);
+                Assert.Equal(new[] { "Construct Point" }, added.Components.Select(c => c.Name));
+            });
         }
     }
 }
