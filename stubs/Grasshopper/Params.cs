@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Attributes;
@@ -300,7 +299,6 @@ namespace Grasshopper.Kernel.Parameters
         public string Expression { get; set; }
 
         /// <summary>The expression editor, kept plain: a box with the expression's text; emptied, it removes the expression.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExpressionMenuItemClicked(object sender, EventArgs e)
         {
             using var form = new Form { Text = "Expression (x is the value)", FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(320, 56), MinimizeBox = false, MaximizeBox = false };
