@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using CanvasControls;
+using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Attributes;
@@ -133,8 +134,7 @@ namespace App.Geometry.Params
             using (var font = new Font(FontFamily.GenericSansSerif, DataEditorSettings.FontSize(), GraphicsUnit.Pixel))
             using (var text = new SolidBrush(DataEditorSettings.BackgroundColor()))
             {
-                var centre = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-                graphics.DrawString(attributes.Owner.NickName, font, text, box, centre);
+                graphics.DrawString(attributes.Owner.NickName, font, text, box, GH_TextRenderingConstants.CenterCenter);
                 if (DataEditorSettings.ShowPreviewBox())
                 {
                     IEnumerable<string> values = attributes.Owner.Params.Output.FirstOrDefault()?.VolatileData.AllData(true).Take(4).Select(goo => goo.ToString()) ?? Enumerable.Empty<string>();
@@ -143,7 +143,7 @@ namespace App.Geometry.Params
                     using (var light = new SolidBrush(DataEditorSettings.HighlightColor()))
                     {
                         graphics.FillRectangle(fill, preview);
-                        graphics.DrawString(string.Join("\n", values), font, light, preview, centre);
+                        graphics.DrawString(string.Join("\n", values), font, light, preview, GH_TextRenderingConstants.CenterCenter);
                     }
                 }
             }
