@@ -153,7 +153,11 @@ namespace Grasshopper.Kernel.Attributes
     {
         protected RectangleF m_innerBounds;
 
-        public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
+        /// <summary>New attributes of a component take its parameters as their children.</summary>
+        public GH_ComponentAttributes(IGH_Component owner) : base(owner)
+        {
+            foreach (var param in owner.Params.Input.Concat(owner.Params.Output)) param.Attributes.Parent = this;
+        }
 
         /// <summary>The zoomable buttons that add and remove variable parameters; this stand-in does not draw them.</summary>
         protected void RenderVariableParameterUI(GH_Canvas canvas, Graphics graphics) { }

@@ -222,8 +222,8 @@ namespace Grasshopper.Kernel
         private bool Register(List<IGH_Param> list, IGH_Param param, int index)
         {
             if (param == null || list.Contains(param)) return false;
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), param);
             param.Attributes = new GH_LinkedParamAttributes(param, owner.Attributes);
+            list.Insert(Math.Max(0, Math.Min(index, list.Count)), param);
             return true;
         }
 

@@ -47,9 +47,20 @@ namespace Grasshopper.Kernel.Undo
         /// <summary>Puts actions first, so that undo reverts them last.</summary>
         internal void InsertActions(IEnumerable<IGH_UndoAction> first) => actions.InsertRange(0, first);
 
-        /// <summary>Reverts the actions, latest first; wires are joined once every object is back.</summary>
-        internal void Undo(GH_Document doc) { for (int i = actions.Count - 1; i >= 0; i--) actions[i].Undo(doc); doc.RelinkSources(); }
-        internal void Redo(GH_Document doc) { foreach (var action in actions) action.Redo(doc); doc.RelinkSources(); }
+        /// <summary>Reverts the actions, latest first.</summary>
+        internal void Undo(GH_Document doc) => Apply(doc, Enumerable.Reverse(actions), action => action.Undo(doc), action => action is GH_RemoveObjectAction);
+        internal void Redo(GH_Document doc) => Apply(doc, actions, action => action.Redo(doc), action => action is GH_AddObjectAction);
+
+        /// <summary>Objects come back first and their saved wires are joined once every one is back; then wires and states change;
+        /// objects go last, so that a wire into them is taken while they are still there.</summary>
+        private static void Apply(GH_Document doc, IEnumerable<IGH_UndoAction> ordered, Action<IGH_UndoAction> apply, Func<IGH_UndoAction, bool> restores)
+        {
+            var list = ordered.ToList();
+            foreach (var action in list.Where(restores)) apply(action);
+            doc.RelinkSources();
+            foreach (var action in list.Where(action => !restores(action)).OrderBy(action => action is GH_ObjectPresenceAction)) apply(action);
+            doc.RelinkSources();
+        }
     }
 
     /// <summary>Records common document changes as undo records.</summary>

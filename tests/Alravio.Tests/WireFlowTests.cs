@@ -58,9 +58,18 @@ namespace Alravio.Tests
             RectangleF box = merge.Attributes.Bounds, hit = s[1].Attributes.Bounds;
             Assert.Equal(Math.Round(Math.Max(s[0].Attributes.Bounds.Right, hit.Right) + 40), box.Left);
             Assert.Equal((s[0].Attributes.OutputGrip.Y + s[1].Attributes.OutputGrip.Y) / 2, box.Top + box.Height / 2, 0);
+            var target = Watch(doc, 200);
+            Solve(doc);
+            Canvas.Drag(merge.Params.Output[0].Attributes.OutputGrip, target.Attributes.InputGrip); // The new Merge wires from its grip as drawn.
+            Assert.Same(merge.Params.Output[0], target.Sources.Single());
+            doc.UndoServer.Undo();
             doc.UndoServer.Undo();
             Assert.Empty(doc.Objects.OfType<GH_MergeComponent>());
             Assert.Null(Canvas.ActiveInteraction);
+            doc.UndoServer.Redo();
+            merge = doc.Objects.OfType<GH_MergeComponent>().Single();
+            Assert.Equal(new[] { s[0], s[1] }, merge.Params.Input.Select(p => p.Sources.Single()));
+            Assert.Equal(new double?[] { 1, 2 }, Nums(merge.Params.Output[0]));
         }
 
         [Fact]
@@ -82,6 +91,11 @@ namespace Alravio.Tests
             doc.UndoServer.Undo();
             Assert.Empty(doc.Objects.OfType<GH_Relay>());
             Assert.Equal(new[] { s[0], s[0], s[1] }, new[] { p1, p2, p3 }.Select(p => p.Sources.Single()));
+            doc.UndoServer.Redo(); // Back as the stroke left it.
+            relays = doc.Objects.OfType<GH_Relay>().ToList();
+            (a, b) = (relays.Single(r => r.Sources.Single() == s[0]), relays.Single(r => r.Sources.Single() == s[1]));
+            Assert.Equal(new[] { a, a, b }, new[] { p1, p2, p3 }.Select(p => p.Sources.Single()));
+            Assert.Equal("1", p2.VolatileData.AllData(true).Single().ToString());
         }
 
         [Fact]

@@ -151,8 +151,7 @@ namespace App.Core
             header.Controls.Add(this.nameBox);
             header.Controls.Add(CreateLabel(ResourceStrings.Strings.ChordColumn(), 18));
             header.Controls.Add(this.chordLabel);
-            header.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.SetChord(), new Action(this.CaptureChord))));
-            header.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.ClearChord(), new Action(this.ClearChord))));
+            header.Controls.Add(ButtonRow(Track(this.pieControls, CreateButton(ResourceStrings.Strings.SetChord(), new Action(this.CaptureChord))), Track(this.pieControls, CreateButton(ResourceStrings.Strings.ClearChord(), new Action(this.ClearChord)))));
             header.Controls.Add(CreateLabel(ResourceStrings.Strings.LayoutLabel(), 18));
             header.Controls.Add(this.layoutCombo);
             this.pieControls.AddRange(new Control[] { this.nameBox, this.layoutCombo });
