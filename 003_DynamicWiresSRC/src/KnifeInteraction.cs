@@ -93,12 +93,12 @@ namespace WireFlow
                 foreach (var wire in cutWires)
                     wire.Target.RemoveSource(wire.Source);
 
-                doc.UndoUtil.RecordEvent("Knife", actions);
+                doc.UndoUtil.RecordEvent(StringTable.Text123(), actions);
                 doc.NewSolution(false);
             }
             catch (Exception ex)
             {
-                RhinoApp.WriteLine("Knife failed: " + ex.Message);
+                RhinoApp.WriteLine(StringTable.Text124() + ex.Message);
             }
         }
 
@@ -132,7 +132,7 @@ namespace WireFlow
             }
             catch (Exception ex)
             {
-                RhinoApp.WriteLine("Knife preview failed: " + ex.Message);
+                RhinoApp.WriteLine(StringTable.Text125() + ex.Message);
             }
             finally
             {

@@ -12,7 +12,6 @@ namespace GH_IO.Serialization
 {
     public interface GH_IWriter
     {
-        string ArchiveName { get; }
         void SetInt32(string itemName, int itemValue);
         void SetInt32(string itemName, int itemIndex, int itemValue);
         void SetBoolean(string itemName, bool itemValue);
@@ -28,7 +27,6 @@ namespace GH_IO.Serialization
 
     public interface GH_IReader
     {
-        string ArchiveName { get; }
         bool ItemExists(string itemName);
         bool ItemExists(string itemName, int itemIndex);
         int GetInt32(string itemName);
@@ -58,7 +56,6 @@ namespace GH_IO.Serialization
 
         public string Name { get; }
         public int Index { get; }
-        public string ArchiveName => Name;
 
         private void Set(string name, int index, object value)
         {

@@ -10,14 +10,12 @@ namespace Grasshopper.Kernel.Undo
 {
     public interface IGH_UndoAction
     {
-        bool ExpiresSolution { get; }
         void Undo(GH_Document doc);
         void Redo(GH_Document doc);
     }
 
     public abstract class GH_UndoAction : IGH_UndoAction
     {
-        public virtual bool ExpiresSolution => true;
         public void Undo(GH_Document doc) => Internal_Undo(doc);
         public void Redo(GH_Document doc) => Internal_Redo(doc);
         protected abstract void Internal_Undo(GH_Document doc);
@@ -280,8 +278,6 @@ namespace Grasshopper.Kernel.Undo.Actions
             id = obj.InstanceGuid;
             this.pivot = pivot;
         }
-
-        public override bool ExpiresSolution => false;
 
         private void Swap(GH_Document doc)
         {

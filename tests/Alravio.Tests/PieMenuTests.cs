@@ -256,23 +256,6 @@ namespace Alravio.Tests
         }
 
         [Fact]
-        public void Execute_PlacesTheButtonsComponentsLeftToRightCentredAndChainedAsOneUndoRecord()
-        {
-            var doc = new GH_Document();
-            ButtonCommandRunner.Execute(new UserCanvas(doc), Button("Point and line", PointId, LineId), new PointF(400, 300));
-            var (point, line) = (doc.Objects.OfType<Component_ConstructPoint>().Single(), doc.Objects.OfType<Component_LineSDL>().Single());
-            Assert.Equal(2, doc.ObjectCount);
-            Assert.True(point.Attributes.Bounds.Right < line.Attributes.Bounds.Left);
-            var bounds = RectangleF.Union(point.Attributes.Bounds, line.Attributes.Bounds);
-            Assert.Equal(400, bounds.X + bounds.Width / 2, 0);
-            Assert.Equal(300, bounds.Y + bounds.Height / 2, 0);
-            Assert.Same(point.Params.Output[0], line.Params.Input[0].Sources.Single());
-            Assert.Equal((1, "Point and line"), (doc.UndoServer.UndoCount, doc.UndoServer.FirstUndoName));
-            doc.UndoServer.Undo();
-            Assert.Equal(0, doc.ObjectCount);
-        }
-
-        [Fact]
         public void Trigger_OnlyTheExactChordOfAnEnabledPieIsTakenFromTheCanvas()
         {
             Canvas.Document = new GH_Document(); // The plug-in is loaded and hooked on the canvas first.

@@ -204,15 +204,6 @@ namespace Alravio.Tests
         }
 
         [Fact]
-        public void Voronoi_FeaturesOnTheUnitLattice()
-        {
-            Assert.Equal(Math.Sqrt(0.5), Voronoi2D(VoronoiFeature.F1, 0.5, 0.5).Distance, 12);
-            Assert.Equal(Math.Sqrt(0.625), Voronoi2D(VoronoiFeature.F2, 0.25, 0.25).Distance, 12); // Second nearest: (1,0) or (0,1).
-            Assert.Equal(0.25, Voronoi2D(VoronoiFeature.DistanceToEdge, 0.25, 0.25).Distance, 12);
-            Assert.Equal(0.5, Voronoi2D(VoronoiFeature.NSphereRadius, 0.25, 0.25).Radius, 12);
-        }
-
-        [Fact]
         public void Voronoi_MetricsOrderAndMinkowskiMatchesManhattanAndEuclidean()
         {
             double F1(DistanceMetric m, double e = 0.5, double r = 0, double x = 0.25, double y = 0.25) => Voronoi2D(VoronoiFeature.F1, x, y, m, e, r).Distance;

@@ -1,6 +1,6 @@
 namespace Resources
 {
-    // Texts of the DynamicWires part (6-30 and 159-188 as in 001's kit); one accessor per index called.
+    // Texts of the DynamicWires part (6-30 and 159-188 as in 001's kit; 123-135 the knife and the gesture toggles); one accessor per index called.
     internal static class StringTable
     {
         public static string Text6() => "ALRAVIO";
@@ -36,6 +36,19 @@ namespace Resources
         public static string Text120() => "Relay";
         public static string Text121() => "Relay failed: ";
         public static string Text122() => "Relay preview failed: ";
+        public static string Text123() => "Knife";
+        public static string Text124() => "Knife failed: ";
+        public static string Text125() => "Knife preview failed: ";
+        public static string Text126() => "Alravio.WireFlow.Merge";
+        public static string Text127() => "Alravio.WireFlow.Knife";
+        public static string Text128() => "Alravio.WireFlow.ChainKnife";
+        public static string Text129() => "Wire gestures";
+        public static string Text130() => "Merge (Ctrl+Shift+right-drag)";
+        public static string Text131() => "Right-drag across objects to wire their outputs into a new Merge component";
+        public static string Text132() => "Knife (Alt+right-drag)";
+        public static string Text133() => "Right-drag across wires to cut them";
+        public static string Text134() => "Relay (Shift+right-drag)";
+        public static string Text135() => "Right-drag across wires to route them through a relay, one per source";
         public static string Text159() => "#";
         public static string Text160() => "X2";
         public static string Text161() => " ";

@@ -9,9 +9,9 @@ namespace WireFlow.Plugin
     // The three gesture toggles: kept in the Grasshopper settings, switched from the suite menu.
     internal static class Settings
     {
-        private const string MergeKey = "Alravio.WireFlow.Merge";
-        private const string KnifeKey = "Alravio.WireFlow.Knife";
-        private const string ChainKnifeKey = "Alravio.WireFlow.ChainKnife";
+        private static readonly string MergeKey = StringTable.Text126();
+        private static readonly string KnifeKey = StringTable.Text127();
+        private static readonly string ChainKnifeKey = StringTable.Text128();
 
         public static bool IsMergeEnabled() => Instances.Settings.GetValue(MergeKey, true);
 
@@ -27,13 +27,13 @@ namespace WireFlow.Plugin
 
         public static void AddMenuItems(GH_DocumentEditor editor)
         {
-            ToolStripMenuItem gestures = new ToolStripMenuItem("Wire gestures", Palette.WordmarkImage(Status.Active, 16));
-            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem("Merge (Ctrl+Shift+right-drag)", IsMergeEnabled, value => Set(MergeKey, value),
-                "Right-drag across objects to wire their outputs into a new Merge component"));
-            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem("Knife (Alt+right-drag)", IsKnifeEnabled, value => Set(KnifeKey, value),
-                "Right-drag across wires to cut them"));
-            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem("Relay (Shift+right-drag)", IsChainKnifeEnabled, value => Set(ChainKnifeKey, value),
-                "Right-drag across wires to route them through a relay, one per source"));
+            ToolStripMenuItem gestures = new ToolStripMenuItem(StringTable.Text129(), Palette.WordmarkImage(Status.Active, 16));
+            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem(StringTable.Text130(), IsMergeEnabled, value => Set(MergeKey, value),
+                StringTable.Text131()));
+            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem(StringTable.Text132(), IsKnifeEnabled, value => Set(KnifeKey, value),
+                StringTable.Text133()));
+            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem(StringTable.Text134(), IsChainKnifeEnabled, value => Set(ChainKnifeKey, value),
+                StringTable.Text135()));
             MenuInstaller.InsertSortedMenuItem(editor, MenuInstaller.MenuSlot.Third, gestures);
         }
     }

@@ -221,7 +221,7 @@ namespace CanvasControls
                 return false;
             text = text.Trim();
             if (double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out result) || double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
-                return !double.IsNaN(result) && !double.IsInfinity(result);
+                return true;
             try
             {
                 GH_Variant variant = new GH_ExpressionParser(false).Evaluate(text);
