@@ -172,6 +172,7 @@ namespace CanvasControls
             {
                 double value = this._binding.Getter.Invoke();
                 string text = this._isInteger ? NumericSliderWidget.FormatNumber(value, true) : Math.Round(value, 12).ToString(StringTable.GetString229(), CultureInfo.CurrentCulture);
+                this._binding.Owner.EndChange();
                 Element.ShowTextEditor(canvas, this.Bounds, text, new Action<string>(this.OnTextEntered));
             }
             ((Control)canvas).Invalidate();
