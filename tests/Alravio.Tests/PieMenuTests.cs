@@ -169,6 +169,8 @@ namespace Alravio.Tests
             Assert.Equal("N => E:d; N[Tools]:a b f|c; S:e", Placed(Marker.Sixth, N, "f", "b"));
             Assert.Equal("N => E:d; N[Tools]:a b|c|e; S:f", Placed(Marker.Seventh, N, "e"));
             Assert.Equal("E => E:c d; N[Tools]:a b; S:e f", Placed(Marker.Fifth, E, "c", "d")); // Its emptied row goes.
+            Assert.Equal(" => E:d; N[Tools]:a b|c; S:e f", Placed(Marker.Seventh, W, "e")); // No group there: the button stays.
+            Assert.Equal(" => E:d; N[Tools]:a b|c; S:e f", Placed(Marker.Fifth, N, "a", "a")); // Beside itself: it stays.
         }
 
         [Fact]

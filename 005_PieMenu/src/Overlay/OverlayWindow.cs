@@ -71,7 +71,15 @@ internal sealed class OverlayWindow : IDisposable
             throw new InvalidOperationException(AppIdentity.WindowCreateFailed);
         }
         AppWindows[_handle] = this;
-        CreateSurface();
+        try
+        {
+            CreateSurface();
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public void AddMouseButton(Action<Point> handler)

@@ -54,6 +54,13 @@ namespace App.Core
                 }
             }
 
+            // An item goes into a row beside another item, and into an existing group only.
+            if ((request.AlternateButton() == selected && (request.Owner() == Marker.Fifth || request.Owner() == Marker.Sixth))
+                || (request.Owner() == Marker.Seventh && pie.GroupAt(request.Direction()) == null))
+            {
+                return null;
+            }
+
             foreach (List<PieButton> row in source.Rows)
             {
                 row.Remove(selected);

@@ -21,6 +21,7 @@ namespace App.Core
         private FileSystemWatcher watcher;
         private string knownJson;
         private System.Threading.Timer changeDebounce;
+        private readonly object debounceLock = new object();
 
         public PieMenuStore(string loadedFolder, Action<PieLibrary> menusChanged)
         {
@@ -213,18 +214,25 @@ namespace App.Core
                 this.watcher = null;
             }
 
-            this.changeDebounce?.Dispose();
-            this.changeDebounce = null;
+            lock (this.debounceLock)
+            {
+                this.changeDebounce?.Dispose();
+                this.changeDebounce = null;
+            }
         }
 
+        // The watcher raises its events on pool threads, so the timer is made and reset under a lock.
         private void OnFileEvent(object sender, FileSystemEventArgs args)
         {
-            if (this.changeDebounce == null)
+            lock (this.debounceLock)
             {
-                this.changeDebounce = new System.Threading.Timer(this.OnDebounceElapsed);
-            }
+                if (this.changeDebounce == null)
+                {
+                    this.changeDebounce = new System.Threading.Timer(this.OnDebounceElapsed);
+                }
 
-            this.changeDebounce.Change(FileChangeDebounceMilliseconds, System.Threading.Timeout.Infinite);
+                this.changeDebounce.Change(FileChangeDebounceMilliseconds, System.Threading.Timeout.Infinite);
+            }
         }
 
         // Reloads the file, ignoring the read of our own most recent save.
