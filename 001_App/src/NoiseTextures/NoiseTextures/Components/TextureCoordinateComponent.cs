@@ -77,7 +77,7 @@ public sealed class TextureCoordinateComponent : NoiseComponent
             }
 
         if (vPlane.DataCount > 1)
-            AddRuntimeMessage(GH_RuntimeMessageLevel.Blank, StringTable.GetString423());
+            AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, StringTable.GetString423());
 
         var size = Vector3d.Zero;
         var refPoint = Point3d.Origin;

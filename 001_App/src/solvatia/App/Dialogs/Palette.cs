@@ -88,6 +88,7 @@ internal static class Layout
 internal sealed class StyledButton : Button
 {
     public enum ButtonVariant { Primary, Secondary, Ghost }
+    private static Font primaryFont;
 
     public StyledButton(string text, ButtonVariant kind = ButtonVariant.Secondary)
     {
@@ -100,7 +101,7 @@ internal sealed class StyledButton : Button
         FlatStyle = FlatStyle.Flat;
         UseVisualStyleBackColor = false;
         Cursor = Cursors.Hand;
-        Font = kind == ButtonVariant.Primary ? new Font(StringTable.GetString2(), 9f) : App.Dialogs.Layout.SmallFont();
+        Font = kind == ButtonVariant.Primary ? primaryFont ?? (primaryFont = new Font(StringTable.GetString2(), 9f)) : App.Dialogs.Layout.SmallFont();
 
         switch (kind)
         {
