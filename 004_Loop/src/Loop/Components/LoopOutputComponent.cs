@@ -793,7 +793,7 @@ namespace Loop.Components
 
         private void SetIterations(long value)
         {
-            this.SetIterationsValue((int)Math.Max(-1L, value));
+            this.SetIterationsValue((int)Math.Max(-1L, Math.Min(int.MaxValue, value)));
         }
 
         private void SetTerminateIteration(long value)
