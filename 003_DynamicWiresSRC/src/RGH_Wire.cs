@@ -67,6 +67,8 @@ namespace WireFlow
         {
             path?.Dispose();
             path = null;
+            bezier?.Dispose();
+            bezier = null;
         }
     }
 }

@@ -173,11 +173,12 @@ namespace Rhino.Geometry
         internal static string Format(double x, double y, double z) => "{" + Number(x) + ", " + Number(y) + ", " + Number(z) + "}";
     }
 
-    /// <summary>A curve on which a point can be found by parameter and the parameter of the nearest point.</summary>
-    public abstract class Curve
+    /// <summary>A curve on which a point can be found by parameter and the parameter of the nearest point; it holds nothing to release.</summary>
+    public abstract class Curve : IDisposable
     {
         public abstract Point3d PointAt(double t);
         public abstract bool ClosestPoint(Point3d testPoint, out double t);
+        public void Dispose() { }
     }
 
     /// <summary>This stand-in makes only the Bézier form: as many control points as degree + 1, domain [0, 1].</summary>
