@@ -243,6 +243,11 @@ namespace Alravio.Tests
                 Assert.Equal(before, read());
             }
             Step(() => Canvas.Click(Segment(selector, 1)), () => (s.Type, s.DecimalPlaces), (Grasshopper.GUI.Base.GH_SliderAccuracy.Integer, 0)); // N
+            Canvas.CreateControl();
+            int records = doc.UndoServer.UndoCount;
+            Cursor.Position = Canvas.PointToScreen(System.Drawing.Point.Round(Segment(selector, 0)));
+            Canvas.Key(Keys.Back); // Already R, the default: no change to undo.
+            Assert.Equal(records, doc.UndoServer.UndoCount);
             var min = Mid(limits[0].Bounds);
             Step(() => Canvas.Stroke(MouseButtons.Left, min, Right(min, -10), Right(min, -25), Right(min, -40)), () => s.Minimum, -101m);
             Step(() => { Canvas.Click(Mid(limits[1].Bounds)); Enter("50"); }, () => s.Maximum, 50m);

@@ -227,7 +227,7 @@ namespace CanvasControls
             }
         }
 
-        public override bool CanInteract() => CommitBinding(binding);
+        public override bool CanInteract() => binding.Owner.Read(binding.Getter) == binding.Getter() || CommitBinding(binding);
 
         public override bool HandleMouseDown(GH_Canvas canvas, GH_CanvasMouseEvent e) =>
             e.Button == MouseButtons.Left && SegmentAt(e.CanvasLocation) >= 0;
