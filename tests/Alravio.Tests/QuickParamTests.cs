@@ -136,18 +136,19 @@ namespace Alravio.Tests
             Assert.Equal("", Shown(f));
         }
 
+        private static void Backspace(PointF at)
+        {
+            Canvas.CreateControl();
+            Cursor.Position = Canvas.PointToScreen(System.Drawing.Point.Round(at)); // Where the hooks look for the editor under the pointer.
+            Canvas.Key(Keys.Back);
+        }
+
         [Fact]
         public void Backspace_OverAnEditorResetsItToTheDefaultOnlyWhereThePointerIsInOneUndoStep()
         {
             var doc = Sheet();
             var number = Floating<Param_Number, GH_Number>(doc, 400, 40, new GH_Number(5));
             var point = Floating<Param_Point, GH_Point>(doc, 400, 100, new GH_Point(new Point3d(1, 2, 3)));
-            Canvas.CreateControl();
-            void Backspace(PointF at)
-            {
-                Cursor.Position = Canvas.PointToScreen(System.Drawing.Point.Round(at)); // Where the hooks look for the editor under the pointer.
-                Canvas.Key(Keys.Back);
-            }
             Backspace(Mid(Editor(number).Bounds));
             Assert.Equal(0, number.PersistentData.get_FirstItem(false).Value);
             Backspace(Mid(Cells(Editor(point).Element)[1].Bounds)); // Y
@@ -243,10 +244,8 @@ namespace Alravio.Tests
                 Assert.Equal(before, read());
             }
             Step(() => Canvas.Click(Segment(selector, 1)), () => (s.Type, s.DecimalPlaces), (Grasshopper.GUI.Base.GH_SliderAccuracy.Integer, 0)); // N
-            Canvas.CreateControl();
             int records = doc.UndoServer.UndoCount;
-            Cursor.Position = Canvas.PointToScreen(System.Drawing.Point.Round(Segment(selector, 0)));
-            Canvas.Key(Keys.Back); // Already R, the default: no change to undo.
+            Backspace(Segment(selector, 0)); // Already R, the default: no change to undo.
             Assert.Equal(records, doc.UndoServer.UndoCount);
             var min = Mid(limits[0].Bounds);
             Step(() => Canvas.Stroke(MouseButtons.Left, min, Right(min, -10), Right(min, -25), Right(min, -40)), () => s.Minimum, -101m);
