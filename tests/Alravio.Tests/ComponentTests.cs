@@ -76,7 +76,7 @@ namespace Alravio.Tests
         public void Gabor_OutputsFollowTheSlidersAndAgreeWithEachOther()
         {
             var doc = new GH_Document();
-            var c = Add<GaborTextureComponent>(doc, ComponentIds.BR);
+            var c = Add<GaborTextureComponent>(doc, ComponentIds.GaborTexture);
             Panel(doc, Pts((0.1, 0.2, 0), (0.7, 0.3, 0)), In(c, GetString128()));
             Slider(doc, 3, In(c, GetString184()));
             Slider(doc, 0.5m, In(c, GetString187()));

@@ -204,7 +204,7 @@ namespace App.Dialogs
         public readonly string[] Choices, DisplayChoices, Hints;
         public readonly int[] Values;
         public readonly int Default;
-        public bool Locked { get; private set; }
+        public bool IsToggle { get; private set; }
         // The value of the current selection.
         public int Selected;
         public Func<bool> EnabledCheck = () => true;
@@ -214,11 +214,11 @@ namespace App.Dialogs
             this.Name = name; this.Description = description; this.Choices = choices; this.Values = values; this.Default = defaultValue; this.Selected = defaultValue; this.Hints = hints; this.DisplayChoices = displayChoices ?? choices;
         }
 
-        // A locked two-choice option whose hints both read the given text.
-        public static ParamDescriptor CreateLabeled(string name, string description, bool secondByDefault, string hint)
+        // An Off/On toggle whose hints both read the given text.
+        public static ParamDescriptor CreateToggle(string name, string description, bool onByDefault, string hint)
         {
-            ParamDescriptor descriptor = new ParamDescriptor(name, description, new[] { StringTable.GetString133(), StringTable.GetString134() }, new[] { 0, 1 }, secondByDefault ? 1 : 0, new[] { hint, hint });
-            descriptor.Locked = true;
+            ParamDescriptor descriptor = new ParamDescriptor(name, description, new[] { StringTable.GetString133(), StringTable.GetString134() }, new[] { 0, 1 }, onByDefault ? 1 : 0, new[] { hint, hint });
+            descriptor.IsToggle = true;
             return descriptor;
         }
 
@@ -229,7 +229,7 @@ namespace App.Dialogs
             return new ParamDescriptor(StringTable.GetString135(), StringTable.GetString135(), names, dims, dims.Length >= 3 ? 3 : dims[0], hints, null);
         }
 
-        public bool HasSelection => this.Selected != 0;
+        public bool IsOn => this.Selected != 0;
         public int SelectedIndex => Math.Max(0, Array.IndexOf(this.Values, this.Selected)); // A selection that doesn't exist yet reads as the first mode.
         public string SelectedName => this.Choices[this.SelectedIndex];
         public string SelectedDisplay => this.DisplayChoices[this.SelectedIndex];

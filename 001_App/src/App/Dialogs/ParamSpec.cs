@@ -21,7 +21,7 @@ namespace App.Dialogs
         public static ParamSpec CreateInteger(string name, string nickName, string description, int defaultValue) =>
             new() { Name = name, NickName = nickName, Description = description, Kind = Stage.Loading, DefaultValue = defaultValue };
 
-        public static ParamSpec CreateToggle(string name, string nickName, string description) =>
+        public static ParamSpec CreatePoint(string name, string nickName, string description) =>
             new() { Name = name, NickName = nickName, Description = description, Kind = Stage.Active, IsRequired = true };
 
         public static ParamSpec CreateVector(string name, string nickName, string description, Vector3d defaultValue) =>

@@ -22,7 +22,7 @@ public sealed class BrickTextureComponent : NoiseComponent
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>
     [
-        ParamSpec.CreateToggle(GetString128(), GetString179(), GetString359()),
+        ParamSpec.CreatePoint(GetString128(), GetString179(), GetString359()),
         ParamSpec.CreateColour(GetString347(), GetString348(), GetString360(), Color.FromArgb(204, 204, 204)),
         ParamSpec.CreateColour(GetString350(), GetString351(), GetString361(), Color.FromArgb(51, 51, 51)),
         ParamSpec.CreateColour(GetString362(), GetString363(), GetString364(), Color.Black),
@@ -48,7 +48,7 @@ public sealed class BrickTextureComponent : NoiseComponent
 
     static Color Lerp(Color from, Color to, double t) => Color.FromArgb((int)Math.Round(from.A + (to.A - from.A) * t), (int)Math.Round(from.R + (to.R - from.R) * t), (int)Math.Round(from.G + (to.G - from.G) * t), (int)Math.Round(from.B + (to.B - from.B) * t));
 
-    internal override void ApplyValues(ComponentData e)
+    internal override void ApplyValues(ComponentData data)
     {
         var pointIndex = FindInputIndex(GetString128());
         var color1Index = FindInputIndex(GetString347());
@@ -69,42 +69,40 @@ public sealed class BrickTextureComponent : NoiseComponent
         var outputMortarIndex = FindOutputIndex(GetString245());
         var outputBrickIdIndex = FindOutputIndex(GetString392());
 
-        var settings = BrickSettings.Default;
+        var defaults = BrickSettings.Default;
 
-        var action = new Action<int>(index =>
+        data.ForEachIndex(index =>
         {
-            var opts = new BrickSettings
+            var settings = new BrickSettings
             {
-                Scale = e.HasInput(scaleIndex) ? e.GetValue(scaleIndex, index) : settings.Scale,
-                MortarSize = e.HasInput(mortarSizeIndex) ? e.GetValue(mortarSizeIndex, index) : settings.MortarSize,
-                MortarSmooth = e.HasInput(mortarSmoothIndex) ? e.GetValue(mortarSmoothIndex, index) : settings.MortarSmooth,
+                Scale = data.HasInput(scaleIndex) ? data.GetValue(scaleIndex, index) : defaults.Scale,
+                MortarSize = data.HasInput(mortarSizeIndex) ? data.GetValue(mortarSizeIndex, index) : defaults.MortarSize,
+                MortarSmooth = data.HasInput(mortarSmoothIndex) ? data.GetValue(mortarSmoothIndex, index) : defaults.MortarSmooth,
 
-                Bias = e.HasInput(biasIndex) ? e.GetValue(biasIndex, index) : settings.Bias,
-                BrickWidth = e.HasInput(brickWidthIndex) ? e.GetValue(brickWidthIndex, index) : settings.BrickWidth,
-                RowHeight = e.HasInput(rowHeightIndex) ? e.GetValue(rowHeightIndex, index) : settings.RowHeight,
-                OffsetAmount = e.HasInput(colOffsetIndex) ? e.GetValue(colOffsetIndex, index) : settings.OffsetAmount,
-                OffsetFrequency = e.HasInput(colOffsetFreqIndex) ? e.GetRounded(colOffsetFreqIndex, index) : settings.OffsetFrequency,
-                SquashAmount = e.HasInput(rowSquashIndex) ? e.GetValue(rowSquashIndex, index) : settings.SquashAmount,
-                SquashFrequency = e.HasInput(rowSquashFreqIndex) ? e.GetRounded(rowSquashFreqIndex, index) : settings.SquashFrequency,
+                Bias = data.HasInput(biasIndex) ? data.GetValue(biasIndex, index) : defaults.Bias,
+                BrickWidth = data.HasInput(brickWidthIndex) ? data.GetValue(brickWidthIndex, index) : defaults.BrickWidth,
+                RowHeight = data.HasInput(rowHeightIndex) ? data.GetValue(rowHeightIndex, index) : defaults.RowHeight,
+                OffsetAmount = data.HasInput(colOffsetIndex) ? data.GetValue(colOffsetIndex, index) : defaults.OffsetAmount,
+                OffsetFrequency = data.HasInput(colOffsetFreqIndex) ? data.GetRounded(colOffsetFreqIndex, index) : defaults.OffsetFrequency,
+                SquashAmount = data.HasInput(rowSquashIndex) ? data.GetValue(rowSquashIndex, index) : defaults.SquashAmount,
+                SquashFrequency = data.HasInput(rowSquashFreqIndex) ? data.GetRounded(rowSquashFreqIndex, index) : defaults.SquashFrequency,
             };
-            if (opts.BrickWidth <= 0 || opts.RowHeight <= 0)
+            if (settings.BrickWidth <= 0 || settings.RowHeight <= 0)
             {
                 throw new ArgumentException(GetString510());
             }
 
-            var pt = ToVec4(e.GetPoint(pointIndex, index));
+            var point = ToVec4(data.GetPoint(pointIndex, index));
 
-            var result = Patterns.Brick(in opts, pt);
-            var color1 = e.HasInput(color1Index) ? e.GetColor(color1Index, index) : Color.FromArgb(204, 204, 204);
-            var color2 = e.HasInput(color2Index) ? e.GetColor(color2Index, index) : Color.FromArgb(51, 51, 51);
-            var mortarColor = e.HasInput(mortarColorIndex) ? e.GetColor(mortarColorIndex, index) : Color.Black;
+            var result = Patterns.Brick(in settings, point);
+            var color1 = data.HasInput(color1Index) ? data.GetColor(color1Index, index) : Color.FromArgb(204, 204, 204);
+            var color2 = data.HasInput(color2Index) ? data.GetColor(color2Index, index) : Color.FromArgb(51, 51, 51);
+            var mortarColor = data.HasInput(mortarColorIndex) ? data.GetColor(mortarColorIndex, index) : Color.Black;
 
             var tintedColor = result.Mortar == 1 ? color1 : Lerp(color1, color2, result.Tint);
-            e.SetColor(outputColorIndex, index, Lerp(tintedColor, mortarColor, result.Mortar));
-            e.SetValue(outputMortarIndex, index, result.Mortar);
-            e.SetInt(outputBrickIdIndex, index, result.BrickId);
+            data.SetColor(outputColorIndex, index, Lerp(tintedColor, mortarColor, result.Mortar));
+            data.SetValue(outputMortarIndex, index, result.Mortar);
+            data.SetInt(outputBrickIdIndex, index, result.BrickId);
         });
-
-        e.ForEachIndex(action);
     }
 }

@@ -22,7 +22,7 @@ public sealed class CheckerTextureComponent : NoiseComponent
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>
     [
-        ParamSpec.CreateToggle(GetString128(), GetString179(), GetString284()),
+        ParamSpec.CreatePoint(GetString128(), GetString179(), GetString284()),
         ParamSpec.CreateColour(GetString347(), GetString348(), GetString349(), Color.FromArgb(204, 204, 204)),
         ParamSpec.CreateColour(GetString350(), GetString351(), GetString352(), Color.FromArgb(51, 51, 51)),
         ParamSpec.CreateNumber(GetString181(), GetString182(), GetString353(), 5d)
@@ -36,7 +36,7 @@ public sealed class CheckerTextureComponent : NoiseComponent
 
     protected override bool AlwaysComputed(string outputName) => true;
 
-    internal override void ApplyValues(ComponentData e)
+    internal override void ApplyValues(ComponentData data)
     {
         var pointIndex = FindInputIndex(GetString128());
         var c1Index = FindInputIndex(GetString347());
@@ -46,26 +46,24 @@ public sealed class CheckerTextureComponent : NoiseComponent
         var outputColorIndex = FindOutputIndex(GetString247());
         var outputFactorIndex = FindOutputIndex(GetString245());
 
-        var action = new Action<int>(index =>
+        data.ForEachIndex(index =>
         {
-            var xy = ToVec4(e.GetPoint(pointIndex, index));
-            var scale = e.HasInput(scaleIndex)
-                ? e.GetValue(scaleIndex, index)
+            var point = ToVec4(data.GetPoint(pointIndex, index));
+            var scale = data.HasInput(scaleIndex)
+                ? data.GetValue(scaleIndex, index)
                 : 5d;
 
-            var value = Patterns.Checker(xy, scale);
-            e.SetValue(outputFactorIndex, index, value);
+            var value = Patterns.Checker(point, scale);
+            data.SetValue(outputFactorIndex, index, value);
 
             var color = value == 1
-                ? e.HasInput(c1Index)
-                    ? e.GetColor(c1Index, index)
+                ? data.HasInput(c1Index)
+                    ? data.GetColor(c1Index, index)
                     : Color.FromArgb(204, 204, 204)
-                : e.HasInput(c2Index)
-                    ? e.GetColor(c2Index, index)
+                : data.HasInput(c2Index)
+                    ? data.GetColor(c2Index, index)
                     : Color.FromArgb(51, 51, 51);
-            e.SetColor(outputColorIndex, index, color);
+            data.SetColor(outputColorIndex, index, color);
         });
-
-        e.ForEachIndex(action);
     }
 }

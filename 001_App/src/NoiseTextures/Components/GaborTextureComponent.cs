@@ -10,7 +10,7 @@ namespace NoiseTextures.Components
 {
     public sealed class GaborTextureComponent : NoiseComponent
     {
-        private readonly ParamDescriptor method = new(
+        private readonly ParamDescriptor gaborType = new(
             StringTable.GetString171(),
             StringTable.GetString171(),
             new[] { StringTable.GetString172(), StringTable.GetString173() },
@@ -24,27 +24,27 @@ namespace NoiseTextures.Components
         {
         }
 
-        public override Guid ComponentGuid => ComponentIds.BR;
+        public override Guid ComponentGuid => ComponentIds.GaborTexture;
         public override GH_Exposure Exposure => GH_Exposure.primary;
 
         protected override System.Drawing.Bitmap Icon => TextureBitmaps.GaborBitmap;
 
-        private bool GaborIsAlgorithmGabor2() => method.Selected == 3;
+        private bool Is3D() => (GaborType)gaborType.Selected == GaborType.D3;
 
-        internal override System.Collections.Generic.IEnumerable<ParamDescriptor> EnumerateSettings() => new ParamDescriptor[] { method };
+        internal override System.Collections.Generic.IEnumerable<ParamDescriptor> EnumerateSettings() => new ParamDescriptor[] { gaborType };
 
         internal override System.Collections.Generic.IEnumerable<ParamSpec> EnumerateInputSpecs() =>
             new[]
             {
-                ParamSpec.CreateToggle(StringTable.GetString128(), StringTable.GetString179(), StringTable.GetString180()),
+                ParamSpec.CreatePoint(StringTable.GetString128(), StringTable.GetString179(), StringTable.GetString180()),
                 ParamSpec.CreateNumber(StringTable.GetString181(), StringTable.GetString182(), StringTable.GetString183(), 5),
                 ParamSpec.CreateNumber(StringTable.GetString184(), StringTable.GetString185(), StringTable.GetString186(), 2),
                 ParamSpec.CreateNumber(StringTable.GetString187(), StringTable.GetString188(), StringTable.GetString189(), 1),
                 ParamSpec.CreateNumber(StringTable.GetString190(), StringTable.GetString191(), StringTable.GetString192(), 0.7853981633974483)
-                    .WithCondition(() => !GaborIsAlgorithmGabor2()),
+                    .WithCondition(() => !Is3D()),
                 ParamSpec.CreateVector(StringTable.GetString193(), StringTable.GetString194(), StringTable.GetString195(),
                         new Rhino.Geometry.Vector3d(Math.Sqrt(0.5), Math.Sqrt(0.5), 0))
-                    .WithCondition(GaborIsAlgorithmGabor2),
+                    .WithCondition(Is3D),
                 ParamSpec.CreateInteger(StringTable.GetString196(), StringTable.GetString197(), StringTable.GetString198(), 0),
             };
 
@@ -71,7 +71,7 @@ namespace NoiseTextures.Components
             int valueOutput = FindOutputIndex(StringTable.GetString199());
             int phaseOutput = FindOutputIndex(StringTable.GetString201());
             int intensityOutput = FindOutputIndex(StringTable.GetString204());
-            var type = (GaborType)method.Selected;
+            var type = (GaborType)gaborType.Selected;
             data.ForEachIndex(i =>
             {
                 var settings = GaborSettings.Default;

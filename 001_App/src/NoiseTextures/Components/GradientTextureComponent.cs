@@ -29,7 +29,7 @@ public sealed class GradientTextureComponent : NoiseComponent
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>
     [
-        ParamSpec.CreateToggle(GetString128(), GetString179(), GetString342())
+        ParamSpec.CreatePoint(GetString128(), GetString179(), GetString342())
     ];
 
     internal override IEnumerable<ParamSpec> EnumerateOutputSpecs() =>
@@ -37,21 +37,19 @@ public sealed class GradientTextureComponent : NoiseComponent
         ParamSpec.Create(Stage.Ready, GetString245(), GetString185(), GetString343())
     ];
     
-    internal override void ApplyValues(ComponentData e)
+    internal override void ApplyValues(ComponentData data)
     {
         var pointIndex = FindInputIndex(GetString128());
 
         var outputIndex = FindOutputIndex(GetString245());
         var type = (GradientType)_type.Selected;
 
-        var action = new Action<int>(index =>
+        data.ForEachIndex(index =>
         {
-            var point = ToVec4(e.GetPoint(pointIndex, index));
+            var point = ToVec4(data.GetPoint(pointIndex, index));
 
             var value = Patterns.Gradient(point, type);
-            e.SetValue(outputIndex, index, value);
+            data.SetValue(outputIndex, index, value);
         });
-
-        e.ForEachIndex(action);
     }
 }

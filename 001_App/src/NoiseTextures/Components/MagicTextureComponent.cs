@@ -11,7 +11,7 @@ namespace NoiseTextures.Components;
 
 public sealed class MagicTextureComponent : NoiseComponent
 {
-    readonly ParamDescriptor _type = new(GetString297(), GetString297(), [GetString298(), GetString299(), GetString300(), GetString301(), GetString302(), GetString303(), GetString304(), GetString305(), GetString306(), GetString307(), GetString308()], [0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10], 2, null, [GetString309(), GetString310(), GetString311(), GetString312(), GetString313(), GetString314(), GetString315(), GetString316(), GetString317(), GetString318(), GetString319()]);
+    readonly ParamDescriptor _depth = new(GetString297(), GetString297(), [GetString298(), GetString299(), GetString300(), GetString301(), GetString302(), GetString303(), GetString304(), GetString305(), GetString306(), GetString307(), GetString308()], [0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10], 2, null, [GetString309(), GetString310(), GetString311(), GetString312(), GetString313(), GetString314(), GetString315(), GetString316(), GetString317(), GetString318(), GetString319()]);
     public MagicTextureComponent() : base(GetString320(), GetString321(), GetString322())
     {
     }
@@ -19,11 +19,11 @@ public sealed class MagicTextureComponent : NoiseComponent
     public override Guid ComponentGuid => ComponentIds.MagicTexture;
     public override GH_Exposure Exposure => GH_Exposure.secondary;
     protected override Bitmap Icon => TextureBitmaps.MagicBitmap;
-    internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [_type];
+    internal override IEnumerable<ParamDescriptor> EnumerateSettings() => [_depth];
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>
     [
-        ParamSpec.CreateToggle(GetString128(), GetString179(), GetString284()),
+        ParamSpec.CreatePoint(GetString128(), GetString179(), GetString284()),
         ParamSpec.CreateNumber(GetString181(), GetString182(), GetString323(), 5d),
         ParamSpec.CreateNumber(GetString241(), GetString242(), GetString324(), 1d)
     ];
@@ -36,7 +36,7 @@ public sealed class MagicTextureComponent : NoiseComponent
 
     protected override bool AlwaysComputed(string outputName) => true;
 
-    internal override void ApplyValues(ComponentData e)
+    internal override void ApplyValues(ComponentData data)
     {
         var pointIndex = FindInputIndex(GetString128());
         var scaleIndex = FindInputIndex(GetString181());
@@ -44,19 +44,17 @@ public sealed class MagicTextureComponent : NoiseComponent
         
         var outputColorIndex = FindOutputIndex(GetString247());
         var outputFactorIndex = FindOutputIndex(GetString245());
-        var type = _type.Selected;
+        var depth = _depth.Selected;
 
-        var action = new Action<int>(index =>
+        data.ForEachIndex(index =>
         {
-            var point = ToVec4(e.GetPoint(pointIndex, index));
-            var scale = e.HasInput(scaleIndex) ? e.GetValue(scaleIndex, index) : 5d;
-            var distortion = e.HasInput(distIndex) ? e.GetValue(distIndex, index) : 1d;
+            var point = ToVec4(data.GetPoint(pointIndex, index));
+            var scale = data.HasInput(scaleIndex) ? data.GetValue(scaleIndex, index) : 5d;
+            var distortion = data.HasInput(distIndex) ? data.GetValue(distIndex, index) : 1d;
             
-            var value = Patterns.Magic(point, scale, type, distortion);
-            e.SetPoint(outputColorIndex, index, new Rhino.Geometry.Point3d(value.X, value.Y, value.Z));
-            e.SetValue(outputFactorIndex, index, (value.X + value.Y + value.Z) / 3d);
+            var value = Patterns.Magic(point, scale, depth, distortion);
+            data.SetPoint(outputColorIndex, index, new Rhino.Geometry.Point3d(value.X, value.Y, value.Z));
+            data.SetValue(outputFactorIndex, index, (value.X + value.Y + value.Z) / 3d);
         });
-
-        e.ForEachIndex(action);
     }
 }

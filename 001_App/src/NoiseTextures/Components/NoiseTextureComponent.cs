@@ -13,7 +13,7 @@ public sealed class NoiseTextureComponent : NoiseComponent
 {
     readonly ParamDescriptor _dimensions = ParamDescriptor.CreateFromDims([1, 2, 3, 4]);
     readonly ParamDescriptor _type = new(GetString171(), GetString171(), [GetString207(), GetString208(), GetString209(), GetString210(), GetString211()], [0, 1, 2, 3, 4], 0, [GetString212(), GetString213(), GetString214(), GetString215(), GetString216()], [GetString207(), GetString208(), GetString217(), GetString218(), GetString219()]);
-    readonly ParamDescriptor _normalize = ParamDescriptor.CreateLabeled(GetString220(), GetString220(), true, GetString221());
+    readonly ParamDescriptor _normalize = ParamDescriptor.CreateToggle(GetString220(), GetString220(), true, GetString221());
 
     public NoiseTextureComponent() : base(GetString222(), GetString13(), GetString223())
     {
@@ -38,14 +38,14 @@ public sealed class NoiseTextureComponent : NoiseComponent
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>
     [
-        ParamSpec.CreateToggle(GetString128(), GetString179(), GetString224()).WithCondition(EvalPoint),
+        ParamSpec.CreatePoint(GetString128(), GetString179(), GetString224()).WithCondition(EvalPoint),
         ParamSpec.CreateNumber(GetString225(), GetString225(), GetString226(), 0d).WithCondition(EvalW),
         ParamSpec.CreateNumber(GetString181(), GetString182(), GetString227(), 5d),
         ParamSpec.CreateNumber(GetString228(), GetString166(), GetString229(), 2d),
         ParamSpec.CreateNumber(GetString230(), GetString231(), GetString232(), 0.5),
         ParamSpec.CreateNumber(GetString233(), GetString234(), GetString235(), 2d),
-        ParamSpec.CreateNumber(GetString236(), GetString194(), GetString237(), 0d).WithCondition(EvalCustom),
-        ParamSpec.CreateNumber(GetString238(), GetString239(), GetString240(), 1d).WithCondition(EvalIntervalMethods),
+        ParamSpec.CreateNumber(GetString236(), GetString194(), GetString237(), 0d).WithCondition(UsesOffset),
+        ParamSpec.CreateNumber(GetString238(), GetString239(), GetString240(), 1d).WithCondition(UsesGain),
         ParamSpec.CreateNumber(GetString241(), GetString242(), GetString243(), 0d),
         ParamSpec.CreateInteger(GetString196(), GetString197(), GetString244(), 0)
     ];
@@ -57,17 +57,17 @@ public sealed class NoiseTextureComponent : NoiseComponent
         ParamSpec.Create(Stage.Pausing, GetString250(), GetString239(), GetString251())
     ];
     
-    private bool EvalNormalize() => _type.Selected == 0;
+    private bool EvalNormalize() => SelectedNoiseType == NoiseType.Fbm;
 
     private bool EvalPoint() => UsesPosition;
 
     private bool EvalW() => UsesW;
 
-    private bool EvalCustom() => SelectedNoiseType == NoiseType.HybridMultiFractal || SelectedNoiseType == NoiseType.RidgedMultiFractal || SelectedNoiseType == NoiseType.HeteroTerrain;
+    private bool UsesOffset() => SelectedNoiseType == NoiseType.HybridMultiFractal || SelectedNoiseType == NoiseType.RidgedMultiFractal || SelectedNoiseType == NoiseType.HeteroTerrain;
 
-    private bool EvalIntervalMethods() => SelectedNoiseType == NoiseType.HybridMultiFractal || SelectedNoiseType == NoiseType.RidgedMultiFractal;
+    private bool UsesGain() => SelectedNoiseType == NoiseType.HybridMultiFractal || SelectedNoiseType == NoiseType.RidgedMultiFractal;
 
-    internal override void ApplyValues(ComponentData i)
+    internal override void ApplyValues(ComponentData data)
     {
         var pointIndex = FindInputIndex(GetString128());
         var wIndex = FindInputIndex(GetString225());
@@ -81,16 +81,16 @@ public sealed class NoiseTextureComponent : NoiseComponent
         var seedIndex = FindInputIndex(GetString196());
 
         var outputFactorIndex = FindOutputIndex(GetString245());
-        var outputPointIndex = FindOutputIndex(GetString247());
-        var outputColorIndex = FindOutputIndex(GetString250());
-        var hasOutputPoint = i.HasOutput(outputPointIndex);
-        var hasOutputColor = i.HasOutput(outputColorIndex);
+        var outputColorIndex = FindOutputIndex(GetString247());
+        var outputGradientIndex = FindOutputIndex(GetString250());
+        var hasOutputColor = data.HasOutput(outputColorIndex);
+        var hasOutputGradient = data.HasOutput(outputGradientIndex);
 
         var dimensions = SelectedDimensions;
         var type = SelectedNoiseType;
-        var normalize = _normalize.HasSelection;
+        var normalize = _normalize.IsOn;
 
-        var action = new Action<int>(index =>
+        data.ForEachIndex(index =>
         {
             var settings = new NoiseSettings
             {
@@ -98,32 +98,30 @@ public sealed class NoiseTextureComponent : NoiseComponent
                 Type = type,
 
                 Normalize = normalize,
-                Scale = i.HasInput(scaleIndex) ? i.GetValue(scaleIndex, index) : 5d,
-                Detail = i.HasInput(detailIndex) ? i.GetValue(detailIndex, index) : 2d,
-                Roughness = i.HasInput(roughIndex) ? i.GetValue(roughIndex, index) : 0.5,
-                Lacunarity = i.HasInput(lacunarityIndex) ? i.GetValue(lacunarityIndex, index) : 2d,
-                Offset = i.HasInput(offsetIndex) ? i.GetValue(offsetIndex, index) : 0d,
-                Gain = i.HasInput(gainIndex) ? i.GetValue(gainIndex, index) : 1d,
-                Distortion = i.HasInput(distIndex) ? i.GetValue(distIndex, index) : 0d,
-                Seed = i.HasInput(seedIndex) ? i.GetRounded(seedIndex, index) : 0
+                Scale = data.HasInput(scaleIndex) ? data.GetValue(scaleIndex, index) : 5d,
+                Detail = data.HasInput(detailIndex) ? data.GetValue(detailIndex, index) : 2d,
+                Roughness = data.HasInput(roughIndex) ? data.GetValue(roughIndex, index) : 0.5,
+                Lacunarity = data.HasInput(lacunarityIndex) ? data.GetValue(lacunarityIndex, index) : 2d,
+                Offset = data.HasInput(offsetIndex) ? data.GetValue(offsetIndex, index) : 0d,
+                Gain = data.HasInput(gainIndex) ? data.GetValue(gainIndex, index) : 1d,
+                Distortion = data.HasInput(distIndex) ? data.GetValue(distIndex, index) : 0d,
+                Seed = data.HasInput(seedIndex) ? data.GetRounded(seedIndex, index) : 0
             };
-            var point = i.HasInput(pointIndex) ? ToVec4(i.GetPoint(pointIndex, index)) : new Vec4();
-            var w = i.HasInput(wIndex) ? i.GetValue(wIndex, index) : 0d;
+            var point = data.HasInput(pointIndex) ? ToVec4(data.GetPoint(pointIndex, index)) : new Vec4();
+            var w = data.HasInput(wIndex) ? data.GetValue(wIndex, index) : 0d;
 
-            var result = NoiseTexture.Evaluate(in settings, point, w, hasOutputPoint, out var point4d);
+            var result = NoiseTexture.Evaluate(in settings, point, w, hasOutputColor, out var color);
             
-            i.SetValue(outputFactorIndex, index, result);
-            if (hasOutputPoint)
-            {
-                i.SetPoint(outputPointIndex, index, new Rhino.Geometry.Point3d(point4d.X, point4d.Y, point4d.Z));
-            }
-
+            data.SetValue(outputFactorIndex, index, result);
             if (hasOutputColor)
             {
-                i.SetPoint(outputColorIndex, index, (Rhino.Geometry.Point3d)ComputeGradient((position, offset) => NoiseTexture.Evaluate(in settings, position, offset, false, out _), dimensions, point, w, settings.Scale));
+                data.SetPoint(outputColorIndex, index, new Rhino.Geometry.Point3d(color.X, color.Y, color.Z));
+            }
+
+            if (hasOutputGradient)
+            {
+                data.SetPoint(outputGradientIndex, index, (Rhino.Geometry.Point3d)ComputeGradient((position, offset) => NoiseTexture.Evaluate(in settings, position, offset, false, out _), dimensions, point, w, settings.Scale));
             }
         });
-
-        i.ForEachIndex(action);
     }
 }

@@ -29,7 +29,7 @@ public sealed class TextureCoordinateComponent : NoiseComponent
 
     protected override bool UsesTextureSpace => false;
 
-    private bool UseEdges => _modeParameter.Selected == 0;
+    private bool UsesBounds => _modeParameter.Selected == 0;
 
     internal override IEnumerable<ParamDescriptor> EnumerateSettings()
     {
@@ -40,10 +40,10 @@ public sealed class TextureCoordinateComponent : NoiseComponent
     {
         return
         [
-            ParamSpec.CreateToggle(StringTable.GetString408(), StringTable.GetString409(), StringTable.GetString410()),
-            ParamSpec.CreateGeometry(StringTable.GetString411(), StringTable.GetString231(), StringTable.GetString412()).WithCondition(() => UseEdges),
+            ParamSpec.CreatePoint(StringTable.GetString408(), StringTable.GetString409(), StringTable.GetString410()),
+            ParamSpec.CreateGeometry(StringTable.GetString411(), StringTable.GetString231(), StringTable.GetString412()).WithCondition(() => UsesBounds),
             ParamSpec.CreatePlane(StringTable.GetString413(), StringTable.GetString414(), StringTable.GetString415(), Plane.WorldXY),
-            ParamSpec.CreateNumber(StringTable.GetString416(), StringTable.GetString417(), StringTable.GetString418(), 1.0).WithCondition(() => !UseEdges),
+            ParamSpec.CreateNumber(StringTable.GetString416(), StringTable.GetString417(), StringTable.GetString418(), 1.0).WithCondition(() => !UsesBounds),
         ];
     }
 
@@ -52,7 +52,7 @@ public sealed class TextureCoordinateComponent : NoiseComponent
         return
         [
             ParamSpec.Create(Stage.Active, StringTable.GetString129(), StringTable.GetString179(), StringTable.GetString419()),
-            ParamSpec.Create(Stage.Done, StringTable.GetString420(), StringTable.GetString372(), StringTable.GetString421()).WithCondition(() => UseEdges),
+            ParamSpec.Create(Stage.Done, StringTable.GetString420(), StringTable.GetString372(), StringTable.GetString421()).WithCondition(() => UsesBounds),
             ParamSpec.Create(Stage.Pausing, StringTable.GetString416(), StringTable.GetString182(), StringTable.GetString422()),
         ];
     }
@@ -64,48 +64,48 @@ public sealed class TextureCoordinateComponent : NoiseComponent
 
     protected override void SolveInstance(IGH_DataAccess DA)
     {
-        var pInputs = Params.Input[FindInputIndex(StringTable.GetString408())].VolatileData;
+        var pointData = Params.Input[FindInputIndex(StringTable.GetString408())].VolatileData;
 
         // Get plane from input
         var plane = Plane.WorldXY;
-        var vPlane = Params.Input[FindInputIndex(StringTable.GetString413())].VolatileData;
-        foreach (var o in vPlane.AllData(true))
+        var planeData = Params.Input[FindInputIndex(StringTable.GetString413())].VolatileData;
+        foreach (var o in planeData.AllData(true))
             if (o is GH_Plane p)
             {
                 plane = p.Value;
                 break;
             }
 
-        if (vPlane.DataCount > 1)
+        if (planeData.DataCount > 1)
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, StringTable.GetString423());
 
         var size = Vector3d.Zero;
         var refPoint = Point3d.Origin;
-        if (UseEdges)
+        if (UsesBounds)
         {
-            // Get total bounding box from edges or points from input
+            // Get total bounding box from geometry or points from input
             var total = BoundingBox.Empty;
 
-            var edgeIndex = FindInputIndex(StringTable.GetString411());
-            var edgesStruct = edgeIndex >= 0 ? Params.Input[edgeIndex].VolatileData : null;
-            if (edgesStruct is { IsEmpty: false })
+            var geometryIndex = FindInputIndex(StringTable.GetString411());
+            var geometryData = geometryIndex >= 0 ? Params.Input[geometryIndex].VolatileData : null;
+            if (geometryData is { IsEmpty: false })
             {
-                foreach (var edge in edgesStruct.AllData(true))
+                foreach (var item in geometryData.AllData(true))
                 {
-                    var geometry = GH_Convert.ToGeometryBase(edge);
+                    var geometry = GH_Convert.ToGeometryBase(item);
                     if (geometry is not null)
                     {
                         total.Union(geometry.GetBoundingBox(plane));
                         continue;
                     }
 
-                    if (edge is GH_Point gp)
+                    if (item is GH_Point gp)
                         total.Union(RemapToPlaneSpace(plane, gp.Value));
                 }
             }
             else
             {
-                foreach (var p in pInputs.AllData(true))
+                foreach (var p in pointData.AllData(true))
                     if (p is GH_Point gp)
                         total.Union(RemapToPlaneSpace(plane, gp.Value));
             }
@@ -158,11 +158,11 @@ public sealed class TextureCoordinateComponent : NoiseComponent
         var rangeZ = size.Z != 0 ? 1.0 / size.Z : 0;
 
         var points = new GH_Structure<GH_Point>();
-        for (var i = 0; i < pInputs.PathCount; i++)
+        for (var i = 0; i < pointData.PathCount; i++)
         {
-            var path = pInputs.get_Path(i);
+            var path = pointData.get_Path(i);
             var dst = points.EnsurePath(path);
-            foreach (var t in pInputs.get_Branch(i))
+            foreach (var t in pointData.get_Branch(i))
                 if (t is not GH_Point pt)
                     dst.Add(null);
                 else

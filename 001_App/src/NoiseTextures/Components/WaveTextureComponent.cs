@@ -31,7 +31,7 @@ public sealed class WaveTextureComponent : NoiseComponent
 
     internal override IEnumerable<ParamSpec> EnumerateInputSpecs() =>
     [
-        ParamSpec.CreateToggle(GetString128(), GetString179(), GetString284()),
+        ParamSpec.CreatePoint(GetString128(), GetString179(), GetString284()),
         ParamSpec.CreateNumber(GetString181(), GetString182(), GetString285(), 5d),
         ParamSpec.CreateNumber(GetString241(), GetString242(), GetString286(), 0d),
         ParamSpec.CreateNumber(GetString228(), GetString166(), GetString287(), 2d),
@@ -45,10 +45,10 @@ public sealed class WaveTextureComponent : NoiseComponent
         ParamSpec.Create(Stage.Ready, GetString245(), GetString185(), GetString296())
     ];
 
-    private bool EvalBands() => _type.Selected == 0;
-    private bool EvalRings() => _type.Selected == 1;
+    private bool EvalBands() => (WaveType)_type.Selected == WaveType.Bands;
+    private bool EvalRings() => (WaveType)_type.Selected == WaveType.Rings;
 
-    internal override void ApplyValues(ComponentData e)
+    internal override void ApplyValues(ComponentData data)
     {
         var pointIndex = FindInputIndex(GetString128());
         var scaleIndex = FindInputIndex(GetString181());
@@ -67,21 +67,19 @@ public sealed class WaveTextureComponent : NoiseComponent
             Profile = (WaveProfile)_profile.Selected
         };
 
-        var action = new Action<int>(index =>
+        data.ForEachIndex(index =>
         {
             var opts = settings;
-            opts.Scale = e.HasInput(scaleIndex) ? e.GetValue(scaleIndex, index) : 5d;
-            opts.Distortion = e.HasInput(distIndex) ? e.GetValue(distIndex, index) : 0d;
-            opts.Detail = e.HasInput(detailIndex) ? e.GetValue(detailIndex, index) : 2d;
-            opts.DetailScale = e.HasInput(detailScaleIndex) ? e.GetValue(detailScaleIndex, index) : 1d;
-            opts.DetailRoughness = e.HasInput(detailRoughIndex) ? e.GetValue(detailRoughIndex, index) : 0.5;
-            opts.PhaseOffset = e.HasInput(phaseIndex) ? e.GetValue(phaseIndex, index) : 0d;
+            opts.Scale = data.HasInput(scaleIndex) ? data.GetValue(scaleIndex, index) : 5d;
+            opts.Distortion = data.HasInput(distIndex) ? data.GetValue(distIndex, index) : 0d;
+            opts.Detail = data.HasInput(detailIndex) ? data.GetValue(detailIndex, index) : 2d;
+            opts.DetailScale = data.HasInput(detailScaleIndex) ? data.GetValue(detailScaleIndex, index) : 1d;
+            opts.DetailRoughness = data.HasInput(detailRoughIndex) ? data.GetValue(detailRoughIndex, index) : 0.5;
+            opts.PhaseOffset = data.HasInput(phaseIndex) ? data.GetValue(phaseIndex, index) : 0d;
 
-            var point = e.GetPoint(pointIndex, index);
+            var point = data.GetPoint(pointIndex, index);
             var result = Patterns.Wave(in opts, ToVec4(point));
-            e.SetValue(outputIndex, index, result);
+            data.SetValue(outputIndex, index, result);
         });
-
-        e.ForEachIndex(action);
     }
 }

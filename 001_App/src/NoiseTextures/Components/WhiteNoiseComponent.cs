@@ -35,7 +35,7 @@ public sealed class WhiteNoiseComponent : NoiseComponent
     {
         return
         [
-            ParamSpec.CreateToggle(StringTable.GetString128(), StringTable.GetString179(), StringTable.GetString478()).WithCondition(() => Dimensions != Dimensions.D1),
+            ParamSpec.CreatePoint(StringTable.GetString128(), StringTable.GetString179(), StringTable.GetString478()).WithCondition(() => Dimensions != Dimensions.D1),
             ParamSpec.CreateNumber(StringTable.GetString225(), StringTable.GetString225(), StringTable.GetString479(), 0.0).WithCondition(() => Dimensions is Dimensions.D1 or Dimensions.D4),
             ParamSpec.CreateInteger(StringTable.GetString196(), StringTable.GetString197(), StringTable.GetString480(), 0)
         ];
@@ -57,25 +57,25 @@ public sealed class WhiteNoiseComponent : NoiseComponent
 
     internal override void ApplyValues(ComponentData data)
     {
-        var vPos = FindInputIndex(StringTable.GetString128());
-        var vW = FindInputIndex(StringTable.GetString225());
-        var vSeed = FindInputIndex(StringTable.GetString196());
-        var vRes = FindOutputIndex(StringTable.GetString199());
-        var vCol = FindOutputIndex(StringTable.GetString247());
+        var positionIndex = FindInputIndex(StringTable.GetString128());
+        var wIndex = FindInputIndex(StringTable.GetString225());
+        var seedIndex = FindInputIndex(StringTable.GetString196());
+        var outputValueIndex = FindOutputIndex(StringTable.GetString199());
+        var outputColorIndex = FindOutputIndex(StringTable.GetString247());
 
-        var type = Dimensions;
+        var dimensions = Dimensions;
         data.ForEachIndex(i =>
         {
-            var pPos = data.HasInput(vPos)
-                ? ToVec4(data.GetPoint(vPos, i))
+            var position = data.HasInput(positionIndex)
+                ? ToVec4(data.GetPoint(positionIndex, i))
                 : default;
-            var w = data.HasInput(vW) ? data.GetValue(vW, i) : 0.0;
-            var seed = data.HasInput(vSeed) ? data.GetRounded(vSeed, i) : 0;
+            var w = data.HasInput(wIndex) ? data.GetValue(wIndex, i) : 0.0;
+            var seed = data.HasInput(seedIndex) ? data.GetRounded(seedIndex, i) : 0;
 
-            var result = WhiteNoise.Evaluate(type, pPos, w, seed, true, out var hashed);
+            var result = WhiteNoise.Evaluate(dimensions, position, w, seed, true, out var color);
 
-            data.SetValue(vRes, i, result);
-            data.SetPoint(vCol, i, new Rhino.Geometry.Point3d(hashed.X, hashed.Y, hashed.Z));
+            data.SetValue(outputValueIndex, i, result);
+            data.SetPoint(outputColorIndex, i, new Rhino.Geometry.Point3d(color.X, color.Y, color.Z));
         });
     }
 }

@@ -22,7 +22,7 @@ namespace NoiseTextures.Framework
     {
         private const int OutputPatternVersion = 1;
 
-        private List<ParamDescriptor> outputPatterns;
+        private List<ParamDescriptor> cachedSettings;
         private List<ParamSpec> cachedInputParameters;
         private List<ParamSpec> cachedOutputParameters;
 
@@ -44,13 +44,13 @@ namespace NoiseTextures.Framework
         internal abstract void ApplyValues(ComponentData data);
 
         internal IReadOnlyList<ParamDescriptor> Settings =>
-            outputPatterns ??= Enumerable.ToList(EnumerateSettings());
+            cachedSettings ??= EnumerateSettings().ToList();
 
         internal IReadOnlyList<ParamSpec> InputSpecs =>
-            cachedInputParameters ??= Enumerable.ToList(EnumerateInputSpecs());
+            cachedInputParameters ??= EnumerateInputSpecs().ToList();
 
         internal IReadOnlyList<ParamSpec> OutputSpecs =>
-            cachedOutputParameters ??= Enumerable.ToList(EnumerateOutputSpecs());
+            cachedOutputParameters ??= EnumerateOutputSpecs().ToList();
 
         // Переменные параметры.
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -93,13 +93,13 @@ namespace NoiseTextures.Framework
             IReadOnlyList<ParamSpec> expected,
             bool isInput)
         {
-            var visibleExpected = Enumerable.ToList(Enumerable.Where(expected, p => p.Condition()));
+            var visibleExpected = expected.Where(p => p.Condition()).ToList();
             bool changed = false;
 
             // Удаляются параметры, не входящие в текущую модель выхода.
-            foreach (var parameter in Enumerable.ToList(parameters))
+            foreach (var parameter in parameters.ToList())
             {
-                if (Enumerable.Any(visibleExpected, p => p.Name == parameter.Name))
+                if (visibleExpected.Any(p => p.Name == parameter.Name))
                     continue;
 
                 if (isInput)
@@ -166,9 +166,9 @@ namespace NoiseTextures.Framework
             {
                 if (option.EnabledCheck())
                 {
-                    if (option.Locked)
+                    if (option.IsToggle)
                     {
-                        var item = Menu_AppendItem(menu, option.Description, (s, e) => ChangeSetting(option, !option.HasSelection ? 1 : 0), true, option.HasSelection);
+                        var item = Menu_AppendItem(menu, option.Description, (s, e) => ChangeSetting(option, !option.IsOn ? 1 : 0), true, option.IsOn);
                         item.ToolTipText = option.Hints?[0];
                     }
                     else
@@ -196,7 +196,7 @@ namespace NoiseTextures.Framework
             }
         }
 
-        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        public override bool Write(GH_IWriter writer)
         {
             writer.SetInt32(StringTable.GetString138(), OutputPatternVersion);
             foreach (var option in Settings)
@@ -205,7 +205,7 @@ namespace NoiseTextures.Framework
             return base.Write(writer);
         }
 
-        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        public override bool Read(GH_IReader reader)
         {
             foreach (var option in Settings)
             {
