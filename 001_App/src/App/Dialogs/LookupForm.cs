@@ -30,7 +30,7 @@ internal sealed class LookupForm : Form {
 	private TextBox KeyInput() => keyBox.Input;
 	private readonly FlowLayoutPanel rootPanel = new() { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false, Margin = new(0), Padding = new(0) };
 	private readonly StyledButton activateButton = new(StringTable.GetString87(), ButtonVariant.Primary);
-	private readonly StyledButton refreshButton = new(StringTable.GetString88(), ButtonVariant.Secondary);
+	private readonly StyledButton trialButton = new(StringTable.GetString88(), ButtonVariant.Secondary);
 	private readonly StyledButton validateButton = new(StringTable.GetString89(), ButtonVariant.Secondary);
 	private readonly StyledButton releaseButton = new(StringTable.GetString90(), ButtonVariant.Secondary);
 	private readonly StyledButton helpButton = new(StringTable.GetString91(), ButtonVariant.Ghost);
@@ -56,23 +56,23 @@ internal sealed class LookupForm : Form {
 
 		FlowLayoutPanel statusText = new() { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false, BackColor = Palette.Background, Margin = new(0) };
 
-		(statusText.Controls).Add(statusTitle);
-		(statusText.Controls).Add(statusDetail);
-		(statusPanel.Controls).Add(statusText);
-		statusPanel.Layout += (_, _) => statusPanel.Height = (statusText.PreferredSize).Height + (statusPanel.Padding).Vertical;
-		(statusText.Location) = new(statusPanel.Padding.Left, statusPanel.Padding.Top);
+		statusText.Controls.Add(statusTitle);
+		statusText.Controls.Add(statusDetail);
+		statusPanel.Controls.Add(statusText);
+		statusPanel.Layout += (_, _) => statusPanel.Height = statusText.PreferredSize.Height + statusPanel.Padding.Vertical;
+		statusText.Location = new(statusPanel.Padding.Left, statusPanel.Padding.Top);
 
 		FlowLayoutPanel page = new() { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false, Padding = global::App.Dialogs.Layout.MakePadding(22, 18, 22, 16), BackColor = Palette.Surface };
 
-		(page.Controls).Add(statusPanel);
-		(page.Controls).Add(new Label { Text = StringTable.GetString95(), AutoSize = true, Font = global::App.Dialogs.Layout.CaptionFont(), ForeColor = Palette.TextMuted, Margin = global::App.Dialogs.Layout.MakePadding(0, 0, 0, 6) });
+		page.Controls.Add(statusPanel);
+		page.Controls.Add(new Label { Text = StringTable.GetString95(), AutoSize = true, Font = global::App.Dialogs.Layout.CaptionFont(), ForeColor = Palette.TextMuted, Margin = global::App.Dialogs.Layout.MakePadding(0, 0, 0, 6) });
 		KeyInput().CharacterCasing = CharacterCasing.Upper;
 		KeyInput().Font = global::App.Dialogs.Layout.SubtitleFont();
-		(page.Controls).Add(Row(keyBox, activateButton));
+		page.Controls.Add(Row(keyBox, activateButton));
 		errorLabel.Visible = false;
-		(page.Controls).Add(errorLabel);
-		(page.Controls).Add(Row(global::App.Dialogs.Layout.MakePadding(0, 14, 0, 0), refreshButton, validateButton, releaseButton));
-		(page.Controls).Add(new Label { Text = StringTable.GetString96() + MachineId.MachineName() + StringTable.GetString97(), AutoSize = true, MaximumSize = new Size(ContentWidth, 0), ForeColor = Palette.TextMuted, Margin = global::App.Dialogs.Layout.MakePadding(0, 16, 0, 0) });
+		page.Controls.Add(errorLabel);
+		page.Controls.Add(Row(global::App.Dialogs.Layout.MakePadding(0, 14, 0, 0), trialButton, validateButton, releaseButton));
+		page.Controls.Add(new Label { Text = StringTable.GetString96() + MachineId.MachineName() + StringTable.GetString97(), AutoSize = true, MaximumSize = new Size(ContentWidth, 0), ForeColor = Palette.TextMuted, Margin = global::App.Dialogs.Layout.MakePadding(0, 16, 0, 0) });
 
 		// The page area on top, the dialog buttons on their own strip below it
 		int fullWidth = ContentWidth + global::App.Dialogs.Layout.Scale(44);
@@ -86,15 +86,15 @@ internal sealed class LookupForm : Form {
 		buttonStrip.Paint += (_, e) => { using Pen pen = new(Palette.Border); e.Graphics.DrawLine(pen, 0, 0, buttonStrip.Width, 0); }; // The line between the page area and the strip below it
 		ListItemRow banner = new(Precision.LowMedium, StringTable.GetString98()) { Width = fullWidth, Margin = new(0), Dock = DockStyle.None };
 
-		(rootPanel.Controls).Add(banner);
-		(rootPanel.Controls).Add(page);
-		(rootPanel.Controls).Add(buttonStrip);
-		(buttonStrip.Margin) = new(0);
-		(page.Margin) = new(0);
-		(Controls).Add(rootPanel);
+		rootPanel.Controls.Add(banner);
+		rootPanel.Controls.Add(page);
+		rootPanel.Controls.Add(buttonStrip);
+		buttonStrip.Margin = new(0);
+		page.Margin = new(0);
+		Controls.Add(rootPanel);
 
 		activateButton.Click += OnActivateClick;
-		refreshButton.Click += OnRefreshClick;
+		trialButton.Click += OnTrialClick;
 		validateButton.Click += OnValidateClick;
 		releaseButton.Click += OnReleaseClick;
 		helpButton.Click += (_, _) => OpenUrl(LicenseManager.ActivationUrl);
@@ -109,7 +109,7 @@ internal sealed class LookupForm : Form {
 	private static FlowLayoutPanel Row(Padding margin, params Control[] controls) {
 		FlowLayoutPanel row = new() { FlowDirection = FlowDirection.LeftToRight, AutoSize = true, WrapContents = false, Margin = margin, BackColor = Color.Transparent };
 
-		(row.Controls).AddRange(controls);
+		row.Controls.AddRange(controls);
 		return row;
 	}
 
@@ -121,12 +121,12 @@ internal sealed class LookupForm : Form {
 
 		statusTitle.Text = state.Message;
 		bool hasKey = !string.IsNullOrEmpty(state.StoredKey);
-		statusPanel.BorderColor = state.Status == Channel.Secondary ? Palette.ErrorReporter : state.Status == Channel.PrimaryAlt ? Palette.Info : Palette.Primary;
+		statusPanel.BorderColor = state.Status == Channel.Secondary ? Palette.Success : state.Status == Channel.PrimaryAlt ? Palette.Info : Palette.Primary;
 		statusDetail.Text = state.Status == Channel.Secondary ? StringTable.GetString102() : state.Status == Channel.PrimaryAlt ? StringTable.GetString101() : hasKey ? StringTable.GetString100() : StringTable.GetString99();
 
 		if (!KeyInput().Focused && hasKey) KeyInput().Text = state.StoredKey; // Never clobber text the user is busy typing
 
-		refreshButton.Visible = (!hasKey) && (state.Status == Channel.Primary || state.Status == Channel.Quaternary);
+		trialButton.Visible = (!hasKey) && (state.Status == Channel.Primary || state.Status == Channel.Quaternary);
 		validateButton.Visible = hasKey;
 		releaseButton.Visible = hasKey && state.License != null;
 
@@ -136,24 +136,24 @@ internal sealed class LookupForm : Form {
 
 	/// <summary>Re-fits the window around whichever buttons and status text it currently has.</summary>
 	private void FitToContent() {
-		(rootPanel).PerformLayout();
-		(ClientSize) = (rootPanel).GetPreferredSize(Size.Empty);
+		rootPanel.PerformLayout();
+		ClientSize = rootPanel.GetPreferredSize(Size.Empty);
 	}
 
 	/// <summary>Runs <paramref name="action"/>, and shows any error in place. Must be called on the UI thread.</summary>
 	private async Task RunAsync(Func<Task<LeaseResponse>> action) {
-		Button[] buttons = [activateButton, refreshButton, validateButton, releaseButton];
+		Button[] buttons = [activateButton, trialButton, validateButton, releaseButton];
 		foreach (var button in buttons) button.Enabled = false;
-		(UseWaitCursor) = true;
-		(errorLabel.Text) = StringTable.GetString5();
-		(errorLabel.Visible) = false;
+		UseWaitCursor = true;
+		errorLabel.Text = StringTable.GetString5();
+		errorLabel.Visible = false;
 		try {
 			LeaseResponse response = await action();
 
 			if (!response.Ok) {
 				string message = response.Message ?? StringTable.GetString159();
 				if (response.Machines is { Length: > 0 }) message += StringTable.GetString160() + string.Join(StringTable.GetString131(), response.Machines.Select(machine => machine.Name + StringTable.GetString158() + LicenseManager.FormatDate(machine.LastSeen) + StringTable.GetString132()));
-				(errorLabel.Text) = message;
+				errorLabel.Text = message;
 				errorLabel.Visible = true;
 				FitToContent();
 			}
@@ -161,7 +161,7 @@ internal sealed class LookupForm : Form {
 		catch (Exception ex) { errorLabel.Text = ex.Message; errorLabel.Visible = true; }
 		finally {
 			foreach (var button in buttons) button.Enabled = true;
-			(UseWaitCursor) = false;
+			UseWaitCursor = false;
 			RefreshStatus();
 		}
 	}
@@ -174,7 +174,7 @@ internal sealed class LookupForm : Form {
 
 	private async void OnActivateClick(object sender, EventArgs e) => await RunAsync(() => LicenseManager.ActivateAsync(KeyInput().Text));
 
-	private async void OnRefreshClick(object sender, EventArgs e) => await RunAsync(LicenseManager.RefreshAsync);
+	private async void OnTrialClick(object sender, EventArgs e) => await RunAsync(LicenseManager.RefreshAsync);
 
 	private async void OnValidateClick(object sender, EventArgs e) => await RunAsync(LicenseManager.ValidateAsync);
 

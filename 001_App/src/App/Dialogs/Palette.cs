@@ -45,7 +45,7 @@ internal static class Palette
     public static readonly Color TextMuted = Color.FromArgb(115, 114, 108);    // stone        #73726C
     public static readonly Color Primary = IconPainter.AccentColor;
     public static readonly Color PrimaryDark = Color.FromArgb(193, 95, 60);       // terracotta   #C15F3C
-    public static readonly Color ErrorReporter = Color.FromArgb(120, 140, 93);     // sage         #788C5D
+    public static readonly Color Success = Color.FromArgb(120, 140, 93);     // sage         #788C5D
     public static readonly Color Info = Color.FromArgb(106, 155, 204);    // sky          #6A9BCC
 }
 

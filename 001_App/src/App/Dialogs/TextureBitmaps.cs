@@ -74,7 +74,7 @@ namespace App.Dialogs
             settings.Scale = 3.2;
             settings.Detail = 3.0;
             settings.Roughness = 0.55;
-            return Contrast(NoiseTexture.Evaluate(in settings, new Vec4(u, v, 0.0, 0.0), 0.0, false, out Vec4 color), 0.5, 2.2);
+            return Contrast(NoiseTexture.Evaluate(in settings, new Vec4(u, v, 0.0, 0.0), 0.0, false, out _), 0.5, 2.2);
         }
 
         private static double SampleVoronoi(double u, double v)
@@ -88,7 +88,7 @@ namespace App.Dialogs
 
         private static double SampleWhiteNoise(double u, double v)
         {
-            return WhiteNoise.Evaluate(Dimensions.D2, new Vec4(Math.Floor(u * 8.0), Math.Floor(v * 8.0), 0.0, 0.0), 0.0, 5, false, out Vec4 color);
+            return WhiteNoise.Evaluate(Dimensions.D2, new Vec4(Math.Floor(u * 8.0), Math.Floor(v * 8.0), 0.0, 0.0), 0.0, 5, false, out _);
         }
 
         private static double SampleGabor(double u, double v)

@@ -18,27 +18,27 @@ internal static class UpdateChecker {
         } catch (Exception) { }
     }
 
-    internal static void ApplyReleases(string u) {
-        var v = (JsonHelper.Deserialize<ReleaseInfo[]>(u) ?? new ReleaseInfo[0]).Where(w => !w.Prerelease && ParseVersion(w.Version) != null).OrderByDescending(w => ParseVersion(w.Version)).FirstOrDefault();
-        if (v == null) return;
-        LatestVersion = ParseVersion(v.Version);
-        LatestCreatedAt = DateTimeOffset.TryParse(v.CreatedAt, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var s) ? s.ToUnixTimeSeconds() : 0;
+    internal static void ApplyReleases(string json) {
+        var latest = (JsonHelper.Deserialize<ReleaseInfo[]>(json) ?? new ReleaseInfo[0]).Where(release => !release.Prerelease && ParseVersion(release.Version) != null).OrderByDescending(release => ParseVersion(release.Version)).FirstOrDefault();
+        if (latest == null) return;
+        LatestVersion = ParseVersion(latest.Version);
+        LatestCreatedAt = DateTimeOffset.TryParse(latest.CreatedAt, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var created) ? created.ToUnixTimeSeconds() : 0;
         AppDomain.CurrentDomain.SetData(StringTable.GetString81(), LatestVersion + StringTable.GetString78() + LatestCreatedAt);
     }
 
     private static void LoadCached() {
-        if (LatestVersion != null || AppDomain.CurrentDomain.GetData(StringTable.GetString81()) is not string u) return;
-        var v = u.Split('|');
-        LatestVersion = ParseVersion(v[0]);
-        LatestCreatedAt = v.Length>1 && long.TryParse(v[1], out var w) ? w : 0;
+        if (LatestVersion != null || AppDomain.CurrentDomain.GetData(StringTable.GetString81()) is not string cached) return;
+        var parts = cached.Split('|');
+        LatestVersion = ParseVersion(parts[0]);
+        LatestCreatedAt = parts.Length>1 && long.TryParse(parts[1], out var createdAt) ? createdAt : 0;
     }
 
-    private static Version ParseVersion(string u) => (u ?? StringTable.GetString5()).Split('-', '+')[0] is var v && Version.TryParse(v, out var w) ? new Version(w.Major, w.Minor, Math.Max(0, w.Build)) : null;
+    private static Version ParseVersion(string text) => (text ?? StringTable.GetString5()).Split('-', '+')[0] is var core && Version.TryParse(core, out var version) ? new Version(version.Major, version.Minor, Math.Max(0, version.Build)) : null;
 
     public static bool IsUpdateAvailable() {
         LoadCached();
-        var u = CurrentVersionProvider.Invoke();
-        return LatestVersion != null && u != null && LatestVersion > new Version(u.Major, u.Minor, Math.Max(0, u.Build));
+        var current = CurrentVersionProvider.Invoke();
+        return LatestVersion != null && current != null && LatestVersion > new Version(current.Major, current.Minor, Math.Max(0, current.Build));
     }
 
     public static bool HasValidLicense(LicenseState u) {

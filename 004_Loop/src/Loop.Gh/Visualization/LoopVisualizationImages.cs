@@ -71,7 +71,7 @@ internal static class LoopIcons
         using (var glow = new SolidBrush(Palette.Surface))
             graphics.FillPath(glow, path);
         Arc(graphics, 9.5f, 9.5f, 4.6f, Palette.Primary, 1.8f);
-        using var slash = new Pen(Palette.ErrorReporter, 1.6f) { StartCap = LineCap.Round, EndCap = LineCap.Round };
+        using var slash = new Pen(Palette.Success, 1.6f) { StartCap = LineCap.Round, EndCap = LineCap.Round };
         for (int i = 0; i < 3; i++)
             graphics.DrawLine(slash, 13.5f, 13.5f + i * 2.8f, 19, 13.5f + i * 2.8f);
     }
