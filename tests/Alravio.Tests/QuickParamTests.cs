@@ -60,7 +60,7 @@ namespace Alravio.Tests
         {
             p.Attributes.ExpireLayout();
             p.Attributes.PerformLayout();
-            return ((QuickParamFloatingAttributes)p.Attributes).Binding.CachedExpression;
+            return ((QuickParamFloatingAttributes)p.Attributes).Binding.ShownWidget;
         }
 
         private static PointF Mid(RectangleF r) => new PointF(r.X + r.Width / 2, r.Y + r.Height / 2);
@@ -108,7 +108,7 @@ namespace Alravio.Tests
                 Assert.True(widget.Bounds.Right <= 400 - 25 && p.Attributes.Bounds.Contains(widget.Bounds)); // Left of the 50 px capsule centred on the pivot.
             }
             var point = Add<IGH_Component>(doc, new Guid(App.Strings.StringTable.GetString278()));
-            Assert.Null(ParamControlFactory.CreateParamBinding(point.Params.Output[0]));
+            Assert.Null(ParamControlFactory.CreateParamWidget(point.Params.Output[0]));
         }
 
         [Fact]
@@ -216,7 +216,7 @@ namespace Alravio.Tests
             var head = (SliderLayoutAttributes)slider.Attributes;
             head.PerformLayout();
             Element Field(string name) => (Element)typeof(SliderLayoutAttributes).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(head);
-            return (slider, Field("gripD"), Cells(Field("gripS")));
+            return (slider, Field("accuracySelector"), Cells(Field("limitsRow")));
         }
 
         private static PointF Segment(Element selector, int index)
@@ -373,7 +373,7 @@ namespace Alravio.Tests
         private static ParamWidget InputEditor(IGH_Component c, int input)
         {
             c.Attributes.PerformLayout();
-            return ((QuickParamLinkedAttributes)c.Params.Input[input].Attributes).Binding.CachedExpression;
+            return ((QuickParamLinkedAttributes)c.Params.Input[input].Attributes).Binding.ShownWidget;
         }
 
         [Fact]
@@ -457,12 +457,12 @@ namespace Alravio.Tests
             var plain = Dropdown();
             try
             {
-                SkinManager.ApplySkin();
+                SkinManager.ToggleSkin();
                 Assert.Equal(DataEditorSettings.BackgroundColor().ToArgb(), Dropdown().ToArgb());
             }
             finally
             {
-                SkinManager.ApplySkin();
+                SkinManager.ToggleSkin();
             }
             Assert.Equal(plain, Dropdown());
         }

@@ -90,10 +90,10 @@ namespace CanvasControls
             return GH_FontServer.MeasureString(text!, RegularFont).Width + 2f;
         }
 
-        public static int FadedZoomLevel(bool faded)
+        public static int ZoomFadeAlpha(bool faded)
         {
             int zoomFadeLow = GH_Canvas.ZoomFadeLow;
-            return faded ? (zoomFadeLow / 2) : zoomFadeLow;
+            return faded ? zoomFadeLow / 2 : zoomFadeLow;
         }
 
         public static Color ScaleAlpha(Color color, int alpha)
@@ -105,7 +105,7 @@ namespace CanvasControls
         {
             if (!(rect.Width < 1f) && !(rect.Height < 1f))
             {
-                using GraphicsPath path = CreateRoundedPath(rect, 3f, corners);
+                using GraphicsPath path = CreateRoundedPath(rect, CornerRadius, corners);
                 using SolidBrush brush = new SolidBrush(ScaleAlpha(color, alpha));
                 graphics.FillPath(brush, path);
             }
@@ -123,60 +123,60 @@ namespace CanvasControls
         public static void DrawSideArrows(Graphics graphics, RectangleF rect, int alpha)
         {
             using SolidBrush brush = new SolidBrush(ScaleAlpha(TextShadow, alpha));
-            float num = rect.Y + rect.Height / 2f;
-            float num2 = rect.X + 5f;
-            float num3 = rect.Right - 5f;
+            float centerY = rect.Y + rect.Height / 2f;
+            float leftX = rect.X + 5f;
+            float rightX = rect.Right - 5f;
             graphics.FillPolygon(brush, new PointF[]
             {
-                new PointF(num2 - 2f, num),
-                new PointF(num2 + 1.5f, num - 2.7f),
-                new PointF(num2 + 1.5f, num + 2.7f),
+                new PointF(leftX - 2f, centerY),
+                new PointF(leftX + 1.5f, centerY - 2.7f),
+                new PointF(leftX + 1.5f, centerY + 2.7f),
             });
             graphics.FillPolygon(brush, new PointF[]
             {
-                new PointF(num3 + 2f, num),
-                new PointF(num3 - 1.5f, num - 2.7f),
-                new PointF(num3 - 1.5f, num + 2.7f),
+                new PointF(rightX + 2f, centerY),
+                new PointF(rightX - 1.5f, centerY - 2.7f),
+                new PointF(rightX - 1.5f, centerY + 2.7f),
             });
         }
 
         public static void DrawDropdownArrow(Graphics graphics, RectangleF rect, int alpha)
         {
             using SolidBrush brush = new SolidBrush(ScaleAlpha(TextShadow, alpha));
-            float num = rect.Right - 5f - 1f;
-            float num2 = rect.Y + rect.Height / 2f;
+            float arrowX = rect.Right - 5f - 1f;
+            float centerY = rect.Y + rect.Height / 2f;
             graphics.FillPolygon(brush, new PointF[]
             {
-                new PointF(num - 3f, num2 - 1.5f),
-                new PointF(num + 3f, num2 - 1.5f),
-                new PointF(num, num2 + 2f),
+                new PointF(arrowX - 3f, centerY - 1.5f),
+                new PointF(arrowX + 3f, centerY - 1.5f),
+                new PointF(arrowX, centerY + 2f),
             });
         }
 
         public static GraphicsPath CreateRoundedPath(RectangleF rect, float radius, CornerFlags corners = CornerFlags.All)
         {
             GraphicsPath graphicsPath = new GraphicsPath();
-            float num = Math.Min(radius * 2f, Math.Min(rect.Width, rect.Height));
-            if (num <= 0.5f || corners == CornerFlags.None)
+            float diameter = Math.Min(radius * 2f, Math.Min(rect.Width, rect.Height));
+            if (diameter <= 0.5f || corners == CornerFlags.None)
             {
                 graphicsPath.AddRectangle(rect);
                 return graphicsPath;
             }
 
             if ((corners & CornerFlags.TopLeft) != 0)
-                graphicsPath.AddArc(rect.Left, rect.Top, num, num, 180f, 90f);
+                graphicsPath.AddArc(rect.Left, rect.Top, diameter, diameter, 180f, 90f);
             else
                 graphicsPath.AddLine(rect.Left, rect.Top, rect.Left, rect.Top);
             if ((corners & CornerFlags.TopRight) != 0)
-                graphicsPath.AddArc(rect.Right - num, rect.Top, num, num, 270f, 90f);
+                graphicsPath.AddArc(rect.Right - diameter, rect.Top, diameter, diameter, 270f, 90f);
             else
                 graphicsPath.AddLine(rect.Right, rect.Top, rect.Right, rect.Top);
             if ((corners & CornerFlags.BottomRight) != 0)
-                graphicsPath.AddArc(rect.Right - num, rect.Bottom - num, num, num, 0f, 90f);
+                graphicsPath.AddArc(rect.Right - diameter, rect.Bottom - diameter, diameter, diameter, 0f, 90f);
             else
                 graphicsPath.AddLine(rect.Right, rect.Bottom, rect.Right, rect.Bottom);
             if ((corners & CornerFlags.BottomLeft) != 0)
-                graphicsPath.AddArc(rect.Left, rect.Bottom - num, num, num, 90f, 90f);
+                graphicsPath.AddArc(rect.Left, rect.Bottom - diameter, diameter, diameter, 90f, 90f);
             else
                 graphicsPath.AddLine(rect.Left, rect.Bottom, rect.Left, rect.Bottom);
             graphicsPath.CloseFigure();

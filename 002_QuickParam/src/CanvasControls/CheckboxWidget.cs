@@ -13,7 +13,6 @@ namespace CanvasControls
 
         public CheckboxWidget(
           Binding<bool> binding)
-          : base()
         {
             this._binding = binding;
         }
@@ -25,8 +24,8 @@ namespace CanvasControls
 
         private RectangleF GetBoxRect()
         {
-            float value = 13f;
-            return new RectangleF(this.Bounds.X, this.Bounds.Y + (this.Bounds.Height - value) / 2.0f, value, value);
+            float size = 13f;
+            return new RectangleF(this.Bounds.X, this.Bounds.Y + (this.Bounds.Height - size) / 2.0f, size, size);
         }
 
         public override Element HitTest(PointF point)
@@ -37,7 +36,7 @@ namespace CanvasControls
         public override void Draw(
           PaintArgs args)
         {
-            bool isChecked = this._binding.Getter.Invoke();
+            bool isChecked = this._binding.Getter();
             RectangleF box = this.GetBoxRect();
             CanvasStyle.FillRoundedRect(args.Graphics, box, isChecked ? CanvasStyle.BackgroundColor : CanvasStyle.AccentColor, args.Alpha, CanvasStyle.CornerFlags.All);
             if (!isChecked)
@@ -49,16 +48,16 @@ namespace CanvasControls
                 pen.LineJoin = LineJoin.Round;
                 args.Graphics.DrawLines(pen, new PointF[3]
                 {
-          new PointF(box.X + box.Width * 0.24f, box.Y + box.Height * 0.52f),
-          new PointF(box.X + box.Width * 0.43f, box.Y + box.Height * 0.72f),
-          new PointF(box.X + box.Width * 0.77f, box.Y + box.Height * 0.3f)
+                    new PointF(box.X + box.Width * 0.24f, box.Y + box.Height * 0.52f),
+                    new PointF(box.X + box.Width * 0.43f, box.Y + box.Height * 0.72f),
+                    new PointF(box.X + box.Width * 0.77f, box.Y + box.Height * 0.3f)
                 });
             }
         }
 
-        public override bool CanInteract()
+        public override bool ResetToDefault()
         {
-            return Element.CommitBinding<bool>(this._binding);
+            return Element.ApplyDefault(this._binding);
         }
 
         public override bool HandleMouseDown(
@@ -73,9 +72,9 @@ namespace CanvasControls
           GH_CanvasMouseEvent e)
         {
             this._binding.Owner.BeginChange();
-            this._binding.Setter.Invoke(!this._binding.Getter.Invoke());
+            this._binding.Setter(!this._binding.Getter());
             this._binding.Owner.EndChange();
-            ((Control)canvas).Invalidate();
+            canvas.Invalidate();
         }
     }
 }

@@ -15,7 +15,6 @@ namespace CanvasControls
 
         public ColourWidget(
           Binding<Color> binding)
-          : base()
         {
             this._binding = binding;
         }
@@ -28,20 +27,20 @@ namespace CanvasControls
         public override void Draw(
           PaintArgs args)
         {
-            using (GraphicsPath path = CanvasStyle.CreateRoundedPath(this.Bounds, 3f, this.Corners))
+            using (GraphicsPath path = CanvasStyle.CreateRoundedPath(this.Bounds, CanvasStyle.CornerRadius, this.Corners))
             {
                 using (HatchBrush checker = new HatchBrush(HatchStyle.SmallCheckerBoard, CanvasStyle.ScaleAlpha(Color.White, args.Alpha), CanvasStyle.ScaleAlpha(Color.Silver, args.Alpha)))
                     args.Graphics.FillPath(checker, path);
-                using (SolidBrush fill = new SolidBrush(CanvasStyle.ScaleAlpha(this._binding.Getter.Invoke(), args.Alpha)))
+                using (SolidBrush fill = new SolidBrush(CanvasStyle.ScaleAlpha(this._binding.Getter(), args.Alpha)))
                     args.Graphics.FillPath(fill, path);
                 using (Pen pen = new Pen(CanvasStyle.ScaleAlpha(CanvasStyle.AccentColor, args.Alpha)))
                     args.Graphics.DrawPath(pen, path);
             }
         }
 
-        public override bool CanInteract()
+        public override bool ResetToDefault()
         {
-            return Element.CommitBinding<Color>(this._binding);
+            return Element.ApplyDefault(this._binding);
         }
 
         public override bool HandleMouseDown(
@@ -59,8 +58,8 @@ namespace CanvasControls
             handler.Owner = this;
             handler.Canvas = canvas;
             ToolStripDropDown dropDown = new ToolStripDropDown();
-            GH_DocumentObject.Menu_AppendColourPicker(dropDown, this._binding.Getter.Invoke(), new GH_DocumentObject.ColourEventHandler(handler.OnColourPicked));
-            Element.ShowDropDown(handler.Canvas, e, dropDown, this._binding.Owner);
+            GH_DocumentObject.Menu_AppendColourPicker(dropDown, this._binding.Getter(), handler.OnColourPicked);
+            Element.ShowDropDown(canvas, e, dropDown, this._binding.Owner);
         }
 
         private sealed class ColourMenuHandler
@@ -68,17 +67,12 @@ namespace CanvasControls
             public ColourWidget Owner;
             public GH_Canvas Canvas;
 
-            public ColourMenuHandler()
-              : base()
-            {
-            }
-
             internal void OnColourPicked(
               GH_ColourPicker sender,
               GH_ColourPickerEventArgs e)
             {
-                this.Owner._binding.Setter.Invoke(e.Colour);
-                ((Control)this.Canvas).Invalidate();
+                this.Owner._binding.Setter(e.Colour);
+                this.Canvas.Invalidate();
             }
         }
     }

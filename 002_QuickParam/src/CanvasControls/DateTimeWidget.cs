@@ -16,14 +16,13 @@ namespace CanvasControls
 
         public DateTimeWidget(
           Binding<DateTime> binding)
-          : base()
         {
             this._binding = binding;
         }
 
         private string DisplayText()
         {
-            return this._binding.Getter.Invoke().ToString(StringTable.GetString350());
+            return this._binding.Getter().ToString(StringTable.GetString350());
         }
 
         public override SizeF MeasureSize()
@@ -35,12 +34,12 @@ namespace CanvasControls
           PaintArgs args)
         {
             CanvasStyle.FillRoundedRect(args.Graphics, this.Bounds, CanvasStyle.AccentColor, args.Alpha, this.Corners);
-            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), RectangleF.Inflate(this.Bounds, -4f, 0.0f), args.Selected ? CanvasStyle.TextShadow : CanvasStyle.TextColor, args.Alpha, Element.CenterFormat, (Font)null);
+            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), RectangleF.Inflate(this.Bounds, -4f, 0.0f), args.IsEmpty ? CanvasStyle.TextShadow : CanvasStyle.TextColor, args.Alpha, Element.CenterFormat, null);
         }
 
-        public override bool CanInteract()
+        public override bool ResetToDefault()
         {
-            return Element.CommitBinding<DateTime>(this._binding);
+            return Element.ApplyDefault(this._binding);
         }
 
         public override bool HandleMouseDown(
@@ -60,15 +59,15 @@ namespace CanvasControls
             ToolStripDropDown dropDown = new ToolStripDropDown();
             handler.picker = new DateTimePicker()
             {
-                Value = this._binding.Getter.Invoke(),
+                Value = this._binding.Getter(),
                 Format = DateTimePickerFormat.Custom,
                 CustomFormat = StringTable.GetString350(),
                 Width = 160
             };
-            handler.picker.ValueChanged += new EventHandler(handler.OnValueChanged);
+            handler.picker.ValueChanged += handler.OnValueChanged;
             GH_DocumentObject.Menu_AppendCustomItem(dropDown, handler.picker);
-            dropDown.Closing += new ToolStripDropDownClosingEventHandler(handler.OnMenuClosing);
-            Element.ShowDropDown(handler.Canvas, e, dropDown, this._binding.Owner);
+            dropDown.Closing += handler.OnMenuClosing;
+            Element.ShowDropDown(canvas, e, dropDown, this._binding.Owner);
         }
 
         private sealed class DateTimeMenuHandler
@@ -77,15 +76,10 @@ namespace CanvasControls
             public DateTimePicker picker;
             public GH_Canvas Canvas;
 
-            public DateTimeMenuHandler()
-              : base()
-            {
-            }
-
             internal void OnValueChanged(object sender, EventArgs e)
             {
-                this.Owner._binding.Setter.Invoke(this.picker.Value);
-                ((Control)this.Canvas).Invalidate();
+                this.Owner._binding.Setter(this.picker.Value);
+                this.Canvas.Invalidate();
             }
 
             internal void OnMenuClosing(

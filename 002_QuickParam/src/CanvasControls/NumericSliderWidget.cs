@@ -29,7 +29,6 @@ namespace CanvasControls
           bool isInteger,
           string label = null,
           double minimum = double.NegativeInfinity)
-          : base()
         {
             this._binding = binding;
             this._isInteger = isInteger;
@@ -44,7 +43,7 @@ namespace CanvasControls
 
         private string DisplayText()
         {
-            return NumericSliderWidget.FormatNumber(this._binding.Getter.Invoke(), this._isInteger);
+            return NumericSliderWidget.FormatNumber(this._binding.Getter(), this._isInteger);
         }
 
         public static string FormatNumber(
@@ -73,24 +72,24 @@ namespace CanvasControls
             RectangleF bounds = this.Bounds;
             CanvasStyle.FillRoundedRect(args.Graphics, bounds, this._pressed ? CanvasStyle.AccentHighlight : CanvasStyle.AccentColor, args.Alpha, this.Corners);
             RectangleF textRect = this.HasArrows() ? RectangleF.Inflate(bounds, -9f, 0.0f) : RectangleF.Inflate(bounds, -4f, 0.0f);
-            Color textColor = args.Selected ? CanvasStyle.TextShadow : CanvasStyle.TextColor;
+            Color textColor = args.IsEmpty ? CanvasStyle.TextShadow : CanvasStyle.TextColor;
             if (this._label != null)
             {
-                CanvasStyle.DrawLabel(args.Graphics, this._label, textRect, CanvasStyle.TextShadow, args.Alpha, Element.LeftFormat, (Font)null);
+                CanvasStyle.DrawLabel(args.Graphics, this._label, textRect, CanvasStyle.TextShadow, args.Alpha, Element.LeftFormat, null);
                 float labelWidth = CanvasStyle.MeasureTextWidth(this._label) + 3f;
                 RectangleF valueRect = RectangleF.FromLTRB(textRect.X + labelWidth, textRect.Y, textRect.Right, textRect.Bottom);
-                CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), valueRect, textColor, args.Alpha, Element.RightFormat, (Font)null);
+                CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), valueRect, textColor, args.Alpha, Element.RightFormat, null);
             }
             else
-                CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, textColor, args.Alpha, Element.CenterFormat, (Font)null);
-            if (!this.HasArrows() || args.Locked)
+                CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, textColor, args.Alpha, Element.CenterFormat, null);
+            if (!this.HasArrows() || args.IsLocked)
                 return;
             CanvasStyle.DrawSideArrows(args.Graphics, bounds, args.Alpha);
         }
 
-        public override bool CanInteract()
+        public override bool ResetToDefault()
         {
-            return Element.CommitBinding<double>(this._binding);
+            return Element.ApplyDefault(this._binding);
         }
 
         public override bool HandleMouseDown(
@@ -102,12 +101,12 @@ namespace CanvasControls
             this._pressed = true;
             this._dragging = false;
             this._dragStartX = e.ControlLocation.X;
-            this._dragStartValue = this._binding.Getter.Invoke();
+            this._dragStartValue = this._binding.Getter();
             this._dragModifiers = Control.ModifierKeys;
             if ((this._dragModifiers & Keys.Alt) != Keys.None)
                 MenuActivationHook.HookMenuActivate();
             this._binding.Owner.BeginChange();
-            ((Control)canvas).Invalidate();
+            canvas.Invalidate();
             return true;
         }
 
@@ -131,7 +130,7 @@ namespace CanvasControls
                 MenuActivationHook.HookMenuActivate();
             if (modifiers != this._dragModifiers)
             {
-                this._dragStartValue = this._binding.Getter.Invoke();
+                this._dragStartValue = this._binding.Getter();
                 this._dragStartX = x;
                 this._dragModifiers = modifiers;
             }
@@ -141,10 +140,10 @@ namespace CanvasControls
             double value = NumericSliderWidget.SnapToStep(this._dragStartValue + steps * step, step);
             if (value < this._minimum)
                 value = this._minimum;
-            if (value == this._binding.Getter.Invoke())
+            if (value == this._binding.Getter())
                 return;
-            this._binding.Setter.Invoke(value);
-            ((Control)canvas).Invalidate();
+            this._binding.Setter(value);
+            canvas.Invalidate();
         }
 
         public override void HandleMouseUp(
@@ -170,31 +169,30 @@ namespace CanvasControls
             }
             else
             {
-                double value = this._binding.Getter.Invoke();
+                double value = this._binding.Getter();
                 string text = this._isInteger ? NumericSliderWidget.FormatNumber(value, true) : Math.Round(value, 12).ToString(StringTable.GetString229(), CultureInfo.CurrentCulture);
                 this._binding.Owner.EndChange();
-                Element.ShowTextEditor(canvas, this.Bounds, text, new Action<string>(this.OnTextEntered));
+                Element.ShowTextEditor(canvas, this.Bounds, text, this.OnTextEntered);
             }
-            ((Control)canvas).Invalidate();
+            canvas.Invalidate();
         }
 
         private void StepValue(int direction)
         {
             double step = this.GetStep(Control.ModifierKeys);
-            double value = Math.Max(this._minimum, Math.Round(this._binding.Getter.Invoke() + (double)direction * step, 10));
-            this._binding.Setter.Invoke(value);
+            double value = Math.Max(this._minimum, Math.Round(this._binding.Getter() + direction * step, 10));
+            this._binding.Setter(value);
             this._binding.Owner.EndChange();
         }
 
         private void OnTextEntered(string text)
         {
-            double value;
-            if (!NumericSliderWidget.TryParseNumber(text, out value))
+            if (!NumericSliderWidget.TryParseNumber(text, out double value))
                 return;
             if (this._isInteger)
                 value = Math.Round(value);
             this._binding.Owner.BeginChange();
-            this._binding.Setter.Invoke(Math.Max(this._minimum, value));
+            this._binding.Setter(Math.Max(this._minimum, value));
             this._binding.Owner.EndChange();
         }
 

@@ -25,19 +25,19 @@ namespace CanvasControls
             {
                 items[index].IsGrouped = items.Length > 1;
 
-                CanvasStyle.CornerFlags position = CanvasStyle.CornerFlags.None;
+                CanvasStyle.CornerFlags corners = CanvasStyle.CornerFlags.None;
 
                 if (index == 0)
                 {
-                    position |= CanvasStyle.CornerFlags.Left;
+                    corners |= CanvasStyle.CornerFlags.Left;
                 }
 
                 if (index == items.Length - 1)
                 {
-                    position |= CanvasStyle.CornerFlags.Right;
+                    corners |= CanvasStyle.CornerFlags.Right;
                 }
 
-                items[index].Corners = position;
+                items[index].Corners = corners;
             }
         }
 
@@ -157,7 +157,7 @@ namespace CanvasControls
                 height += size.Height;
             }
 
-            return new SizeF(LabelWidth + width, height + 1 * Math.Max(0, rows.Count - 1));
+            return new SizeF(LabelWidth + width, height + Math.Max(0, rows.Count - 1));
         }
 
         public override void Arrange(RectangleF bounds)

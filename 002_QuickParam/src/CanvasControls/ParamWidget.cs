@@ -18,11 +18,11 @@ internal sealed class ParamWidget : CanvasWidgetBase
 
 	public readonly ParamAdapter Adapter;
 
-	public readonly bool SkipInputCheck;
+	public readonly bool IsScript;
 
 	private Element element;
 
-	private ComponentTemplate binding;
+	private ComponentTemplate template;
 
 	private bool undoPending;
 
@@ -40,29 +40,29 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public void SetElement(Element f)
+	public void SetElement(Element value)
 	{
-		element = f;
+		element = value;
 	}
 
-	public ComponentTemplate Binding
+	public ComponentTemplate Template
 	{
 		get
 		{
-			return binding;
+			return template;
 		}
 	}
 
-	public void SetBinding(ComponentTemplate f)
+	public void SetTemplate(ComponentTemplate value)
 	{
-		binding = f;
+		template = value;
 	}
 
-	public ParamWidget(IGH_Param f, ParamAdapter g, bool h)
+	public ParamWidget(IGH_Param param, ParamAdapter adapter, bool isScript)
 	{
-		Param = f;
-		Adapter = g;
-		SkipInputCheck = h;
+		Param = param;
+		Adapter = adapter;
+		IsScript = isScript;
 	}
 
 	public IGH_Goo Value
@@ -73,7 +73,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			{
 				return Adapter.FirstItem;
 			}
-			return UpstreamResolver.ResolveSource(Param, out var _);
+			return DefaultValueResolver.ResolveDefault(Param, out var _);
 		}
 	}
 
@@ -93,14 +93,14 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public void SetValue(IGH_Goo f)
+	public void SetValue(IGH_Goo value)
 	{
 		if (undoPending)
 		{
 			Param.RecordUndoEvent(StringTable.GetString345() + Param.NickName);
 			undoPending = false;
 		}
-		if (Adapter.Assign(f))
+		if (Adapter.Assign(value))
 		{
 			Param.ExpireSolution(true);
 		}
@@ -111,12 +111,12 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		undoPending = true;
 	}
 
-	public T Read<T>(Func<T> f)
+	public T Read<T>(Func<T> getter)
 	{
 		evaluatingDefault = true;
 		try
 		{
-			return f();
+			return getter();
 		}
 		finally
 		{
@@ -124,19 +124,19 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public bool TryPress(PointF f)
+	public bool ResetAt(PointF point)
 	{
-		if (Param.Locked || !Element.Bounds.Contains(f))
+		if (Param.Locked || !Element.Bounds.Contains(point))
 		{
 			return false;
 		}
-		Element hit = Element.HitTest(f);
+		Element hit = Element.HitTest(point);
 		if (hit == null)
 		{
 			return false;
 		}
-		UpstreamResolver.ResolveSource(Param, out var resolved);
-		if (resolved && UpstreamResolver.ResolveSource(Param, out var _) == null)
+		DefaultValueResolver.ResolveDefault(Param, out var resolved);
+		if (resolved && DefaultValueResolver.ResolveDefault(Param, out var _) == null)
 		{
 			if (IsEmpty)
 			{
@@ -147,7 +147,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			EndChange();
 			return true;
 		}
-		return hit.CanInteract();
+		return hit.ResetToDefault();
 	}
 
 	public void EndChange()
@@ -165,7 +165,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			{
 				return false;
 			}
-			if ((Param.Kind == GH_ParamKind.input) ? (!DataEditorSettings.SnapToGrid()) : (!DataEditorSettings.ShowLabels()))
+			if (Param.Kind == GH_ParamKind.input ? !DataEditorSettings.SnapToGrid() : !DataEditorSettings.ShowLabels())
 			{
 				return false;
 			}
@@ -173,7 +173,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 			{
 				return false;
 			}
-			if (Param.Access != GH_ParamAccess.item && (SkipInputCheck || (DataEditorSettings.ShowUnits() && !IsIntegerInput(Param))))
+			if (Param.Access != GH_ParamAccess.item && (IsScript || (DataEditorSettings.ShowUnits() && !IsIndexOrPatternInput(Param))))
 			{
 				return false;
 			}
@@ -189,7 +189,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public static bool IsIntegerInput(IGH_Param param)
+	public static bool IsIndexOrPatternInput(IGH_Param param)
 	{
 		if (!(param is Param_Integer) || param.Kind != GH_ParamKind.input)
 		{
@@ -207,9 +207,9 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		return Element.MeasureSize();
 	}
 
-	public void SetBounds(RectangleF f)
+	public void SetBounds(RectangleF bounds)
 	{
-		Element.Arrange(f);
+		Element.Arrange(bounds);
 	}
 
 	public RectangleF Bounds
@@ -220,41 +220,41 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 	}
 
-	public void Render(Graphics f, Color g, bool h)
+	public void Render(Graphics graphics, Color textColor, bool faded)
 	{
 		Element.Draw(new PaintArgs
 		{
-			Graphics = f,
-			Alpha = CanvasStyle.FadedZoomLevel(h || Param.Locked),
+			Graphics = graphics,
+			Alpha = CanvasStyle.ZoomFadeAlpha(faded || Param.Locked),
 			IsEmpty = IsEmpty,
 			IsLocked = Param.Locked,
-			TextColor = g,
-			Background = Color.FromArgb(GH_Canvas.ZoomFadeLow, g)
+			TextColor = textColor,
+			Background = Color.FromArgb(GH_Canvas.ZoomFadeLow, textColor)
 		});
 	}
 
-	private static bool IsZoomedIn(GH_Canvas f)
+	private static bool IsZoomedIn(GH_Canvas canvas)
 	{
-		return f.Viewport.Zoom >= 0.5f;
+		return canvas.Viewport.Zoom >= 0.5f;
 	}
 
-	public GH_ObjectResponse OnMouseDown(GH_Canvas f, GH_CanvasMouseEvent g)
+	public GH_ObjectResponse OnMouseDown(GH_Canvas canvas, GH_CanvasMouseEvent e)
 	{
-		if (Param.Locked || !IsZoomedIn(f) || !Element.Bounds.Contains(g.CanvasLocation))
+		if (Param.Locked || !IsZoomedIn(canvas) || !Element.Bounds.Contains(e.CanvasLocation))
 		{
 			return GH_ObjectResponse.Ignore;
 		}
-		if (g.Button == MouseButtons.Right)
+		if (e.Button == MouseButtons.Right)
 		{
-			if (Binding == null || Control.ModifierKeys.HasFlag(Keys.Control))
+			if (Template == null || Control.ModifierKeys.HasFlag(Keys.Control))
 			{
 				return GH_ObjectResponse.Ignore;
 			}
 			rightButtonDown = true;
 			return GH_ObjectResponse.Capture;
 		}
-		Element hit = Element.HitTest(g.CanvasLocation);
-		if (hit == null || !hit.HandleMouseDown(f, g))
+		Element hit = Element.HitTest(e.CanvasLocation);
+		if (hit == null || !hit.HandleMouseDown(canvas, e))
 		{
 			return GH_ObjectResponse.Ignore;
 		}
@@ -262,7 +262,7 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		return GH_ObjectResponse.Capture;
 	}
 
-	public GH_ObjectResponse OnMouseMove(GH_Canvas f, GH_CanvasMouseEvent g)
+	public GH_ObjectResponse OnMouseMove(GH_Canvas canvas, GH_CanvasMouseEvent e)
 	{
 		if (rightButtonDown)
 		{
@@ -272,16 +272,16 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		{
 			return GH_ObjectResponse.Ignore;
 		}
-		capturedElement.HandleMouseMove(f, g);
+		capturedElement.HandleMouseMove(canvas, e);
 		return GH_ObjectResponse.Handled;
 	}
 
-	public GH_ObjectResponse OnMouseUp(GH_Canvas f, GH_CanvasMouseEvent g)
+	public GH_ObjectResponse OnMouseUp(GH_Canvas canvas, GH_CanvasMouseEvent e)
 	{
 		if (rightButtonDown)
 		{
 			rightButtonDown = false;
-			if (Element.Bounds.Contains(g.CanvasLocation))
+			if (Element.Bounds.Contains(e.CanvasLocation))
 			{
 				ComponentPlacer.PlaceComponent(this);
 			}
@@ -293,11 +293,11 @@ internal sealed class ParamWidget : CanvasWidgetBase
 		}
 		Element released = capturedElement;
 		capturedElement = null;
-		released.HandleMouseUp(f, g);
+		released.HandleMouseUp(canvas, e);
 		return GH_ObjectResponse.Release;
 	}
 
-	public bool ErrorReporter
+	public bool IsCapturing
 	{
 		get
 		{

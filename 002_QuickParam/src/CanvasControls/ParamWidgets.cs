@@ -21,18 +21,18 @@ namespace CanvasControls
         /// <summary>
         /// Valgfri overskrift til venstre for værdien.
         /// </summary>
-        private readonly string action;
+        private readonly string label;
 
         /// <summary>
         /// Låser feltet, så det kun viser værdien.
         /// </summary>
-        private readonly bool connected;
+        private readonly bool readOnly;
 
-        public EditableText(Binding<string> binding, bool connected, string action = null)
+        public EditableText(Binding<string> binding, bool readOnly, string label = null)
         {
             this.binding = binding;
-            this.connected = connected;
-            this.action = action;
+            this.readOnly = readOnly;
+            this.label = label;
         }
 
         private bool armed;
@@ -40,15 +40,15 @@ namespace CanvasControls
         /// <summary>
         /// Den aktuelle tekst, aldrig null.
         /// </summary>
-        private string Action => binding.Getter() ?? string.Empty;
+        private string Text => binding.Getter() ?? string.Empty;
 
         public override SizeF MeasureSize()
         {
-            float width = 8 + Math.Max(CanvasStyle.MeasureTextWidth(Action), 10);
+            float width = 8 + Math.Max(CanvasStyle.MeasureTextWidth(Text), 10);
 
-            if (action is not null)
+            if (label is not null)
             {
-                width += CanvasStyle.MeasureTextWidth(action) + 3;
+                width += CanvasStyle.MeasureTextWidth(label) + 3;
             }
 
             return new SizeF(ClampWidth(width), 14);
@@ -56,7 +56,7 @@ namespace CanvasControls
 
         public override void Draw(PaintArgs context)
         {
-            Color background = connected
+            Color background = readOnly
                 ? Color.FromArgb(
                     CanvasStyle.AccentColor.A,
                     CanvasStyle.AccentColor.R - 12,
@@ -74,11 +74,11 @@ namespace CanvasControls
 
             RectangleF textBounds = RectangleF.Inflate(Bounds, -4, 0);
 
-            if (action is not null)
+            if (label is not null)
             {
                 CanvasStyle.DrawLabel(
                     context.Graphics,
-                    action,
+                    label,
                     textBounds,
                     CanvasStyle.TextShadow,
                     context.Alpha,
@@ -87,7 +87,7 @@ namespace CanvasControls
                 );
 
                 textBounds = RectangleF.FromLTRB(
-                    textBounds.X + CanvasStyle.MeasureTextWidth(action) + 3,
+                    textBounds.X + CanvasStyle.MeasureTextWidth(label) + 3,
                     textBounds.Y,
                     textBounds.Right,
                     textBounds.Bottom
@@ -96,20 +96,20 @@ namespace CanvasControls
 
             CanvasStyle.DrawLabel(
                 context.Graphics,
-                Action,
+                Text,
                 textBounds,
-                context.Hovered || connected ? CanvasStyle.TextShadow : CanvasStyle.TextColor,
+                context.IsEmpty || readOnly ? CanvasStyle.TextShadow : CanvasStyle.TextColor,
                 context.Alpha,
-                action is null ? CenterFormat : RightFormat,
+                label is null ? CenterFormat : RightFormat,
                 null
             );
         }
 
-        public override bool CanInteract() => !connected && CommitBinding(binding);
+        public override bool ResetToDefault() => !readOnly && ApplyDefault(binding);
 
         public override bool HandleMouseDown(GH_Canvas canvas, GH_CanvasMouseEvent e)
         {
-            if (e.Button != MouseButtons.Left || connected)
+            if (e.Button != MouseButtons.Left || readOnly)
             {
                 return false;
             }
@@ -167,11 +167,11 @@ namespace CanvasControls
         public override SizeF MeasureSize() =>
             new SizeF(SegmentWidth * labels.Length + SegmentGap * (labels.Length - 1), RowHeight);
 
-        private RectangleF SegmentBounds(int value)
+        private RectangleF SegmentBounds(int index)
         {
             float width = (Bounds.Width - SegmentGap * (labels.Length - 1)) / labels.Length;
 
-            return new RectangleF(Bounds.X + value * (width + SegmentGap), Bounds.Y, width, Bounds.Height);
+            return new RectangleF(Bounds.X + index * (width + SegmentGap), Bounds.Y, width, Bounds.Height);
         }
 
         private int SegmentAt(PointF point)
@@ -189,20 +189,20 @@ namespace CanvasControls
 
         public override void Draw(PaintArgs context)
         {
-            int value = binding.Getter();
+            int selected = binding.Getter();
 
             for (int index = 0; index < labels.Length; index++)
             {
-                CanvasStyle.CornerFlags position = CanvasStyle.CornerFlags.None;
+                CanvasStyle.CornerFlags corners = CanvasStyle.CornerFlags.None;
 
                 if (index == 0)
                 {
-                    position |= CanvasStyle.CornerFlags.TopLeft;
+                    corners |= CanvasStyle.CornerFlags.TopLeft;
                 }
 
                 if (index == labels.Length - 1)
                 {
-                    position |= CanvasStyle.CornerFlags.TopRight;
+                    corners |= CanvasStyle.CornerFlags.TopRight;
                 }
 
                 RectangleF segmentBounds = SegmentBounds(index);
@@ -210,16 +210,16 @@ namespace CanvasControls
                 CanvasStyle.FillRoundedRect(
                     context.Graphics,
                     segmentBounds,
-                    index == value ? CanvasStyle.BackgroundColor : CanvasStyle.AccentColor,
+                    index == selected ? CanvasStyle.BackgroundColor : CanvasStyle.AccentColor,
                     context.Alpha,
-                    position
+                    corners
                 );
 
                 CanvasStyle.DrawLabel(
                     context.Graphics,
                     labels[index],
                     segmentBounds,
-                    index == value ? Color.White : CanvasStyle.TextShadow,
+                    index == selected ? Color.White : CanvasStyle.TextShadow,
                     context.Alpha,
                     CenterFormat,
                     CanvasStyle.BoldFont
@@ -227,22 +227,22 @@ namespace CanvasControls
             }
         }
 
-        public override bool CanInteract() => binding.Owner.Read(binding.Getter) == binding.Getter() || CommitBinding(binding);
+        public override bool ResetToDefault() => binding.Owner.Read(binding.Getter) == binding.Getter() || ApplyDefault(binding);
 
         public override bool HandleMouseDown(GH_Canvas canvas, GH_CanvasMouseEvent e) =>
             e.Button == MouseButtons.Left && SegmentAt(e.CanvasLocation) >= 0;
 
         public override void HandleMouseUp(GH_Canvas canvas, GH_CanvasMouseEvent e)
         {
-            int value = SegmentAt(e.CanvasLocation);
+            int index = SegmentAt(e.CanvasLocation);
 
-            if (value < 0 || value == binding.Getter())
+            if (index < 0 || index == binding.Getter())
             {
                 return;
             }
 
             binding.Owner.BeginChange();
-            binding.Setter(value);
+            binding.Setter(index);
             binding.Owner.EndChange();
 
             canvas.Invalidate();

@@ -10,9 +10,9 @@ internal sealed class PersistentParamAdapter<TGoo> : ParamAdapter
 {
     private readonly GH_PersistentParam<TGoo> param;
 
-    public PersistentParamAdapter(IGH_Param c)
+    public PersistentParamAdapter(IGH_Param param)
     {
-        param = (GH_PersistentParam<TGoo>)c;
+        this.param = (GH_PersistentParam<TGoo>)param;
     }
 
     public override Type ElementType
@@ -35,20 +35,16 @@ internal sealed class PersistentParamAdapter<TGoo> : ParamAdapter
     {
         get
         {
-            return param.PersistentData.DataCount switch
-            {
-                0 => null,
-                _ => param.PersistentData.get_FirstItem(false),
-            };
+            return param.PersistentData.DataCount == 0 ? null : param.PersistentData.get_FirstItem(false);
         }
     }
 
-    public override bool Assign(IGH_Goo? c)
+    public override bool Assign(IGH_Goo? value)
     {
         TGoo? converted = null;
-        if (c != null)
+        if (value != null)
         {
-            converted = c as TGoo;
+            converted = value as TGoo;
             if (converted == null)
             {
                 if (typeof(TGoo).IsInterface || typeof(TGoo).IsAbstract)
@@ -57,7 +53,7 @@ internal sealed class PersistentParamAdapter<TGoo> : ParamAdapter
                 }
 
                 converted = (TGoo)Activator.CreateInstance(typeof(TGoo))!;
-                if (!converted.CastFrom(c))
+                if (!converted.CastFrom(value))
                 {
                     return false;
                 }

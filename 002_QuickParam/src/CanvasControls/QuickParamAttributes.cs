@@ -72,7 +72,7 @@ internal static class QuickParamMouse
 
     private static bool IsEditable(Param_Integer param)
     {
-        return ParamWidget.IsIntegerInput(param) && param.SourceCount == 0 && !param.Locked;
+        return ParamWidget.IsIndexOrPatternInput(param) && param.SourceCount == 0 && !param.Locked;
     }
 
     private static IList<string> GetValueLines(Param_Integer param)
@@ -152,7 +152,7 @@ internal static class DocumentHooks
         {
             PointF location = canvas.Viewport.UnprojectPoint(canvas.PointToClient(Cursor.Position));
             IQuickParamAttributes attributes = canvas.Document.FindAttribute(location, false)?.DocObject?.Attributes as IQuickParamAttributes;
-            if (attributes == null || !attributes.ContainsPoint(location))
+            if (attributes == null || !attributes.ResetAt(location))
             {
                 return;
             }
@@ -304,14 +304,14 @@ internal sealed class ParamExpressionBinding
 {
     private readonly IGH_Param param;
     private string lastDescription;
-    private ParamWidget expression;
+    private ParamWidget widget;
 
     public ParamExpressionBinding(IGH_Param param)
     {
         this.param = param;
     }
 
-    public ParamWidget Expression
+    public ParamWidget Widget
     {
         get
         {
@@ -319,45 +319,45 @@ internal sealed class ParamExpressionBinding
             if (description != lastDescription)
             {
                 lastDescription = description;
-                expression = description == null ? null : ParamControlFactory.CreateParamBinding(param);
-            }
-            return expression;
-        }
-    }
-
-    public ParamWidget ActiveExpression
-    {
-        get
-        {
-            ParamWidget widget = Expression;
-            if (widget == null || !widget.CanSetValue)
-            {
-                return null;
+                widget = description == null ? null : ParamControlFactory.CreateParamWidget(param);
             }
             return widget;
         }
     }
 
-    public ParamWidget CachedExpression { get; private set; }
-
-    public void SetExpression(ParamWidget widget)
-    {
-        CachedExpression = widget;
-    }
-
-    public bool HasExpressionChanged
+    public ParamWidget ActiveWidget
     {
         get
         {
-            if (CachedExpression != null && CachedExpression.ErrorReporter)
+            ParamWidget current = Widget;
+            if (current == null || !current.CanSetValue)
             {
-                return false;
+                return null;
             }
-            return ActiveExpression != CachedExpression;
+            return current;
         }
     }
 
-    public static bool IsExpressionParam(IGH_Param param)
+    public ParamWidget ShownWidget { get; private set; }
+
+    public void SetShownWidget(ParamWidget widget)
+    {
+        ShownWidget = widget;
+    }
+
+    public bool HasWidgetChanged
+    {
+        get
+        {
+            if (ShownWidget != null && ShownWidget.IsCapturing)
+            {
+                return false;
+            }
+            return ActiveWidget != ShownWidget;
+        }
+    }
+
+    public static bool OpenExpressionEditor(IGH_Param param)
     {
         if (!DataEditorSettings.ShowHeader())
         {
@@ -403,8 +403,8 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
     {
         base.Layout();
         iconBox = iconBoxField != null ? (Rectangle)iconBoxField.GetValue(this) : GH_Convert.ToRectangle(Bounds);
-        ParamWidget widget = Binding?.ActiveExpression;
-        Binding?.SetExpression(widget);
+        ParamWidget widget = Binding?.ActiveWidget;
+        Binding?.SetShownWidget(widget);
         if (widget == null)
         {
             return;
@@ -422,13 +422,13 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
 
     protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
     {
-        ParamWidget widget = Binding.CachedExpression;
-        if (channel != GH_CanvasChannel.Objects || widget == null && !Binding.HasExpressionChanged)
+        ParamWidget widget = Binding.ShownWidget;
+        if (channel != GH_CanvasChannel.Objects || widget == null && !Binding.HasWidgetChanged)
         {
             base.Render(canvas, graphics, channel);
             return;
         }
-        if (Binding.HasExpressionChanged)
+        if (Binding.HasWidgetChanged)
         {
             ExpireLayout();
             App.Dialogs.IdleDispatcher.EnqueueOnIdle(() => Instances.ActiveCanvas?.Invalidate());
@@ -464,11 +464,10 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
             capsule.Render(graphics, Selected, Owner.Locked, hidden);
             if (showIcon)
             {
-                Rectangle iconRect = iconBox;
-                capsule.RenderEngine.RenderIcon(graphics, Owner.Locked ? Owner.Icon_24x24_Locked : Owner.Icon_24x24, iconRect, 0, 1);
+                capsule.RenderEngine.RenderIcon(graphics, Owner.Locked ? Owner.Icon_24x24_Locked : Owner.Icon_24x24, iconBox, 0, 1);
                 if (Owner.Obsolete && CentralSettings.CanvasObsoleteTags)
                 {
-                    GH_GraphicsUtil.RenderObjectOverlay(graphics, Owner, iconRect);
+                    GH_GraphicsUtil.RenderObjectOverlay(graphics, Owner, iconBox);
                 }
             }
         }
@@ -477,14 +476,14 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
         (stateTagsField?.GetValue(this) as GH_StateTagList)?.RenderStateTags(graphics);
     }
 
-    public bool ContainsPoint(PointF point)
+    public bool ResetAt(PointF point)
     {
-        return Binding.CachedExpression?.TryPress(point) ?? false;
+        return Binding.ShownWidget?.ResetAt(point) ?? false;
     }
 
     public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        GH_ObjectResponse response = Binding.CachedExpression?.OnMouseDown(sender, e) ?? GH_ObjectResponse.Ignore;
+        GH_ObjectResponse response = Binding.ShownWidget?.OnMouseDown(sender, e) ?? GH_ObjectResponse.Ignore;
         if (response == GH_ObjectResponse.Ignore)
         {
             return base.RespondToMouseDown(sender, e);
@@ -494,7 +493,7 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
 
     public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        GH_ObjectResponse response = Binding.CachedExpression?.OnMouseMove(sender, e) ?? GH_ObjectResponse.Ignore;
+        GH_ObjectResponse response = Binding.ShownWidget?.OnMouseMove(sender, e) ?? GH_ObjectResponse.Ignore;
         if (response == GH_ObjectResponse.Ignore)
         {
             return base.RespondToMouseMove(sender, e);
@@ -504,7 +503,7 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
 
     public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        GH_ObjectResponse response = Binding.CachedExpression?.OnMouseUp(sender, e) ?? GH_ObjectResponse.Ignore;
+        GH_ObjectResponse response = Binding.ShownWidget?.OnMouseUp(sender, e) ?? GH_ObjectResponse.Ignore;
         if (response == GH_ObjectResponse.Ignore)
         {
             return base.RespondToMouseUp(sender, e);
@@ -514,12 +513,12 @@ internal sealed class QuickParamFloatingAttributes : GH_FloatingParamAttributes,
 
     public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        ParamWidget widget = Binding.CachedExpression;
+        ParamWidget widget = Binding.ShownWidget;
         if (widget != null && widget.Bounds.Contains(e.CanvasLocation))
         {
             return GH_ObjectResponse.Handled;
         }
-        if (e.Button == MouseButtons.Left && ParamExpressionBinding.IsExpressionParam(Owner))
+        if (e.Button == MouseButtons.Left && ParamExpressionBinding.OpenExpressionEditor(Owner))
         {
             return GH_ObjectResponse.Handled;
         }
@@ -542,21 +541,21 @@ internal sealed class QuickParamLinkedAttributes : GH_LinkedParamAttributes, IQu
 
     public ParamExpressionBinding Binding => binding;
 
-    public new RectangleF Bounds => widgetBounds;
+    public RectangleF WidgetBounds => widgetBounds;
 
-    public void SetBounds(RectangleF value)
+    public void SetWidgetBounds(RectangleF value)
     {
         widgetBounds = value;
     }
 
-    public bool ContainsPoint(PointF point)
+    public bool ResetAt(PointF point)
     {
-        return Binding.CachedExpression?.TryPress(point) ?? false;
+        return Binding.ShownWidget?.ResetAt(point) ?? false;
     }
 
     public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        GH_ObjectResponse response = Binding.CachedExpression?.OnMouseDown(sender, e) ?? GH_ObjectResponse.Ignore;
+        GH_ObjectResponse response = Binding.ShownWidget?.OnMouseDown(sender, e) ?? GH_ObjectResponse.Ignore;
         if (response == GH_ObjectResponse.Ignore)
         {
             return base.RespondToMouseDown(sender, e);
@@ -566,7 +565,7 @@ internal sealed class QuickParamLinkedAttributes : GH_LinkedParamAttributes, IQu
 
     public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        GH_ObjectResponse response = Binding.CachedExpression?.OnMouseMove(sender, e) ?? GH_ObjectResponse.Ignore;
+        GH_ObjectResponse response = Binding.ShownWidget?.OnMouseMove(sender, e) ?? GH_ObjectResponse.Ignore;
         if (response == GH_ObjectResponse.Ignore)
         {
             return base.RespondToMouseMove(sender, e);
@@ -576,7 +575,7 @@ internal sealed class QuickParamLinkedAttributes : GH_LinkedParamAttributes, IQu
 
     public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        GH_ObjectResponse response = Binding.CachedExpression?.OnMouseUp(sender, e) ?? GH_ObjectResponse.Ignore;
+        GH_ObjectResponse response = Binding.ShownWidget?.OnMouseUp(sender, e) ?? GH_ObjectResponse.Ignore;
         if (response == GH_ObjectResponse.Ignore)
         {
             return base.RespondToMouseUp(sender, e);
@@ -586,12 +585,12 @@ internal sealed class QuickParamLinkedAttributes : GH_LinkedParamAttributes, IQu
 
     public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
     {
-        ParamWidget widget = Binding.CachedExpression;
+        ParamWidget widget = Binding.ShownWidget;
         if (widget != null && widget.Bounds.Contains(e.CanvasLocation))
         {
             return GH_ObjectResponse.Handled;
         }
-        if (e.Button == MouseButtons.Left && Owner.Kind == GH_ParamKind.input && ParamExpressionBinding.IsExpressionParam(Owner))
+        if (e.Button == MouseButtons.Left && Owner.Kind == GH_ParamKind.input && ParamExpressionBinding.OpenExpressionEditor(Owner))
         {
             return GH_ObjectResponse.Handled;
         }

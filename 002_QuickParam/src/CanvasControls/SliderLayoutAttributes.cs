@@ -21,7 +21,7 @@ namespace CanvasControls
     // ##########################
     internal sealed class SliderLayoutAttributes : GH_NumberSliderAttributes, CanvasWidgetBase, IQuickParamAttributes
     {
-        private const float RIGHT_PADDING = 3.0F;
+        private const float HorizontalPadding = 3.0F;
 
         private static readonly FieldInfo layoutField = ReflectionHelper.FindField(typeof(GH_NumberSliderAttributes), StringTable.GetString359());
         private static readonly FieldInfo sliderBoundsField = ReflectionHelper.FindField(typeof(GH_NumberSliderAttributes), StringTable.GetString360());
@@ -29,22 +29,22 @@ namespace CanvasControls
         {
             GH_SliderAccuracy.Float, GH_SliderAccuracy.Integer, GH_SliderAccuracy.Even, GH_SliderAccuracy.Odd
         };
-        private static GH_NumberSlider dummySlider;
+        private static GH_NumberSlider defaultSlider;
 
-        private readonly Element gripS;
-        private readonly SegmentedSelector gripD;
-        private RectangleF gripSBounds;
+        private readonly Element limitsRow;
+        private readonly SegmentedSelector accuracySelector;
+        private RectangleF limitsRowBounds;
 
         private float headerHeight;
         private float rightWidth;
-        private Element mouseDown;
-        private bool beingChanged;
-        private bool beingIgnored;
+        private Element capturedElement;
+        private bool undoPending;
+        private bool readingDefaults;
 
-        private static GH_SliderBase DummySlider => (dummySlider ?? (dummySlider = new GH_NumberSlider())).Slider;
+        private static GH_SliderBase DefaultSlider => (defaultSlider ?? (defaultSlider = new GH_NumberSlider())).Slider;
 
-        // While ignoring, reads go to a detached slider so the owner is left untouched.
-        private GH_SliderBase CurrentSlider => beingIgnored ? DummySlider : Owner.Slider;
+        // While reading defaults, reads go to a fresh slider, which holds the default values.
+        private GH_SliderBase CurrentSlider => readingDefaults ? DefaultSlider : Owner.Slider;
 
         public SliderLayoutAttributes(GH_NumberSlider owner)
             : base(owner)
@@ -63,10 +63,10 @@ namespace CanvasControls
             maximumSlider.IsGrouped = true;
             elements[2] = maximumSlider;
             elements[3] = new NumericSliderWidget(decimals, true, null, 0d);
-            gripS = new HorizontalStack(elements);
+            limitsRow = new HorizontalStack(elements);
 
             var accuracy = new Binding<int>(GetAccuracyIndex, SetAccuracyIndex, this);
-            gripD = new SegmentedSelector(accuracy, new[]
+            accuracySelector = new SegmentedSelector(accuracy, new[]
             {
                 StringTable.GetString229(), StringTable.GetString71(), StringTable.GetString231(), StringTable.GetString222()
             });
@@ -79,24 +79,24 @@ namespace CanvasControls
         }
 
         /// <summary>
-        /// Evaluates an action while the value getters read from a detached slider.
+        /// Evaluates a getter while the value getters read from a fresh slider.
         /// </summary>
-        T CanvasWidgetBase.Read<T>(Func<T> action)
+        T CanvasWidgetBase.Read<T>(Func<T> getter)
         {
-            beingIgnored = true;
-            try { return action.Invoke(); }
-            finally { beingIgnored = false; }
+            readingDefaults = true;
+            try { return getter(); }
+            finally { readingDefaults = false; }
         }
 
-        public bool ContainsPoint(PointF location)
+        public bool ResetAt(PointF location)
         {
-            if (gripSBounds.IsEmpty || Owner.Locked) { return false; }
+            if (limitsRowBounds.IsEmpty || Owner.Locked) { return false; }
 
-            if (gripSBounds.Contains(location))
+            if (limitsRowBounds.Contains(location))
             {
-                return gripS.HitTest(location)?.CanInteract() ?? false;
+                return limitsRow.HitTest(location)?.ResetToDefault() ?? false;
             }
-            return gripD.HitTest(location)?.CanInteract() ?? false;
+            return accuracySelector.HitTest(location)?.ResetToDefault() ?? false;
         }
 
         private bool ShouldRenderSliderValueControls =>
@@ -120,10 +120,10 @@ namespace CanvasControls
         /// </summary>
         private void ApplyRecordingUndo(Action<GH_SliderBase> action)
         {
-            if (beingChanged)
+            if (undoPending)
             {
                 Owner.RecordUndoEvent(StringTable.GetString358());
-                beingChanged = false;
+                undoPending = false;
             }
             action.Invoke(Owner.Slider);
             Owner.Slider.FixDomain();
@@ -135,12 +135,12 @@ namespace CanvasControls
 
         void CanvasWidgetBase.BeginChange()
         {
-            beingChanged = true;
+            undoPending = true;
         }
 
         void CanvasWidgetBase.EndChange()
         {
-            beingChanged = false;
+            undoPending = false;
             ExpireLayout();
             Instances.ActiveCanvas?.Invalidate();
         }
@@ -154,21 +154,21 @@ namespace CanvasControls
             rightWidth = 0f;
             headerHeight = 0f;
             base.Layout();
-            if (gripS == null || !ShouldRenderSliderValueControls)
+            if (limitsRow == null || !ShouldRenderSliderValueControls)
             {
-                gripSBounds = RectangleF.Empty;
+                limitsRowBounds = RectangleF.Empty;
                 return;
             }
 
-            SizeF selectorSize = gripD.MeasureSize();
-            SizeF stackSize = gripS.MeasureSize();
+            SizeF selectorSize = accuracySelector.MeasureSize();
+            SizeF stackSize = limitsRow.MeasureSize();
             float height = Math.Max(selectorSize.Height, stackSize.Height + 2f);
             float top = Bounds.Y - height;
-            gripD.Arrange(new RectangleF(Bounds.X + 4f, Bounds.Y - selectorSize.Height, selectorSize.Width, selectorSize.Height));
-            gripSBounds = new RectangleF(Bounds.X + 4f + selectorSize.Width + RIGHT_PADDING, top, stackSize.Width + 2 * RIGHT_PADDING, height);
-            gripS.Arrange(new RectangleF(gripSBounds.X + RIGHT_PADDING, top + (height - stackSize.Height) / 2f, stackSize.Width, stackSize.Height));
+            accuracySelector.Arrange(new RectangleF(Bounds.X + 4f, Bounds.Y - selectorSize.Height, selectorSize.Width, selectorSize.Height));
+            limitsRowBounds = new RectangleF(Bounds.X + 4f + selectorSize.Width + HorizontalPadding, top, stackSize.Width + 2 * HorizontalPadding, height);
+            limitsRow.Arrange(new RectangleF(limitsRowBounds.X + HorizontalPadding, top + (height - stackSize.Height) / 2f, stackSize.Width, stackSize.Height));
 
-            int overflow = (int)Math.Ceiling((double)Math.Max(0f, gripSBounds.Right + 2f - Bounds.Right));
+            int overflow = (int)Math.Ceiling(Math.Max(0f, limitsRowBounds.Right + 2f - Bounds.Right));
             if (overflow > 0)
             {
                 rightWidth = overflow;
@@ -199,35 +199,34 @@ namespace CanvasControls
             base.Render(canvas, graphics, channel);
             if (channel != GH_CanvasChannel.Wires) { return; }
 
-            if (ShouldRenderSliderValueControls == gripSBounds.IsEmpty && mouseDown == null)
+            if (ShouldRenderSliderValueControls == limitsRowBounds.IsEmpty && capturedElement == null)
             {
                 ExpireLayout();
                 App.Dialogs.IdleDispatcher.EnqueueOnIdle(() => Instances.ActiveCanvas?.Invalidate());
                 return;
             }
-            if (gripSBounds.IsEmpty) { return; }
+            if (limitsRowBounds.IsEmpty) { return; }
 
             GH_Palette palette = Owner.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error
                 ? GH_Palette.Error
                 : Owner.RuntimeMessageLevel == GH_RuntimeMessageLevel.Warning ? GH_Palette.Warning : GH_Palette.Normal;
-            using (GH_Capsule capsule = GH_Capsule.CreateCapsule(gripSBounds, palette, 0, 0))
+            using (GH_Capsule capsule = GH_Capsule.CreateCapsule(limitsRowBounds, palette, 0, 0))
             {
                 capsule.Render(graphics, Selected, Owner.Locked, false);
             }
 
-            var args = new PaintArgs
+            limitsRow.Draw(new PaintArgs
             {
                 Graphics = graphics,
-                Alpha = CanvasStyle.FadedZoomLevel(Owner.Locked),
+                Alpha = CanvasStyle.ZoomFadeAlpha(Owner.Locked),
                 TextColor = GH_CapsuleRenderEngine.GetImpliedStyle(palette, Selected, Owner.Locked, false).Text
-            };
-            gripS.Draw(args);
+            });
             if (canvas.Viewport.Zoom >= 0.5f)
             {
-                gripD.Draw(new PaintArgs
+                accuracySelector.Draw(new PaintArgs
                 {
                     Graphics = graphics,
-                    Alpha = CanvasStyle.FadedZoomLevel(Owner.Locked)
+                    Alpha = CanvasStyle.ZoomFadeAlpha(Owner.Locked)
                 });
             }
         }
@@ -242,19 +241,19 @@ namespace CanvasControls
 
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            if (!gripSBounds.IsEmpty && gripSBounds.Contains(e.CanvasLocation) && !Owner.Locked && sender.Viewport.Zoom >= 0.5f)
+            if (!limitsRowBounds.IsEmpty && limitsRowBounds.Contains(e.CanvasLocation) && !Owner.Locked && sender.Viewport.Zoom >= 0.5f)
             {
-                var grip = gripS.HitTest(e.CanvasLocation);
+                var grip = limitsRow.HitTest(e.CanvasLocation);
                 if (grip != null && grip.HandleMouseDown(sender, e))
                 {
-                    mouseDown = grip;
+                    capturedElement = grip;
                     return GH_ObjectResponse.Capture;
                 }
             }
             if (headerHeight > 0f && !Owner.Locked && sender.Viewport.Zoom >= 0.5f &&
-                gripD.HitTest(e.CanvasLocation) != null && gripD.HandleMouseDown(sender, e))
+                accuracySelector.HitTest(e.CanvasLocation) != null && accuracySelector.HandleMouseDown(sender, e))
             {
-                mouseDown = gripD;
+                capturedElement = accuracySelector;
                 return GH_ObjectResponse.Capture;
             }
             if (headerHeight > 0f && e.CanvasLocation.Y < Bounds.Top + headerHeight)
@@ -266,23 +265,23 @@ namespace CanvasControls
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            if (mouseDown == null) { return base.RespondToMouseMove(sender, e); }
-            mouseDown.HandleMouseMove(sender, e);
+            if (capturedElement == null) { return base.RespondToMouseMove(sender, e); }
+            capturedElement.HandleMouseMove(sender, e);
             return GH_ObjectResponse.Handled;
         }
 
         public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            if (mouseDown == null) { return base.RespondToMouseUp(sender, e); }
-            var grip = mouseDown;
-            mouseDown = null;
+            if (capturedElement == null) { return base.RespondToMouseUp(sender, e); }
+            var grip = capturedElement;
+            capturedElement = null;
             grip.HandleMouseUp(sender, e);
             return GH_ObjectResponse.Release;
         }
 
         public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            if (!gripSBounds.IsEmpty && gripSBounds.Contains(e.CanvasLocation))
+            if (!limitsRowBounds.IsEmpty && limitsRowBounds.Contains(e.CanvasLocation))
             {
                 return GH_ObjectResponse.Handled;
             }

@@ -17,7 +17,6 @@ namespace CanvasControls
         public ValueListWidget(
           Binding<int> binding,
           SortedList<int, string> items)
-          : base()
         {
             this._binding = binding;
             this._items = items;
@@ -25,9 +24,8 @@ namespace CanvasControls
 
         private string DisplayText()
         {
-            int value = this._binding.Getter.Invoke();
-            string text;
-            return !this._items.TryGetValue(value, out text) ? value.ToString() : text;
+            int value = this._binding.Getter();
+            return !this._items.TryGetValue(value, out string text) ? value.ToString() : text;
         }
 
         public override SizeF MeasureSize()
@@ -43,13 +41,13 @@ namespace CanvasControls
         {
             CanvasStyle.FillRoundedRect(args.Graphics, this.Bounds, CanvasStyle.AccentColor, args.Alpha, this.Corners);
             RectangleF textRect = RectangleF.FromLTRB(this.Bounds.X + 4f, this.Bounds.Y, this.Bounds.Right - 10f, this.Bounds.Bottom);
-            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, args.Selected ? CanvasStyle.TextShadow : CanvasStyle.TextColor, args.Alpha, Element.LeftFormat, (Font)null);
+            CanvasStyle.DrawLabel(args.Graphics, this.DisplayText(), textRect, args.IsEmpty ? CanvasStyle.TextShadow : CanvasStyle.TextColor, args.Alpha, Element.LeftFormat, null);
             CanvasStyle.DrawDropdownArrow(args.Graphics, this.Bounds, args.Alpha);
         }
 
-        public override bool CanInteract()
+        public override bool ResetToDefault()
         {
-            return Element.CommitBinding<int>(this._binding);
+            return Element.ApplyDefault(this._binding);
         }
 
         public override bool HandleMouseDown(
@@ -67,26 +65,21 @@ namespace CanvasControls
             context.Owner = this;
             context.Canvas = canvas;
             ToolStripDropDownMenu menu = new ToolStripDropDownMenu();
-            int current = this._binding.Getter.Invoke();
+            int current = this._binding.Getter();
             foreach (KeyValuePair<int, string> item in this._items)
             {
                 ValueListWidget.ValueListItemHandler handler = new ValueListWidget.ValueListItemHandler();
                 handler.menuContext = context;
                 handler.itemValue = item.Key;
-                GH_DocumentObject.Menu_AppendItem(menu, item.Value, new EventHandler(handler.OnItemSelected), true, handler.itemValue == current);
+                GH_DocumentObject.Menu_AppendItem(menu, item.Value, handler.OnItemSelected, true, item.Key == current);
             }
-            Element.ShowDropDown(context.Canvas, e, menu, this._binding.Owner);
+            Element.ShowDropDown(canvas, e, menu, this._binding.Owner);
         }
 
         private sealed class ValueListMenuContext
         {
             public ValueListWidget Owner;
             public GH_Canvas Canvas;
-
-            public ValueListMenuContext()
-              : base()
-            {
-            }
         }
 
         private sealed class ValueListItemHandler
@@ -94,15 +87,10 @@ namespace CanvasControls
             public int itemValue;
             public ValueListWidget.ValueListMenuContext menuContext;
 
-            public ValueListItemHandler()
-              : base()
-            {
-            }
-
             internal void OnItemSelected(object sender, EventArgs e)
             {
-                this.menuContext.Owner._binding.Setter.Invoke(this.itemValue);
-                ((Control)this.menuContext.Canvas).Invalidate();
+                this.menuContext.Owner._binding.Setter(this.itemValue);
+                this.menuContext.Canvas.Invalidate();
             }
         }
     }

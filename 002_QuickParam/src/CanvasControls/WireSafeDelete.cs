@@ -17,21 +17,21 @@ namespace CanvasControls
         private const int WM_KEYDOWN = 0x0100;
         private const int WM_CHAR    = 0x0102;
 
-        private static ToolStripMenuItem? menuItem;
-        private static Keys originalShortcut;
+        private static ToolStripMenuItem? cutMenuItem;
+        private static Keys cutShortcut;
         private static CanvasKeyHook? keyHook;
 
         public static void Install(GH_DocumentEditor editor, GH_Canvas canvas)
         {
-            menuItem = editor.MainMenuStrip?.Items.Find(StringTable.GetString314(), true).OfType<ToolStripMenuItem>().FirstOrDefault();
-            if (menuItem != null) originalShortcut = menuItem.ShortcutKeys;
+            cutMenuItem = editor.MainMenuStrip?.Items.Find(StringTable.GetString314(), true).OfType<ToolStripMenuItem>().FirstOrDefault();
+            if (cutMenuItem != null) cutShortcut = cutMenuItem.ShortcutKeys;
             keyHook ??= new CanvasKeyHook(canvas);
             RefreshShortcut();
         }
 
         public static void RefreshShortcut()
         {
-            if (menuItem != null) menuItem.ShortcutKeys = DataEditorSettings.ShowTooltips() ? Keys.None : originalShortcut;
+            if (cutMenuItem != null) cutMenuItem.ShortcutKeys = DataEditorSettings.ShowTooltips() ? Keys.None : cutShortcut;
         }
 
         private static bool HandleKey(GH_Canvas canvas, Keys keyData)
@@ -88,16 +88,16 @@ namespace CanvasControls
 
         private static List<(IGH_Param, IGH_Param)> CollectReconnections(HashSet<IGH_DocumentObject> removed)
         {
-            var list = new List<(IGH_Param, IGH_Param)>();
+            var reconnections = new List<(IGH_Param, IGH_Param)>();
             foreach (IGH_DocumentObject removedObject in removed)
                 foreach (IGH_Param output in OutputsOf(removedObject))
                     foreach (IGH_Param recipient in output.Recipients.ToList())
                         if (!removed.Contains(TopLevelOf(recipient)))
                             foreach (IGH_Param source in UpstreamSources(removedObject, output, removed, [])
-                                         .Where(candidate => !ReferenceEquals(candidate, recipient) && !list.Contains((recipient, candidate))))
-                                list.Add((recipient, source));
+                                         .Where(candidate => !ReferenceEquals(candidate, recipient) && !reconnections.Contains((recipient, candidate))))
+                                reconnections.Add((recipient, source));
 
-            return list;
+            return reconnections;
         }
 
         private static IEnumerable<IGH_Param> UpstreamSources(IGH_DocumentObject origin, IGH_Param sourceParam, HashSet<IGH_DocumentObject> blockers, HashSet<IGH_DocumentObject> visited)
@@ -124,8 +124,8 @@ namespace CanvasControls
                 return param.SourceCount > 0 ? param : null;
             if (documentObject is not IGH_Component component)
                 return null;
-            List<IGH_Param> list = component.Params.Input.Where(p => p.SourceCount > 0).ToList();
-            if (list.Count == 0)
+            List<IGH_Param> wiredInputs = component.Params.Input.Where(p => p.SourceCount > 0).ToList();
+            if (wiredInputs.Count == 0)
                 return null;
             int index = component.Params.Output.IndexOf(output);
             if (index >= 0 && index < component.Params.Input.Count)
@@ -135,7 +135,7 @@ namespace CanvasControls
                     return input;
             }
 
-            return list.FirstOrDefault(p => p.Type == output.Type) ?? list[0];
+            return wiredInputs.FirstOrDefault(p => p.Type == output.Type) ?? wiredInputs[0];
         }
 
         private static IEnumerable<IGH_Param> OutputsOf(IGH_DocumentObject documentObject)
@@ -187,7 +187,7 @@ namespace CanvasControls
                     bool handled = false;
                     try
                     {
-                        handled = HandleKey(canvas, (Keys)(m.WParam.ToInt64() & 0xFFFFL) | Control.ModifierKeys);
+                        handled = HandleKey(canvas, (Keys)(m.WParam.ToInt64() & (long)Keys.KeyCode) | Control.ModifierKeys);
                     }
                     catch (Exception ex)
                     {

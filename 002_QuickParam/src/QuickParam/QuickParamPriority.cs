@@ -22,7 +22,7 @@ namespace QuickParam
             {
                 HookCanvas(Instances.ActiveCanvas);
             }
-            App.Dialogs.MenuBuilder.RunWhenReady(MenuBuilder.AttachMenu, 0);
+            App.Dialogs.MenuBuilder.RunWhenReady(MenuBuilder.AttachMenu);
             DataEditorSettings.AddChangeHandler(DocumentHooks.RefreshAllDocuments);
             DataEditorSettings.AddChangeHandler(WireSafeDelete.RefreshShortcut);
             Active = true;
@@ -33,7 +33,7 @@ namespace QuickParam
         {
             DocumentHooks.HookCanvas(canvas);
             QuickParamMouse.AttachMouseHandler(canvas);
-            App.Dialogs.MenuBuilder.RunWhenReady(editor => WireSafeDelete.Install(editor, canvas), 0);
+            App.Dialogs.MenuBuilder.RunWhenReady(editor => WireSafeDelete.Install(editor, canvas));
         }
     }
 }

@@ -74,7 +74,7 @@ namespace QuickParam.Patches
 
             if (
                 !hasPanelName
-                || Grasshopper.Kernel.GH_FontServer.StringWidth(panelName, font)
+                || GH_FontServer.StringWidth(panelName, font)
                     < headerRectangle.Width - Global_Proc.UiAdjust(15)
             )
             {

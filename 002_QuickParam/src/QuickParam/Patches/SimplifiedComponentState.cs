@@ -151,7 +151,7 @@ namespace QuickParam.Patches
     )]
     internal static class SimplifyDoubleClickPatch
     {
-        private static readonly FieldInfo InnerBounds = ReflectionHelper.FindField(
+        private static readonly FieldInfo InnerBoundsField = ReflectionHelper.FindField(
             typeof(GH_ComponentAttributes),
             StringTable.GetString312()
         );
@@ -186,14 +186,14 @@ namespace QuickParam.Patches
             if (
                 __instance.Document.FindAttribute(e.CanvasLocation, true)
                     is not GH_ComponentAttributes attributes
-                || InnerBounds is null
+                || InnerBoundsField is null
             )
             {
                 return;
             }
 
             if (
-                !((RectangleF)InnerBounds.GetValue(attributes)!)
+                !((RectangleF)InnerBoundsField.GetValue(attributes)!)
                     .Contains(e.CanvasLocation)
             )
             {
@@ -212,7 +212,7 @@ namespace QuickParam.Patches
     [HarmonyLib.HarmonyPatch(typeof(GH_Document))]
     internal static class SimplifyHitTestPatches
     {
-        private static readonly FieldInfo ObjectType = ReflectionHelper.FindField(
+        private static readonly FieldInfo ObjectTypeBackingField = ReflectionHelper.FindField(
             typeof(GH_RelevantObjectData),
             StringTable.GetString313()
         );
@@ -228,7 +228,7 @@ namespace QuickParam.Patches
         )]
         private static void RelevantObjectAtPoint(ref GH_RelevantObjectData __result)
         {
-            if (__result?.Object is null || ObjectType is null)
+            if (__result?.Object is null || ObjectTypeBackingField is null)
             {
                 return;
             }
@@ -249,7 +249,7 @@ namespace QuickParam.Patches
                     or GH_ObjectSpecies.Output
             )
             {
-                ObjectType.SetValue(__result, GH_ObjectSpecies.Label);
+                ObjectTypeBackingField.SetValue(__result, GH_ObjectSpecies.Label);
             }
         }
 

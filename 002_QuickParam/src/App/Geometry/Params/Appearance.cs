@@ -37,7 +37,7 @@ namespace App.Geometry.Params
     {
         public static bool IsEnabled() => DataEditorSettings.Skin();
 
-        public static void ApplySkin()
+        public static void ToggleSkin()
         {
             DataEditorSettings.Skin(!IsEnabled());
             Instances.DocumentEditor?.Refresh();

@@ -28,7 +28,7 @@ namespace App.Geometry.Params
         /// <summary>
         /// Nulstiller feltet under punktet; sand hvis der var et.
         /// </summary>
-        bool ContainsPoint(PointF point);
+        bool ResetAt(PointF point);
     }
 
     /// <summary>
@@ -42,10 +42,6 @@ namespace App.Geometry.Params
         public Color Background;
         public bool IsEmpty;
         public bool IsLocked;
-
-        public bool Selected => IsEmpty;
-        public bool Hovered => IsEmpty;
-        public bool Locked => IsLocked;
     }
 
     /// <summary>

@@ -50,12 +50,12 @@ namespace App.Geometry.Params
                         continue;
                     }
                     linked = new QuickParamLinkedAttributes(param, __instance) { Pivot = param.Attributes.Pivot };
-                    ((IGH_Attributes)linked).Bounds = param.Attributes.Bounds;
+                    linked.Bounds = param.Attributes.Bounds;
                     param.Attributes = linked;
                 }
-                ParamWidget widget = show ? linked.Binding.ActiveExpression : null;
-                linked.Binding.SetExpression(widget);
-                linked.SetBounds(RectangleF.Empty);
+                ParamWidget widget = show ? linked.Binding.ActiveWidget : null;
+                linked.Binding.SetShownWidget(widget);
+                linked.SetWidgetBounds(RectangleF.Empty);
                 if (widget != null)
                 {
                     placed.Add((linked, widget, widget.GetSize()));
@@ -64,12 +64,12 @@ namespace App.Geometry.Params
             float widest = placed.Select(p => p.Size.Width).DefaultIfEmpty(0f).Max();
             foreach (var (linked, widget, size) in placed)
             {
-                RectangleF input = ((IGH_Attributes)linked).Bounds;
+                RectangleF input = linked.Bounds;
                 float right = input.Left - DataEditorSettings.Columns();
                 float left = DataEditorSettings.AlignmentSetting() == ControlAlignment.Left ? right - widest : right - size.Width;
                 var bounds = new RectangleF(left, input.Top + (input.Height - size.Height) / 2f, size.Width, size.Height);
                 widget.SetBounds(bounds);
-                linked.SetBounds(bounds);
+                linked.SetWidgetBounds(bounds);
             }
         }
 
@@ -103,7 +103,7 @@ namespace App.Geometry.Params
             GH_PaletteStyle style = GH_CapsuleRenderEngine.GetImpliedStyle(GH_CapsuleRenderEngine.GetImpliedPalette(component), false, component.Locked, false);
             foreach (IGH_Param param in component.Params.Input)
             {
-                (param.Attributes as QuickParamLinkedAttributes)?.Binding.CachedExpression?.Render(graphics, style.Text, false);
+                (param.Attributes as QuickParamLinkedAttributes)?.Binding.ShownWidget?.Render(graphics, style.Text, false);
             }
         }
 
@@ -121,7 +121,7 @@ namespace App.Geometry.Params
             __result = __instance.Objects.OfType<IGH_Component>()
                 .SelectMany(component => component.Params.Input)
                 .Select(param => param.Attributes as QuickParamLinkedAttributes)
-                .LastOrDefault(linked => linked?.Binding.CachedExpression != null && linked.Bounds.Contains(point));
+                .LastOrDefault(linked => linked?.Binding.ShownWidget != null && linked.WidgetBounds.Contains(point));
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ internal static class ComponentPlacer
 
     public static void PlaceComponent(ParamWidget widget)
     {
-        PlaceComponent(widget.Param, widget.Binding);
+        PlaceComponent(widget.Param, widget.Template);
     }
 
     public static void PlaceComponent(IGH_Param param, ComponentTemplate template)
@@ -33,8 +33,8 @@ internal static class ComponentPlacer
             }
 
             placed.CreateAttributes();
-            template.ApplyAction.Invoke(placed, param);
-            IGH_Param output = ((placed is IGH_Component component) ? ((component.Params.Output.Count <= 0) ? null : component.Params.Output[0]) : (placed as IGH_Param));
+            template.ApplyAction(placed, param);
+            IGH_Param output = placed is IGH_Component component ? (component.Params.Output.Count <= 0 ? null : component.Params.Output[0]) : placed as IGH_Param;
             if (output == null)
             {
                 return;
@@ -46,9 +46,9 @@ internal static class ComponentPlacer
             placed.Attributes.ExpireLayout();
             placed.Attributes.PerformLayout();
             IGH_Attributes attributes = param.Attributes;
-            IGH_Attributes getTopLevel = attributes.GetTopLevel;
+            IGH_Attributes topLevel = attributes.GetTopLevel;
             RectangleF bounds = placed.Attributes.Bounds;
-            float offsetX = getTopLevel.Bounds.Left - Gap - bounds.Right;
+            float offsetX = topLevel.Bounds.Left - Gap - bounds.Right;
             float offsetY = attributes.Bounds.Y + attributes.Bounds.Height / 2f - (bounds.Y + bounds.Height / 2f);
             placed.Attributes.Pivot = new PointF(placed.Attributes.Pivot.X + offsetX, placed.Attributes.Pivot.Y + offsetY);
             placed.Attributes.ExpireLayout();

@@ -22,29 +22,29 @@ internal sealed class ComponentTemplate
 
     public static readonly Guid ColourSwatchId = new(StringTable.GetString275());
 
-    public static readonly Guid DateTimeId = new(StringTable.GetString276());
+    public static readonly Guid ConstructDateId = new(StringTable.GetString276());
 
-    public static readonly Guid SpareComponentIdA = new(StringTable.GetString277());
+    public static readonly Guid ConstructDomainId = new(StringTable.GetString277());
 
-    public static readonly Guid SpareComponentIdB = new(StringTable.GetString278());
+    public static readonly Guid ConstructPointId = new(StringTable.GetString278());
 
-    public static readonly Guid SpareComponentIdC = new(StringTable.GetString279());
+    public static readonly Guid VectorXyzId = new(StringTable.GetString279());
 
-    public static readonly Guid SpareComponentIdD = new(StringTable.GetString280());
+    public static readonly Guid CreateComplexId = new(StringTable.GetString280());
 
-    public static readonly Guid SpareComponentIdE = new(StringTable.GetString281());
+    public static readonly Guid ConstructDomain2Id = new(StringTable.GetString281());
 
-    public static readonly Guid SpareComponentIdF = new(StringTable.GetString282());
+    public static readonly Guid LineSdlId = new(StringTable.GetString282());
 
-    public static readonly Guid SpareComponentIdG = new(StringTable.GetString283());
+    public static readonly Guid ConstructPlaneId = new(StringTable.GetString283());
 
-    public static readonly Guid SpareComponentIdH = new(StringTable.GetString284());
+    public static readonly Guid CircleId = new(StringTable.GetString284());
 
-    public static readonly Guid SpareComponentIdI = new(StringTable.GetString285());
+    public static readonly Guid ArcId = new(StringTable.GetString285());
 
-    public static readonly Guid SpareComponentIdJ = new(StringTable.GetString286());
+    public static readonly Guid RectangleId = new(StringTable.GetString286());
 
-    public static readonly Guid SpareComponentIdK = new(StringTable.GetString287());
+    public static readonly Guid DomainBoxId = new(StringTable.GetString287());
 
     public Guid ComponentGuid { get; private set; }
 
@@ -67,10 +67,10 @@ internal sealed class ComponentTemplate
             {
                 if (target is GH_NumberSlider slider)
                 {
-                    double value = source.Getter.Invoke();
+                    double value = source.Getter();
                     ComputeRange(value, isInteger, out var minimum, out var maximum);
-                    int decimals = (isInteger ? 0 : CountDecimals(value));
-                    slider.Slider.Type = (isInteger ? GH_SliderAccuracy.Integer : GH_SliderAccuracy.Float);
+                    int decimals = isInteger ? 0 : CountDecimals(value);
+                    slider.Slider.Type = isInteger ? GH_SliderAccuracy.Integer : GH_SliderAccuracy.Float;
                     slider.Slider.DecimalPlaces = decimals;
                     slider.Slider.Minimum = (decimal)minimum;
                     slider.Slider.Maximum = (decimal)maximum;
@@ -84,13 +84,13 @@ internal sealed class ComponentTemplate
     private static void ComputeRange(double value, bool isInteger, out double minimum, out double maximum)
     {
         double magnitude = Math.Abs(value);
-        double limit = ((isInteger || !(magnitude <= 1.0)) ? ((!(magnitude <= 10.0)) ? Math.Pow(10.0, Math.Ceiling(Math.Log10(magnitude + 1E-09))) : 10.0) : 1.0);
+        double limit = isInteger || !(magnitude <= 1.0) ? (!(magnitude <= 10.0) ? Math.Pow(10.0, Math.Ceiling(Math.Log10(magnitude + 1E-09))) : 10.0) : 1.0;
         if (limit < magnitude)
         {
             limit *= 10.0;
         }
 
-        minimum = ((value < 0.0) ? (0.0 - limit) : 0.0);
+        minimum = value < 0.0 ? -limit : 0.0;
         maximum = limit;
     }
 
@@ -116,7 +116,7 @@ internal sealed class ComponentTemplate
             {
                 if (target is GH_BooleanToggle toggle)
                 {
-                    toggle.Value = source.Getter.Invoke();
+                    toggle.Value = source.Getter();
                     CopyNickName(target, param);
                 }
             }
@@ -177,7 +177,7 @@ internal sealed class ComponentTemplate
             {
                 if (target is GH_ColourSwatch swatch)
                 {
-                    swatch.SwatchColour = source.Getter.Invoke();
+                    swatch.SwatchColour = source.Getter();
                     CopyNickName(target, param);
                 }
             }
@@ -194,7 +194,7 @@ internal sealed class ComponentTemplate
                 if (target is GH_ValueList valueList)
                 {
                     valueList.ListItems.Clear();
-                    int current = source.Getter.Invoke();
+                    int current = source.Getter();
                     int selectIndex = 0;
                     int position = 0;
                     foreach (KeyValuePair<int, string> item in items)
@@ -221,9 +221,9 @@ internal sealed class ComponentTemplate
 
     public static ComponentTemplate ForDate(Binding<DateTime> source)
     {
-        return ForItems(DateTimeId, delegate
+        return ForItems(ConstructDateId, delegate
         {
-            DateTime dateTime = source.Getter.Invoke();
+            DateTime dateTime = source.Getter();
             return new IGH_Goo[6]
             {
                 new GH_Integer(dateTime.Year),

@@ -81,19 +81,19 @@ namespace App.Geometry.Params
             Bounds.Contains(point) ? this : null;
 
         /// <summary>
-        /// Fortæller om elementet kan betjenes.
+        /// Nulstiller elementet til standardværdien; sand hvis det kunne.
         /// </summary>
-        public virtual bool CanInteract() => false;
+        public virtual bool ResetToDefault() => false;
 
         /// <summary>
-        /// Skriver bindingens aktuelle værdi tilbage som én ændring.
+        /// Skriver bindingens standardværdi tilbage som én ændring.
         /// </summary>
-        protected static bool CommitBinding<T>(Binding<T> binding)
+        protected static bool ApplyDefault<T>(Binding<T> binding)
         {
-            T currentValue = binding.Owner.Read(binding.Getter);
+            T defaultValue = binding.Owner.Read(binding.Getter);
 
             binding.Owner.BeginChange();
-            binding.Setter(currentValue);
+            binding.Setter(defaultValue);
             binding.Owner.EndChange();
 
             return true;

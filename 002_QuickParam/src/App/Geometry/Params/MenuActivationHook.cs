@@ -16,9 +16,9 @@ internal static class MenuActivationHook
         {
             try
             {
-                if (menuStateProperty != null)
+                if (keyboardActiveProperty != null)
                 {
-                    menuStateProperty.SetValue(Menu, false);
+                    keyboardActiveProperty.SetValue(Menu, false);
                 }
                 else
                 {
@@ -34,7 +34,7 @@ internal static class MenuActivationHook
         }
     }
 
-    private static readonly PropertyInfo? menuStateProperty = typeof(ToolStrip).GetProperty(StringTable.GetString289(), BindingFlags.Instance | BindingFlags.NonPublic);
+    private static readonly PropertyInfo? keyboardActiveProperty = typeof(ToolStrip).GetProperty(StringTable.GetString289(), BindingFlags.Instance | BindingFlags.NonPublic);
 
     private static MenuStrip? hookedMenu;
 

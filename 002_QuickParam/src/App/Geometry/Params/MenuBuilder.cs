@@ -13,7 +13,7 @@ namespace App.Geometry.Params
 {
     internal static class MenuBuilder
     {
-        private static ToolStripButton toolbarToggle, toolbarPointers;
+        private static ToolStripButton toolbarToggle, toolbarSkinToggle;
 
         public static void AttachMenu(GH_DocumentEditor editor)
         {
@@ -30,40 +30,40 @@ namespace App.Geometry.Params
 
         private static void Repaint()
         {
-            foreach (var a in repainters) { a(); }
+            foreach (var repaint in repainters) { repaint(); }
             if (toolbarToggle != null) { toolbarToggle.Checked = DataEditorSettings.IsFullyEnabled(); }
-            if (toolbarPointers != null) { toolbarPointers.Checked = SkinManager.IsEnabled(); }
+            if (toolbarSkinToggle != null) { toolbarSkinToggle.Checked = SkinManager.IsEnabled(); }
         }
 
         private static ToolStripMenuItem Build()
         {
             var root = new ToolStripMenuItem(StringTable.GetString10(), Icon.Image(Resources.gear, 16));
             root.ToolTipText = StringTable.GetString155();
-            var header = Submenu(root, StringTable.GetString156());
-            header.Image = ToolbarIcons.GetGaugeIcon();
-            header.ToolTipText = StringTable.GetString157();
-            repainters.Add(() => header.Text = StringTable.GetString156() + (DataEditorSettings.IsFullyEnabled() ? StringTable.GetString5() : StringTable.GetString158()));
-            header.Text = StringTable.GetString156() + (DataEditorSettings.IsFullyEnabled() ? StringTable.GetString5() : StringTable.GetString158());
+            var widgets = Submenu(root, StringTable.GetString156());
+            widgets.Image = ToolbarIcons.GetGaugeIcon();
+            widgets.ToolTipText = StringTable.GetString157();
+            repainters.Add(() => widgets.Text = StringTable.GetString156() + (DataEditorSettings.IsFullyEnabled() ? StringTable.GetString5() : StringTable.GetString158()));
+            widgets.Text = StringTable.GetString156() + (DataEditorSettings.IsFullyEnabled() ? StringTable.GetString5() : StringTable.GetString158());
 
-            CB(header, StringTable.GetString159(), () => DataEditorSettings.IsFullyEnabled(), v => DataEditorSettings.SetAllEnabled(v), StringTable.GetString160());
-            Sep(header);
-            CB(header, StringTable.GetString161(), () => DataEditorSettings.SnapToGrid(), v => DataEditorSettings.SnapToGrid(v), StringTable.GetString162());
-            CB(header, StringTable.GetString163(), () => DataEditorSettings.ShowLabels(), v => DataEditorSettings.ShowLabels(v), StringTable.GetString164());
-            CB(header, StringTable.GetString165(), () => DataEditorSettings.ShowUnits(), v => DataEditorSettings.ShowUnits(v), StringTable.GetString166());
-            CB(header, StringTable.GetString167(), () => DataEditorSettings.UseLegacyLayout(), v => DataEditorSettings.UseLegacyLayout(v), StringTable.GetString168());
-            CB(header, StringTable.GetString169(), () => DataEditorSettings.ShowFooter(), v => DataEditorSettings.ShowFooter(v), StringTable.GetString170());
-            Sep(header);
-            CB(header, StringTable.GetString171(), () => DataEditorSettings.AutoSize(), v => DataEditorSettings.AutoSize(v), StringTable.GetString172());
-            Stepper(header, StringTable.GetString173(), new decimal(0.1), 10, 1, () => DataEditorSettings.ScaleFactor(), v => DataEditorSettings.ScaleFactor(v));
-            Enum<ControlAlignment>(header, StringTable.GetString174(), () => DataEditorSettings.AlignmentSetting(), v => DataEditorSettings.AlignmentSetting(v));
-            Stepper(header, StringTable.GetString175(), 30, 400, 0, () => DataEditorSettings.Spacing(), v => DataEditorSettings.Spacing((int)v));
-            Stepper(header, StringTable.GetString176(), 0, 20, 0, () => DataEditorSettings.Columns(), v => DataEditorSettings.Columns((int)v));
-            Stepper(header, StringTable.GetString177(), 0, 20, 0, () => DataEditorSettings.Rows(), v => DataEditorSettings.Rows((int)v));
-            CB(header, StringTable.GetString178(), () => DataEditorSettings.ShowHeader(), v => DataEditorSettings.ShowHeader(v), StringTable.GetString179());
-            Sep(header);
+            CheckItem(widgets, StringTable.GetString159(), () => DataEditorSettings.IsFullyEnabled(), v => DataEditorSettings.SetAllEnabled(v), StringTable.GetString160());
+            Sep(widgets);
+            CheckItem(widgets, StringTable.GetString161(), () => DataEditorSettings.SnapToGrid(), v => DataEditorSettings.SnapToGrid(v), StringTable.GetString162());
+            CheckItem(widgets, StringTable.GetString163(), () => DataEditorSettings.ShowLabels(), v => DataEditorSettings.ShowLabels(v), StringTable.GetString164());
+            CheckItem(widgets, StringTable.GetString165(), () => DataEditorSettings.ShowUnits(), v => DataEditorSettings.ShowUnits(v), StringTable.GetString166());
+            CheckItem(widgets, StringTable.GetString167(), () => DataEditorSettings.UseLegacyLayout(), v => DataEditorSettings.UseLegacyLayout(v), StringTable.GetString168());
+            CheckItem(widgets, StringTable.GetString169(), () => DataEditorSettings.ShowFooter(), v => DataEditorSettings.ShowFooter(v), StringTable.GetString170());
+            Sep(widgets);
+            CheckItem(widgets, StringTable.GetString171(), () => DataEditorSettings.AutoSize(), v => DataEditorSettings.AutoSize(v), StringTable.GetString172());
+            Stepper(widgets, StringTable.GetString173(), 0.1m, 10, 1, () => DataEditorSettings.ScaleFactor(), v => DataEditorSettings.ScaleFactor(v));
+            Enum<ControlAlignment>(widgets, StringTable.GetString174(), () => DataEditorSettings.AlignmentSetting(), v => DataEditorSettings.AlignmentSetting(v));
+            Stepper(widgets, StringTable.GetString175(), 30, 400, 0, () => DataEditorSettings.Spacing(), v => DataEditorSettings.Spacing((int)v));
+            Stepper(widgets, StringTable.GetString176(), 0, 20, 0, () => DataEditorSettings.Columns(), v => DataEditorSettings.Columns((int)v));
+            Stepper(widgets, StringTable.GetString177(), 0, 20, 0, () => DataEditorSettings.Rows(), v => DataEditorSettings.Rows((int)v));
+            CheckItem(widgets, StringTable.GetString178(), () => DataEditorSettings.ShowHeader(), v => DataEditorSettings.ShowHeader(v), StringTable.GetString179());
+            Sep(widgets);
 
-            Kinds(Submenu(header, StringTable.GetString180()));
-            var col = Submenu(header, StringTable.GetString181());
+            Kinds(Submenu(widgets, StringTable.GetString180()));
+            var col = Submenu(widgets, StringTable.GetString181());
             Colour(col, StringTable.GetString182(), () => DataEditorSettings.AccentColor(), v => DataEditorSettings.AccentColor(v));
             Colour(col, StringTable.GetString183(), () => DataEditorSettings.HighlightColor(), v => DataEditorSettings.HighlightColor(v));
             Colour(col, StringTable.GetString184(), () => DataEditorSettings.BackgroundColor(), v => DataEditorSettings.BackgroundColor(v));
@@ -76,16 +76,16 @@ namespace App.Geometry.Params
             });
 
             var win = Submenu(root, StringTable.GetString186());
-            var preview = CB(win, StringTable.GetString187(), () => DataEditorSettings.ShowPreviewBox(), v => DataEditorSettings.ShowPreviewBox(v), StringTable.GetString188());
+            var preview = CheckItem(win, StringTable.GetString187(), () => DataEditorSettings.ShowPreviewBox(), v => DataEditorSettings.ShowPreviewBox(v), StringTable.GetString188());
             Stepper(preview, StringTable.GetString189(), 6, 24, 0, () => DataEditorSettings.FontSize(), v => DataEditorSettings.FontSize((int)v));
-            Stepper(preview, StringTable.GetString190(), new decimal(0.1), 1, 2, () => DataEditorSettings.Opacity(), v => DataEditorSettings.Opacity(v));
+            Stepper(preview, StringTable.GetString190(), 0.1m, 1, 2, () => DataEditorSettings.Opacity(), v => DataEditorSettings.Opacity(v));
             Stepper(win, StringTable.GetString191(), 0, 20, 0, () => DataEditorSettings.LineWidth(), v => DataEditorSettings.LineWidth((int)v));
-            CB(win, StringTable.GetString192(), () => DataEditorSettings.ShowGrid(), v => DataEditorSettings.ShowGrid(v), StringTable.GetString193());
+            CheckItem(win, StringTable.GetString192(), () => DataEditorSettings.ShowGrid(), v => DataEditorSettings.ShowGrid(v), StringTable.GetString193());
 
             var opts = Submenu(root, StringTable.GetString194());
-            CB(opts, StringTable.GetString195(), () => DataEditorSettings.ShowNumbers(), v => DataEditorSettings.ShowNumbers(v), StringTable.GetString196());
-            CB(opts, StringTable.GetString197(), () => DataEditorSettings.AutoFit(), v => DataEditorSettings.AutoFit(v), StringTable.GetString198());
-            CB(root, StringTable.GetString199(), () => DataEditorSettings.ShowTooltips(), v => DataEditorSettings.ShowTooltips(v), StringTable.GetString200());
+            CheckItem(opts, StringTable.GetString195(), () => DataEditorSettings.ShowNumbers(), v => DataEditorSettings.ShowNumbers(v), StringTable.GetString196());
+            CheckItem(opts, StringTable.GetString197(), () => DataEditorSettings.AutoFit(), v => DataEditorSettings.AutoFit(v), StringTable.GetString198());
+            CheckItem(root, StringTable.GetString199(), () => DataEditorSettings.ShowTooltips(), v => DataEditorSettings.ShowTooltips(v), StringTable.GetString200());
             return root;
         }
         #region control-kind list builders
@@ -124,7 +124,7 @@ namespace App.Geometry.Params
 
         private static ToolStripMenuItem Kind(ToolStripMenuItem m, ControlKind kind, string label = null)
         {
-            return CB(m, label ?? kind.ToString(), () => DataEditorSettings.IsKindEnabled(kind), v => DataEditorSettings.SetKindEnabled(kind, v));
+            return CheckItem(m, label ?? kind.ToString(), () => DataEditorSettings.IsKindEnabled(kind), v => DataEditorSettings.SetKindEnabled(kind, v));
         }
 
         private static ToolStripMenuItem Submenu(ToolStripMenuItem m, string name)
@@ -152,16 +152,16 @@ namespace App.Geometry.Params
 
         #region UI building
 
-        private static ToolStripMenuItem Action(ToolStripMenuItem m, string name, Action f)
+        private static ToolStripMenuItem Action(ToolStripMenuItem m, string name, Action onClick)
         {
             var item = new ToolStripMenuItem(name);
-            item.Click += (s, e) => f();
+            item.Click += (s, e) => onClick();
             m.DropDownItems.Add(item);
             Section(m);
             return item;
         }
 
-        private static ToolStripMenuItem CB(ToolStripMenuItem m, string name, Func<bool> get, Action<bool> set, string tooltip = null)
+        private static ToolStripMenuItem CheckItem(ToolStripMenuItem m, string name, Func<bool> get, Action<bool> set, string tooltip = null)
         {
             var item = new ToolStripMenuItem(name) { Checked = get() };
             item.ToolTipText = tooltip;
@@ -256,7 +256,7 @@ namespace App.Geometry.Params
 
         private static void AddToolbar(GH_DocumentEditor editor)
         {
-            var strip = Find(editor);
+            var strip = FindCanvasToolbar(editor);
             if (strip == null) { return; }
 
             toolbarToggle = new ToolStripButton(ToolbarIcons.GetGaugeIcon()) { Checked = DataEditorSettings.IsFullyEnabled() };
@@ -266,21 +266,21 @@ namespace App.Geometry.Params
             strip.Items.Add(new ToolStripSeparator());
             strip.Items.Add(toolbarToggle);
 
-            toolbarPointers = new ToolStripButton(ToolbarIcons.GetOverlapIcon()) { Checked = SkinManager.IsEnabled() };
-            toolbarPointers.Name = StringTable.GetString216();
-            toolbarPointers.ToolTipText = StringTable.GetString217();
-            toolbarPointers.Click += (s, e) => SkinManager.ApplySkin();
-            strip.Items.Add(toolbarPointers);
+            toolbarSkinToggle = new ToolStripButton(ToolbarIcons.GetOverlapIcon()) { Checked = SkinManager.IsEnabled() };
+            toolbarSkinToggle.Name = StringTable.GetString216();
+            toolbarSkinToggle.ToolTipText = StringTable.GetString217();
+            toolbarSkinToggle.Click += (s, e) => SkinManager.ToggleSkin();
+            strip.Items.Add(toolbarSkinToggle);
         }
 
-        private static ToolStrip Find(Control parent)
+        private static ToolStrip FindCanvasToolbar(Control parent)
         {
             foreach (Control child in parent.Controls)
             {
                 if (child is ToolStrip strip && child.Name == StringTable.GetString218()) { return strip; }
 
-                var find = Find(child);
-                if (find != null) { return find; }
+                var found = FindCanvasToolbar(child);
+                if (found != null) { return found; }
             }
 
             return null;

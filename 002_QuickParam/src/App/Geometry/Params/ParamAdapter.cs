@@ -8,39 +8,39 @@ using Grasshopper.Kernel.Types;
 
 namespace App.Geometry.Params;
 
-internal static class UpstreamResolver
+internal static class DefaultValueResolver
 {
     private sealed class CachedResult
     {
-        public IGH_Goo? Source;
+        public IGH_Goo? DefaultValue;
 
         public bool Resolved;
     }
 
     private static readonly Dictionary<string, CachedResult> Cache = new();
 
-    public static IGH_Goo? ResolveSource(IGH_Param param, out bool resolved)
+    public static IGH_Goo? ResolveDefault(IGH_Param param, out bool resolved)
     {
         resolved = false;
-        if (param.Kind != GH_ParamKind.input || param.Attributes?.GetTopLevel?.DocObject is not IGH_Component cmp)
+        if (param.Kind != GH_ParamKind.input || param.Attributes?.GetTopLevel?.DocObject is not IGH_Component component)
         {
             return null;
         }
 
-        int index = cmp.Params.Input.IndexOf(param);
-        string key = cmp.ComponentGuid.ToString() + StringTable.GetString78() + index + StringTable.GetString78() + param.Name;
+        int index = component.Params.Input.IndexOf(param);
+        string key = component.ComponentGuid.ToString() + StringTable.GetString78() + index + StringTable.GetString78() + param.Name;
         if (!Cache.TryGetValue(key, out CachedResult value))
         {
             value = new CachedResult();
             try
             {
-                if (Instances.ComponentServer.EmitObject(cmp.ComponentGuid) is IGH_Component fresh)
+                if (Instances.ComponentServer.EmitObject(component.ComponentGuid) is IGH_Component fresh)
                 {
-                    IGH_Param match = ((index >= 0 && index < fresh.Params.Input.Count && fresh.Params.Input[index].Name == param.Name) ? fresh.Params.Input[index] : fresh.Params.Input.Find((IGH_Param candidate) => candidate.Name == param.Name));
+                    IGH_Param match = index >= 0 && index < fresh.Params.Input.Count && fresh.Params.Input[index].Name == param.Name ? fresh.Params.Input[index] : fresh.Params.Input.Find(candidate => candidate.Name == param.Name);
                     if (match != null)
                     {
                         value.Resolved = true;
-                        value.Source = ParamAdapter.Wrap(match)?.FirstItem?.Duplicate();
+                        value.DefaultValue = ParamAdapter.Wrap(match)?.FirstItem?.Duplicate();
                     }
                 }
             }
@@ -52,7 +52,7 @@ internal static class UpstreamResolver
         }
 
         resolved = value.Resolved;
-        return value.Source;
+        return value.DefaultValue;
     }
 }
 

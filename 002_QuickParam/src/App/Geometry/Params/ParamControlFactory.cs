@@ -34,7 +34,7 @@ static class ParamControlFactory {
         return kind.Value + (isScript ? StringTable.GetString241() : string.Empty) + namedSuffix + StringTable.GetString78() + DataEditorSettings.SettingsVersion();
     }
 
-    public static ParamWidget CreateParamBinding(IGH_Param param) {
+    public static ParamWidget CreateParamWidget(IGH_Param param) {
         if (DescribeParam(param) == null) { return null; }
 
         ParamAdapter adapter = ParamAdapter.Wrap(param);
@@ -43,7 +43,7 @@ static class ParamControlFactory {
         ControlKind kind = ResolveKind(param, out bool isScript).Value;
         ParamWidget widget = new ParamWidget(param, adapter, isScript);
 
-        try { widget.SetElement(CreateElement(kind, widget, out ComponentTemplate template)); widget.SetBinding(template); }
+        try { widget.SetElement(CreateElement(kind, widget, out ComponentTemplate template)); widget.SetTemplate(template); }
         catch (Exception ex) { App.Dialogs.Logger.LogException(ex); return null; }
 
         return widget.Element != null ? widget : null;
@@ -178,58 +178,58 @@ static class ParamControlFactory {
             case ControlKind.Number: { Binding<double> number = CreateAccessor(widget, 0d, value => new GH_Number(value)); template = ComponentTemplate.ForNumber(number, false); return ParamFactory.CreateNumber(number, null, double.NegativeInfinity); }
             case ControlKind.String: { Binding<string> text = CreateAccessor(widget, string.Empty, value => string.IsNullOrEmpty(value) ? null : new GH_String(value)); template = ComponentTemplate.ForText(text); return new EditableText(text, false, null); }
             case ControlKind.Colour: { Binding<Color> colour = CreateAccessor(widget, Color.Black, value => new GH_Colour(value)); template = ComponentTemplate.ForColour(colour); return new ColourWidget(colour); }
-            case ControlKind.Material: { Binding<Color> material = new(() => ((widget.Value as GH_Material)?.Value?.Diffuse) ?? Color.White, (value) => { DisplayMaterial current = ((widget.Value as GH_Material)?.Value); DisplayMaterial updated = current != null ? new DisplayMaterial(current) : new DisplayMaterial(); updated.Diffuse = value; widget.SetValue(new GH_Material(updated)); }, widget); template = ComponentTemplate.ForColour(material); return new ColourWidget(material); }
+            case ControlKind.Material: { Binding<Color> material = new(() => (widget.Value as GH_Material)?.Value?.Diffuse ?? Color.White, value => { DisplayMaterial current = (widget.Value as GH_Material)?.Value; DisplayMaterial updated = current != null ? new DisplayMaterial(current) : new DisplayMaterial(); updated.Diffuse = value; widget.SetValue(new GH_Material(updated)); }, widget); template = ComponentTemplate.ForColour(material); return new ColourWidget(material); }
             case ControlKind.Time: { Binding<DateTime> time = CreateAccessor(widget, DateTime.Today, value => new GH_Time(value)); template = ComponentTemplate.ForDate(time); return new DateTimeWidget(time); }
             case ControlKind.Domain: {
                     Binding<Interval> domain = CreateAccessor(widget, new Interval(0, 1), value => new GH_Interval(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdA, () => { Interval current = domain.Getter(); return [new GH_Number(current.T0), new GH_Number(current.T1)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.ConstructDomainId, () => { Interval current = domain.Getter(); return [new GH_Number(current.T0), new GH_Number(current.T1)]; });
                     return DataEditorSettings.DomainModeSetting() != QuickParam.DomainMode.Text ? ParamFactory.CreateIntervals(domain) : CreateTextControl(widget); }
             case ControlKind.Point: {
                     Binding<Point3d> point = CreateAccessor(widget, Point3d.Origin, value => new GH_Point(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdB, () => { Point3d current = point.Getter(); return [new GH_Number(current.X), new GH_Number(current.Y), new GH_Number(current.Z)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.ConstructPointId, () => { Point3d current = point.Getter(); return [new GH_Number(current.X), new GH_Number(current.Y), new GH_Number(current.Z)]; });
                     return DataEditorSettings.VectorModeSetting() != QuickParam.VectorMode.Text ? ParamFactory.CreatePoints(point) : CreateTextControl(widget); }
             case ControlKind.Vector: {
                     Binding<Vector3d> vector = CreateAccessor(widget, Vector3d.Zero, value => new GH_Vector(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdC, () => { Vector3d current = vector.Getter(); return [new GH_Number(current.X), new GH_Number(current.Y), new GH_Number(current.Z)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.VectorXyzId, () => { Vector3d current = vector.Getter(); return [new GH_Number(current.X), new GH_Number(current.Y), new GH_Number(current.Z)]; });
                     return DataEditorSettings.SecondaryVectorMode() != QuickParam.VectorMode.Text ? ParamFactory.CreateVectors(vector) : CreateTextControl(widget); }
             case ControlKind.Complex: {
                     Binding<Complex> complex = CreateAccessor(widget, new Complex(0, 0), value => new GH_ComplexNumber(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdD, () => { Complex current = complex.Getter(); return [new GH_Number(current.Real), new GH_Number(current.Imaginary)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.CreateComplexId, () => { Complex current = complex.Getter(); return [new GH_Number(current.Real), new GH_Number(current.Imaginary)]; });
                     return DataEditorSettings.ComplexModeSetting() != QuickParam.ComplexMode.Text ? new RowLayout(new Element[] { ParamFactory.CreateNumber(complex.Map(value => value.Real, (value, real) => new Complex(real, value.Imaginary)), StringTable.GetString229(), double.NegativeInfinity), ParamFactory.CreateNumber(complex.Map(value => value.Imaginary, (value, imaginary) => new Complex(value.Real, imaginary)), StringTable.GetString270(), double.NegativeInfinity) }) : CreateTextControl(widget); }
             case ControlKind.Domain2: {
                     Binding<UVInterval> uvDomain = CreateAccessor(widget, new UVInterval(new Interval(0, 1), new Interval(0, 1)), value => new GH_Interval2D(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdE, () => { UVInterval current = uvDomain.Getter(); return [new GH_Interval(current.U), new GH_Interval(current.V)]; });
-                    return ParamFactory.CreateArc(uvDomain, widget); }
+                    template = ComponentTemplate.ForItems(ComponentTemplate.ConstructDomain2Id, () => { UVInterval current = uvDomain.Getter(); return [new GH_Interval(current.U), new GH_Interval(current.V)]; });
+                    return ParamFactory.CreateDomain2(uvDomain, widget); }
             case ControlKind.Line: {
                     Binding<Line> line = CreateAccessor(widget, new Line(Point3d.Origin, new Point3d(1, 0, 0)), value => new GH_Line(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdF, () => { Line current = line.Getter(); Vector3d direction = current.Direction; direction.Unitize(); return [new GH_Point(current.From), new GH_Vector(direction), new GH_Number(current.Length)]; });
-                    return ParamFactory.CreateArc(line, widget); }
+                    template = ComponentTemplate.ForItems(ComponentTemplate.LineSdlId, () => { Line current = line.Getter(); Vector3d direction = current.Direction; direction.Unitize(); return [new GH_Point(current.From), new GH_Vector(direction), new GH_Number(current.Length)]; });
+                    return ParamFactory.CreateLine(line, widget); }
             case ControlKind.Plane: {
                     Binding<Plane> plane = CreateAccessor(widget, Plane.WorldXY, value => new GH_Plane(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdG, () => { Plane current = plane.Getter(); return [new GH_Point(current.Origin), new GH_Vector(current.XAxis), new GH_Vector(current.YAxis)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.ConstructPlaneId, () => { Plane current = plane.Getter(); return [new GH_Point(current.Origin), new GH_Vector(current.XAxis), new GH_Vector(current.YAxis)]; });
                     return DataEditorSettings.PlaneModeSetting() != QuickParam.PlaneMode.ReadOnly ? ParamFactory.CreatePlane(plane, DataEditorSettings.PlaneModeSetting()) : CreateTextControl(widget, true); }
             case ControlKind.Circle: {
                     Binding<Circle> circle = CreateAccessor(widget, new Circle(Plane.WorldXY, 1), value => new GH_Circle(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdH, () => { Circle current = circle.Getter(); return [new GH_Plane(current.Plane), new GH_Number(current.Radius)]; });
-                    return ParamFactory.CreateArc(circle, widget); }
+                    template = ComponentTemplate.ForItems(ComponentTemplate.CircleId, () => { Circle current = circle.Getter(); return [new GH_Plane(current.Plane), new GH_Number(current.Radius)]; });
+                    return ParamFactory.CreateCircle(circle, widget); }
             case ControlKind.Arc: {
                     Binding<Arc> arc = CreateAccessor(widget, new Arc(Plane.WorldXY, 1, Math.PI / 2), value => new GH_Arc(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdI, () => { Arc current = arc.Getter(); return [new GH_Plane(current.Plane), new GH_Number(current.Radius), new GH_Interval(current.AngleDomain)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.ArcId, () => { Arc current = arc.Getter(); return [new GH_Plane(current.Plane), new GH_Number(current.Radius), new GH_Interval(current.AngleDomain)]; });
                     return ParamFactory.CreateArc(arc, widget); }
             case ControlKind.Rectangle: {
                     Binding<Rectangle3d> rectangle = CreateAccessor(widget, new Rectangle3d(Plane.WorldXY, 1, 1), value => new GH_Rectangle(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdJ, () => { Rectangle3d current = rectangle.Getter(); return [new GH_Plane(current.Plane), new GH_Interval(current.X), new GH_Interval(current.Y), new GH_Number(0)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.RectangleId, () => { Rectangle3d current = rectangle.Getter(); return [new GH_Plane(current.Plane), new GH_Interval(current.X), new GH_Interval(current.Y), new GH_Number(0)]; });
                     return DataEditorSettings.RectangleModeSetting() != QuickParam.RectangleMode.ReadOnly ? ParamFactory.CreateRectangle(rectangle, DataEditorSettings.RectangleModeSetting()) : CreateTextControl(widget, true); }
             case ControlKind.Box: {
                     Binding<Box> box = CreateAccessor(widget, new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1)), value => new GH_Box(value));
-                    template = ComponentTemplate.ForItems(ComponentTemplate.SpareComponentIdK, () => { Box current = box.Getter(); return [new GH_Plane(current.Plane), new GH_Interval(current.X), new GH_Interval(current.Y), new GH_Interval(current.Z)]; });
+                    template = ComponentTemplate.ForItems(ComponentTemplate.DomainBoxId, () => { Box current = box.Getter(); return [new GH_Plane(current.Plane), new GH_Interval(current.X), new GH_Interval(current.Y), new GH_Interval(current.Z)]; });
                     return DataEditorSettings.BoxModeSetting() != QuickParam.BoxMode.ReadOnly ? ParamFactory.CreateBox(box, DataEditorSettings.BoxModeSetting()) : CreateTextControl(widget, true); }
-            default: return CreateTextControl(widget, DataEditorSettings.TextModeSetting() == QuickParam.TextMode.ReadOnly && !widget.SkipInputCheck);
+            default: return CreateTextControl(widget, DataEditorSettings.TextModeSetting() == QuickParam.TextMode.ReadOnly && !widget.IsScript);
         }
     }
 
     internal static Binding<T> CreateAccessor<T>(ParamWidget widget, T fallback, Func<T, IGH_Goo> toGoo) {
-        return new(() => ConvertValue(widget.Value, fallback), (value) => widget.SetValue(toGoo(value)), widget);
+        return new(() => ConvertValue(widget.Value, fallback), value => widget.SetValue(toGoo(value)), widget);
     }
 
     private static T ConvertValue<T>(IGH_Goo goo, T fallback) {
@@ -244,8 +244,8 @@ static class ParamControlFactory {
     }
 
     internal static Element CreateTextControl(ParamWidget widget, bool readOnly = false) {
-        return new EditableText(new Binding<string>(() => widget.Value?.ToString() ?? string.Empty, (text) => {
-            if (string.IsNullOrEmpty(text)) { widget.SetValue((IGH_Goo)null); return; }
+        return new EditableText(new Binding<string>(() => widget.Value?.ToString() ?? string.Empty, text => {
+            if (string.IsNullOrEmpty(text)) { widget.SetValue(null); return; }
             Type elementType = widget.Adapter.ElementType;
             if (elementType.IsInterface || elementType.IsAbstract) { widget.SetValue(new GH_String(text)); return; }
             IGH_Goo goo = (IGH_Goo)Activator.CreateInstance(elementType);

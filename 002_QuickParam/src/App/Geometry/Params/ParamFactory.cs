@@ -161,7 +161,7 @@ namespace App.Geometry.Params
         /// <returns></returns>
         public static Element CreatePlane(Binding<Plane> binding, PlaneMode mode)
         {
-            Element origin = CreatePoints(binding.Map<Point3d>(plane => plane.Origin, SetOriging));
+            Element origin = CreatePoints(binding.Map<Point3d>(plane => plane.Origin, SetOrigin));
             if (mode == PlaneMode.OriginXY)
                 return new LabelledList().AddRow(StringTable.GetString222(), origin)
                                          .AddRow(StringTable.GetString219(), CreateVectors(binding.Map<Vector3d>(plane => plane.XAxis, SetXAxis)))
@@ -175,7 +175,7 @@ namespace App.Geometry.Params
 
         private static Element CreatePlane(Binding<Plane> binding)
         {
-            return CreatePlane(binding, DataEditorSettings.PlaneModeSetting() == PlaneMode.OriginXY ? PlaneMode.OriginXY : default);
+            return CreatePlane(binding, DataEditorSettings.PlaneModeSetting() == PlaneMode.OriginXY ? PlaneMode.OriginXY : PlaneMode.OriginZ);
         }
 
 
@@ -186,7 +186,7 @@ namespace App.Geometry.Params
 
 
 
-        public static Element CreateArc(Binding<Line> binding, ParamWidget widget)
+        public static Element CreateLine(Binding<Line> binding, ParamWidget widget)
         {
             switch (DataEditorSettings.LineModeSetting())
             { 
@@ -219,7 +219,7 @@ namespace App.Geometry.Params
         #region Circle
 
 
-        public static Element CreateArc(Binding<Circle> binding, ParamWidget widget)
+        public static Element CreateCircle(Binding<Circle> binding, ParamWidget widget)
         {
             switch (DataEditorSettings.CircleModeSetting())
             {
@@ -270,7 +270,7 @@ namespace App.Geometry.Params
 
         #region Rectangle3d
 
-        private static Plane SetOriging(Plane plane,Point3d origin)
+        private static Plane SetOrigin(Plane plane,Point3d origin)
         {
             plane.Origin = origin;
             return plane; 
@@ -347,7 +347,7 @@ namespace App.Geometry.Params
 
 
         #region Domain2
-        public static Element CreateArc(Binding<UVInterval> binding, ParamWidget widget)
+        public static Element CreateDomain2(Binding<UVInterval> binding, ParamWidget widget)
         {
 
             switch (DataEditorSettings.SecondaryDomainMode())
