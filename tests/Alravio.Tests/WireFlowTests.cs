@@ -162,7 +162,7 @@ namespace Alravio.Tests
                     finally { toggles[toggle].PerformClick(); }
                 }
             }
-            Assert.True(WireFlow.Plugin.Settings.IsMergeEnabled() && WireFlow.Plugin.Settings.IsKnifeEnabled() && WireFlow.Plugin.Settings.IsChainKnifeEnabled());
+            Assert.True(WireFlow.Plugin.Settings.IsMergeEnabled() && WireFlow.Plugin.Settings.IsKnifeEnabled() && WireFlow.Plugin.Settings.IsRelayEnabled());
         }
 
         [Fact]

@@ -5,15 +5,12 @@ using App.Data;
 
 namespace Resources
 {
-    // The suite's accent, ink and paper colours under both sets of names, and the cached wordmark bitmaps.
+    // The suite's accent, ink and paper colours, and the cached wordmark bitmaps.
     internal static class Palette
     {
-        public static readonly Color E = ComponentIcons.AccentColor;
-        public static readonly Color HIGHLIGHT_PASSTHROUGH = E;
-        public static readonly Color b = ComponentIcons.InkColor;
-        public static readonly Color RETAIN_DARK = b;
-        public static readonly Color a = ComponentIcons.PaperColor;
-        public static readonly Color TTL_ASSEMBLY = a;
+        public static readonly Color Accent = ComponentIcons.AccentColor;
+        public static readonly Color Ink = ComponentIcons.InkColor;
+        public static readonly Color Paper = ComponentIcons.PaperColor;
 
         private static readonly Dictionary<long, Bitmap> BitmapCache = new Dictionary<long, Bitmap>();
 

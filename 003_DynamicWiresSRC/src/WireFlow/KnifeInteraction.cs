@@ -55,9 +55,9 @@ namespace WireFlow
         }
 
         // Tests the newest drag segment against every visible wire that is not cut yet.
-        private void TraceSegment(PointF c, PointF d)
+        private void TraceSegment(PointF from, PointF to)
         {
-            var segments = HitTest.BuildSegments(new[] { c, d }, CutRadius);
+            var segments = HitTest.BuildSegments(new[] { from, to }, CutRadius);
             if (segments.Count == 0) return;
             foreach (var wire in visibleWires)
             {
@@ -114,7 +114,7 @@ namespace WireFlow
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 float s = c.Viewport.ZoomInverse;
 
-                using (var cut = new Pen(Color.FromArgb(220, Palette.E), 3f * s) { DashStyle = DashStyle.Dot })
+                using (var cut = new Pen(Color.FromArgb(220, Palette.Accent), 3f * s) { DashStyle = DashStyle.Dot })
                 {
                     foreach (var wire in cutWires)
                         using (var path = wire.GetPath())
@@ -124,9 +124,9 @@ namespace WireFlow
                 if (canvasPts.Count > 1)
                 {
                     var pts = canvasPts.ToArray();
-                    using (var glow = new Pen(Color.FromArgb(200, Palette.b), 5f * s) { LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
+                    using (var glow = new Pen(Color.FromArgb(200, Palette.Ink), 5f * s) { LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
                         g.DrawLines(glow, pts);
-                    using (var core = new Pen(Color.FromArgb(235, Palette.E), 2f * s) { DashStyle = DashStyle.Dash, LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
+                    using (var core = new Pen(Color.FromArgb(235, Palette.Accent), 2f * s) { DashStyle = DashStyle.Dash, LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
                         g.DrawLines(core, pts);
                 }
             }
@@ -185,7 +185,7 @@ namespace WireFlow
 
             canvasPts.Clear();
             cutWires.Clear();
-            Plugin.Priority.HandleBridge.Release();
+            Plugin.Priority.ContextMenuSwallower.SwallowNextContextMenu();
             knifeDone = true;
             sender.Invalidate();
             return GH_ObjectResponse.Handled;

@@ -29,7 +29,7 @@ namespace WireFlow
 
         // Minimum length of a stroke (scaled by the viewport zoom) that hit nothing before it is
         // still treated as a merge gesture.
-        private const float MERGE_MIN_POLYLINE_CANVAS_LENGTH = 4f;
+        private const float MinDragLength = 4f;
 
         protected bool dragging;
         protected bool mergeDone;
@@ -37,7 +37,7 @@ namespace WireFlow
 
         // Every object with an output param, paired with its capsule bounds, for fast hit-testing
         // during the drag. Captured once when the interaction starts.
-        private List<MergeCandidate> allSourcesWithWires;
+        private List<MergeCandidate> allSources;
         // The objects the current stroke crosses, sorted by output-grip position.
         private List<MergeCandidate> hitSources;
         private IGH_Component mergeComponent;
@@ -50,13 +50,13 @@ namespace WireFlow
                 mouseEvent.CanvasLocation
             };
 
-            allSourcesWithWires = new List<MergeCandidate>();
+            allSources = new List<MergeCandidate>();
             hitSources = new List<MergeCandidate>();
             foreach (IGH_DocumentObject obj in canvas.Document.Objects)
             {
                 IGH_Param source = SourceOf(obj);
                 if (source == null || obj.Attributes == null) continue;
-                allSourcesWithWires.Add(new MergeCandidate
+                allSources.Add(new MergeCandidate
                 {
                     SourceObject = obj,
                     SourceParam = source,
@@ -79,7 +79,7 @@ namespace WireFlow
             return obj as IGH_Param;
         }
 
-        // The modifier+button combo is the only entry point: no menu item, no toggle - you just hold it.
+        // The modifier+button combo is the only entry point.
         public static MergeInteraction TryActivate(GH_Canvas canvas, GH_CanvasMouseEvent e)
         {
             if (e.Button == MouseButtons.Right &&
@@ -98,13 +98,13 @@ namespace WireFlow
         private void CollectHits(PointF from, PointF to)
         {
             bool any = false;
-            foreach (MergeCandidate theHit in allSourcesWithWires)
+            foreach (MergeCandidate candidate in allSources)
             {
-                if (theHit.IsCrossed) continue; // already collected this drag
-                if (HitTest.SegmentCrossesRect(from, to, theHit.Bounds))
+                if (candidate.IsCrossed) continue; // already collected this drag
+                if (HitTest.SegmentCrossesRect(from, to, candidate.Bounds))
                 {
-                    theHit.IsCrossed = true;
-                    hitSources.Add(theHit);
+                    candidate.IsCrossed = true;
+                    hitSources.Add(candidate);
                     any = true;
                 }
             }
@@ -184,7 +184,7 @@ namespace WireFlow
         }
 
         // The polyline's length in canvas coordinates, scaled by the viewport zoom.
-        private float PolylineCanvasLength()
+        private float DragLength()
         {
             float len = 0f;
             for (int i = 1; i < canvasPts.Count; i++)
@@ -194,7 +194,7 @@ namespace WireFlow
 
         // Adds the Merge component to the document, wires each hit into its inputs, records the
         // whole step as one undo event and solves.
-        private void ActivateMerge()
+        private void CommitMerge()
         {
             if (mergeComponent == null || !Canvas.IsDocument) return;
 
@@ -245,11 +245,11 @@ namespace WireFlow
                 float zInv = sender.Viewport.ZoomInverse;
 
                 using (Pen strokeOutline = new Pen(
-                    Color.FromArgb(230, Palette.HIGHLIGHT_PASSTHROUGH), 2f * zInv))
+                    Color.FromArgb(230, Palette.Accent), 2f * zInv))
                 {
-                    foreach (MergeCandidate theHit in hitSources)
+                    foreach (MergeCandidate hit in hitSources)
                     {
-                        RectangleF currBounds = theHit.Bounds;
+                        RectangleF currBounds = hit.Bounds;
                         currBounds.Inflate(3, 3);
 
                         using (GraphicsPath path = GH_CapsuleRenderEngine.CreateRoundedRectangle(currBounds, 4))
@@ -259,7 +259,7 @@ namespace WireFlow
 
                 if (mergeComponent != null)
                 {
-                    using (Pen wireOutline = new Pen(Color.FromArgb(220, Palette.HIGHLIGHT_PASSTHROUGH), 2f * zInv))
+                    using (Pen wireOutline = new Pen(Color.FromArgb(220, Palette.Accent), 2f * zInv))
                     {
                         int mergedInputs = Math.Min(hitSources.Count, mergeComponent.Params.Input.Count);
                         for (int i = 0; i < mergedInputs; i++)
@@ -284,7 +284,7 @@ namespace WireFlow
 
                     // Wide dark underline first so the dashed trace stays readable on bright capsules,
                     // then the dashed accent stroke on top.
-                    using (Pen underline = new Pen(Color.FromArgb(200, Palette.RETAIN_DARK), 5f * zInv)
+                    using (Pen underline = new Pen(Color.FromArgb(200, Palette.Ink), 5f * zInv)
                     {
                         LineJoin = LineJoin.Round,
                         StartCap = LineCap.Round,
@@ -292,7 +292,7 @@ namespace WireFlow
                     })
                     gr.DrawLines(underline, pts);
 
-                    using (Pen stroke = new Pen(Color.FromArgb(235, Palette.HIGHLIGHT_PASSTHROUGH), 2f * zInv)
+                    using (Pen stroke = new Pen(Color.FromArgb(235, Palette.Accent), 2f * zInv)
                     {
                         DashStyle = DashStyle.Dash,
                         LineJoin = LineJoin.Round,
@@ -322,9 +322,9 @@ namespace WireFlow
         {
             using (GraphicsPath path = GH_CapsuleRenderEngine.CreateRoundedRectangle(bounds, 3f))
             {
-                using (SolidBrush fill = new SolidBrush(Color.FromArgb(200, Palette.TTL_ASSEMBLY)))
+                using (SolidBrush fill = new SolidBrush(Color.FromArgb(200, Palette.Paper)))
                     gr.FillPath(fill, path);
-                using (Pen outline = new Pen(Color.FromArgb(240, Palette.HIGHLIGHT_PASSTHROUGH), 1.5f * zInv))
+                using (Pen outline = new Pen(Color.FromArgb(240, Palette.Accent), 1.5f * zInv))
                     gr.DrawPath(outline, path);
             }
             using (StringFormat centred = new StringFormat
@@ -332,7 +332,7 @@ namespace WireFlow
                 Alignment = StringAlignment.Center,
                 LineAlignment = StringAlignment.Center,
             })
-            using (SolidBrush ink = new SolidBrush(Palette.RETAIN_DARK))
+            using (SolidBrush ink = new SolidBrush(Palette.Ink))
                 gr.DrawString(StringTable.Text118() + hitCount, GH_FontServer.StandardBold, ink, bounds, centred);
         }
 
@@ -373,19 +373,19 @@ namespace WireFlow
                 CollectHits(lastPos, e.CanvasLocation);
             }
 
-            if (hitSources.Count == 0 && PolylineCanvasLength() < MERGE_MIN_POLYLINE_CANVAS_LENGTH)
+            if (hitSources.Count == 0 && DragLength() < MinDragLength)
             {
                 canvasPts.Clear();
                 sender.Invalidate();
                 return GH_ObjectResponse.Release;
             }
 
-            ActivateMerge();
+            CommitMerge();
 
             canvasPts.Clear();
             hitSources.Clear();
             mergeComponent = null;
-            WireFlow.Plugin.Priority.HandleBridge.Release();
+            WireFlow.Plugin.Priority.ContextMenuSwallower.SwallowNextContextMenu();
 
             mergeDone = true;
 
@@ -422,7 +422,7 @@ namespace WireFlow
             Canvas.Cursor = Cursors.Default;
             Canvas.CanvasPostPaintObjects -= Canvas_CanvasPostPaintObjects;
             hitSources?.Clear();
-            allSourcesWithWires?.Clear();
+            allSources?.Clear();
             mergeComponent = null;
             Canvas.Invalidate();
             base.Destroy();

@@ -86,11 +86,11 @@ namespace WireFlow
         }
 
         // Tests the newest drag segment against every visible wire that has not been hit yet.
-        private void TraceSegment(PointF c, PointF d)
+        private void TraceSegment(PointF from, PointF to)
         {
-            if (HitTest.SquaredDistance(c, d) <= 0.0001f) return;
+            if (HitTest.SquaredDistance(from, to) <= 0.0001f) return;
 
-            var segment = new HitTest.Segment(c, d, CutRadius);
+            var segment = new HitTest.Segment(from, to, CutRadius);
             var changed = false;
             foreach (var wire in visibleWires)
             {
@@ -135,7 +135,7 @@ namespace WireFlow
             }
 
             // One hit per wire already guarantees each resulting Relay has one input and one output.
-            PointF[] offsets = new PointF[relayGroups.Count];
+            PointF[] pivots = new PointF[relayGroups.Count];
             for (int i = 0; i < relayGroups.Count; i++)
             {
                 PointF sum = new PointF(0f, 0f);
@@ -144,25 +144,25 @@ namespace WireFlow
                 {
                     sum.X += wire.CrossPoint.X; sum.Y += wire.CrossPoint.Y;
                 }
-                offsets[i] = new PointF(sum.X / g.Members.Count, sum.Y / g.Members.Count);
+                pivots[i] = new PointF(sum.X / g.Members.Count, sum.Y / g.Members.Count);
             }
-            SpreadPivots(offsets);
-            for (int i = 0; i < relayGroups.Count; i++) relayGroups[i].Pivot = offsets[i];
+            SpreadPivots(pivots);
+            for (int i = 0; i < relayGroups.Count; i++) relayGroups[i].Pivot = pivots[i];
         }
 
         // Overlapping relays are pushed down so they stack vertically.
-        private void SpreadPivots(PointF[] p)
+        private void SpreadPivots(PointF[] pivots)
         {
-            for (int i = 1; i < p.Length; i++)
+            for (int i = 1; i < pivots.Length; i++)
             {
                 for (int iter = 0; iter < 32; iter++)
                 {
                     bool moved = false;
                     for (int j = 0; j < i; j++)
                     {
-                        if (Math.Abs(p[i].X - p[j].X) < RelayWidth && Math.Abs(p[i].Y - p[j].Y) < 20f)
+                        if (Math.Abs(pivots[i].X - pivots[j].X) < RelayWidth && Math.Abs(pivots[i].Y - pivots[j].Y) < 20f)
                         {
-                            p[i] = new PointF(p[i].X, p[j].Y + 20f);
+                            pivots[i] = new PointF(pivots[i].X, pivots[j].Y + 20f);
                             moved = true;
                         }
                     }
@@ -242,18 +242,18 @@ namespace WireFlow
 
                 foreach (RelayGroup relay in relayGroups)
                 {
-                    using (var path = new Pen(Color.FromArgb(220, Palette.E), 2f * s))
+                    using (var wirePen = new Pen(Color.FromArgb(220, Palette.Accent), 2f * s))
                     {
-                        PointF relayDogIn  = new PointF(relay.Pivot.X - 20f, relay.Pivot.Y); // the relay's input dog is on its left
-                        PointF relayDogOut = new PointF(relay.Pivot.X + 20f, relay.Pivot.Y);
-                        using (var outgoing = Grasshopper.GUI.Canvas.GH_Painter.ConnectionPath(relay.SourceParam.Attributes.OutputGrip, relayDogIn,
+                        PointF relayInputGrip  = new PointF(relay.Pivot.X - RelayWidth / 2f, relay.Pivot.Y); // the relay's input grip is on its left
+                        PointF relayOutputGrip = new PointF(relay.Pivot.X + RelayWidth / 2f, relay.Pivot.Y);
+                        using (var outgoing = Grasshopper.GUI.Canvas.GH_Painter.ConnectionPath(relay.SourceParam.Attributes.OutputGrip, relayInputGrip,
                                    GH_WireDirection.right, GH_WireDirection.left))
-                            g.DrawPath(path, outgoing);
+                            g.DrawPath(wirePen, outgoing);
                         foreach (WireCandidate wire in relay.Members)
                         {
-                            using (var incoming = Grasshopper.GUI.Canvas.GH_Painter.ConnectionPath(relayDogOut, wire.Wire.Target.Attributes.InputGrip,
+                            using (var incoming = Grasshopper.GUI.Canvas.GH_Painter.ConnectionPath(relayOutputGrip, wire.Wire.Target.Attributes.InputGrip,
                                        GH_WireDirection.right, GH_WireDirection.left))
-                                g.DrawPath(path, incoming);
+                                g.DrawPath(wirePen, incoming);
                         }
                     }
                     DrawRelayChip(g, relay.Pivot, s);
@@ -262,9 +262,9 @@ namespace WireFlow
                 if (canvasPts.Count > 1)
                 {
                     var pts = canvasPts.ToArray();
-                    using (var glow = new Pen(Color.FromArgb(200, Palette.b), 5f * s) { LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
+                    using (var glow = new Pen(Color.FromArgb(200, Palette.Ink), 5f * s) { LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
                         g.DrawLines(glow, pts);
-                    using (var core = new Pen(Color.FromArgb(235, Palette.E), 2f * s) { DashStyle = DashStyle.Dash, LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
+                    using (var core = new Pen(Color.FromArgb(235, Palette.Accent), 2f * s) { DashStyle = DashStyle.Dash, LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round })
                         g.DrawLines(core, pts);
                 }
             }
@@ -279,18 +279,18 @@ namespace WireFlow
         }
 
         // Relay chip: filled stadium (capsule) with an outline.
-        private static void DrawRelayChip(Graphics g, PointF c, float s)
+        private static void DrawRelayChip(Graphics g, PointF center, float zoomInverse)
         {
-            RectangleF r = new RectangleF(c.X - RelayWidth / 2f, c.Y - RelayHeight / 2f, RelayWidth, RelayHeight);
+            RectangleF bounds = new RectangleF(center.X - RelayWidth / 2f, center.Y - RelayHeight / 2f, RelayWidth, RelayHeight);
             using (var path = new GraphicsPath())
             {
-                path.AddArc(r.Left, r.Top, RelayHeight, RelayHeight, 90f, 180f);
-                path.AddArc(r.Right - RelayHeight, r.Top, RelayHeight, RelayHeight, -90f, 180f);
+                path.AddArc(bounds.Left, bounds.Top, RelayHeight, RelayHeight, 90f, 180f);
+                path.AddArc(bounds.Right - RelayHeight, bounds.Top, RelayHeight, RelayHeight, -90f, 180f);
                 path.CloseFigure();
 
-                using (var fill = new SolidBrush(Color.FromArgb(200, Palette.a)))
+                using (var fill = new SolidBrush(Color.FromArgb(200, Palette.Paper)))
                     g.FillPath(fill, path);
-                using (var border = new Pen(Color.FromArgb(240, Palette.E), 1.5f * s))
+                using (var border = new Pen(Color.FromArgb(240, Palette.Accent), 1.5f * zoomInverse))
                     g.DrawPath(border, path);
             }
         }
@@ -359,7 +359,7 @@ namespace WireFlow
             canvasPts.Clear();
             hitWires.Clear();
             relayGroups.Clear();
-            Plugin.Priority.HandleBridge.Release();
+            Plugin.Priority.ContextMenuSwallower.SwallowNextContextMenu();
             relayDone = true;
             sender.Invalidate();
             return GH_ObjectResponse.Handled;

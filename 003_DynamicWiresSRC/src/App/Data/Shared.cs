@@ -136,12 +136,12 @@ namespace App.Data
                 case Status.Paused:
                     canvas.StrokeArc(Center, 140, 66, 135, 270, ArchWidth, MutedColor);
                     canvas.StrokeArc(Center, 140, 66, 135, 165, ArchWidth, AccentColor);
-                    canvas.StrokeLine(Center, 140, Center + 40 * (float)Math.Cos(Degrees(300)), 140 + 40 * (float)Math.Sin(Degrees(300)), 14, symbol);
+                    canvas.StrokeLine(Center, 140, Center + 40 * (float)Math.Cos(ToRadians(300)), 140 + 40 * (float)Math.Sin(ToRadians(300)), 14, symbol);
                     canvas.FillCircle(Center, 140, 15, symbol);
                     break;
                 case Status.Closed:
-                    canvas.StrokeArcWithTail(Center, Center, 60, 196, Center, 18, symbol);
-                    canvas.StrokeArcWithTail(Center, Center, 60, 16, Center, 18, AccentColor);
+                    canvas.StrokeArcWithTail(Center, Center, 60, 196, 128, 18, symbol);
+                    canvas.StrokeArcWithTail(Center, Center, 60, 16, 128, 18, AccentColor);
                     break;
                 case Status.Deleted:
                     canvas.StrokeArc(Center, Center, 30, 0, 180, 14, MutedColor);
@@ -153,38 +153,38 @@ namespace App.Data
                     canvas.FillCircle(58, Center, 16, symbol);
                     break;
                 default:
-                    VersusScript(canvas, 92, 13, symbol);
-                    VersusScript(canvas, Center, 24, AccentColor);
-                    VersusScript(canvas, 164, 13, symbol);
+                    DrawWave(canvas, 92, 13, symbol);
+                    DrawWave(canvas, Center, 24, AccentColor);
+                    DrawWave(canvas, 164, 13, symbol);
                     break;
             }
         }
 
-        private static void VersusScript(IIconCanvas canvas, float middle, float amplitude, Color color)
+        private static void DrawWave(IIconCanvas canvas, float middle, float amplitude, Color color)
         {
             canvas.StrokeBezier(new[] { new PointF(58, middle), new PointF(82, middle - amplitude * 1.3f), new PointF(104, middle - amplitude * 1.3f), new PointF(Center, middle), new PointF(152, middle + amplitude * 1.3f), new PointF(174, middle + amplitude * 1.3f), new PointF(198, middle) }, 16, color);
         }
 
-        private static float Degrees(float degrees)
+        private static float ToRadians(float degrees)
         {
             return (float)(degrees * Math.PI / 180d);
         }
 
         private static PointF Point(float centerX, float centerY, float radius, float degrees)
         {
-            return new PointF(centerX + radius * (float)Math.Cos((double)Degrees(degrees)), centerY + radius * (float)Math.Sin((double)Degrees(degrees)));
+            return new PointF(centerX + radius * (float)Math.Cos(ToRadians(degrees)), centerY + radius * (float)Math.Sin(ToRadians(degrees)));
         }
 
         private static PointF[] Arrow(float centerX, float centerY, float radius, float degrees, float size)
         {
             float span = size * 1.9f;
-            PointF tip = Point(centerX, centerY, radius, degrees + span * 0.9f / radius * 180 / 3.1415927f);
-            PointF a = Point(centerX, centerY, radius - span * 0.75f, degrees);
-            PointF b = Point(centerX, centerY, radius + span * 0.75f, degrees);
-            return new[] { tip, a, b };
+            PointF tip = Point(centerX, centerY, radius, degrees + span * 0.9f / radius * 180 / (float)Math.PI);
+            PointF inner = Point(centerX, centerY, radius - span * 0.75f, degrees);
+            PointF outer = Point(centerX, centerY, radius + span * 0.75f, degrees);
+            return new[] { tip, inner, outer };
         }
 
-        private static GraphicsPath Path256()
+        private static GraphicsPath CreateSquirclePath()
         {
             float inset = 20.48f;
             float diameter = 87.04f;
@@ -229,7 +229,7 @@ namespace App.Data
 
             public void FillBackground(Color color)
             {
-                using (GraphicsPath path = Path256())
+                using (GraphicsPath path = CreateSquirclePath())
                 using (SolidBrush brush = new SolidBrush(color))
                 {
                     graphics.FillPath(brush, path);
@@ -344,7 +344,7 @@ namespace App.Data
 
             private static string FormatCoordinate(float value)
             {
-                return Math.Round((double)value, 2).ToString(CultureInfo.InvariantCulture);
+                return Math.Round(value, 2).ToString(CultureInfo.InvariantCulture);
             }
 
             private static string ColorHex(Color color)
@@ -574,56 +574,56 @@ namespace App.Data
 
         public static void InsertSortedMenuItem(GH_DocumentEditor editor, MenuSlot order, ToolStripMenuItem item)
         {
-            ToolStripMenuItem toolbar = ToolbarFor(editor);
-            if (toolbar == null)
+            ToolStripMenuItem suiteMenu = GetOrCreateSuiteMenu(editor);
+            if (suiteMenu == null)
             {
                 return;
             }
             item.Name = StringTable.Text19() + ((int)order).ToString(StringTable.Text20()) + StringTable.Text21() + order.ToString();
-            int existing = toolbar.DropDownItems.IndexOfKey(item.Name);
+            int existing = suiteMenu.DropDownItems.IndexOfKey(item.Name);
             if (existing >= 0)
             {
-                toolbar.DropDownItems.RemoveAt(existing);
+                suiteMenu.DropDownItems.RemoveAt(existing);
             }
-            int insertAt = toolbar.DropDownItems.Count;
-            for (int i = 0; i < toolbar.DropDownItems.Count; i++)
+            int insertAt = suiteMenu.DropDownItems.Count;
+            for (int i = 0; i < suiteMenu.DropDownItems.Count; i++)
             {
-                if (string.CompareOrdinal(toolbar.DropDownItems[i].Name, item.Name) > 0)
+                if (string.CompareOrdinal(suiteMenu.DropDownItems[i].Name, item.Name) > 0)
                 {
                     insertAt = i;
                     break;
                 }
             }
-            toolbar.DropDownItems.Insert(insertAt, item);
+            suiteMenu.DropDownItems.Insert(insertAt, item);
         }
 
         public static ToolStripMenuItem GetPluginMenu(GH_DocumentEditor editor)
         {
-            return ToolbarFor(editor);
+            return GetOrCreateSuiteMenu(editor);
         }
 
-        private static ToolStripMenuItem ToolbarFor(GH_DocumentEditor editor)
+        private static ToolStripMenuItem GetOrCreateSuiteMenu(GH_DocumentEditor editor)
         {
-            MenuStrip main = editor.MainMenuStrip;
-            if (main == null)
+            MenuStrip menuStrip = editor.MainMenuStrip;
+            if (menuStrip == null)
             {
                 return null;
             }
-            ToolStripMenuItem toolbar = main.Items[StringTable.Text22()] as ToolStripMenuItem;
-            if (toolbar != null)
+            ToolStripMenuItem suiteMenu = menuStrip.Items[StringTable.Text22()] as ToolStripMenuItem;
+            if (suiteMenu != null)
             {
-                return toolbar;
+                return suiteMenu;
             }
-            toolbar = new ToolStripMenuItem(StringTable.Text7());
-            toolbar.Name = StringTable.Text22();
+            suiteMenu = new ToolStripMenuItem(StringTable.Text7());
+            suiteMenu.Name = StringTable.Text22();
             Version version = typeof(MenuInstaller).Assembly.GetName().Version;
-            toolbar.DropDownItems.Add(new ToolStripLabel(StringTable.Text23() + version.ToString(3), Palette.WordmarkImage(Status.Ready, 16)) { Name = StringTable.Text24(), ForeColor = SystemColors.GrayText, ToolTipText = StringTable.Text25() });
+            suiteMenu.DropDownItems.Add(new ToolStripLabel(StringTable.Text23() + version.ToString(3), Palette.WordmarkImage(Status.Ready, 16)) { Name = StringTable.Text24(), ForeColor = SystemColors.GrayText, ToolTipText = StringTable.Text25() });
             ToolStripSeparator separator = new ToolStripSeparator();
             separator.Name = StringTable.Text26();
-            toolbar.DropDownItems.Add(separator);
-            int pluginsAt = main.Items.IndexOfKey(StringTable.Text27());
-            main.Items.Insert(pluginsAt >= 0 ? pluginsAt + 1 : main.Items.Count, toolbar);
-            return toolbar;
+            suiteMenu.DropDownItems.Add(separator);
+            int fileAt = menuStrip.Items.IndexOfKey(StringTable.Text27());
+            menuStrip.Items.Insert(fileAt >= 0 ? fileAt + 1 : menuStrip.Items.Count, suiteMenu);
+            return suiteMenu;
         }
 
         public static ToolStripMenuItem CreateToggleMenuItem(string title, Func<bool> current, Action<bool> set, string tooltip = null, Image image = null)

@@ -12,7 +12,7 @@ namespace WireFlow.Plugin
         private bool swallowContextMenu;
 
         // Called by a gesture right after it commits, while its right-button release is being handled.
-        public void Release()
+        public void SwallowNextContextMenu()
         {
             swallowContextMenu = true;
         }

@@ -9,7 +9,7 @@ namespace WireFlow.Plugin
     public class Priority : GH_AssemblyPriority
     {
         // 初始化增强器
-        internal static Enhancer HandleBridge = new Enhancer();
+        internal static Enhancer ContextMenuSwallower = new Enhancer();
 
         public override GH_LoadingInstruction PriorityLoad()
         {
@@ -25,19 +25,19 @@ namespace WireFlow.Plugin
         {
             // 解绑事件后绑定窗口句柄
             Grasshopper.Instances.CanvasCreated -= OnCanvasCreated;
-            canvas.HandleCreated += (s, _) => HandleBridge.AssignHandle(canvas.Handle);
-            if (canvas.IsHandleCreated) HandleBridge.AssignHandle(canvas.Handle);
+            canvas.HandleCreated += (s, _) => ContextMenuSwallower.AssignHandle(canvas.Handle);
+            if (canvas.IsHandleCreated) ContextMenuSwallower.AssignHandle(canvas.Handle);
 
-            canvas.MouseDown += (_, e) =>
+            canvas.MouseDown += (sender, e) =>
             {
-                if (!(_ is GH_Canvas cv) || !cv.IsDocument) return;
+                if (!(sender is GH_Canvas cv) || !cv.IsDocument) return;
                 var ev = new GH_CanvasMouseEvent(cv.Viewport, e);
 
                 IGH_MouseInteraction interaction =
                     Settings.IsMergeEnabled() ? MergeInteraction.TryActivate(cv, ev) : null;
                 if (interaction == null && Settings.IsKnifeEnabled())
                     interaction = KnifeInteraction.TryActivate(cv, ev);
-                if (interaction == null && Settings.IsChainKnifeEnabled())
+                if (interaction == null && Settings.IsRelayEnabled())
                     interaction = RelayInteraction.TryActivate(cv, ev);
 
                 if (interaction != null) cv.ActiveInteraction = interaction;

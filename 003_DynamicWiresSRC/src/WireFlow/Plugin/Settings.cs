@@ -11,13 +11,13 @@ namespace WireFlow.Plugin
     {
         private static readonly string MergeKey = StringTable.Text126();
         private static readonly string KnifeKey = StringTable.Text127();
-        private static readonly string ChainKnifeKey = StringTable.Text128();
+        private static readonly string RelayKey = StringTable.Text128();
 
         public static bool IsMergeEnabled() => Instances.Settings.GetValue(MergeKey, true);
 
         public static bool IsKnifeEnabled() => Instances.Settings.GetValue(KnifeKey, true);
 
-        public static bool IsChainKnifeEnabled() => Instances.Settings.GetValue(ChainKnifeKey, true);
+        public static bool IsRelayEnabled() => Instances.Settings.GetValue(RelayKey, true);
 
         private static void Set(string key, bool value)
         {
@@ -32,7 +32,7 @@ namespace WireFlow.Plugin
                 StringTable.Text131()));
             gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem(StringTable.Text132(), IsKnifeEnabled, value => Set(KnifeKey, value),
                 StringTable.Text133()));
-            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem(StringTable.Text134(), IsChainKnifeEnabled, value => Set(ChainKnifeKey, value),
+            gestures.DropDownItems.Add(MenuInstaller.CreateToggleMenuItem(StringTable.Text134(), IsRelayEnabled, value => Set(RelayKey, value),
                 StringTable.Text135()));
             MenuInstaller.InsertSortedMenuItem(editor, MenuInstaller.MenuSlot.Third, gestures);
         }
