@@ -98,7 +98,7 @@ namespace Alravio.Tests
             end.Params.Input[2].AddSource(body);
             doc.NewSolution(false);
             var zone = ZoneCache.GetZones(doc).Zones.Single();
-            Assert.True(zone.IsEmpty, string.Join("; ", zone.PendingUndoNames)); // IsEmpty: no zone errors.
+            Assert.True(zone.IsValid, string.Join("; ", zone.Errors));
             Assert.Equal(new IGH_DocumentObject[] { start, body }, zone.ActiveObjects);
             Assert.Equal(new IGH_DocumentObject[] { body }, zone.DocumentObjects);
             RhinoApp.RaiseIdle();
@@ -222,7 +222,7 @@ namespace Alravio.Tests
             Pick(end, LoadString257()); // Stop input hidden.
             var max = Menu(end).Single(i => i.Text.StartsWith(LoadString267(), StringComparison.Ordinal));
             Type(max.DropDownItems.OfType<GH_MenuTextBox>().Single(), "3");
-            Assert.Equal(3, end.GetPendingIndex());
+            Assert.Equal(3, end.GetMaxIterations());
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ghx");
             try
             {
@@ -236,7 +236,7 @@ namespace Alravio.Tests
                 Assert.Same(loadedStart, loadedEnd.GetLinkedInputComponent());
                 Assert.Equal(new[] { "Input:Generic", "Input1:Integer" }, Items(loadedStart));
                 Assert.Equal(Items(loadedStart), Items(loadedEnd));
-                Assert.Equal((true, false, 3), (loadedEnd.GetCapacity(), loadedEnd.GetSelectedIndex(), loadedEnd.GetPendingIndex()));
+                Assert.Equal((true, false, 3), (loadedEnd.GetKeepHistory(), loadedEnd.HasStopInput(), loadedEnd.GetMaxIterations()));
                 Assert.Equal(Names(end.Params.Input), Names(loadedEnd.Params.Input));
                 Assert.IsType<Param_Integer>(loadedEnd.Params.Input[2]);
                 Assert.Equal(Names(start.Params.Output), Names(loadedStart.Params.Output));
@@ -248,7 +248,7 @@ namespace Alravio.Tests
         public void Browse_PicksTheLastOrTheNthIterationAndWarnsOnAnIndexOutOfReach()
         {
             var doc = new GH_Document();
-            var browse = Add<BrowseIterationsComponent>(doc, ComponentIds.QuaternaryGuid);
+            var browse = Add<BrowseIterationsComponent>(doc, ComponentIds.BrowseIterationsComponentGuid);
             var history = new Param_GenericObject(); // A Loop end's history of 1..5: {k;0} holds k + 1.
             for (int k = 0; k < 5; k++) history.PersistentData.Append(new GH_Integer(k + 1), new GH_Path(k, 0));
             doc.AddObject(history, false);

@@ -10,11 +10,11 @@ internal static class ComponentIds {
     public static readonly Guid LoopComponentGuid = new(StringTable.LoadString111());
     public const string LoopTabName = "Loop";
 
-    public static readonly Guid SecondaryGuid = new(StringTable.LoadString112());
+    public static readonly Guid LoopOutputComponentGuid = new(StringTable.LoadString112());
 
-    public static readonly Guid TertiaryGuid = new(StringTable.LoadString113());
+    public static readonly Guid ZoneLinkParamGuid = new(StringTable.LoadString113());
     public const string ParamsTabName = "Params";
 
-    public static readonly Guid QuaternaryGuid = new(StringTable.LoadString114());
+    public static readonly Guid BrowseIterationsComponentGuid = new(StringTable.LoadString114());
     public const string LoopCategoryName = "Loop";
 }

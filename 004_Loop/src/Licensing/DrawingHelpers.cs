@@ -47,7 +47,7 @@ namespace Licensing
       path.CloseFigure();
       return path;
     }
-    public static Color FadeColor(Color c, bool darkTheme) => darkTheme ? Color.FromArgb(c.A / 2, c) : c;
+    public static Color FadeColor(Color c, bool locked) => locked ? Color.FromArgb(c.A / 2, c) : c;
 
     public static readonly Color DefaultBorderColor = Palette.Info;
     public static readonly Color DefaultEdgeColor = Palette.Info;

@@ -42,14 +42,14 @@ namespace Licensing
     protected override void Layout()
     {
       Pivot = GH_Convert.ToPoint(Pivot);
-      paramRows = ZoneOwner.GetComponent();
+      paramRows = ZoneOwner.GetParamRows();
       float width = DrawingHelpers.MinimumWidth;
       foreach (var item in paramRows)
       {
         if (!string.IsNullOrEmpty(item.Label))
           width = Math.Max(width, GH_FontServer.StringWidth(item.Label, GH_FontServer.StandardAdjusted) + 56f);
       }
-      width = Math.Max(width, GH_FontServer.StringWidth(((IGH_InstanceDescription)base.Owner).NickName, GH_FontServer.StandardBold) + 40f);
+      width = Math.Max(width, GH_FontServer.StringWidth(Owner.NickName, GH_FontServer.StandardBold) + 40f);
       width = (float)Math.Ceiling(width);
       float left = Pivot.X;
       float top = Pivot.Y;
@@ -59,14 +59,14 @@ namespace Licensing
       _tagLayouts.Clear();
       foreach (var item in paramRows)
       {
-        item.RowBounds = new RectangleF(left, y, width, 20f);
+        item.RowBounds = new RectangleF(left, y, width, DrawingHelpers.RowHeight);
         if (item.InputParam != null)
-          PlaceParameter(item.InputParam, new RectangleF(left, y, item.IsInlineWidget ? 8f : item.OutputParam != null ? half : width, 20f), true);
+          PlaceParameter(item.InputParam, new RectangleF(left, y, item.IsInlineWidget ? 8f : item.OutputParam != null ? half : width, DrawingHelpers.RowHeight), true);
         if (item.OutputParam != null)
-          PlaceParameter(item.OutputParam, item.InputParam == null ? new RectangleF(left, y, width, 20f) : new RectangleF(left + half, y, half, 20f), false);
-        y += 20f;
+          PlaceParameter(item.OutputParam, item.InputParam == null ? new RectangleF(left, y, width, DrawingHelpers.RowHeight) : new RectangleF(left + half, y, half, DrawingHelpers.RowHeight), false);
+        y += DrawingHelpers.RowHeight;
       }
-      foreach (var side in ZoneOwner.CreateCopy())
+      foreach (var side in ZoneOwner.GetLinkParams())
       {
         IGH_Param parameter = side.Item1;
         bool right = side.Item2;
@@ -107,7 +107,7 @@ namespace Licensing
       if (palette == GH_Palette.Normal && !base.Owner.IsPreviewCapable)
         palette = GH_Palette.Hidden;
       GH_PaletteStyle style = GH_CapsuleRenderEngine.GetImpliedStyle(palette, base.Selected, base.Owner.Locked, base.Owner.Hidden);
-      bool darkTheme = base.Owner.Locked;
+      bool locked = base.Owner.Locked;
       graphics.SmoothingMode = SmoothingMode.HighQuality;
       canvas.SetSmartTextRenderingHint();
       int fade;
@@ -131,7 +131,7 @@ namespace Licensing
         foreach (var item in paramRows)
         {
           if (item.IsInlineWidget)
-            RenderContent(canvas, graphics, item, style, darkTheme);
+            RenderContent(canvas, graphics, item, style, locked);
           else
             RenderLocalLabel(graphics, item, style, fade);
         }
@@ -151,7 +151,7 @@ namespace Licensing
       }
       else
       {
-        using (var tag = GH_Capsule.CreateTextCapsule(nameRect, nameRect, GH_Palette.Black, ((IGH_InstanceDescription)base.Owner).NickName, GH_FontServer.StandardBold, GH_Orientation.horizontal_center, 3, 6))
+        using (var tag = GH_Capsule.CreateTextCapsule(nameRect, nameRect, GH_Palette.Black, Owner.NickName, GH_FontServer.StandardBold, GH_Orientation.horizontal_center, 3, 6))
           tag.Render(graphics, base.Selected, base.Owner.Locked, false);
       }
     }
@@ -180,6 +180,6 @@ namespace Licensing
         graphics.DrawString(item.Label, GH_FontServer.StandardAdjusted, brush, textBounds, item.AlignRight ? GH_TextRenderingConstants.FarCenter : GH_TextRenderingConstants.NearCenter);
     }
     internal GH_ObjectResponse HandleMouseDown(GH_Canvas c, GH_CanvasMouseEvent e) => base.RespondToMouseDown(c, e);
-    protected virtual void RenderContent(GH_Canvas canvas, Graphics graphics, ParamRow item, GH_PaletteStyle style, bool darkTheme) { }
+    protected virtual void RenderContent(GH_Canvas canvas, Graphics graphics, ParamRow item, GH_PaletteStyle style, bool locked) { }
   }
 }

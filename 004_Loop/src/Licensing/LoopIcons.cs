@@ -7,14 +7,11 @@ namespace Licensing;
 
 internal static class LoopIcons
 {
-    private static Bitmap? _group;
-    private static Bitmap? _boundary;
+    private static Bitmap? _loopArrowIcon;
+    private static Bitmap? _linesIcon;
     public static Bitmap GetIcon() => Palette.LoadBitmap(Precision.VeryHigh, 24);
-    public static Bitmap GetIconForState() => GetIcon();
-    public static Bitmap GetIconForDisabled() => GetIcon();
-    public static Bitmap GetIconForHover() => GetIcon();
-    public static Bitmap GetLoopArrowIcon() => _group ??= Image(DrawArrow);
-    public static Bitmap GetLinesIcon() => _boundary ??= Image(DrawLines);
+    public static Bitmap GetLoopArrowIcon() => _loopArrowIcon ??= Image(DrawArrow);
+    public static Bitmap GetLinesIcon() => _linesIcon ??= Image(DrawLines);
 
     private static GraphicsPath Rounded(int r)
     {

@@ -20,9 +20,9 @@ namespace Licensing
     /// </summary>
     internal static class LoopPainter
     {
-        private const float hm = 12f;       // Rahmen-Abstand um Loop-Body und Komponenten
-        private const float hd = 10f;       // Halbe Kantenlänge der Rahmen um Punkte innerer Loops
-        private const float hn = 14f;       // Eckenradius der Bereichs-Kontur
+        private const float FrameMargin = 12f;       // Rahmen-Abstand um Loop-Body und Komponenten
+        private const float InnerLoopHalfSize = 10f;       // Halbe Kantenlänge der Rahmen um Punkte innerer Loops
+        private const float CornerRadius = 14f;       // Eckenradius der Bereichs-Kontur
 
         // Canvases mit aktivem Overlay-Hook
         private static readonly HashSet<GH_Canvas> activeCanvases = new HashSet<GH_Canvas>();
@@ -101,7 +101,7 @@ namespace Licensing
 
             try
             {
-                DrawColoredCommentPanels(canvas);
+                DrawLoopBodies(canvas);
             }
             catch (Exception)
             {
@@ -113,7 +113,7 @@ namespace Licensing
         /// Zeichnet für jedes Loop-Paar des Dokuments (nur wenn Loops vorhanden sind)
         /// die gefüllte, abgerundete Hülle des Loop-Bodies samt Kontur.
         /// </summary>
-        private static void DrawColoredCommentPanels(GH_Canvas canvas)
+        private static void DrawLoopBodies(GH_Canvas canvas)
         {
             var doc = canvas.Document;
             if (doc == null)
@@ -164,15 +164,15 @@ namespace Licensing
                     continue;
                 }
 
-                using (GraphicsPath bodyPath = BuildLoopBodyPath(polygon, hn))
+                using (GraphicsPath bodyPath = BuildLoopBodyPath(polygon, CornerRadius))
                 {
-                    bool pairSelected = ((GH_DocumentObject)pair.InputComponent).Attributes.Selected
-                        || ((GH_DocumentObject)pair.OutputComponent).Attributes.Selected;
+                    bool pairSelected = pair.InputComponent.Attributes.Selected
+                        || pair.OutputComponent.Attributes.Selected;
 
-                    Color fillColor = pair.IsEmpty
+                    Color fillColor = pair.IsValid
                         ? Color.FromArgb(Math.Min(130, 52 + 22 * pair.Info.Depth), DrawingHelpers.DefaultBorderColor)
                         : Color.FromArgb(60, 200, 50, 50);
-                    Color pathColor = pair.IsEmpty
+                    Color pathColor = pair.IsValid
                         ? Color.FromArgb(pairSelected ? 255 : 170, DrawingHelpers.DefaultBorderColor)
                         : Color.FromArgb(230, 200, 40, 40);
 
@@ -183,7 +183,7 @@ namespace Licensing
 
                     using (var pathPen = new Pen(pathColor, (pairSelected ? 2.5f : 1.25f) / Math.Max(zoom, 0.25f)))
                     {
-                        if (!pair.IsEmpty)
+                        if (!pair.IsValid)
                         {
                             pathPen.DashPattern = new[] { 4.0f, 3.0f };
                         }
@@ -193,7 +193,7 @@ namespace Licensing
 
                     // Label nur vormerken; gezeichnet wird es im PostPaint-Pass
                     // (siehe OnPostPaintLabels), ganz oben im Layer-Stack.
-                    if (!pair.IsEmpty && zoom >= 0.4f)
+                    if (!pair.IsValid && zoom >= 0.4f)
                     {
                         QueueRegionLabel(g, pair, polygon, pathColor);
                     }
@@ -214,8 +214,8 @@ namespace Licensing
             float py = polygon.Max(p => p.Y);
 
             pendingLabels.Add((
-                StringTable.LoadString217() + pair.PendingUndoNames[0],
-                new PointF(px + hn, py + 4f),
+                StringTable.LoadString217() + pair.Errors[0],
+                new PointF(px + CornerRadius, py + 4f),
                 Color.FromArgb(255, markerColor)));
         }
 
@@ -246,7 +246,7 @@ namespace Licensing
             {
                 foreach (PointF point in EnsureBodyPolygon(child, polyCache))
                 {
-                    AddCorners(points, new RectangleF(point.X - hd, point.Y - hd, 20f, 20f));
+                    AddCorners(points, new RectangleF(point.X - InnerLoopHalfSize, point.Y - InnerLoopHalfSize, 20f, 20f));
                 }
             }
 
@@ -254,17 +254,17 @@ namespace Licensing
             {
                 if (obj.Attributes != null)
                 {
-                    AddCorners(points, Inflate(obj.Attributes.Bounds, hm));
+                    AddCorners(points, Inflate(obj.Attributes.Bounds, FrameMargin));
                 }
             }
 
-            RectangleF inputBounds = ((GH_DocumentObject)pair.InputComponent).Attributes.Bounds;
-            RectangleF inputFrame = Inflate(inputBounds, hm);
+            RectangleF inputBounds = pair.InputComponent.Attributes.Bounds;
+            RectangleF inputFrame = Inflate(inputBounds, FrameMargin);
             float inputCut = inputBounds.Left + 0.25f * inputBounds.Width;
             AddCorners(points, RectangleF.FromLTRB(inputCut, inputFrame.Top, inputFrame.Right, inputFrame.Bottom));
 
-            RectangleF outputBounds = ((GH_DocumentObject)pair.OutputComponent).Attributes.Bounds;
-            RectangleF outputFrame = Inflate(outputBounds, hm);
+            RectangleF outputBounds = pair.OutputComponent.Attributes.Bounds;
+            RectangleF outputFrame = Inflate(outputBounds, FrameMargin);
             float outputCut = outputBounds.Left + 0.75f * outputBounds.Width;
             AddCorners(points, RectangleF.FromLTRB(outputFrame.Left, outputFrame.Top, outputCut, outputFrame.Bottom));
 

@@ -46,7 +46,7 @@ namespace Licensing
       System.Drawing.Graphics graphics,
       ParamRow item,
       GH_PaletteStyle style,
-      bool darkTheme)
+      bool locked)
     {
       int fade = GH_Canvas.ZoomFadeLow;
       if (!InputEmpty)
@@ -62,17 +62,17 @@ namespace Licensing
       }
 
       int value = _dragging && _dragMoved ? _dragValue : _input.ReadIterationInput();
-      System.Drawing.Color accent = DrawingHelpers.FadeColor(Palette.Primary, darkTheme);
+      System.Drawing.Color accent = DrawingHelpers.FadeColor(Palette.Primary, locked);
       using (var track = DrawingHelpers.CreateRoundedPath(_valueRect, 3f))
       {
-        using (var fill = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? DrawingHelpers.ActiveFillColor : DrawingHelpers.IdleFillColor, darkTheme))))
+        using (var fill = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? DrawingHelpers.ActiveFillColor : DrawingHelpers.IdleFillColor, locked))))
           graphics.FillPath(fill, track);
         using (var border = new System.Drawing.Pen(System.Drawing.Color.FromArgb(fade, style.Edge), 1f))
           graphics.DrawPath(border, track);
       }
 
       RectangleF text = RectangleF.Inflate(_valueRect, -ArrowWidth, 0f);
-      using (var labelBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(Palette.TextDark, darkTheme))))
+      using (var labelBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(Palette.TextDark, locked))))
         graphics.DrawString(StringTable.LoadString240(), GH_FontServer.StandardAdjusted, labelBrush, text, GH_TextRenderingConstants.NearCenter);
       using (var valueBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, accent)))
         graphics.DrawString(
@@ -82,7 +82,7 @@ namespace Licensing
           text,
           GH_TextRenderingConstants.FarCenter);
 
-      using (var arrowBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? Palette.Info : Palette.TextMuted, darkTheme))))
+      using (var arrowBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(fade, DrawingHelpers.FadeColor(_dragging ? Palette.Info : Palette.TextMuted, locked))))
       {
         float middle = _valueRect.Y + (_valueRect.Height / 2f);
         float left = _valueRect.X + 7f;

@@ -43,9 +43,9 @@ internal static class LoopSolver
             component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, StringTable.LoadString154());
             return;
         }
-        if (!zone.IsEmpty)
+        if (!zone.IsValid)
         {
-            foreach (string message in zone.PendingUndoNames.Distinct())
+            foreach (string message in zone.Errors.Distinct())
                 component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, message);
             return;
         }
@@ -55,16 +55,16 @@ internal static class LoopSolver
             return;
         }
 
-        int iterations = input.CreateCopy();
-        if (component.GetPendingIndex() > 0 && iterations > component.GetPendingIndex())
+        int iterations = input.GetResolvedIterations();
+        if (component.GetMaxIterations() > 0 && iterations > component.GetMaxIterations())
         {
             component.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,
-                $"{StringTable.LoadString156()}{component.GetPendingIndex()}{StringTable.LoadString157()}");
-            iterations = component.GetPendingIndex();
+                $"{StringTable.LoadString156()}{component.GetMaxIterations()}{StringTable.LoadString157()}");
+            iterations = component.GetMaxIterations();
         }
 
-        using (ComputeGuard guard = new ComputeGuard(document, component.GetItemLimit()))
-            LoopSolver.Iterate(component, input, zone, iterations, guard, access);
+        using (ComputeGuard guard = new ComputeGuard(document, component.GetTimeoutMs()))
+            Iterate(component, input, zone, iterations, guard, access);
     }
 
     private static void Iterate(LoopOutputComponent component, LoopInputComponent input,
@@ -80,7 +80,7 @@ internal static class LoopSolver
         for (int i = 0; i < extraCount; i++)
             extraParams[i] = component.Params.Input[component.GetExtraInputStart() + i];
 
-        IGH_Param stopParam = component.GetOptionalInputParam();
+        IGH_Param stopParam = component.GetStopInputParam();
 
         List<GH_Structure<IGH_Goo>> extraResults = null;
         List<GH_Structure<IGH_Goo>> extraHistory = null;
@@ -94,19 +94,19 @@ internal static class LoopSolver
         List<GH_Structure<IGH_Goo>> results;
         if (iterations == 0)
         {
-            results = input.GetComponent().Select(static s => s.ShallowDuplicate()).ToList();
+            results = input.GetLastPayloads().Select(static s => s.ShallowDuplicate()).ToList();
         }
         else
         {
-            if (input.GetCapacity() || input.GetSelectedIndex() != 0)
+            if (input.HasPendingData() || input.GetCurrentIteration() != 0)
             {
                 input.ClearPendingData();
-                zone.ClearData2();
+                zone.ClearData();
             }
 
             RecollectInputs(itemParams, stopParam);
 
-            if (component.GetCapacity())
+            if (component.GetKeepHistory())
             {
                 history = Enumerable.Range(0, itemCount)
                     .Select(static _ => new GH_Structure<IGH_Goo>()).ToList();
@@ -129,11 +129,11 @@ internal static class LoopSolver
                         }
 
                         input.SetPendingData(iteration, results);
-                        zone.ClearData2();
+                        zone.ClearData();
                         RecollectInputs(itemParams, stopParam);
                     }
 
-                    results = ReadOutputs(itemParams, component.HasSecondaryOption());
+                    results = ReadOutputs(itemParams, component.GetCopyData());
                     completed = iteration + 1;
 
                     string error = FindFirstError(zone);
@@ -162,7 +162,7 @@ internal static class LoopSolver
                         }
                     }
 
-                    if (component.GetSelectedIndex2() == iteration)
+                    if (component.GetInspectIteration() == iteration)
                         snapshot = VolatileDataSnapshot.Capture(zone);
 
                     if (stopParam is not null)
@@ -190,7 +190,7 @@ internal static class LoopSolver
                 else if (extraCount > 0 && completed > 0)
                 {
                     RecollectInputs(extraParams, null);
-                    extraResults = ReadOutputs(extraParams, component.HasSecondaryOption());
+                    extraResults = ReadOutputs(extraParams, component.GetCopyData());
                 }
             }
             catch (Exception ex)
@@ -202,7 +202,7 @@ internal static class LoopSolver
                 input.ClearPendingData();
             }
 
-            if (snapshot != null && completed - 1 != component.GetSelectedIndex2())
+            if (snapshot != null && completed - 1 != component.GetInspectIteration())
                 snapshot.Restore();
 
             bool recomputed = false;
@@ -226,7 +226,7 @@ internal static class LoopSolver
             }
 
             if (results == null)
-                results = input.GetComponent();
+                results = input.GetLastPayloads();
         }
 
         List<GH_Structure<IGH_Goo>> output = history ?? results;
@@ -240,8 +240,8 @@ internal static class LoopSolver
         }
 
         double elapsedMs = guard.Elapsed.TotalMilliseconds;
-        component.SetInputIndexOverride(completed);
-        component.SetScaleFactor(elapsedMs);
+        component.SetCompletedIterations(completed);
+        component.SetElapsedMs(elapsedMs);
         component.Message = $"{completed}{StringTable.LoadString162()}{FormatDuration(elapsedMs)}";
 
         if (stoppedByCondition)
@@ -262,19 +262,19 @@ internal static class LoopSolver
                 $"{errorCount}{StringTable.LoadString168()}{firstError}");
         }
 
-        if (component.GetSelectedIndex2() >= completed && iterations > 0)
+        if (component.GetInspectIteration() >= completed && iterations > 0)
         {
             component.AddRuntimeMessage(GH_RuntimeMessageLevel.Remark,
-                $"{StringTable.LoadString169()}{component.GetSelectedIndex2()}{StringTable.LoadString170()}");
+                $"{StringTable.LoadString169()}{component.GetInspectIteration()}{StringTable.LoadString170()}");
         }
     }
 
-    private static void RecollectInputs(IGH_Param[] parameters, IGH_Param extra)
+    private static void RecollectInputs(IGH_Param[] parameters, IGH_Param stopParam)
     {
-        if (extra != null)
+        if (stopParam != null)
         {
-            extra.ClearData();
-            extra.CollectData();
+            stopParam.ClearData();
+            stopParam.CollectData();
         }
 
         foreach (IGH_Param param in parameters)

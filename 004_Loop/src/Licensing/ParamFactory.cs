@@ -12,7 +12,7 @@ namespace Licensing {
         public const string OutputPortName = "Output";
 
         public static List<StateItem> CreateDefaultItems() {
-            return new List<StateItem> { new StateItem("Input") };
+            return new List<StateItem> { new StateItem(InputPortName) };
         }
 
         public static IGH_Param CreateParam(ItemKind kind) {
@@ -81,7 +81,7 @@ namespace Licensing {
         }
 
         public static string UniqueName(IEnumerable<StateItem> items, string preferred) {
-            string baseName = string.IsNullOrWhiteSpace(preferred) ? "Input" : preferred.Trim();
+            string baseName = string.IsNullOrWhiteSpace(preferred) ? InputPortName : preferred.Trim();
             HashSet<string> used = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (StateItem item in items) used.Add(item.Name);
             if (!used.Contains(baseName)) return baseName;
@@ -109,7 +109,7 @@ namespace Licensing {
             if (!reader.TryGetInt32(prefix + "_Count", ref count)) return null;
             for (int i = 0; i < count; i++) {
                 Guid id = Guid.Empty;
-                string name = "Input";
+                string name = InputPortName;
                 int kind = 0;
                 reader.TryGetGuid(prefix + "_Id", i, ref id);
                 reader.TryGetString(prefix + "_Name", i, ref name);

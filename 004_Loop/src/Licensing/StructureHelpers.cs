@@ -39,9 +39,9 @@ internal static class StructureHelpers
 
     public static GH_Structure<IGH_Goo> ExtractBranches(IGH_Structure s, int element, out bool found)
     {
-        var t = new GH_Structure<IGH_Goo>();
+        var result = new GH_Structure<IGH_Goo>();
         found = false;
-        if (s == null) return t;
+        if (s == null) return result;
         for (int p = 0; p < s.PathCount; p++)
         {
             var path = s.get_Path(p);
@@ -50,12 +50,12 @@ internal static class StructureHelpers
                 found = true;
                 var items = new List<IGH_Goo>();
                 foreach (var o in s.get_Branch(p)) items.Add(o as IGH_Goo);
-                var np = path.Length > 1 ? path.CullFirstElement() : new GH_Path(0);
-                t.EnsurePath(np);
-                t.AppendRange(items, np);
+                var newPath = path.Length > 1 ? path.CullFirstElement() : new GH_Path(0);
+                result.EnsurePath(newPath);
+                result.AppendRange(items, newPath);
             }
         }
-        return t;
+        return result;
     }
 
     public static bool HasTrueValue(IGH_Structure? s)

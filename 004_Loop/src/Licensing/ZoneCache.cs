@@ -25,8 +25,8 @@ internal static class ZoneCache
 
         Entries.Add(document, new ZoneCacheEntry());
         document.SolutionStart += OnSolutionStart;
-        document.ObjectsAdded += (_, _) => UnhookDocument(document);
-        document.ObjectsDeleted += (_, _) => UnhookDocument(document);
+        document.ObjectsAdded += (_, _) => Invalidate(document);
+        document.ObjectsDeleted += (_, _) => Invalidate(document);
         document.UndoStateChanged += OnUndoStateChanged;
     }
 
@@ -70,7 +70,7 @@ internal static class ZoneCache
             server.MergeRecords(2);
     }
 
-    public static void UnhookDocument(GH_Document? document)
+    public static void Invalidate(GH_Document? document)
     {
         if (document is not null && Entries.TryGetValue(document, out var entry))
             entry.Zones = null;
@@ -88,7 +88,7 @@ internal static class ZoneCache
         HookDocument(document);
         var entry = Entries.GetValue(document, static _ => new ZoneCacheEntry());
         int revision = Revision(document);
-        if (entry.Zones is null || entry.Zones.NextId != revision)
+        if (entry.Zones is null || entry.Zones.Revision != revision)
             entry.Zones = Analyze(document, revision);
         return entry.Zones;
     }
@@ -107,13 +107,13 @@ internal static class ZoneCache
     {
         foreach (var zone in analysis.Zones)
         {
-            if (!zone.IsEmpty || zone.OutputComponent.Phase != GH_SolutionPhase.Blank)
+            if (!zone.IsValid || zone.OutputComponent.Phase != GH_SolutionPhase.Blank)
                 continue;
 
-            if (zone.InputComponent.GetSelectedIndex() != 0 || zone.InputComponent.GetCapacity())
+            if (zone.InputComponent.GetCurrentIteration() != 0 || zone.InputComponent.HasPendingData())
             {
                 zone.InputComponent.ClearPendingData();
-                zone.ClearData2();
+                zone.ClearData();
             }
         }
     }
@@ -156,7 +156,7 @@ internal static class ZoneCache
 
     private static ZoneRegistry Analyze(GH_Document document, int revision)
     {
-        var result = new ZoneRegistry { NextId = revision };
+        var result = new ZoneRegistry { Revision = revision };
         bool hasLoop = false;
         foreach (var item in document.Objects)
         {
@@ -200,7 +200,7 @@ internal static class ZoneCache
             if (objects[inputIndex] is not LoopInputComponent input)
                 continue;
             var output = input.FindOutputComponent();
-            if (output is not null && (object)output.GetLinkedInputComponent() == input && objectIndex.TryGetValue(output, out var outputIndex))
+            if (output is not null && output.GetLinkedInputComponent() == input && objectIndex.TryGetValue(output, out var outputIndex))
             {
                 pairs.Add(new Loop.Core.Graph.ZonePair(inputIndex, outputIndex));
                 decls.Add((input, output));
@@ -219,10 +219,10 @@ internal static class ZoneCache
             foreach (var error in zoneInfo.Errors)
             {
                 string label = error.Node >= 0 ? StringTable.LoadString193() + objects[error.Node].NickName + StringTable.LoadString194() : string.Empty;
-                handle.PendingUndoNames.Add(error.Message + label);
+                handle.Errors.Add(error.Message + label);
             }
             foreach (var error in graphResult.GlobalErrors)
-                handle.PendingUndoNames.Add(error.Message);
+                handle.Errors.Add(error.Message);
 
             System.Array.Clear(includes, 0, includes.Length);
             foreach (int node in zoneInfo.Members)

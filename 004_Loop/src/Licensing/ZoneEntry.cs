@@ -15,9 +15,9 @@ namespace Licensing
         public IGH_Param[] Parameters;
         public IGH_DocumentObject[] DocumentObjects;
 
-        public bool IsEmpty => PendingUndoNames.Count == 0;
+        public bool IsValid => Errors.Count == 0;
 
-        public void ClearData2()
+        public void ClearData()
         {
             foreach (var obj in ActiveObjects)
                 obj.ClearData();
@@ -26,6 +26,6 @@ namespace Licensing
         }
 
         public readonly List<ZoneEntry> Children = new List<ZoneEntry>();
-        public List<string> PendingUndoNames = new List<string>();
+        public List<string> Errors = new List<string>();
     }
 }

@@ -20,17 +20,17 @@ namespace Licensing {
 
 		List<Loop.Zone.StateItem> Items { get; }
 
-		IZoneComponent CreateCopy();
+		IZoneComponent GetPartner();
 
-		int         GetSelectedIndex();
-		int         GetCapacity();
+		int         GetFirstItemInputIndex();
+		int         GetFirstItemOutputIndex();
 
 		bool SuppressParamEvents { get; set; }
 	}
 	internal interface IZoneParams
 	{
-		List<ParamRow> GetComponent();
-		IEnumerable<(IGH_Param p, bool IsInput)> CreateCopy();
+		List<ParamRow> GetParamRows();
+		IEnumerable<(IGH_Param p, bool IsInput)> GetLinkParams();
 	}
 
 	internal enum SelectionMode

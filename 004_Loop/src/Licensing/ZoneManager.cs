@@ -23,12 +23,12 @@ namespace Licensing
         public const string NewOutputName = "New output";
         public const string NewOutputHint = "Connect a wire here to add an additional output. It passes its value from the last iteration out of the zone and is not fed back into the loop.";
 
-        public static IGH_Param CreateItemParam(bool loop = false)
+        public static IGH_Param CreatePlaceholderParam(bool extraOutput = false)
         {
             var p = ParamFactory.CreateParam(ItemKind.Generic);
-            p.Name = loop ? StringTable.LoadString178() : StringTable.LoadString177();
+            p.Name = extraOutput ? StringTable.LoadString178() : StringTable.LoadString177();
             p.NickName = string.Empty;
-            p.Description = loop ? StringTable.LoadString180() : StringTable.LoadString179();
+            p.Description = extraOutput ? StringTable.LoadString180() : StringTable.LoadString179();
             p.Access = GH_ParamAccess.tree;
             p.Optional = true;
             return p;
@@ -39,17 +39,17 @@ namespace Licensing
             var c = stub.GetComponent();
             stub.Items.Insert(i, state);
             if (addInput)
-                c.Params.RegisterInputParam(nextInput ?? ParamFactory.CreateItemParam(state, true, false), stub.GetSelectedIndex() + i);
-            c.Params.RegisterOutputParam(ParamFactory.CreateItemParam(state, false, false), stub.GetCapacity() + i);
+                c.Params.RegisterInputParam(nextInput ?? ParamFactory.CreateItemParam(state, true, false), stub.GetFirstItemInputIndex() + i);
+            c.Params.RegisterOutputParam(ParamFactory.CreateItemParam(state, false, false), stub.GetFirstItemOutputIndex() + i);
         }
 
         public static void RemoveItem(IZoneComponent stub, int i, bool removeInput)
         {
             var c = stub.GetComponent();
             stub.Items.RemoveAt(i);
-            c.Params.UnregisterOutputParameter(c.Params.Output[stub.GetCapacity() + i], true);
+            c.Params.UnregisterOutputParameter(c.Params.Output[stub.GetFirstItemOutputIndex() + i], true);
             if (removeInput)
-                c.Params.UnregisterInputParameter(c.Params.Input[stub.GetSelectedIndex() + i], true);
+                c.Params.UnregisterInputParameter(c.Params.Input[stub.GetFirstItemInputIndex() + i], true);
         }
 
         static void RekindItem(IZoneComponent stub, int i, ItemKind kind)
@@ -57,8 +57,8 @@ namespace Licensing
             var c = stub.GetComponent();
             var state = stub.Items[i];
             state.Kind = kind;
-            ReplaceParam(c, true, stub.GetSelectedIndex() + i, ParamFactory.CreateItemParam(state, true, false));
-            ReplaceParam(c, false, stub.GetCapacity() + i, ParamFactory.CreateItemParam(state, false, false));
+            ReplaceParam(c, true, stub.GetFirstItemInputIndex() + i, ParamFactory.CreateItemParam(state, true, false));
+            ReplaceParam(c, false, stub.GetFirstItemOutputIndex() + i, ParamFactory.CreateItemParam(state, false, false));
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace Licensing
         static IEnumerable<IZoneComponent> ZoneChain(IZoneComponent zone)
         {
             yield return zone;
-            var partner = zone.CreateCopy();
-            if (partner != null && (object)partner != zone)
+            var partner = zone.GetPartner();
+            if (partner != null && partner != zone)
                 yield return partner;
         }
 
@@ -105,7 +105,7 @@ namespace Licensing
             ReplaceUndoRecord(zone, StringTable.LoadString181(), StringTable.LoadString182());
             var item = new StateItem(ParamFactory.UniqueName(zone.Items, StringTable.LoadString138()), ItemKind.Generic, default(Guid));
             InsertItem(zone, index, item, false, null);
-            var partner = zone.CreateCopy();
+            var partner = zone.GetPartner();
             if (partner != null && partner.Items.Count == zone.Items.Count - 1)
             {
                 InsertItem(partner, index, item.Clone(), true, null);
@@ -120,7 +120,7 @@ namespace Licensing
                 return;
             ReplaceUndoRecord(zone, StringTable.LoadString183(), StringTable.LoadString184());
             RemoveItem(zone, index, false);
-            var partner = zone.CreateCopy();
+            var partner = zone.GetPartner();
             if (partner != null && partner.Items.Count == zone.Items.Count + 1)
             {
                 RemoveItem(partner, index, true);
@@ -131,7 +131,7 @@ namespace Licensing
         public static void AddItemFromSource(IZoneComponent zone)
         {
             var c = zone.GetComponent();
-            int slot = zone.GetSelectedIndex() + zone.Items.Count;
+            int slot = zone.GetFirstItemInputIndex() + zone.Items.Count;
             if (slot >= c.Params.Input.Count)
                 return;
             var param = c.Params.Input[slot];
@@ -145,13 +145,13 @@ namespace Licensing
             {
                 ParamFactory.ConfigureParam(param, item, true, false);
                 InsertItem(zone, count, item, false, null);
-                c.Params.RegisterInputParam(CreateItemParam(false));
+                c.Params.RegisterInputParam(CreatePlaceholderParam(false));
             }
             finally
             {
                 zone.SuppressParamEvents = false;
             }
-            var partner = zone.CreateCopy();
+            var partner = zone.GetPartner();
             if (partner != null && partner.Items.Count == count)
                 InsertItem(partner, count, item.Clone(), true, null);
             RefreshZoneChain(zone);
@@ -162,7 +162,7 @@ namespace Licensing
             PushUndoRecord(StringTable.LoadString182(), zone);
             var item = new StateItem(ParamFactory.UniqueName(zone.Items, StringTable.LoadString138()), ItemKind.Generic, default(Guid));
             foreach (var member in ZoneChain(zone))
-                InsertItem(member, member.Items.Count, (object)member == zone ? item : item.Clone(), true, null);
+                InsertItem(member, member.Items.Count, member == zone ? item : item.Clone(), true, null);
             RefreshZoneChain(zone);
         }
 
@@ -205,8 +205,8 @@ namespace Licensing
                 {
                     member.Items[index].Name = name;
                     var c = member.GetComponent();
-                    ParamFactory.ConfigureParam(c.Params.Input[member.GetSelectedIndex() + index], member.Items[index], true, false);
-                    ParamFactory.ConfigureParam(c.Params.Output[member.GetCapacity() + index], member.Items[index], false, false);
+                    ParamFactory.ConfigureParam(c.Params.Input[member.GetFirstItemInputIndex() + index], member.Items[index], true, false);
+                    ParamFactory.ConfigureParam(c.Params.Output[member.GetFirstItemOutputIndex() + index], member.Items[index], false, false);
                 }
                 finally
                 {
@@ -280,7 +280,7 @@ namespace Licensing
             var first = members.OrderBy(m => m is LoopInputComponent ? 0 : 1).First();
             foreach (var member in members)
             {
-                if ((object)member != first)
+                if (member != first)
                     member.GetComponent().ExpireSolution(false);
             }
             first.GetComponent().ExpireSolution(true);

@@ -5,7 +5,7 @@ namespace Licensing
 {
     internal sealed class ZoneRegistry
     {
-        public int NextId;
+        public int Revision;
 
         public ZoneEntry FindZone(IGH_DocumentObject obj)
         {

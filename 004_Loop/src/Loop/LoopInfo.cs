@@ -16,7 +16,7 @@ public sealed class LoopInfo : GH_AssemblyInfo {
     public override string AuthorName => StringTable.LoadString6();
     public override string AuthorContact => StringTable.LoadString116();
 
-    public override Bitmap Icon => Licensing.LoopIcons.GetIconForState();
+    public override Bitmap Icon => Licensing.LoopIcons.GetIcon();
     public override string Version =>
         typeof(LoopInfo).Assembly.GetName().Version?.ToString(3) ?? StringTable.LoadString117();
 }

@@ -20,25 +20,24 @@ public sealed class LoopPriority : GH_AssemblyPriority {
 
         RhinoApp.EscapeKeyPressed += Licensing.ComputeGuard.HandleCancel;
 
-        App.Dialogs.MenuBuilder.RunWhenReady(static b => {
-            var d = new ToolStripMenuItem(StringTable.LoadString11(),
+        App.Dialogs.MenuBuilder.RunWhenReady(static editor => {
+            var item = new ToolStripMenuItem(StringTable.LoadString11(),
                 App.Dialogs.Palette.LoadBitmap(App.Dialogs.Precision.VeryHigh, 16)) { ToolTipText = StringTable.LoadString118() };
-            var c = d;
-            c.DropDownItems.Add(StringTable.LoadString119(), Licensing.LoopIcons.GetIcon(), static (_, _) => PlaceLoopComponent());
-            App.Dialogs.MenuBuilder.InsertMenuItem(b, App.Dialogs.MenuBuilder.MenuPosition.SlotTen, c);
-        }, 0);
+            item.DropDownItems.Add(StringTable.LoadString119(), Licensing.LoopIcons.GetIcon(), static (_, _) => PlaceLoopComponent());
+            App.Dialogs.MenuBuilder.InsertMenuItem(editor, App.Dialogs.MenuBuilder.MenuPosition.SlotTen, item);
+        });
 
         Licensing.LicenseManager.Initialize();
         return GH_LoadingInstruction.Proceed;
     }
 
     private static void PlaceLoopComponent() {
-        var b = Instances.ActiveCanvas;
-        if (b is null || !b.IsDocument) return;
+        var canvas = Instances.ActiveCanvas;
+        if (canvas is null || !canvas.IsDocument) return;
 
-        var c = b.Viewport.VisibleRegion;
-        var d = new PointF(c.X + c.Width * .4f, c.Y + c.Height * .5f);
+        var region = canvas.Viewport.VisibleRegion;
+        var pivot = new PointF(region.X + region.Width * .4f, region.Y + region.Height * .5f);
 
-        b.InstantiateNewObject(Licensing.ComponentIds.LoopComponentGuid, d, true);
+        canvas.InstantiateNewObject(Licensing.ComponentIds.LoopComponentGuid, pivot, true);
     }
 }

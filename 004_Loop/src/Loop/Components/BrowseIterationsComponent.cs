@@ -16,7 +16,7 @@ namespace Loop.Components
         {
         }
 
-        public override Guid ComponentGuid => ComponentIds.QuaternaryGuid;
+        public override Guid ComponentGuid => ComponentIds.BrowseIterationsComponentGuid;
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
 

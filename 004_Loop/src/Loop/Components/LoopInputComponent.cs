@@ -23,11 +23,11 @@ namespace Loop.Components
         internal const int FirstStateOutputIndex = 2;
 
         private bool documentSetupRequested;
-        private List<GH_Structure<IGH_Goo>> frozenPayloads;
-        private int frozenPayloadIteration;
-        private int limitInputBound;
+        private List<GH_Structure<IGH_Goo>> pendingPayloads;
+        private int pendingIteration;
+        private int currentIteration;
         private bool suppressParamEvents;
-        private readonly List<StateItem> Iterations = ParamFactory.CreateDefaultItems();
+        private readonly List<StateItem> items = ParamFactory.CreateDefaultItems();
         private List<GH_Structure<IGH_Goo>> lastPayloads = new List<GH_Structure<IGH_Goo>>();
         private int lastResolvedMaxIterations = 1;
 
@@ -47,9 +47,9 @@ namespace Loop.Components
 
         public override GH_Exposure Exposure => GH_Exposure.primary;
 
-        protected override System.Drawing.Bitmap Icon => LoopIcons.GetIconForDisabled();
+        protected override System.Drawing.Bitmap Icon => LoopIcons.GetIcon();
 
-        internal List<GH_Structure<IGH_Goo>> GetComponent()
+        internal List<GH_Structure<IGH_Goo>> GetLastPayloads()
         {
             return lastPayloads;
         }
@@ -59,7 +59,7 @@ namespace Loop.Components
             lastPayloads = value;
         }
 
-        internal int CreateCopy()
+        internal int GetResolvedIterations()
         {
             return lastResolvedMaxIterations;
         }
@@ -69,42 +69,42 @@ namespace Loop.Components
             lastResolvedMaxIterations = value;
         }
 
-        internal int GetSelectedIndex()
+        internal int GetCurrentIteration()
         {
-            return limitInputBound;
+            return currentIteration;
         }
 
         private void SetCurrentIteration(int value)
         {
-            limitInputBound = value;
+            currentIteration = value;
         }
 
-        internal bool GetCapacity()
+        internal bool HasPendingData()
         {
-            return frozenPayloads != null;
+            return pendingPayloads != null;
         }
 
         internal void SetPendingData(int iteration, List<GH_Structure<IGH_Goo>> payloads)
         {
-            frozenPayloads = payloads;
-            frozenPayloadIteration = iteration;
+            pendingPayloads = payloads;
+            pendingIteration = iteration;
         }
 
         internal void ClearPendingData()
         {
-            frozenPayloads = null;
+            pendingPayloads = null;
         }
 
         internal int ReadIterationInput()
         {
-            Param_Integer integerParameter = Params.Input[0] as Param_Integer;
+            Param_Integer integerParameter = Params.Input[CountInputIndex] as Param_Integer;
             GH_Integer value = integerParameter?.PersistentData.PathCount > 0 ? integerParameter.PersistentData.get_FirstItem(true) : null;
             return value == null ? 1 : value.Value;
         }
 
         internal void SetIterationInput(int value, bool recordUndo = true)
         {
-            Param_Integer integerParameter = Params.Input[0] as Param_Integer;
+            Param_Integer integerParameter = Params.Input[CountInputIndex] as Param_Integer;
             if (integerParameter == null || value < 0 || value == ReadIterationInput() && integerParameter.PersistentData.DataCount == 1)
             {
                 return;
@@ -120,28 +120,28 @@ namespace Loop.Components
             integerParameter.ExpireSolution(recompute: true);
         }
 
-        List<ParamRow> IZoneParams.GetComponent()
+        List<ParamRow> IZoneParams.GetParamRows()
         {
             List<ParamRow> map = new List<ParamRow>
             {
-                new ParamRow { OutputParam = Params.Output[1], Label = StringTable.LoadString205(), AlignRight = true },
-                new ParamRow { InputParam = Params.Input[0], IsInlineWidget = true }
+                new ParamRow { OutputParam = Params.Output[CountOutputIndex], Label = StringTable.LoadString205(), AlignRight = true },
+                new ParamRow { InputParam = Params.Input[CountInputIndex], IsInlineWidget = true }
             };
 
-            for (int i = 0; i < Iterations.Count && 1 + i < Params.Input.Count && 2 + i < Params.Output.Count; i++)
+            for (int i = 0; i < items.Count && FirstStateIndex + i < Params.Input.Count && FirstStateOutputIndex + i < Params.Output.Count; i++)
             {
-                map.Add(new ParamRow { InputParam = Params.Input[1 + i], OutputParam = Params.Output[2 + i], Label = Iterations[i].Name });
+                map.Add(new ParamRow { InputParam = Params.Input[FirstStateIndex + i], OutputParam = Params.Output[FirstStateOutputIndex + i], Label = items[i].Name });
             }
 
-            if (Params.Input.Count > 1 + Iterations.Count)
+            if (Params.Input.Count > FirstStateIndex + items.Count)
             {
-                map.Add(new ParamRow { InputParam = Params.Input[1 + Iterations.Count], ShowPlaceholder = true });
+                map.Add(new ParamRow { InputParam = Params.Input[FirstStateIndex + items.Count], ShowPlaceholder = true });
             }
 
             return map;
         }
 
-        IEnumerable<(IGH_Param, bool)> IZoneParams.CreateCopy()
+        IEnumerable<(IGH_Param, bool)> IZoneParams.GetLinkParams()
         {
             yield return (Params.Output[0], true);
         }
@@ -151,21 +151,21 @@ namespace Loop.Components
             return this;
         }
 
-        public List<StateItem> Items => Iterations;
+        public List<StateItem> Items => items;
 
-        IZoneComponent IZoneComponent.CreateCopy()
+        IZoneComponent IZoneComponent.GetPartner()
         {
             return FindOutputComponent();
         }
 
-        int IZoneComponent.GetSelectedIndex()
+        int IZoneComponent.GetFirstItemInputIndex()
         {
-            return 1;
+            return FirstStateIndex;
         }
 
-        int IZoneComponent.GetCapacity()
+        int IZoneComponent.GetFirstItemOutputIndex()
         {
-            return 2;
+            return FirstStateOutputIndex;
         }
 
         public bool SuppressParamEvents
@@ -201,21 +201,21 @@ namespace Loop.Components
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddIntegerParameter(StringTable.LoadString240(), StringTable.LoadString240(), StringTable.LoadString241(), GH_ParamAccess.tree, 1);
-            foreach (StateItem iteration in Iterations)
+            foreach (StateItem item in items)
             {
-                pManager.AddParameter(ParamFactory.CreateItemParam(iteration, true, false));
+                pManager.AddParameter(ParamFactory.CreateItemParam(item, true, false));
             }
 
-            pManager.AddParameter(ZoneManager.CreateItemParam(false));
+            pManager.AddParameter(ZoneManager.CreatePlaceholderParam(false));
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             pManager.AddParameter(new ZoneLinkParam());
             pManager.AddIntegerParameter(StringTable.LoadString205(), StringTable.LoadString205(), StringTable.LoadString242(), GH_ParamAccess.item);
-            foreach (StateItem iteration in Iterations)
+            foreach (StateItem item in items)
             {
-                pManager.AddParameter(ParamFactory.CreateItemParam(iteration, false, false));
+                pManager.AddParameter(ParamFactory.CreateItemParam(item, false, false));
             }
         }
 
@@ -228,7 +228,7 @@ namespace Loop.Components
             }
 
             int requestedIterations = 1;
-            IGH_Structure iterationsData = Params.Input[0].VolatileData;
+            IGH_Structure iterationsData = Params.Input[CountInputIndex].VolatileData;
             int count = 0;
             if (iterationsData != null)
             {
@@ -264,10 +264,10 @@ namespace Loop.Components
 
             SetResolvedIterations(requestedIterations);
 
-            List<GH_Structure<IGH_Goo>> current = new List<GH_Structure<IGH_Goo>>(Iterations.Count);
-            for (int i = 0; i < Iterations.Count; i++)
+            List<GH_Structure<IGH_Goo>> current = new List<GH_Structure<IGH_Goo>>(items.Count);
+            for (int i = 0; i < items.Count; i++)
             {
-                current.Add(StructureHelpers.ToGooStructure(Params.Input[1 + i].VolatileData));
+                current.Add(StructureHelpers.ToGooStructure(Params.Input[FirstStateIndex + i].VolatileData));
             }
 
             SetLastPayloads(current);
@@ -276,13 +276,13 @@ namespace Loop.Components
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Params.Output[0].Recipients.Count > 1 ? StringTable.LoadString246() : StringTable.LoadString245());
             }
 
-            List<GH_Structure<IGH_Goo>> outputs = frozenPayloads ?? GetComponent();
-            int iteration = frozenPayloads != null ? frozenPayloadIteration : 0;
+            List<GH_Structure<IGH_Goo>> outputs = pendingPayloads ?? GetLastPayloads();
+            int iteration = pendingPayloads != null ? pendingIteration : 0;
 
-            DA.SetData(1, iteration);
-            for (int i = 0; i < Iterations.Count && i < outputs.Count; i++)
+            DA.SetData(CountOutputIndex, iteration);
+            for (int i = 0; i < items.Count && i < outputs.Count; i++)
             {
-                DA.SetDataTree(2 + i, outputs[i]);
+                DA.SetDataTree(FirstStateOutputIndex + i, outputs[i]);
             }
 
             SetCurrentIteration(iteration);
@@ -311,7 +311,7 @@ namespace Loop.Components
             LoopOutputComponent output = new LoopOutputComponent();
             output.CreateAttributes();
             output.MarkRestored();
-            ZoneManager.RebuildItems(output, Iterations);
+            ZoneManager.RebuildItems(output, items);
 
             RectangleF bounds = Attributes.Bounds;
             output.Attributes.Pivot = new System.Drawing.PointF(Attributes.Pivot.X + bounds.Width + 220.0f, Attributes.Pivot.Y);
@@ -334,7 +334,7 @@ namespace Loop.Components
                 return;
             }
 
-            if (e.ParameterIndex == 1 + Iterations.Count && e.Parameter.SourceCount > 0)
+            if (e.ParameterIndex == FirstStateIndex + items.Count && e.Parameter.SourceCount > 0)
             {
                 App.Dialogs.IdleDispatcher.EnqueueOnIdle(RefreshOutputParams);
             }
@@ -347,8 +347,8 @@ namespace Loop.Components
                 return;
             }
 
-            int index = e.ParameterSide == GH_ParameterSide.Input ? e.ParameterIndex - 1 : e.ParameterIndex - 2;
-            if (index < 0 || index >= Iterations.Count)
+            int index = e.ParameterSide == GH_ParameterSide.Input ? e.ParameterIndex - FirstStateIndex : e.ParameterIndex - FirstStateOutputIndex;
+            if (index < 0 || index >= items.Count)
             {
                 return;
             }
@@ -358,22 +358,22 @@ namespace Loop.Components
 
         public bool CanInsertParameter(GH_ParameterSide side, int index)
         {
-            return side == GH_ParameterSide.Input && index >= 1 && index <= 1 + Iterations.Count;
+            return side == GH_ParameterSide.Input && index >= FirstStateIndex && index <= FirstStateIndex + items.Count;
         }
 
         public bool CanRemoveParameter(GH_ParameterSide side, int index)
         {
-            return side == GH_ParameterSide.Input && index >= 1 && index < 1 + Iterations.Count;
+            return side == GH_ParameterSide.Input && index >= FirstStateIndex && index < FirstStateIndex + items.Count;
         }
 
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
         {
-            return ZoneManager.AddItem(this, index - 1);
+            return ZoneManager.AddItem(this, index - FirstStateIndex);
         }
 
         public bool DestroyParameter(GH_ParameterSide side, int index)
         {
-            ZoneManager.DeleteItem(this, index - 1);
+            ZoneManager.DeleteItem(this, index - FirstStateIndex);
             return true;
         }
 
@@ -384,45 +384,45 @@ namespace Loop.Components
             {
                 if (Params.Input.Count < 2)
                 {
-                    Params.RegisterInputParam(ZoneManager.CreateItemParam(false));
+                    Params.RegisterInputParam(ZoneManager.CreatePlaceholderParam(false));
                 }
 
                 int desiredCount = Math.Max(0, Params.Input.Count - 2);
-                while (Iterations.Count > desiredCount)
+                while (items.Count > desiredCount)
                 {
-                    Iterations.RemoveAt(Iterations.Count - 1);
+                    items.RemoveAt(items.Count - 1);
                 }
 
-                while (Iterations.Count < desiredCount)
+                while (items.Count < desiredCount)
                 {
-                    IGH_Param inputParam = Params.Input[1 + Iterations.Count];
-                    Iterations.Add(new StateItem(ParamFactory.UniqueName(Iterations, inputParam.NickName), ParamFactory.GetItemKind(inputParam), default));
+                    IGH_Param inputParam = Params.Input[FirstStateIndex + items.Count];
+                    items.Add(new StateItem(ParamFactory.UniqueName(items, inputParam.NickName), ParamFactory.GetItemKind(inputParam), default));
                 }
 
-                while (Params.Output.Count > 2 + Iterations.Count)
+                while (Params.Output.Count > FirstStateOutputIndex + items.Count)
                 {
                     Params.UnregisterOutputParameter(Params.Output[Params.Output.Count - 1], true);
                 }
 
-                while (Params.Output.Count < 2 + Iterations.Count)
+                while (Params.Output.Count < FirstStateOutputIndex + items.Count)
                 {
-                    Params.RegisterOutputParam(ParamFactory.CreateItemParam(Iterations[Params.Output.Count - 2], false, false));
+                    Params.RegisterOutputParam(ParamFactory.CreateItemParam(items[Params.Output.Count - FirstStateOutputIndex], false, false));
                 }
 
-                ParamFactory.RenumberPorts(Iterations, StringTable.LoadString138());
-                for (int i = 0; i < Iterations.Count; i++)
+                ParamFactory.RenumberPorts(items, StringTable.LoadString138());
+                for (int i = 0; i < items.Count; i++)
                 {
-                    Iterations[i].Kind = ParamFactory.GetItemKind(Params.Input[1 + i]);
-                    ParamFactory.ConfigureParam(Params.Input[1 + i], Iterations[i], true, false);
-                    ParamFactory.ConfigureParam(Params.Output[2 + i], Iterations[i], false, false);
+                    items[i].Kind = ParamFactory.GetItemKind(Params.Input[FirstStateIndex + i]);
+                    ParamFactory.ConfigureParam(Params.Input[FirstStateIndex + i], items[i], true, false);
+                    ParamFactory.ConfigureParam(Params.Output[FirstStateOutputIndex + i], items[i], false, false);
                 }
 
-                IGH_Param docParam = Params.Input[Params.Input.Count - 1];
-                docParam.Name = StringTable.LoadString177();
-                docParam.NickName = string.Empty;
-                docParam.Description = StringTable.LoadString179();
-                docParam.Access = GH_ParamAccess.tree;
-                docParam.Optional = true;
+                IGH_Param placeholderParam = Params.Input[Params.Input.Count - 1];
+                placeholderParam.Name = StringTable.LoadString177();
+                placeholderParam.NickName = string.Empty;
+                placeholderParam.Description = StringTable.LoadString179();
+                placeholderParam.Access = GH_ParamAccess.tree;
+                placeholderParam.Optional = true;
             }
             finally
             {
@@ -441,7 +441,7 @@ namespace Loop.Components
 
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
-            ParamFactory.WriteItems(writer, Iterations, StringTable.LoadString247());
+            ParamFactory.WriteItems(writer, items, StringTable.LoadString247());
             return base.Write(writer);
         }
 
@@ -451,8 +451,8 @@ namespace Loop.Components
             List<StateItem> loaded = ParamFactory.ReadItems(reader, StringTable.LoadString247());
             if (loaded != null)
             {
-                Iterations.Clear();
-                Iterations.AddRange(loaded);
+                items.Clear();
+                items.AddRange(loaded);
             }
 
             return base.Read(reader);

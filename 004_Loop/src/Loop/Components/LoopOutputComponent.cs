@@ -25,15 +25,15 @@ namespace Loop.Components
         private bool initialized;
         private readonly List<StateItem> items = ParamFactory.CreateDefaultItems();
         private readonly List<StateItem> generic = new List<StateItem>();
-        private bool showOptional = true;
-        private bool singlePass;
-        private int iterations = -1;
-        private bool terminateEnabled;
-        private long terminateIteration;
-        private int diagnosticsDelayMs;
-        private double terminateRadius;
+        private bool showStopInput = true;
+        private bool keepHistory;
+        private int inspectIteration = -1;
+        private bool copyData;
+        private long timeoutMs;
+        private int maxIterations;
+        private double elapsedMs;
         private bool suppressParamEvents;
-        private int inputIndexOverride = -1;
+        private int completedIterations = -1;
 
         public LoopOutputComponent()
             : base(StringTable.LoadString248(), StringTable.LoadString11(), StringTable.LoadString249(), StringTable.LoadString197(), StringTable.LoadString11())
@@ -42,7 +42,7 @@ namespace Loop.Components
             this.Params.ParameterNickNameChanged += this.OnParameterNickNameChanged;
         }
 
-        public override Guid ComponentGuid => ComponentIds.SecondaryGuid;
+        public override Guid ComponentGuid => ComponentIds.LoopOutputComponentGuid;
 
         public override GH_Exposure Exposure => GH_Exposure.hidden;
 
@@ -51,10 +51,10 @@ namespace Loop.Components
             this.m_attributes = new LoopComponentAttributes(this);
         }
 
-        List<ParamRow> IZoneParams.GetComponent()
+        List<ParamRow> IZoneParams.GetParamRows()
         {
             List<ParamRow> rows = new List<ParamRow>();
-            if (this.GetSelectedIndex() && this.Params.Input.Count > 1)
+            if (this.HasStopInput() && this.Params.Input.Count > 1)
             {
                 rows.Add(new ParamRow
                 {
@@ -84,11 +84,11 @@ namespace Loop.Components
                 });
             }
 
-            if (this.Params.Input.Count > this.TerminateInputIndex)
+            if (this.Params.Input.Count > this.PlaceholderInputIndex)
             {
                 rows.Add(new ParamRow
                 {
-                    InputParam = this.Params.Input[this.TerminateInputIndex],
+                    InputParam = this.Params.Input[this.PlaceholderInputIndex],
                     ShowPlaceholder = true,
                     AccentColor = DrawingHelpers.DefaultEdgeColor
                 });
@@ -97,66 +97,66 @@ namespace Loop.Components
             return rows;
         }
 
-        IEnumerable<(IGH_Param, bool)> IZoneParams.CreateCopy()
+        IEnumerable<(IGH_Param, bool)> IZoneParams.GetLinkParams()
         {
             yield return (this.Params.Input[0], false);
         }
 
-        protected override Bitmap Icon => LoopIcons.GetIconForHover();
+        protected override Bitmap Icon => LoopIcons.GetIcon();
 
-        internal bool GetSelectedIndex() => this.showOptional;
+        internal bool HasStopInput() => this.showStopInput;
 
-        private void SetShowOptionalValue(bool value) => this.showOptional = value;
+        private void SetShowStopInput(bool value) => this.showStopInput = value;
 
-        internal bool GetCapacity() => this.singlePass;
+        internal bool GetKeepHistory() => this.keepHistory;
 
-        private void SetSinglePass(bool value) => this.singlePass = value;
+        private void SetKeepHistory(bool value) => this.keepHistory = value;
 
-        internal int GetSelectedIndex2() => this.iterations;
+        internal int GetInspectIteration() => this.inspectIteration;
 
-        private void SetIterationsValue(int value) => this.iterations = value;
+        private void SetInspectIterationValue(int value) => this.inspectIteration = value;
 
-        internal long GetItemLimit() => this.terminateIteration;
+        internal long GetTimeoutMs() => this.timeoutMs;
 
-        private void SetTerminateIterationValue(long value) => this.terminateIteration = value;
+        private void SetTimeoutMsValue(long value) => this.timeoutMs = value;
 
-        internal int GetPendingIndex() => this.diagnosticsDelayMs;
+        internal int GetMaxIterations() => this.maxIterations;
 
-        private void SetDiagnosticsDelayValue(int value) => this.diagnosticsDelayMs = value;
+        private void SetMaxIterationsValue(int value) => this.maxIterations = value;
 
-        internal bool HasSecondaryOption() => this.terminateEnabled;
+        internal bool GetCopyData() => this.copyData;
 
-        private void SetTerminateEnabled(bool value) => this.terminateEnabled = value;
+        private void SetCopyData(bool value) => this.copyData = value;
 
-        internal int GetInputBaseOffset() => this.GetSelectedIndex() ? 2 : 1;
+        internal int GetInputBaseOffset() => this.HasStopInput() ? 2 : 1;
 
-        internal IGH_Param GetOptionalInputParam() => this.GetSelectedIndex() ? this.Params.Input[1] : null;
+        internal IGH_Param GetStopInputParam() => this.HasStopInput() ? this.Params.Input[1] : null;
 
         internal int GetExtraInputStart() => this.GetInputBaseOffset() + this.items.Count;
 
         internal int GetStateItemCount() => this.items.Count;
 
-        private int TerminateInputIndex => this.GetExtraInputStart() + this.generic.Count;
+        private int PlaceholderInputIndex => this.GetExtraInputStart() + this.generic.Count;
 
         internal List<StateItem> GetExtraItems() => this.generic;
 
-        internal int GetInputIndexOverride() => this.inputIndexOverride;
+        internal int GetCompletedIterations() => this.completedIterations;
 
-        internal void SetInputIndexOverride(int value) => this.inputIndexOverride = value;
+        internal void SetCompletedIterations(int value) => this.completedIterations = value;
 
-        internal double GetScaleFactor() => this.terminateRadius;
+        internal double GetElapsedMs() => this.elapsedMs;
 
-        internal void SetScaleFactor(double value) => this.terminateRadius = value;
+        internal void SetElapsedMs(double value) => this.elapsedMs = value;
 
         GH_Component IZoneComponent.GetComponent() => this;
 
         public List<StateItem> Items => this.items;
 
-        IZoneComponent IZoneComponent.CreateCopy() => this.GetLinkedInputComponent();
+        IZoneComponent IZoneComponent.GetPartner() => this.GetLinkedInputComponent();
 
-        int IZoneComponent.GetSelectedIndex() => this.GetInputBaseOffset();
+        int IZoneComponent.GetFirstItemInputIndex() => this.GetInputBaseOffset();
 
-        int IZoneComponent.GetCapacity() => 0;
+        int IZoneComponent.GetFirstItemOutputIndex() => 0;
 
         public bool SuppressParamEvents
         {
@@ -194,9 +194,9 @@ namespace Loop.Components
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             pManager.AddParameter(new ZoneLinkParam());
-            if (this.GetSelectedIndex())
+            if (this.HasStopInput())
             {
-                pManager.AddParameter(CreateCompleteParam());
+                pManager.AddParameter(CreateStopParam());
             }
 
             foreach (StateItem item in this.items)
@@ -209,7 +209,7 @@ namespace Loop.Components
                 pManager.AddParameter(ParamFactory.CreateItemParam(item, true, true));
             }
 
-            pManager.AddParameter(ZoneManager.CreateItemParam(true));
+            pManager.AddParameter(ZoneManager.CreatePlaceholderParam(true));
         }
 
         protected override void RegisterOutputParams(GH_Component.GH_OutputParamManager pManager)
@@ -225,7 +225,7 @@ namespace Loop.Components
             }
         }
 
-        private static IGH_Param CreateCompleteParam()
+        private static IGH_Param CreateStopParam()
         {
             return new Param_Boolean
             {
@@ -301,7 +301,7 @@ namespace Loop.Components
                 return;
             }
 
-            if (e.ParameterIndex == this.TerminateInputIndex && e.Parameter.SourceCount > 0)
+            if (e.ParameterIndex == this.PlaceholderInputIndex && e.Parameter.SourceCount > 0)
             {
                 IdleDispatcher.QueueOnce(this.AddGenericFromConnectedInput);
             }
@@ -309,12 +309,12 @@ namespace Loop.Components
 
         private void AddGenericFromConnectedInput()
         {
-            if (this.TerminateInputIndex >= this.Params.Input.Count)
+            if (this.PlaceholderInputIndex >= this.Params.Input.Count)
             {
                 return;
             }
 
-            IGH_Param input = this.Params.Input[this.TerminateInputIndex];
+            IGH_Param input = this.Params.Input[this.PlaceholderInputIndex];
             if (input.SourceCount == 0)
             {
                 return;
@@ -334,7 +334,7 @@ namespace Loop.Components
                 this.Params.RegisterOutputParam(
                     ParamFactory.CreateItemParam(item, false, true),
                     this.GetStateItemCount() + this.generic.Count - 1);
-                this.Params.RegisterInputParam(ZoneManager.CreateItemParam(true));
+                this.Params.RegisterInputParam(ZoneManager.CreatePlaceholderParam(true));
             }
             finally
             {
@@ -487,12 +487,12 @@ namespace Loop.Components
 
         public bool CanInsertParameter(GH_ParameterSide side, int index)
         {
-            return side == GH_ParameterSide.Input && index >= this.GetInputBaseOffset() && index <= this.TerminateInputIndex;
+            return side == GH_ParameterSide.Input && index >= this.GetInputBaseOffset() && index <= this.PlaceholderInputIndex;
         }
 
         public bool CanRemoveParameter(GH_ParameterSide side, int index)
         {
-            return side == GH_ParameterSide.Input && index >= this.GetInputBaseOffset() && index < this.TerminateInputIndex;
+            return side == GH_ParameterSide.Input && index >= this.GetInputBaseOffset() && index < this.PlaceholderInputIndex;
         }
 
         public IGH_Param CreateParameter(GH_ParameterSide side, int index)
@@ -534,7 +534,7 @@ namespace Loop.Components
             {
                 if (this.Params.Input.Count < this.GetInputBaseOffset() + 1)
                 {
-                    this.Params.RegisterInputParam(ZoneManager.CreateItemParam(true));
+                    this.Params.RegisterInputParam(ZoneManager.CreatePlaceholderParam(true));
                 }
 
                 int genericCount = Math.Max(0, this.Params.Input.Count - this.GetInputBaseOffset() - 1);
@@ -585,12 +585,12 @@ namespace Loop.Components
                     ParamFactory.ConfigureParam(this.Params.Output[this.GetStateItemCount() + i], this.generic[i], false, true);
                 }
 
-                IGH_Param terminateInput = this.Params.Input[this.Params.Input.Count - 1];
-                terminateInput.Name = StringTable.LoadString178();
-                terminateInput.NickName = string.Empty;
-                terminateInput.Description = StringTable.LoadString180();
-                terminateInput.Access = GH_ParamAccess.tree;
-                terminateInput.Optional = true;
+                IGH_Param placeholderInput = this.Params.Input[this.Params.Input.Count - 1];
+                placeholderInput.Name = StringTable.LoadString178();
+                placeholderInput.NickName = string.Empty;
+                placeholderInput.Description = StringTable.LoadString180();
+                placeholderInput.Access = GH_ParamAccess.tree;
+                placeholderInput.Optional = true;
                 this.HideFirstInputWire();
             }
             finally
@@ -605,12 +605,12 @@ namespace Loop.Components
         {
             base.AppendAdditionalComponentMenuItems(menu);
             Menu_AppendSeparator(menu);
-            Menu_AppendItem(menu, StringTable.LoadString257(), this.OnOptionalClicked, true, this.GetSelectedIndex()).ToolTipText = StringTable.LoadString258();
-            Menu_AppendItem(menu, StringTable.LoadString259(), this.OnSinglepassClicked, true, this.GetCapacity()).ToolTipText = StringTable.LoadString260();
-            Menu_AppendItem(menu, StringTable.LoadString261(), this.OnTerminateEnabledClicked, true, this.HasSecondaryOption()).ToolTipText = StringTable.LoadString262();
-            this.AppendNumberItem(menu, StringTable.LoadString263(), StringTable.LoadString264(), this.GetSelectedIndex2(), this.SetIterations);
-            this.AppendNumberItem(menu, StringTable.LoadString265(), StringTable.LoadString266(), this.GetItemLimit(), this.SetTerminateIteration);
-            this.AppendNumberItem(menu, StringTable.LoadString267(), StringTable.LoadString268(), this.GetPendingIndex(), this.SetDelayMilliseconds);
+            Menu_AppendItem(menu, StringTable.LoadString257(), this.OnStopInputClicked, true, this.HasStopInput()).ToolTipText = StringTable.LoadString258();
+            Menu_AppendItem(menu, StringTable.LoadString259(), this.OnKeepHistoryClicked, true, this.GetKeepHistory()).ToolTipText = StringTable.LoadString260();
+            Menu_AppendItem(menu, StringTable.LoadString261(), this.OnCopyDataClicked, true, this.GetCopyData()).ToolTipText = StringTable.LoadString262();
+            this.AppendNumberItem(menu, StringTable.LoadString263(), StringTable.LoadString264(), this.GetInspectIteration(), this.SetInspectIteration);
+            this.AppendNumberItem(menu, StringTable.LoadString265(), StringTable.LoadString266(), this.GetTimeoutMs(), this.SetTimeoutMs);
+            this.AppendNumberItem(menu, StringTable.LoadString267(), StringTable.LoadString268(), this.GetMaxIterations(), this.SetMaxIterations);
             Menu_AppendSeparator(menu);
             ZoneManager.BuildContextMenu(this, menu);
             this.AppendKinds(menu);
@@ -669,23 +669,23 @@ namespace Loop.Components
             this.ExpireSolution(true);
         }
 
-        private void SetShowOptional()
+        private void ToggleStopInput()
         {
             ZoneManager.PushUndoRecord(
-                this.GetSelectedIndex() ? StringTable.LoadString272() : StringTable.LoadString271(),
+                this.HasStopInput() ? StringTable.LoadString272() : StringTable.LoadString271(),
                 this);
             this.SuppressParamEvents = true;
             try
             {
-                if (this.GetSelectedIndex())
+                if (this.HasStopInput())
                 {
                     this.Params.UnregisterInputParameter(this.Params.Input[1], true);
-                    this.SetShowOptionalValue(false);
+                    this.SetShowStopInput(false);
                 }
                 else
                 {
-                    this.SetShowOptionalValue(true);
-                    this.Params.RegisterInputParam(CreateCompleteParam(), 1);
+                    this.SetShowStopInput(true);
+                    this.Params.RegisterInputParam(CreateStopParam(), 1);
                 }
             }
             finally
@@ -702,12 +702,12 @@ namespace Loop.Components
         {
             ParamFactory.WriteItems(writer, this.items, StringTable.LoadString247());
             ParamFactory.WriteItems(writer, this.generic, StringTable.LoadString253());
-            writer.SetBoolean(StringTable.LoadString273(), this.GetSelectedIndex());
-            writer.SetBoolean(StringTable.LoadString274(), this.GetCapacity());
-            writer.SetBoolean(StringTable.LoadString275(), this.HasSecondaryOption());
-            writer.SetInt32(StringTable.LoadString276(), this.GetSelectedIndex2());
-            writer.SetInt64(StringTable.LoadString277(), this.GetItemLimit());
-            writer.SetInt32(StringTable.LoadString278(), this.GetPendingIndex());
+            writer.SetBoolean(StringTable.LoadString273(), this.HasStopInput());
+            writer.SetBoolean(StringTable.LoadString274(), this.GetKeepHistory());
+            writer.SetBoolean(StringTable.LoadString275(), this.GetCopyData());
+            writer.SetInt32(StringTable.LoadString276(), this.GetInspectIteration());
+            writer.SetInt64(StringTable.LoadString277(), this.GetTimeoutMs());
+            writer.SetInt32(StringTable.LoadString278(), this.GetMaxIterations());
             return base.Write(writer);
         }
 
@@ -717,36 +717,36 @@ namespace Loop.Components
             bool flag = false;
             int number = 0;
             long longNumber = 0L;
-            this.SetShowOptionalValue(reader.TryGetBoolean(StringTable.LoadString273(), ref flag) & flag);
+            this.SetShowStopInput(reader.TryGetBoolean(StringTable.LoadString273(), ref flag) & flag);
 
             flag = false;
             if (reader.TryGetBoolean(StringTable.LoadString274(), ref flag))
             {
-                this.SetSinglePass(flag);
+                this.SetKeepHistory(flag);
             }
 
             flag = false;
             if (reader.TryGetBoolean(StringTable.LoadString275(), ref flag))
             {
-                this.SetTerminateEnabled(flag);
+                this.SetCopyData(flag);
             }
 
             number = -1;
             if (reader.TryGetInt32(StringTable.LoadString276(), ref number))
             {
-                this.SetIterationsValue(number);
+                this.SetInspectIterationValue(number);
             }
 
             longNumber = 0L;
             if (reader.TryGetInt64(StringTable.LoadString277(), ref longNumber))
             {
-                this.SetTerminateIterationValue(longNumber);
+                this.SetTimeoutMsValue(longNumber);
             }
 
             number = 0;
             if (reader.TryGetInt32(StringTable.LoadString278(), ref number))
             {
-                this.SetDiagnosticsDelayValue(number);
+                this.SetMaxIterationsValue(number);
             }
 
             List<StateItem> state = ParamFactory.ReadItems(reader, StringTable.LoadString247());
@@ -766,44 +766,44 @@ namespace Loop.Components
             return base.Read(reader);
         }
 
-        private void OnOptionalClicked(object sender, EventArgs e)
+        private void OnStopInputClicked(object sender, EventArgs e)
         {
-            this.SetShowOptional();
+            this.ToggleStopInput();
         }
 
-        private void OnSinglepassClicked(object sender, EventArgs e)
+        private void OnKeepHistoryClicked(object sender, EventArgs e)
         {
-            this.RunUndoable(StringTable.LoadString259(), this.ToggleSinglePass);
+            this.RunUndoable(StringTable.LoadString259(), this.ToggleKeepHistory);
         }
 
-        private void ToggleSinglePass()
+        private void ToggleKeepHistory()
         {
-            this.SetSinglePass(!this.GetCapacity());
+            this.SetKeepHistory(!this.GetKeepHistory());
         }
 
-        private void OnTerminateEnabledClicked(object sender, EventArgs e)
+        private void OnCopyDataClicked(object sender, EventArgs e)
         {
-            this.RunUndoable(StringTable.LoadString261(), this.ToggleTerminateEnabled);
+            this.RunUndoable(StringTable.LoadString261(), this.ToggleCopyData);
         }
 
-        private void ToggleTerminateEnabled()
+        private void ToggleCopyData()
         {
-            this.SetTerminateEnabled(!this.HasSecondaryOption());
+            this.SetCopyData(!this.GetCopyData());
         }
 
-        private void SetIterations(long value)
+        private void SetInspectIteration(long value)
         {
-            this.SetIterationsValue((int)Math.Max(-1L, Math.Min(int.MaxValue, value)));
+            this.SetInspectIterationValue((int)Math.Max(-1L, Math.Min(int.MaxValue, value)));
         }
 
-        private void SetTerminateIteration(long value)
+        private void SetTimeoutMs(long value)
         {
-            this.SetTerminateIterationValue(Math.Max(0L, value));
+            this.SetTimeoutMsValue(Math.Max(0L, value));
         }
 
-        private void SetDelayMilliseconds(long value)
+        private void SetMaxIterations(long value)
         {
-            this.SetDiagnosticsDelayValue((int)Math.Max(0L, Math.Min(int.MaxValue, value)));
+            this.SetMaxIterationsValue((int)Math.Max(0L, Math.Min(int.MaxValue, value)));
         }
 
         private void OnAddInputClicked(object sender, EventArgs e)

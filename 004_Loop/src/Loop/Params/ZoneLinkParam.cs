@@ -16,7 +16,7 @@ public sealed class ZoneLinkParam : GH_Param<IGH_Goo>
         Optional = true;
     }
 
-    public override Guid ComponentGuid => ComponentIds.TertiaryGuid;
+    public override Guid ComponentGuid => ComponentIds.ZoneLinkParamGuid;
     public override string TypeName => StringTable.LoadString198();
     protected override IGH_Goo InstantiateT() => new GH_ObjectWrapper();
     public override GH_Exposure Exposure => GH_Exposure.hidden;
