@@ -332,7 +332,7 @@ namespace Alravio.Tests
             {
                 var session = Open();
                 Send(session, MouseMove, Cell(session, "Point"));
-                Assert.Equal("Point", session.GetHoveredSlot().Button().Label);
+                Assert.Equal("Point", session.GetHoveredCell().Button().Label);
                 Send(session, LeftDown, Cell(session, "Point and line"));
                 Assert.False(session.IsOpen());
                 Assert.True(Until(() => doc.ObjectCount == 2, 3000));

@@ -82,22 +82,22 @@ internal sealed class OverlayWindow : IDisposable
         }
     }
 
-    public void AddMouseButton(Action<Point> handler)
+    public void AddMouseMove(Action<Point> handler)
     {
         _mouseMoved += handler;
     }
 
-    public void RemoveMouseButton(Action<Point> handler)
+    public void RemoveMouseMove(Action<Point> handler)
     {
         _mouseMoved -= handler;
     }
 
-    public void AddMouseButton(Action<Point, MouseButtons> handler)
+    public void AddMouseDown(Action<Point, MouseButtons> handler)
     {
         _mouseDown += handler;
     }
 
-    public void RemoveMouseButton(Action<Point, MouseButtons> handler)
+    public void RemoveMouseDown(Action<Point, MouseButtons> handler)
     {
         _mouseDown -= handler;
     }

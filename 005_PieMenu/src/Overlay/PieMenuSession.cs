@@ -75,7 +75,7 @@ namespace Overlay
 
         private System.Nullable<double> hoveredAngle;
 
-        private const double AngleThreshold = Math.PI / 180.0 * 1.0;
+        private const double AngleThreshold = Math.PI / 180.0;
 
         public PieMenuSession(
             Grasshopper.GUI.Canvas.GH_Canvas canvas,
@@ -134,11 +134,9 @@ namespace Overlay
             {
                 ScreenUtil.SetCursorPosition(point);
             }
-            window.AddMouseButton(new System.Action<System.Drawing.Point>(this.OnMouseMove));
-            window.AddMouseButton(new System.Action<
-                System.Drawing.Point,
-                System.Windows.Forms.MouseButtons > (this.OnMouseDown));
-            window.AddLeftButtonUp(new System.Action<System.Drawing.Point>(this.OnLeftButtonUp));
+            window.AddMouseMove(this.OnMouseMove);
+            window.AddMouseDown(this.OnMouseDown);
+            window.AddLeftButtonUp(this.OnLeftButtonUp);
         }
 
         public PieMenu.Model.PieDefinition GetDefinition()
@@ -171,7 +169,7 @@ namespace Overlay
             return canvasLocation;
         }
 
-        public PieLayout.PieCell GetHoveredSlot()
+        public PieLayout.PieCell GetHoveredCell()
         {
             return hoveredCell;
         }
@@ -207,7 +205,7 @@ namespace Overlay
             return !closed;
         }
 
-        public bool HasHoverTimer()
+        public bool IsHoldKeyPending()
         {
             return holdKey != 0;
         }
@@ -221,7 +219,7 @@ namespace Overlay
         public bool IsButtonEnabled(PieMenu.Model.PieButton button)
         {
             bool enabled;
-            return (dropActive)
+            return dropActive
                 || (!placeholderSlots.ContainsKey(button)
                     && buttonEnabled.TryGetValue(button, out enabled)
                     && enabled);
@@ -256,9 +254,9 @@ namespace Overlay
 
         public void ActivateHovered()
         {
-            if (GetHoveredSlot() != null)
+            if (GetHoveredCell() != null)
             {
-                Activate(GetHoveredSlot());
+                Activate(GetHoveredCell());
             }
         }
 
@@ -286,12 +284,9 @@ namespace Overlay
             {
                 window.SetMouseCapture(false);
             }
-            window.RemoveMouseButton(new System.Action<System.Drawing.Point>(this.OnMouseMove));
-            window.RemoveMouseButton(new System.Action<
-                System.Drawing.Point,
-                System.Windows.Forms.MouseButtons
-            >(this.OnMouseDown));
-            window.RemoveLeftButtonUp(new System.Action<System.Drawing.Point>(this.OnLeftButtonUp));
+            window.RemoveMouseMove(this.OnMouseMove);
+            window.RemoveMouseDown(this.OnMouseDown);
+            window.RemoveLeftButtonUp(this.OnLeftButtonUp);
             window.Dispose();
             iconLoader.Dispose();
             onClosed(this);
@@ -320,7 +315,7 @@ namespace Overlay
                     anchor,
                     screenArea,
                     dpiScale,
-                    new System.Func<string, System.Drawing.SizeF>(MeasureText),
+                    MeasureText,
                     GetDefinition().ResolvedLayout));
         }
 
@@ -451,9 +446,9 @@ namespace Overlay
             }
             // selection
             UpdateHover(location);
-            if (GetHoveredSlot() != null)
+            if (GetHoveredCell() != null)
             {
-                Activate(GetHoveredSlot());
+                Activate(GetHoveredCell());
                 return;
             }
             Close(); // closes pie menu when clicking outside
@@ -486,9 +481,9 @@ namespace Overlay
                 return;
             }
             UpdateHover(location);
-            if (GetHoveredSlot() != null)
+            if (GetHoveredCell() != null)
             {
-                Activate(GetHoveredSlot());
+                Activate(GetHoveredCell());
             }
         }
 
@@ -552,9 +547,9 @@ namespace Overlay
                 return;
             }
             holdKey = 0;
-            if (GetHoveredSlot() != null)
+            if (GetHoveredCell() != null)
             {
-                Activate(GetHoveredSlot());
+                Activate(GetHoveredCell());
             }
         }
 
@@ -591,30 +586,22 @@ namespace Overlay
                             point.Y - GetLayout().Center().Y,
                             point.X - GetLayout().Center().X))
                     : null;
-            bool hasAngle = angle.HasValue;
             System.Nullable<double> previousAngle = GetHoveredAngle();
-            bool angleChanged = (hasAngle == previousAngle.HasValue)
+            bool angleChanged = (angle.HasValue == previousAngle.HasValue)
                 ? angle.HasValue
                     && (
                         System.Math.Abs(
                             System.Math.IEEERemainder(
-                                angle.Value - GetHoveredAngle().Value,
+                                angle.Value - previousAngle.Value,
                                 6.283185307179586
                             )
                         ) > AngleThreshold
                     )
                 : true;
 
-            if (target == GetHoveredSlot())
+            if (target == GetHoveredCell())
             {
-                System.Nullable<
-                    PieMenu.Model.PieDirection > currentDirection
-                        = direction;
-                PieMenu.Model.PieDirection? previousDirection
-                    = GetHoveredDirection();
-                if (((currentDirection.GetValueOrDefault()
-                    == previousDirection.GetValueOrDefault()) && (currentDirection.HasValue
-                        == previousDirection.HasValue)) & !angleChanged && !dropChanged)
+                if (direction == GetHoveredDirection() && !angleChanged && !dropChanged)
                 {
                     return false;
                 }
@@ -635,17 +622,14 @@ namespace Overlay
             PieInteraction interaction = new PieInteraction(
                 GetLayout(),
                 GetTitle(),
-                new System.Func<PieMenu.Model.PieButton, bool>(IsButtonEnabled),
-                new System.Func<
-                    PieMenu.Model.PieButton,
-                    System.Collections.Generic.IList<System.Drawing.Bitmap>
-                >(GetIcons)
+                IsButtonEnabled,
+                GetIcons
             );
             interaction.SetHoveredCell(isDragging
                 ? null
-                : GetHoveredSlot());
+                : GetHoveredCell());
             interaction.SetLastAngle(
-                (!isDragging)
+                !isDragging
                     ? GetHoveredAngle()
                     : default(System.Nullable<double>)
             );
@@ -658,24 +642,22 @@ namespace Overlay
                 }
                 PieMenuPainter.DrawLabel(graphics, dragLabel, iconLoader.GetFont(), dragPosition, dpiScale);
             }
-            System.Drawing.RectangleF rectangleF =
+            System.Drawing.RectangleF bounds =
                 GetLayout().Bounds();
-            rectangleF.Inflate(4f, 4f);
-            window.SetMinimumAlpha(System.Drawing.Rectangle.Round(rectangleF));
+            bounds.Inflate(4f, 4f);
+            window.SetMinimumAlpha(System.Drawing.Rectangle.Round(bounds));
             window.PresentLayeredBitmap();
         }
 
         private PieLayout.PieCell GetSingleEnabledCell(PieLayout.PieSlice slice)
         {
-            System.Collections.Generic.List<PieLayout.PieCell> list =
-                (
-                    from cell in slice.Cells().Where(new System.Func<PieLayout.PieCell, bool>(IsCellEnabled))
-                    select cell).Take(2).ToList<PieLayout.PieCell>();
-            if (list.Count != 1)
+            System.Collections.Generic.List<PieLayout.PieCell> enabledCells =
+                slice.Cells().Where(IsCellEnabled).Take(2).ToList();
+            if (enabledCells.Count != 1)
             {
                 return null;
             }
-            return list[0];
+            return enabledCells[0];
         }
 
         private void DeleteButton(PieMenu.Model.PieButton button)

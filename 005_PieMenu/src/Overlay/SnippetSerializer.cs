@@ -113,7 +113,7 @@ namespace Overlay
                 documentObject.Attributes.ExpireLayout();
                 documentObject.Attributes.PerformLayout();
                 bounds =
-                    (bounds.IsEmpty)
+                    bounds.IsEmpty
                         ? documentObject.Attributes.Bounds
                         :
                         System.Drawing.RectangleF.Union(
@@ -124,22 +124,18 @@ namespace Overlay
                 new System.Drawing.Size(
                     (int)
                         Math.Round(
-                            (double)(
-                                location.X - (bounds.Left + bounds.Width / 2f)
-                            )
+                            location.X - (bounds.Left + bounds.Width / 2f)
                         ),
                     (int)
                         Math.Round(
-                            (double)(
-                                location.Y - (bounds.Top + bounds.Height / 2f)
-                            )
+                            location.Y - (bounds.Top + bounds.Height / 2f)
                         )
                 ), false
             );
-            System.Collections.Generic.List<IGH_DocumentObject> list
+            System.Collections.Generic.List<IGH_DocumentObject> placedObjects
                 = snippetDocument.Objects.ToList<IGH_DocumentObject>();
             document.MergeDocument(snippetDocument);
-            foreach (IGH_DocumentObject placed in list)
+            foreach (IGH_DocumentObject placed in placedObjects)
             {
                 placed.Attributes.ExpireLayout();
                 IGH_ActiveObject activeObject = placed as IGH_ActiveObject;
@@ -148,7 +144,7 @@ namespace Overlay
                     activeObject.ExpireSolution(false);
                 }
             }
-            return list;
+            return placedObjects;
         }
 
         private static GH_Document ReadDocument(byte[] data)
@@ -180,7 +176,7 @@ namespace Overlay
         {
             IGH_Param param = documentObject as IGH_Param;
             IGH_Component component;
-            return (param != null)
+            return param != null
                 ? new IGH_Param[]
                     {
                         param

@@ -146,7 +146,7 @@ namespace App.Core
         var item = new ListViewItem(new[] { proxy.Desc.Name, proxy.Desc.Category, proxy.Desc.SubCategory })
         {
           Tag = proxy,
-          ImageIndex = Icon(proxy)
+          ImageIndex = IconIndex(proxy)
         };
         if (proxy.Kind == GH_ObjectType.Hidden)
           item.SubItems[0].Text += "  (hidden)";
@@ -161,7 +161,7 @@ namespace App.Core
     private static bool Contains(string text, string word) =>
       text != null && text.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0;
 
-    private int Icon(IGH_ObjectProxy proxy)
+    private int IconIndex(IGH_ObjectProxy proxy)
     {
       if (iconCache.TryGetValue(proxy.Guid, out var existing))
         return existing;

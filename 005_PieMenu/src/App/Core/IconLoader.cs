@@ -79,7 +79,7 @@ internal sealed class IconLoader : IDisposable
         _font = new Font(family, FontSizeBase * _scale, FontStyle.Regular, GraphicsUnit.Pixel);
         _titleFont = new Font(family, FontSizeBase * _scale, FontStyle.Bold, GraphicsUnit.Pixel);
         _hintFont = new Font(family, HintSizeBase * _scale, FontStyle.Regular, GraphicsUnit.Pixel);
-        var glyphFont = GetFont(14.0f * _scale);
+        var glyphFont = CreateGlyphFont(14.0f * _scale);
         _ownsGlyphFont = glyphFont is { };
         _glyphFont = glyphFont ?? _titleFont;
         _format = new StringFormat(StringFormatFlags.NoWrap)
@@ -109,7 +109,7 @@ internal sealed class IconLoader : IDisposable
             : graphics.MeasureString(text, _font);
 
     // The glyph font at a pixel size, or null if no symbol font is installed.
-    public static Font? GetFont(float size)
+    public static Font? CreateGlyphFont(float size)
     {
         var family = GlyphFamily();
         if (family is null)
@@ -380,7 +380,7 @@ internal sealed class IconLoader : IDisposable
     private float DrawDirectionHint(Graphics graphics, PieLayout.PieCell cell, RectangleF rect, float padding, bool hovered)
     {
         var hint = ((int)cell.Slice().Direction()).ToString();
-        var reserved = MeasureText(graphics, ResourceStrings.Strings.DF()).Width + padding;
+        var reserved = MeasureText(graphics, ResourceStrings.Strings.DirectionHintSample()).Width + padding;
         var size = graphics.MeasureString(hint, _hintFont);
         var color = hovered
             ? Color.FromArgb(200, Color.White)

@@ -91,7 +91,7 @@ namespace App.Core
                 this.iconCombo.Items.Add(preset.Key + ResourceStrings.Strings.ListSeparator() + preset.Value);
             }
 
-            this.glyphLabel.Font = IconLoader.GetFont(App.Dialogs.Layout.Scale(16f)) ?? App.Dialogs.Layout.BodyFont();
+            this.glyphLabel.Font = IconLoader.CreateGlyphFont(App.Dialogs.Layout.Scale(16f)) ?? App.Dialogs.Layout.BodyFont();
 
             TableLayoutPanel root = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 1, Padding = App.Dialogs.Layout.MakePadding(12, 12, 12, 6) };
             root.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, App.Dialogs.Layout.Scale(250)));
@@ -125,13 +125,13 @@ namespace App.Core
             TableLayoutPanel buttons = new TableLayoutPanel { Dock = DockStyle.Bottom, ColumnCount = 2, AutoSize = true, Margin = new Padding(0) };
             buttons.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
             buttons.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-            buttons.Controls.Add(CreateButton(ResourceStrings.Strings.NewPie(), new Action(this.AddPie)), 0, 0);
-            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.DuplicatePie(), new Action(this.DuplicatePie))), 1, 0);
-            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MovePieUp))), 0, 1);
-            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MovePieDown))), 1, 1);
-            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.DeletePie(), new Action(this.DeletePie))), 0, 2);
-            buttons.Controls.Add(CreateButton(ResourceStrings.Strings.ImportPies(), new Action(this.ImportPies)), 0, 3);
-            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.ExportPie(), new Action(this.ExportPie))), 1, 3);
+            buttons.Controls.Add(CreateButton(ResourceStrings.Strings.NewPie(), this.AddPie), 0, 0);
+            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.DuplicatePie(), this.DuplicatePie)), 1, 0);
+            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.MoveUp(), this.MovePieUp)), 0, 1);
+            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.MoveDown(), this.MovePieDown)), 1, 1);
+            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.DeletePie(), this.DeletePie)), 0, 2);
+            buttons.Controls.Add(CreateButton(ResourceStrings.Strings.ImportPies(), this.ImportPies), 0, 3);
+            buttons.Controls.Add(Track(this.pieControls, CreateButton(ResourceStrings.Strings.ExportPie(), this.ExportPie)), 1, 3);
 
             this.pieList.Dock = DockStyle.Fill;
             Panel pane = new Panel();
@@ -151,7 +151,7 @@ namespace App.Core
             header.Controls.Add(this.nameBox);
             header.Controls.Add(CreateLabel(ResourceStrings.Strings.ChordColumn(), 18));
             header.Controls.Add(this.chordLabel);
-            header.Controls.Add(ButtonRow(Track(this.pieControls, CreateButton(ResourceStrings.Strings.SetChord(), new Action(this.CaptureChord))), Track(this.pieControls, CreateButton(ResourceStrings.Strings.ClearChord(), new Action(this.ClearChord)))));
+            header.Controls.Add(ButtonRow(Track(this.pieControls, CreateButton(ResourceStrings.Strings.SetChord(), this.CaptureChord)), Track(this.pieControls, CreateButton(ResourceStrings.Strings.ClearChord(), this.ClearChord))));
             header.Controls.Add(CreateLabel(ResourceStrings.Strings.LayoutLabel(), 18));
             header.Controls.Add(this.layoutCombo);
             this.pieControls.AddRange(new Control[] { this.nameBox, this.layoutCombo });
@@ -178,8 +178,8 @@ namespace App.Core
 
         private Control BuildGroupPane()
         {
-            App.Dialogs.StyledButton remove = CreateButton(ResourceStrings.Strings.RemoveGroup(), new Action(this.RemoveGroup));
-            App.Dialogs.StyledButton copy = CreateButton(ResourceStrings.Strings.CopyGroup(), new Action(this.CopyGroupToPie));
+            App.Dialogs.StyledButton remove = CreateButton(ResourceStrings.Strings.RemoveGroup(), this.RemoveGroup);
+            App.Dialogs.StyledButton copy = CreateButton(ResourceStrings.Strings.CopyGroup(), this.CopyGroupToPie);
             this.groupControls.AddRange(new Control[] { this.titleBox, this.iconCombo, this.slotCombo, remove, copy });
             TableLayoutPanel iconRow = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Margin = new Padding(0), Height = App.Dialogs.Layout.Scale(26) };
             iconRow.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
@@ -207,16 +207,16 @@ namespace App.Core
 
         private Control BuildButtonPane()
         {
-            App.Dialogs.StyledButton addRow = CreateButton(ResourceStrings.Strings.NewRow(), new Action(this.AddButtonRow));
-            App.Dialogs.StyledButton addBeside = CreateButton(ResourceStrings.Strings.AddBeside(), new Action(this.AddButtonBeside));
-            App.Dialogs.StyledButton up = CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MoveEntryUp));
-            App.Dialogs.StyledButton down = CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MoveEntryDown));
-            App.Dialogs.StyledButton remove = CreateButton(ResourceStrings.Strings.Remove(), new Action(this.RemoveEntry));
-            App.Dialogs.StyledButton addComponents = CreateButton(ResourceStrings.Strings.AddComponents(), new Action(this.AddComponents));
-            App.Dialogs.StyledButton useSelection = CreateButton(ResourceStrings.Strings.UseSelection(), new Action(this.UseCanvasSelection));
-            App.Dialogs.StyledButton componentUp = CreateButton(ResourceStrings.Strings.MoveUp(), new Action(this.MoveComponentUp));
-            App.Dialogs.StyledButton componentDown = CreateButton(ResourceStrings.Strings.MoveDown(), new Action(this.MoveComponentDown));
-            App.Dialogs.StyledButton componentRemove = CreateButton(ResourceStrings.Strings.Remove(), new Action(this.RemoveComponent));
+            App.Dialogs.StyledButton addRow = CreateButton(ResourceStrings.Strings.NewRow(), this.AddButtonRow);
+            App.Dialogs.StyledButton addBeside = CreateButton(ResourceStrings.Strings.AddBeside(), this.AddButtonBeside);
+            App.Dialogs.StyledButton up = CreateButton(ResourceStrings.Strings.MoveUp(), this.MoveEntryUp);
+            App.Dialogs.StyledButton down = CreateButton(ResourceStrings.Strings.MoveDown(), this.MoveEntryDown);
+            App.Dialogs.StyledButton remove = CreateButton(ResourceStrings.Strings.Remove(), this.RemoveEntry);
+            App.Dialogs.StyledButton addComponents = CreateButton(ResourceStrings.Strings.AddComponents(), this.AddComponents);
+            App.Dialogs.StyledButton useSelection = CreateButton(ResourceStrings.Strings.UseSelection(), this.UseCanvasSelection);
+            App.Dialogs.StyledButton componentUp = CreateButton(ResourceStrings.Strings.MoveUp(), this.MoveComponentUp);
+            App.Dialogs.StyledButton componentDown = CreateButton(ResourceStrings.Strings.MoveDown(), this.MoveComponentDown);
+            App.Dialogs.StyledButton componentRemove = CreateButton(ResourceStrings.Strings.Remove(), this.RemoveComponent);
             new ToolTip().SetToolTip(addBeside, ResourceStrings.Strings.AddBesideTip());
             new ToolTip().SetToolTip(addComponents, ResourceStrings.Strings.AddComponentsTip());
             new ToolTip().SetToolTip(useSelection, ResourceStrings.Strings.UseSelectionTip());
@@ -282,8 +282,8 @@ namespace App.Core
             this.pieList.ItemChecked += this.OnPieChecked;
             this.nameBox.TextChanged += this.OnNameChanged;
             this.layoutCombo.SelectedIndexChanged += this.OnLayoutChanged;
-            this.canvas.AddDropHandler(new Action<PieDirection, PieButton, bool>(this.OnSlotActivated));
-            this.canvas.AddDropHandler(new Action<PieSlot>(this.OnButtonDropped));
+            this.canvas.AddSlotClickedHandler(this.OnSlotActivated);
+            this.canvas.AddSlotDroppedHandler(this.OnButtonDropped);
             this.titleBox.TextChanged += this.OnTitleChanged;
             this.iconCombo.TextChanged += this.OnIconChanged;
             this.slotCombo.SelectedIndexChanged += this.OnSlotChanged;
@@ -905,7 +905,7 @@ namespace App.Core
                 {
                     warnings.Add($"{KeyChords.FormatChord(chord)}{ResourceStrings.Strings.MenuClashMiddle()}{menuPath}{ResourceStrings.Strings.MenuClashPie()}{pie.Name}{ResourceStrings.Strings.MenuClashEnd()}");
                 }
-                if (KeyChords.MaskModifiers(chord) == Keys.X && (chord & (Keys.Shift | Keys.Alt)) == 0 && ReadCanvasSetting())
+                if (KeyChords.MaskModifiers(chord) == Keys.X && (chord & (Keys.Shift | Keys.Alt)) == 0 && IsWireSafeDeleteOn())
                 {
                     warnings.Add($"{ResourceStrings.Strings.KeyClashStart()}{KeyChords.FormatChord(chord)}{ResourceStrings.Strings.KeyClashMiddle()}{pie.Name}{ResourceStrings.Strings.KeyClashEnd()}");
                 }
@@ -960,7 +960,7 @@ namespace App.Core
             return (text ?? ResourceStrings.Strings.EmptyText()).Replace(ResourceStrings.Strings.MnemonicMarker(), ResourceStrings.Strings.EmptyText()).Trim();
         }
 
-        private static bool ReadCanvasSetting()
+        private static bool IsWireSafeDeleteOn()
         {
             try { return Instances.Settings.GetValue(ResourceStrings.Strings.CanvasSettingKey(), false); }
             catch (Exception) { return false; }

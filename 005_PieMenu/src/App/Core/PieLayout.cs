@@ -142,8 +142,8 @@ namespace App.Core
                     layout.Slices().Add(slice);
                 }
             }
-            SizeF titleSize = measure.Invoke(definition.Name ?? string.Empty);
-            layout.ApplyArrangement(arrangement.HasValue ? arrangement.GetValueOrDefault() : definition.ResolvedLayout);
+            SizeF titleSize = measure(definition.Name ?? string.Empty);
+            layout.ApplyArrangement(arrangement ?? definition.ResolvedLayout);
             layout.FitInto(screen, titleSize);
             layout.SetBounds(layout.ComputeBounds(titleSize));
             return layout;
@@ -171,7 +171,7 @@ namespace App.Core
             {
                 return null;
             }
-            return new PieDirection?(PieDirections.FromOffset(dx, dy));
+            return PieDirections.FromOffset(dx, dy);
         }
 
         public PieLayout.PieSlice SliceFor(PieDirection direction)
@@ -221,20 +221,20 @@ namespace App.Core
             float rowHeight = (hasTitle || hasIcon ? RowHeightWithHeader : RowHeightPlain) * this.Scale();
             float headerHeight = hasTitle || hasIcon ? HeaderHeight * this.Scale() : 0f;
             bool single = !hasTitle && !hasIcon && rows.Count == 1 && rows[0].Count == 1;
-            float singleWidth = single ? (measure.Invoke(ResourceStrings.Strings.DF()).Width + padding) : 0f;
+            float singleWidth = single ? measure(ResourceStrings.Strings.DirectionHintSample()).Width + padding : 0f;
             List<List<float>> widths = rows
-                .Select(row => row.Select(button => this.MeasureButton(button) + measure.Invoke(GetLabel(button)).Width + 2f * padding + singleWidth).ToList())
+                .Select(row => row.Select(button => this.MeasureButton(button) + measure(GetLabel(button)).Width + 2f * padding + singleWidth).ToList())
                 .ToList();
             float width = (hasTitle ? TitledSliceWidth : PlainSliceWidth) * this.Scale();
             width = Math.Max(width, widths.Max(row => row.Sum()));
             if (hasTitle)
             {
                 float iconSpace = hasIcon ? (this.TitleHeight() + padding) : 0f;
-                width = Math.Max(width, padding + iconSpace + measure.Invoke(group.Title).Width + padding);
+                width = Math.Max(width, padding + iconSpace + measure(group.Title).Width + padding);
             }
             PieLayout.PieSlice slice = new PieLayout.PieSlice(group, new SizeF(width, headerHeight + rows.Count * rowHeight), headerHeight);
             slice.SetLabelOnly(single);
-            slice.SetSingle(!hasTitle && !hasIcon);
+            slice.SetPlain(!hasTitle && !hasIcon);
             for (int row = 0; row < rows.Count; row++)
             {
                 List<float> rowWidths = widths[row];
@@ -430,7 +430,7 @@ namespace App.Core
             private readonly PieGroup group;
             private RectangleF rect;
             private readonly float titleHeight;
-            private bool single;
+            private bool plain;
             private bool labelOnly;
             private readonly List<PieLayout.PieCell> cells = new List<PieLayout.PieCell>();
 
@@ -466,14 +466,14 @@ namespace App.Core
                 return this.titleHeight;
             }
 
-            public bool IsSingle()
+            public bool IsPlain()
             {
-                return this.single;
+                return this.plain;
             }
 
-            public void SetSingle(bool value)
+            public void SetPlain(bool value)
             {
-                this.single = value;
+                this.plain = value;
             }
 
             public bool IsLabelOnly()

@@ -12,7 +12,7 @@ namespace App.Core
         // up in, or null when the request cannot be applied.
         public static PieDirection? PlaceButton(PieDefinition pie, PieSlot request)
         {
-            if (request.Owner() == Marker.First)
+            if (request.Kind() == Marker.First)
             {
                 if (request.Group() == null)
                 {
@@ -33,7 +33,7 @@ namespace App.Core
             }
 
             // A lone item sent to a new sector takes its whole group along.
-            if (request.Owner() == Marker.Second && source.Buttons.Count() == 1)
+            if (request.Kind() == Marker.Second && source.Buttons.Count() == 1)
             {
                 MoveGroupToSlot(pie, source, request.Direction());
                 return request.Direction();
@@ -41,12 +41,12 @@ namespace App.Core
 
             List<PieButton> targetRow = null;
             PieGroup target = null;
-            if (request.AlternateButton() != null)
+            if (request.TargetButton() != null)
             {
                 target = pie.Groups.FirstOrDefault(
-                    group => group.Buttons.Contains(request.AlternateButton()));
+                    group => group.Buttons.Contains(request.TargetButton()));
                 targetRow = target != null
-                    ? target.Rows.FirstOrDefault(row => row.Contains(request.AlternateButton()))
+                    ? target.Rows.FirstOrDefault(row => row.Contains(request.TargetButton()))
                     : null;
                 if (target == null || targetRow == null)
                 {
@@ -55,8 +55,8 @@ namespace App.Core
             }
 
             // An item goes into a row beside another item, and into an existing group only.
-            if ((request.AlternateButton() == selected && (request.Owner() == Marker.Fifth || request.Owner() == Marker.Sixth))
-                || (request.Owner() == Marker.Seventh && pie.GroupAt(request.Direction()) == null))
+            if ((request.TargetButton() == selected && (request.Kind() == Marker.Fifth || request.Kind() == Marker.Sixth))
+                || (request.Kind() == Marker.Seventh && pie.GroupAt(request.Direction()) == null))
             {
                 return null;
             }
@@ -66,7 +66,7 @@ namespace App.Core
                 row.Remove(selected);
             }
 
-            switch (request.Owner())
+            switch (request.Kind())
             {
                 case Marker.Second:
                     pie.Groups.Add(new PieGroup
@@ -85,15 +85,15 @@ namespace App.Core
                 case Marker.Fourth:
                     int rowIndex = target.Rows.IndexOf(targetRow);
                     target.Rows.Insert(
-                        request.Owner() == Marker.Third ? rowIndex : rowIndex + 1,
+                        request.Kind() == Marker.Third ? rowIndex : rowIndex + 1,
                         new List<PieButton> { selected });
                     break;
 
                 case Marker.Fifth:
                 case Marker.Sixth:
-                    int index = targetRow.IndexOf(request.AlternateButton());
+                    int index = targetRow.IndexOf(request.TargetButton());
                     targetRow.Insert(
-                        request.Owner() == Marker.Fifth ? index : index + 1,
+                        request.Kind() == Marker.Fifth ? index : index + 1,
                         selected);
                     break;
             }

@@ -40,16 +40,16 @@ internal sealed class PieMenuCanvas : Control
         BackColor = GetBackgroundColor();
     }
 
-    public void AddDropHandler(Action<PieDirection, PieButton?, bool> handler) =>
+    public void AddSlotClickedHandler(Action<PieDirection, PieButton?, bool> handler) =>
         _slotClicked += handler;
 
-    public void RemoveDropHandler(Action<PieDirection, PieButton?, bool> handler) =>
+    public void RemoveSlotClickedHandler(Action<PieDirection, PieButton?, bool> handler) =>
         _slotClicked -= handler;
 
-    public void AddDropHandler(Action<PieSlot> handler) =>
+    public void AddSlotDroppedHandler(Action<PieSlot> handler) =>
         _slotDropped += handler;
 
-    public void RemoveDropHandler(Action<PieSlot> handler) =>
+    public void RemoveSlotDroppedHandler(Action<PieSlot> handler) =>
         _slotDropped -= handler;
 
     public void SetDefinition(
@@ -98,7 +98,7 @@ internal sealed class PieMenuCanvas : Control
             }
             var placeholder = new PieButton()
             {
-                Label = ResourceStrings.Strings.DE()
+                Label = ResourceStrings.Strings.AddGroupLabel()
             };
             _placeholders[placeholder] = direction;
             display.Groups.Add(new PieGroup()
@@ -212,12 +212,11 @@ internal sealed class PieMenuCanvas : Control
     {
         var graphics = e.Graphics;
         graphics.Clear(BackColor);
-        PieInteraction interaction;
         if (_layout is null || _textContext is null)
         {
             using var brush = new SolidBrush(App.Dialogs.Palette.TextMuted);
             graphics.DrawString(
-                _definition is null ? ResourceStrings.Strings.De() : ResourceStrings.Strings.c(),
+                _definition is null ? ResourceStrings.Strings.NoPieSelected() : ResourceStrings.Strings.PreviewFailed(),
                 App.Dialogs.Layout.BodyFont(),
                 brush,
                 App.Dialogs.Layout.Scale(12),
@@ -226,11 +225,11 @@ internal sealed class PieMenuCanvas : Control
             return;
         }
         IconLoader.PrepareGraphics(graphics);
-        interaction = new PieInteraction(
+        var interaction = new PieInteraction(
             _layout,
             _definition!.Name,
-            (PieButton button) => IsButtonActive(button),
-            (PieButton button) => ButtonIconLoader.LoadIcons(button)
+            IsButtonActive,
+            ButtonIconLoader.LoadIcons
         );
         interaction.SetHoveredSlice(
             _selectedDirection.HasValue
@@ -240,9 +239,7 @@ internal sealed class PieMenuCanvas : Control
         interaction.SetSelectedCell(
             _selectedButton is null
                 ? null
-                : _layout.AllCells().FirstOrDefault(
-                    (PieLayout.PieCell cell) => IsSelectedCell(cell)
-                )
+                : _layout.AllCells().FirstOrDefault(IsSelectedCell)
         );
         _textContext.Draw(graphics, interaction);
         if (!_isDragging)
@@ -299,7 +296,7 @@ internal sealed class PieMenuCanvas : Control
                 );
                 return;
             }
-            if (cell.Slice().IsSingle()
+            if (cell.Slice().IsPlain()
                 && cell.Slice().Cells().Count == 1)
             {
                 _dragGroup = cell.Slice().Group();
@@ -336,7 +333,7 @@ internal sealed class PieMenuCanvas : Control
             _dragLabel = string.IsNullOrWhiteSpace(
                 slice.Group().Title
             )
-                ? ResourceStrings.Strings.CZ()
+                ? ResourceStrings.Strings.UntitledGroupLabel()
                 : slice.Group().Title;
             _dragStart = e.Location;
         }
@@ -614,7 +611,7 @@ internal static class PieMenuPainter
             {
                 return false;
             }
-            if (cell.Slice().IsSingle()
+            if (cell.Slice().IsPlain()
                 && cell.Slice().Cells().Count == 1)
             {
                 group = cell.Slice().Group();
@@ -640,7 +637,7 @@ internal static class PieMenuPainter
         label = string.IsNullOrWhiteSpace(
             slice.Group().Title
         )
-            ? ResourceStrings.Strings.CZ()
+            ? ResourceStrings.Strings.UntitledGroupLabel()
             : slice.Group().Title;
         return true;
     }

@@ -54,17 +54,17 @@ namespace App.Core
         {
             if (!File.Exists(this.GetFilePath()))
             {
-                PieLibrary empty = PieLibraryLoader.LoadDefaultLibrary();
+                PieLibrary defaults = PieLibraryLoader.LoadDefaultLibrary();
                 try
                 {
-                    this.Save(empty);
+                    this.Save(defaults);
                 }
                 catch (Exception exception)
                 {
                     App.Dialogs.Logger.LogException(exception);
                 }
 
-                return empty;
+                return defaults;
             }
 
             string json;
@@ -135,8 +135,7 @@ namespace App.Core
 
             try
             {
-                var data = json ?? "{}";
-                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(data)))
+                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json ?? "{}")))
                 {
                     library = (PieLibrary)new DataContractJsonSerializer(typeof(PieLibrary))
                         .ReadObject(stream);

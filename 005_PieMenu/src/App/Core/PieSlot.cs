@@ -6,22 +6,22 @@ namespace App.Core
     // buttons involved (any of them may be null).
     internal sealed class PieSlot
     {
-        private readonly Marker owner;
+        private readonly Marker kind;
         private readonly PieDirection direction;
         private readonly PieGroup group;
         private readonly PieButton button;
-        private readonly PieButton alternate;
+        private readonly PieButton target;
 
-        public PieSlot(Marker owner, PieDirection direction, PieGroup group, PieButton button, PieButton alternate)
+        public PieSlot(Marker kind, PieDirection direction, PieGroup group, PieButton button, PieButton target)
         {
-            this.owner = owner;
+            this.kind = kind;
             this.direction = direction;
             this.group = group;
             this.button = button;
-            this.alternate = alternate;
+            this.target = target;
         }
 
-        public Marker Owner() => owner;
+        public Marker Kind() => kind;
 
         public PieDirection Direction() => direction;
 
@@ -29,6 +29,6 @@ namespace App.Core
 
         public PieButton Button() => button;
 
-        public PieButton AlternateButton() => alternate;
+        public PieButton TargetButton() => target;
     }
 }

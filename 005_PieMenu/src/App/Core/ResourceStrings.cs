@@ -16,7 +16,7 @@ namespace App.Core
             public static string ButtonHint() => "A button places its components left to right, each fed by the one before, or its snippet. An empty label shows the component names.";
             public static string ButtonWarningInPie() => "\" in pie \"";
             public static string ButtonWarningStart() => "Button \"";
-            public static string CZ() => "Group";
+            public static string UntitledGroupLabel() => "Group";
             public static string Cancel() => "Cancel";
             public static string CanvasSettingKey() => "QuickParam.ShowTooltips";
             public static string CategoryColumn() => "Category";
@@ -39,9 +39,9 @@ namespace App.Core
             public static string CopyGroup() => "Copy to pie\u2026";
             public static string CopySuffix() => " copy";
             public static string CopyToPrompt() => "Copy the group to the pie:";
-            public static string DE() => "Add group";
-            public static string DF() => "9";
-            public static string De() => "No pie selected.";
+            public static string AddGroupLabel() => "Add group";
+            public static string DirectionHintSample() => "9";
+            public static string NoPieSelected() => "No pie selected.";
             public static string DeletePie() => "Delete";
             public static string DeletePromptEnd() => "\"?";
             public static string DeletePromptStart() => "Delete the pie \"";
@@ -137,7 +137,7 @@ namespace App.Core
             public static string UndoTitle() => "Undone";
             public static string UseSelection() => "Use canvas selection";
             public static string UseSelectionTip() => "Store the selected canvas objects as a snippet that this button places";
-            public static string c() => "The preview could not be drawn.";
+            public static string PreviewFailed() => "The preview could not be drawn.";
         }
     }
 }

@@ -62,7 +62,7 @@ namespace PieMenu.Model
     public bool HasAction => Components.Count > 0 || IsSnippet;
 
     /// <summary>
-    /// Whether this button runs a custom C# snippet instead of instantiating components.
+    /// Whether this button places a stored snippet of canvas objects instead of instantiating components.
     /// </summary>
     public bool IsSnippet => !string.IsNullOrWhiteSpace(Snippet);
 
